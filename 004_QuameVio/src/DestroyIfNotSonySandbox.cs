@@ -1,0 +1,12 @@
+using UnityEngine;
+
+/// <summary>
+/// Destroys its object as soon as it wakes.
+/// </summary>
+public class DestroyIfNotSonySandbox : MonoBehaviour
+{
+    void Awake()
+    {
+        Destroy(this.gameObject);
+    }
+}

@@ -1,0 +1,6 @@
+using Quamevio.Scrabble;
+
+public interface IPlacematModel
+{
+    NpcPlacematData[] npcs { get; set; }
+}

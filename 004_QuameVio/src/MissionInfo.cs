@@ -1,0 +1,38 @@
+using System;
+using QuameVio.ResourceEconomy;
+using UnityEngine;
+
+[Serializable]
+public class MissionItemInfo {
+	public string itemId;
+	public string prettyNameSingular;
+	public string prettyNamePlural;
+}
+
+/// <summary>
+/// Value type; copies are independent snapshots of goal progress.
+/// </summary>
+public struct ItemGoal : IEquatable<ItemGoal> {
+	public string itemName;
+	public int totalQuantity;
+	public int currentQuantity;
+
+	public ItemGoal(ItemGoal toClone) {
+		itemName = toClone.itemName;
+		totalQuantity = toClone.totalQuantity;
+		currentQuantity = toClone.currentQuantity;
+	}
+
+	#region IEquatable<ItemGoal> implementation
+	/// <summary>
+	/// Hashes only the name, which stays consistent with Equals since equal goals share a name.
+	/// </summary>
+	public override int GetHashCode() {
+		return itemName != null ? itemName.GetHashCode() : 0;
+	}
+
+	public bool Equals(ItemGoal other) {
+		return this.itemName == other.itemName && this.totalQuantity == other.totalQuantity && this.currentQuantity == other.currentQuantity;
+	}
+	#endregion
+}

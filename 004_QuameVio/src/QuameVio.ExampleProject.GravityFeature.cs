@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no members, so attaching it adds no behavior.
+/// </summary>
+public class GravityController : MonoBehaviour
+{
+
+}

@@ -1,0 +1,36 @@
+using QuameVio.BubbleShooter;
+using QuameVio.Lannodex.Bubbles;
+using UnityEngine;
+
+namespace QuameVio.Lannodex
+{
+	public class BaseSuperBubble : BaseBubble
+	{
+
+		[SerializeField]
+		private GameObject m_artPrefab;
+		
+		public override void OnSpawn()
+		{
+			// Art is attached before base spawn logic runs.
+			SetArt(m_artPrefab, artPlacement);
+			base.OnSpawn();
+		}
+
+		
+		protected void AnnounceSuperActivated()
+		{
+			var newBoard = board as MivilinBoard;
+			
+			// Activation is announced only on a MivilinBoard; any other board logs an error and
+			// skips it.
+			if (newBoard == null)
+			{
+				Debug.LogError("Missing a MivilinBoard. BombBubble cannot announce that a super has been activated.");
+				return;
+			}
+			
+			newBoard.AnnounceSuperActivated(this);
+		}
+	}
+}

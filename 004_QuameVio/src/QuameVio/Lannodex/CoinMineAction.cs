@@ -1,0 +1,17 @@
+using HutongGames.PlayMaker;
+using UnityEngine;
+
+namespace QuameVio.Lannodex
+{
+    [ActionCategory("Collection")]
+    public class CoinMineAction : CollectionAction
+    {
+        public override void OnEnter()
+        {
+            base.OnEnter();
+            // Spawns the bags and finishes at once, without waiting for any player input.
+            CoinBagController.SpawnCoinBags();
+            Finish();
+        }
+    }
+}

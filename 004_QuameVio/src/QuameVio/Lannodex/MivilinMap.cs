@@ -1,0 +1,171 @@
+using QuameVio.ExampleProject;
+using UnityEngine;
+
+namespace QuameVio.Lannodex
+{
+	public class MivilinMap : WorldMap
+	{
+		[SerializeField] 
+		private CinematicDatabase cinematicDatabase;
+		
+		[SerializeField]
+		private CoinCountHud m_smurfberryCounterPrefab;
+
+		[SerializeField]
+		private RectTransform m_topHudAnchor;
+
+		[SerializeField]
+		private MissionService m_missionService;
+		
+		[SerializeField]
+		private MivilinDatabase m_smurfsDatabase;
+
+		[SerializeField]
+		private string villageSceneName = "Village";
+		
+		[SerializeField]
+		private string cinemaPopupName = "CinematicPopup";
+
+		[SerializeField]
+		private string m_levelInfoPopupName = "LevelInfoPopup";
+
+		public override void Init()
+		{
+			// The coin HUD is created before base initialization locks the level buttons.
+			InstantiateSmurfberryHud();
+			
+			base.Init();
+		}
+		
+		/// <summary>
+		/// Routes clicks to this class's popup, which is filled with level data, not the base map's
+		/// popup.
+		/// </summary>
+		protected override void OnMapLevelButtonClicked(BubbleShooter.IMapLevelButton button)
+		{
+			OpenLevelInfoPopup(button.levelIndex);
+		}
+
+		private void InstantiateSmurfberryHud()
+		{
+			CoinCountHud coinCountHud = GameObject.Instantiate(m_smurfberryCounterPrefab, m_topHudAnchor);
+			coinCountHud.transform.localScale = Vector3.one;
+			coinCountHud.transform.localPosition = Vector3.zero;
+
+			// FindObjectOfType returns null when no MivilinInventory is in the scene, and the HUD
+			// then gets null.
+			coinCountHud.inventory = FindObjectOfType<MivilinInventory>();
+		}
+
+		private void PlayCinematic(CinematicData cinemaData)
+		{
+			if (cinemaData == null)
+			{
+				Debug.LogError("Cannot PlayCinematic(null)");
+				return;
+			}
+				
+			if (popupService == null)
+			{
+				Debug.LogError("Missing popupService. PlayCinematic cannot start the CinematicPopup");
+				return;
+			}
+			
+			var cinePopup = popupService.GetPopup<CinematicPopup>(cinemaPopupName);
+
+			if (cinePopup == null)
+			{
+				Debug.LogError("Missing cinePopup. PlayCinematic cannot start the CinematicPopup.");
+				return;
+			}
+
+			// OnCinemaDone removes this handler and closes the popup, so each run subscribes
+			// exactly once.
+			cinePopup.DoneEvent += OnCinemaDone;
+			cinePopup.RunCinematic(cinemaData);
+			popupService.OpenAndCloseOthers(cinePopup);
+		}
+
+		private void OnCinemaDone()
+		{
+			var cinePopup = popupService.GetPopup<CinematicPopup>(cinemaPopupName);
+
+			cinePopup.DoneEvent -= OnCinemaDone;
+
+			popupService.ClosePopup(cinePopup);
+		}
+
+		public void OpenLevelInfoPopup(int levelIndex)
+		{
+			var popup = popupService.GetPopup<MivilinLevelInfoPopup>(m_levelInfoPopupName);
+
+			if (popup == null)
+			{
+				Debug.LogError("MivilinMap received a null mivilinLevelInfoPopup from the popupService.");
+				return;
+			}
+
+			// Temp Popup Data
+			MissionInfo mission = m_missionService.GetCurrentMissionInfo();
+			if (mission != null)
+			{
+				Debug.LogWarning("Level Info Working");
+
+				// The level database is 1-based: map index 0 reads level 1.
+				BubbleShooter.ILevelData levelData = LevelDatabase.GetLevelData(levelIndex + 1);
+				ItemProgress[] progress = SmurfsLevelData.GetLevelCollectObjectives(levelData);
+				popup.levelIndex = levelIndex;
+				popup.UpdateLevelInfoPopupData(progress, levelData);
+			}
+			else
+			{
+				Debug.LogWarning("Level Info NOT Working");
+				BubbleShooter.ILevelData levelData = LevelDatabase.GetLevelData(levelIndex + 1);
+				ItemProgress[] progress = SmurfsLevelData.GetLevelCollectObjectives(levelData);
+				popup.levelIndex = levelIndex;
+				popup.UpdateLevelInfoPopupData(progress, levelData);
+			}
+
+			popup.PlayEvent += OnLevelInfoPopupPlayClicked;
+			// CloseLevelInfoPopup is the cancel handler and removes both subscriptions. Every open
+			// needs a matching close, or handlers stack.
+			popup.CancelEvent += CloseLevelInfoPopup;
+
+			popupService.OpenAndCloseOthers(popup);
+		}
+
+		private void CloseLevelInfoPopup()
+		{
+			var popup = popupService.GetPopup<MivilinLevelInfoPopup>(m_levelInfoPopupName);
+
+			if (popup == null)
+			{
+				Debug.LogError("MivilinMap received a null mivilinLevelInfoPopup from the popupService.");
+				return;
+			}
+
+			popup.PlayEvent -= OnLevelInfoPopupPlayClicked;
+			popup.CancelEvent -= CloseLevelInfoPopup;
+			
+			popupService.ClosePopup(popup);
+		}
+
+		private void OnLevelInfoPopupPlayClicked(int levelIndex)
+		{
+			CloseLevelInfoPopup();
+
+			// Both mode flags are cleared on each map launch so values set elsewhere do not carry
+			// into a normal level.
+			BaseGameInitializer.SetLevelConfiguration("isInfinity", false);
+			BaseGameInitializer.SetLevelConfiguration("isMiniMapLevel", false);
+			
+			BaseGameInitializer.SetLevelConfiguration("levelIndex", levelIndex);
+			BaseGameInitializer.PlayLevel(gameplaySceneName, false);
+		}
+		
+		public void GoToVillage()
+		{
+			BubbleShooter.LoadingScreen.LoadLevel(villageSceneName);
+		}
+	}
+}	

@@ -1,0 +1,12 @@
+namespace QuameVio.Lannodex
+{
+	/// <summary>
+	/// Character gender options.
+	/// </summary>
+	public enum NpcGender
+	{
+		MALE,
+		FEMALE,
+		OTHER
+	}
+}

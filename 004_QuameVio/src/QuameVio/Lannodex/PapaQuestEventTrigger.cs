@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace QuameVio.Lannodex
+{
+	// Quest events
+	public enum PapaQuestEventTrigger { STARTED, PAYWIN, WIN, FAIL, EXTEND }
+}

@@ -1,0 +1,12 @@
+namespace QuameVio.Lannodex
+{
+	/// <summary>
+	/// Quest difficulty tiers.
+	/// </summary>
+	public enum QuestDifficulty
+	{
+		easy,
+		medium,
+		hard
+	}
+}

@@ -1,0 +1,11 @@
+namespace ZendeskSDK
+{
+	public enum LogLevel
+	{
+		Error,
+		Warn,
+		Info,
+		Debug,
+		Verbose
+	}
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace ZendeskSDK
+{
+	public enum SortBy
+	{
+		Position,
+		Title,
+		CreatedAt,
+		UpdatedAt
+	}
+}

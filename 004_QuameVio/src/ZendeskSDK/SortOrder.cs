@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace ZendeskSDK
+{
+	public enum SortOrder
+	{
+		Ascending,
+		Descending
+	}
+}
