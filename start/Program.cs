@@ -1,0 +1,41 @@
+// The program's start: it plays the engine's part at launch. It runs every [RuntimeInitializeOnLoadMethod] of the
+// game (BeforeSceneLoad first), then the engine stand-in's frame loop until Application.Quit, Ctrl-C or the limit
+// set with --frames N / --seconds S (or QUAMEVIO_FRAMES / QUAMEVIO_SECONDS).
+using System;
+using System.Globalization;
+using System.Threading;
+using UnityEngine;
+
+namespace QuameVio.Start
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            int frames = ReadInt(args, "--frames", "QUAMEVIO_FRAMES");
+            float seconds = ReadInt(args, "--seconds", "QUAMEVIO_SECONDS");
+            using (var cancel = new CancellationTokenSource())
+            {
+                Console.CancelKeyPress += (sender, e) =>
+                {
+                    e.Cancel = true;
+                    cancel.Cancel();
+                };
+                PlayerLoop.RealTime = true;
+                PlayerLoop.RunRuntimeInitializeMethods(typeof(Program).Assembly);
+                int ran = PlayerLoop.Run(frames, seconds, cancel.Token);
+                PlayerLoop.Quit();
+                Debug.Log("Stopped after " + ran + " frames.");
+            }
+            return 0;
+        }
+
+        static int ReadInt(string[] args, string option, string variable)
+        {
+            string value = Environment.GetEnvironmentVariable(variable);
+            int i = Array.IndexOf(args, option);
+            if (i >= 0 && i + 1 < args.Length) value = args[i + 1];
+            return int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out int n) ? n : 0;
+        }
+    }
+}

@@ -1,0 +1,21 @@
+// Stand-in for the Unity engine's UnityEngine.Analytics: events are recorded in memory and logged, nothing is sent.
+// Not the engine: a plain host that lets the game's code run headless.
+using System.Collections.Generic;
+
+namespace UnityEngine.Analytics
+{
+    public enum AnalyticsResult { Ok = 0, NotInitialized = 1, AnalyticsDisabled = 2 }
+
+    public static class Analytics
+    {
+        /// <summary>Every custom event sent during this run, oldest first.</summary>
+        public static readonly List<KeyValuePair<string, IDictionary<string, object>>> SentEvents =
+            new List<KeyValuePair<string, IDictionary<string, object>>>();
+
+        public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
+        {
+            lock (SentEvents) SentEvents.Add(new KeyValuePair<string, IDictionary<string, object>>(customEventName, eventData));
+            return AnalyticsResult.Ok;
+        }
+    }
+}

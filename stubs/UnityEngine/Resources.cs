@@ -1,0 +1,181 @@
+// Stand-in for the Unity engine's Resources: reads the files under every Assets/**/Resources/ folder. A text or
+// binary file loads as a TextAsset; a ScriptableObject or a prefab is a .json file of serialized fields (read as
+// JsonUtility reads them; a prefab file lists "components" with their "$type" and "children"); a name with no
+// file gives null, as the engine does. Not the engine: a plain host that lets the game's code run headless.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace UnityEngine
+{
+    public class ResourceRequest : AsyncOperation
+    {
+        internal Object m_asset;
+        public Object asset { get { return m_asset; } }
+    }
+
+    public static class Resources
+    {
+        static Dictionary<string, List<string>> s_index;
+        static string s_indexedRoot;
+        static readonly Dictionary<(string, Type), Object> s_cache = new Dictionary<(string, Type), Object>();
+
+        /// <summary>Resource path (no extension, '/' separators) to the files that carry it.</summary>
+        static Dictionary<string, List<string>> Index
+        {
+            get
+            {
+                string root = Application.dataPath;
+                if (s_index != null && s_indexedRoot == root) return s_index;
+                s_index = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
+                s_indexedRoot = root;
+                s_cache.Clear();
+                if (!Directory.Exists(root)) return s_index;
+                foreach (var dir in Directory.GetDirectories(root, "Resources", SearchOption.AllDirectories))
+                    foreach (var file in Directory.GetFiles(dir, "*", SearchOption.AllDirectories))
+                    {
+                        if (file.EndsWith(".meta", StringComparison.Ordinal)) continue;
+                        string rel = Path.GetRelativePath(dir, file).Replace('\\', '/');
+                        string key = rel.Substring(0, rel.Length - Path.GetExtension(rel).Length);
+                        if (!s_index.TryGetValue(key, out var list)) s_index[key] = list = new List<string>();
+                        list.Add(file);
+                    }
+                return s_index;
+            }
+        }
+
+        public static Object Load(string path) { return Load(path, typeof(Object)); }
+
+        public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
+
+        public static Object Load(string path, Type systemTypeInstance)
+        {
+            if (path == null) return null;
+            path = path.Trim('/');
+            if (!Index.TryGetValue(path, out var files)) return null;
+            var key = (path, systemTypeInstance);
+            if (s_cache.TryGetValue(key, out var cached) && cached) return cached;
+            foreach (var file in files)
+            {
+                var asset = AssetFile.Read(file, systemTypeInstance);
+                if (asset == null) continue;
+                asset.name = Path.GetFileName(path);
+                s_cache[key] = asset;
+                return asset;
+            }
+            return null;
+        }
+
+        public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
+
+        public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
+
+        public static ResourceRequest LoadAsync(string path, Type type)
+        {
+            var request = new ResourceRequest();
+            int readyFrame = Time.frameCount + 1;
+            bool loaded = false;
+            request.m_isDone = () =>
+            {
+                if (!loaded && Time.frameCount >= readyFrame)
+                {
+                    loaded = true;
+                    request.m_asset = Load(path, type);
+                }
+                return loaded;
+            };
+            return request;
+        }
+
+        public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
+
+        public static T[] LoadAll<T>(string path) where T : Object { return LoadAll(path, typeof(T)).Cast<T>().ToArray(); }
+
+        public static Object[] LoadAll(string path, Type systemTypeInstance)
+        {
+            path = (path ?? string.Empty).Trim('/');
+            string prefix = path.Length == 0 ? string.Empty : path + "/";
+            return Index.Keys.Where(k => k.Equals(path, StringComparison.OrdinalIgnoreCase) || k.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
+                .OrderBy(k => k, StringComparer.Ordinal)
+                .Select(k => Load(k, systemTypeInstance)).Where(o => o != null).ToArray();
+        }
+
+        public static void UnloadAsset(Object assetToUnload)
+        {
+            foreach (var kv in s_cache.Where(kv => ReferenceEquals(kv.Value, assetToUnload)).ToArray()) s_cache.Remove(kv.Key);
+        }
+
+        public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
+
+        internal static void Clear()
+        {
+            s_index = null;
+            s_cache.Clear();
+        }
+    }
+
+    /// <summary>Turns an asset file into the engine object a loader asks for.</summary>
+    internal static class AssetFile
+    {
+        internal static Object Read(string file, Type type)
+        {
+            bool json = file.EndsWith(".json", StringComparison.OrdinalIgnoreCase);
+            if (type == typeof(TextAsset) || (type == typeof(Object) && !json))
+                return new TextAsset(File.ReadAllBytes(file));
+            if (!json) return null;
+            string text = File.ReadAllText(file);
+            if (typeof(ScriptableObject).IsAssignableFrom(type))
+            {
+                var so = ScriptableObject.CreateUnregistered(type);
+                JsonUtility.FromJsonOverwrite(text, so);
+                so.Register();
+                return so;
+            }
+            if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) || type == typeof(Object))
+            {
+                var root = JObject.Parse(text);
+                GameObject prefab = root["components"] != null || type == typeof(GameObject) || type == typeof(Object)
+                    ? BuildPrefab(root, null)
+                    : BuildSingle(root, type);
+                return type == typeof(GameObject) || type == typeof(Object) ? prefab : (Object)prefab.GetComponent(type);
+            }
+            return null;
+        }
+
+        static GameObject NewPrefabObject(string name)
+        {
+            var go = new GameObject(name);
+            GameObject.s_all.Remove(go);
+            go.m_building = true;
+            return go;
+        }
+
+        static GameObject BuildSingle(JObject fields, Type type)
+        {
+            var go = NewPrefabObject(type.Name);
+            var c = go.AddComponent(type);
+            JsonUtility.FromJsonOverwrite(fields.ToString(), c);
+            return go;
+        }
+
+        static GameObject BuildPrefab(JObject node, Transform parent)
+        {
+            var go = NewPrefabObject((string)node["name"] ?? "Prefab");
+            if (node["active"] != null) go.m_activeSelf = (bool)node["active"];
+            if (parent != null) go.transform.SetParent(parent, false);
+            if (node["components"] is JArray components)
+                foreach (JObject c in components)
+                {
+                    var type = JsonUtility.FindType((string)c["$type"]);
+                    if (type == null) { Debug.LogError("Prefab component type not found: " + c["$type"]); continue; }
+                    var component = go.AddComponent(type);
+                    JsonUtility.FromJsonOverwrite(c.ToString(), component);
+                }
+            if (node["children"] is JArray children)
+                foreach (JObject child in children) BuildPrefab(child, go.transform);
+            return go;
+        }
+    }
+}

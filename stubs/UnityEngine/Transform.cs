@@ -1,0 +1,282 @@
+// Stand-in for the Unity engine (Transform, RectTransform): parent and children, sibling order, local and world
+// position, rotation and scale composed through the parents. Not the engine: a plain host that lets the game's
+// code run headless.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum Space { World = 0, Self = 1 }
+
+    public class Transform : Component, IEnumerable
+    {
+        Transform m_parent;
+        internal readonly List<Transform> m_children = new List<Transform>();
+        Vector3 m_localPosition;
+        Quaternion m_localRotation = Quaternion.identity;
+        Vector3 m_localScale = Vector3.one;
+
+        internal Transform() { }
+
+        internal IEnumerable<Transform> Children { get { return m_children; } }
+
+        public bool hasChanged { get; set; }
+
+        // ---- hierarchy ----
+
+        public Transform parent
+        {
+            get { return m_parent; }
+            set { SetParent(value, true); }
+        }
+
+        public Transform root
+        {
+            get
+            {
+                var t = this;
+                while (t.m_parent != null) t = t.m_parent;
+                return t;
+            }
+        }
+
+        public int childCount { get { return m_children.Count; } }
+
+        public void SetParent(Transform p) { SetParent(p, true); }
+
+        public void SetParent(Transform p, bool worldPositionStays)
+        {
+            if (p == m_parent) return;
+            for (var a = p; a != null; a = a.m_parent) if (a == this) return;
+            Vector3 pos = position;
+            Quaternion rot = rotation;
+            Vector3 scale = lossyScale;
+            bool wasActive = gameObject != null && gameObject.activeInHierarchy;
+            m_parent?.m_children.Remove(this);
+            m_parent = p;
+            p?.m_children.Add(this);
+            if (worldPositionStays)
+            {
+                position = pos;
+                rotation = rot;
+                var ps = p != null ? p.lossyScale : Vector3.one;
+                m_localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
+            }
+            hasChanged = true;
+            if (gameObject != null && !gameObject.m_building && wasActive != gameObject.activeInHierarchy)
+                gameObject.RefreshActivation();
+        }
+
+        static float Div(float a, float b) { return b == 0f ? a : a / b; }
+
+        public Transform GetChild(int index)
+        {
+            if (index < 0 || index >= m_children.Count) throw new UnityException("Transform child out of bounds");
+            return m_children[index];
+        }
+
+        public int GetSiblingIndex() { return m_parent != null ? m_parent.m_children.IndexOf(this) : 0; }
+
+        public void SetSiblingIndex(int index)
+        {
+            if (m_parent == null) return;
+            var list = m_parent.m_children;
+            list.Remove(this);
+            list.Insert(Mathf.Clamp(index, 0, list.Count), this);
+        }
+
+        public void SetAsFirstSibling() { SetSiblingIndex(0); }
+
+        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
+
+        public Transform Find(string n)
+        {
+            Transform t = this;
+            foreach (var part in n.Split('/'))
+            {
+                Transform next = null;
+                foreach (var c in t.m_children) if (c.name == part) { next = c; break; }
+                if (next == null) return null;
+                t = next;
+            }
+            return t;
+        }
+
+        public Transform FindChild(string n) { return Find(n); }
+
+        public bool IsChildOf(Transform p)
+        {
+            for (var t = this; t != null; t = t.m_parent) if (t == p) return true;
+            return false;
+        }
+
+        public void DetachChildren()
+        {
+            foreach (var c in m_children.ToArray()) c.SetParent(null, true);
+        }
+
+        public IEnumerator GetEnumerator() { return m_children.ToArray().GetEnumerator(); }
+
+        internal void MoveTo(Transform other)
+        {
+            other.m_localPosition = m_localPosition;
+            other.m_localRotation = m_localRotation;
+            other.m_localScale = m_localScale;
+            other.m_parent = m_parent;
+            if (m_parent != null) m_parent.m_children[m_parent.m_children.IndexOf(this)] = other;
+            other.m_children.AddRange(m_children);
+            foreach (var c in m_children) c.m_parent = other;
+            m_children.Clear();
+            m_parent = null;
+        }
+
+        internal void CopyLocalTo(Transform other)
+        {
+            other.m_localPosition = m_localPosition;
+            other.m_localRotation = m_localRotation;
+            other.m_localScale = m_localScale;
+        }
+
+        // ---- local space ----
+
+        public Vector3 localPosition
+        {
+            get { return m_localPosition; }
+            set { m_localPosition = value; hasChanged = true; }
+        }
+
+        public Quaternion localRotation
+        {
+            get { return m_localRotation; }
+            set { m_localRotation = value; hasChanged = true; }
+        }
+
+        public Vector3 localScale
+        {
+            get { return m_localScale; }
+            set { m_localScale = value; hasChanged = true; }
+        }
+
+        public Vector3 localEulerAngles
+        {
+            get { return m_localRotation.eulerAngles; }
+            set { localRotation = Quaternion.Euler(value); }
+        }
+
+        // ---- world space ----
+
+        public Vector3 position
+        {
+            get { return m_parent == null ? m_localPosition : m_parent.TransformPoint(m_localPosition); }
+            set { localPosition = m_parent == null ? value : m_parent.InverseTransformPoint(value); }
+        }
+
+        public Quaternion rotation
+        {
+            get { return m_parent == null ? m_localRotation : m_parent.rotation * m_localRotation; }
+            set { localRotation = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value; }
+        }
+
+        public Vector3 eulerAngles
+        {
+            get { return rotation.eulerAngles; }
+            set { rotation = Quaternion.Euler(value); }
+        }
+
+        public Vector3 lossyScale
+        {
+            get { return m_parent == null ? m_localScale : Vector3.Scale(m_parent.lossyScale, m_localScale); }
+        }
+
+        public Vector3 right { get { return rotation * Vector3.right; } set { rotation = Quaternion.FromToRotation(Vector3.right, value); } }
+        public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.FromToRotation(Vector3.up, value); } }
+        public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
+
+        public Vector3 TransformPoint(Vector3 p)
+        {
+            return position + rotation * Vector3.Scale(lossyScale, p);
+        }
+
+        public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
+
+        public Vector3 InverseTransformPoint(Vector3 p)
+        {
+            var s = lossyScale;
+            var v = Quaternion.Inverse(rotation) * (p - position);
+            return new Vector3(Div(v.x, s.x), Div(v.y, s.y), Div(v.z, s.z));
+        }
+
+        public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
+
+        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
+
+        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
+
+        public Vector3 TransformVector(Vector3 v) { return rotation * Vector3.Scale(lossyScale, v); }
+
+        public Vector3 InverseTransformVector(Vector3 v)
+        {
+            var s = lossyScale;
+            var r = Quaternion.Inverse(rotation) * v;
+            return new Vector3(Div(r.x, s.x), Div(r.y, s.y), Div(r.z, s.z));
+        }
+
+        public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
+
+        public void Translate(Vector3 translation, Space relativeTo)
+        {
+            position += relativeTo == Space.World ? translation : TransformDirection(translation);
+        }
+
+        public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
+
+        public void Translate(Vector3 translation, Transform relativeTo)
+        {
+            position += relativeTo != null ? relativeTo.TransformDirection(translation) : translation;
+        }
+
+        public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
+
+        public void Rotate(Vector3 eulers, Space relativeTo)
+        {
+            var q = Quaternion.Euler(eulers);
+            if (relativeTo == Space.Self) localRotation = localRotation * q;
+            else rotation = q * rotation;
+        }
+
+        public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
+
+        public void Rotate(Vector3 axis, float angle) { Rotate(axis, angle, Space.Self); }
+
+        public void Rotate(Vector3 axis, float angle, Space relativeTo)
+        {
+            var q = Quaternion.AngleAxis(angle, axis);
+            if (relativeTo == Space.Self) localRotation = localRotation * q;
+            else rotation = q * rotation;
+        }
+
+        public void RotateAround(Vector3 point, Vector3 axis, float angle)
+        {
+            var q = Quaternion.AngleAxis(angle, axis);
+            position = point + q * (position - point);
+            rotation = q * rotation;
+        }
+
+        public void LookAt(Transform target) { if (target != null) LookAt(target.position, Vector3.up); }
+
+        public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
+
+        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
+        {
+            var dir = worldPosition - position;
+            if (dir != Vector3.zero) rotation = Quaternion.LookRotation(dir, worldUp);
+        }
+
+        public void SetPositionAndRotation(Vector3 p, Quaternion r)
+        {
+            position = p;
+            rotation = r;
+        }
+    }
+}
