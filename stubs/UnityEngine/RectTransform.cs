@@ -6,10 +6,54 @@ namespace UnityEngine
     {
         internal RectTransform() { }
 
-        public Vector2 anchoredPosition { get; set; }
         public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+
+        /// <summary>The pivot's place relative to the anchors' reference point on the parent's rect.</summary>
+        public Vector2 anchoredPosition
+        {
+            get { return (Vector2)localPosition - AnchorReference; }
+            set { var v = value + AnchorReference; localPosition = new Vector3(v.x, v.y, localPosition.z); }
+        }
+
+        public Vector3 anchoredPosition3D
+        {
+            get { var a = anchoredPosition; return new Vector3(a.x, a.y, localPosition.z); }
+            set { anchoredPosition = value; localPosition = new Vector3(localPosition.x, localPosition.y, value.z); }
+        }
+
+        Rect ParentRect { get { return parent is RectTransform p ? p.rect : new Rect(0f, 0f, 0f, 0f); } }
+
+        Vector2 AnchorReference
+        {
+            get
+            {
+                var r = ParentRect;
+                var a = anchorMin + Vector2.Scale(anchorMax - anchorMin, pivot);
+                return r.position + Vector2.Scale(r.size, a);
+            }
+        }
+
+        /// <summary>The rectangle in local space: its size from sizeDelta and the anchors' stretch over the parent.</summary>
+        public Rect rect
+        {
+            get
+            {
+                var size = sizeDelta + Vector2.Scale(anchorMax - anchorMin, ParentRect.size);
+                return new Rect(-Vector2.Scale(pivot, size), size);
+            }
+        }
+
+        /// <summary>Bottom-left, top-left, top-right, bottom-right, in world space.</summary>
+        public void GetWorldCorners(Vector3[] fourCornersArray)
+        {
+            var r = rect;
+            fourCornersArray[0] = TransformPoint(new Vector3(r.xMin, r.yMin, 0f));
+            fourCornersArray[1] = TransformPoint(new Vector3(r.xMin, r.yMax, 0f));
+            fourCornersArray[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0f));
+            fourCornersArray[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0f));
+        }
     }
 }

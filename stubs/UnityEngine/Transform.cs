@@ -193,6 +193,24 @@ namespace UnityEngine
         public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.FromToRotation(Vector3.up, value); } }
         public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
 
+        public Matrix4x4 localToWorldMatrix { get { return Matrix4x4.TRS(position, rotation, lossyScale); } }
+
+        /// <summary>The inverse of localToWorldMatrix, built from the inverse rotation and scale.</summary>
+        public Matrix4x4 worldToLocalMatrix
+        {
+            get
+            {
+                var m = new Matrix4x4 { m33 = 1f };
+                Vector3 o = InverseTransformPoint(Vector3.zero), x = InverseTransformVector(Vector3.right),
+                    y = InverseTransformVector(Vector3.up), z = InverseTransformVector(Vector3.forward);
+                m.m00 = x.x; m.m10 = x.y; m.m20 = x.z;
+                m.m01 = y.x; m.m11 = y.y; m.m21 = y.z;
+                m.m02 = z.x; m.m12 = z.y; m.m22 = z.z;
+                m.m03 = o.x; m.m13 = o.y; m.m23 = o.z;
+                return m;
+            }
+        }
+
         public Vector3 TransformPoint(Vector3 p)
         {
             return position + rotation * Vector3.Scale(lossyScale, p);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using QuameVio.BubbleShooter;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 namespace QuameVio.Lannodex
 {

@@ -2,7 +2,6 @@ using System;
 using QuameVio.BubbleShooter;
 using QuameVio.BubbleShooter.LevelEditor;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 
 namespace QuameVio.Lannodex
