@@ -157,6 +157,8 @@ namespace UnityEngine
 
         public void Stop() { }
 
+        public void Rewind() { }
+
         public bool IsPlaying(string name) { return false; }
     }
 }

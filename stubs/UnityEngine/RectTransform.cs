@@ -1,15 +1,21 @@
-// Stand-in for the Unity engine's RectTransform: the layout values the code sets and reads. Not the engine: a plain
-// host that lets the game's code run headless.
+// Stand-in for the Unity engine's RectTransform: the layout values the code sets and reads, the anchored position
+// and rectangle computed from them and the parent's rectangle. Not the engine: a plain host that lets the game's code
+// run headless.
 namespace UnityEngine
 {
     public sealed class RectTransform : Transform
     {
         internal RectTransform() { }
 
-        public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
-        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+        [SerializeField] Vector2 m_SizeDelta = new Vector2(100f, 100f);
+        [SerializeField] Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
+        [SerializeField] Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
+        [SerializeField] Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
+
+        public Vector2 sizeDelta { get { return m_SizeDelta; } set { m_SizeDelta = value; } }
+        public Vector2 anchorMin { get { return m_AnchorMin; } set { m_AnchorMin = value; } }
+        public Vector2 anchorMax { get { return m_AnchorMax; } set { m_AnchorMax = value; } }
+        public Vector2 pivot { get { return m_Pivot; } set { m_Pivot = value; } }
 
         /// <summary>The pivot's place relative to the anchors' reference point on the parent's rect.</summary>
         public Vector2 anchoredPosition

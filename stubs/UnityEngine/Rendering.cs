@@ -12,18 +12,33 @@ namespace UnityEngine
     public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
     public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
     public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
-    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
     public enum AndroidActivityIndicatorStyle { DontShow = -1, Large = 0, InversedLarge = 1, Small = 2, InversedSmall = 3 }
 
     public class Renderer : Component
     {
-        Material m_material;
+        [SerializeField] Material m_material;
+        [SerializeField] bool m_Enabled = true;
+        [SerializeField] string m_SortingLayerName = "Default";
+        [SerializeField] int m_SortingOrder;
         bool m_instanced;
 
-        public bool enabled { get; set; } = true;
-        public string sortingLayerName { get; set; } = "Default";
-        public int sortingLayerID { get; set; }
-        public int sortingOrder { get; set; }
+        public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
+        public string sortingLayerName { get { return m_SortingLayerName; } set { m_SortingLayerName = value; } }
+        public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
+
+        /// <summary>Sorting layers by id: Default is 0, other names get the next ids as they are first used.</summary>
+        static readonly List<string> s_sortingLayers = new List<string> { "Default" };
+
+        public int sortingLayerID
+        {
+            get
+            {
+                int id = s_sortingLayers.IndexOf(m_SortingLayerName);
+                if (id < 0) { id = s_sortingLayers.Count; s_sortingLayers.Add(m_SortingLayerName); }
+                return id;
+            }
+            set { m_SortingLayerName = value >= 0 && value < s_sortingLayers.Count ? s_sortingLayers[value] : "Default"; }
+        }
         public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
         public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 
@@ -75,7 +90,7 @@ namespace UnityEngine
 
     public sealed class LineRenderer : Renderer
     {
-        readonly List<Vector3> m_positions = new List<Vector3>();
+        [SerializeField] List<Vector3> m_positions = new List<Vector3>();
 
         public bool useWorldSpace { get; set; } = true;
         public float startWidth { get; set; } = 1f;
@@ -272,17 +287,22 @@ namespace UnityEngine
             get { return Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera")); }
         }
 
-        public bool orthographic { get { return true; } set { } }
+        public float fieldOfView { get; set; } = 60f;
+        public float nearClipPlane { get; set; } = 0.3f;
         public float orthographicSize { get { return m_OrthographicSize; } set { m_OrthographicSize = value; } }
         public Rect rect { get { return m_Rect; } set { m_Rect = value; } }
-        public Color backgroundColor { get; set; }
-        public int cullingMask { get; set; } = -1;
-        public float depth { get; set; }
 
-        public Rect pixelRect { get { return new Rect(m_Rect.x * Screen.width, m_Rect.y * Screen.height, m_Rect.width * Screen.width, m_Rect.height * Screen.height); } }
-        public int pixelWidth { get { return (int)pixelRect.width; } }
-        public int pixelHeight { get { return (int)pixelRect.height; } }
-        public float aspect { get { var r = pixelRect; return r.height > 0f ? r.width / r.height : 1f; } }
+        Rect pixelRect { get { return new Rect(m_Rect.x * Screen.width, m_Rect.y * Screen.height, m_Rect.width * Screen.width, m_Rect.height * Screen.height); } }
+        float m_aspect = -1f;
+
+        /// <summary>The pixel rect's width over height unless set; ResetAspect returns to that.</summary>
+        public float aspect
+        {
+            get { var r = pixelRect; return m_aspect > 0f ? m_aspect : r.height > 0f ? r.width / r.height : 1f; }
+            set { m_aspect = value; }
+        }
+
+        public void ResetAspect() { m_aspect = -1f; }
 
         public Vector3 ViewportToWorldPoint(Vector3 p)
         {
@@ -302,7 +322,7 @@ namespace UnityEngine
             return new Vector3((p.x - r.x) / r.width, (p.y - r.y) / r.height, p.z);
         }
 
-        public Vector3 ViewportToScreenPoint(Vector3 p)
+        Vector3 ViewportToScreenPoint(Vector3 p)
         {
             var r = pixelRect;
             return new Vector3(r.x + p.x * r.width, r.y + p.y * r.height, p.z);
@@ -314,12 +334,14 @@ namespace UnityEngine
 
     public sealed class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; }
-        public Camera worldCamera { get; set; }
-        public bool overrideSorting { get; set; }
-        public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public float scaleFactor { get; set; } = 1f;
+        [SerializeField] Camera m_Camera;
+        [SerializeField] float m_ScaleFactor = 1f;
+        [SerializeField] bool m_OverrideSorting;
+
+        public bool overrideSorting { get { return m_OverrideSorting; } set { m_OverrideSorting = value; } }
+
+        public Camera worldCamera { get { return m_Camera; } set { m_Camera = value; } }
+        public float scaleFactor { get { return m_ScaleFactor; } set { m_ScaleFactor = value; } }
 
         public static void ForceUpdateCanvases() { }
     }

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine's Resources: reads the files under every Assets/**/Resources/ folder. A text or
-// binary file loads as a TextAsset; a ScriptableObject or a prefab is a .json file of serialized fields (read as
+// Stand-in for the Unity engine's Resources: reads the files under every Assets/**/Resources/ folder. A PNG or JPEG
+// loads as a Texture2D (or Sprite) of its size, a sound file as an AudioClip, another text or binary file as a TextAsset; a ScriptableObject or a prefab is a .json file of serialized fields (read as
 // JsonUtility reads them; a prefab file lists "components" with their "$type" and "children"); a name with no
 // file gives null, as the engine does. Not the engine: a plain host that lets the game's code run headless.
 using System;
@@ -122,6 +122,15 @@ namespace UnityEngine
         internal static Object Read(string file, Type type)
         {
             bool json = file.EndsWith(".json", StringComparison.OrdinalIgnoreCase);
+            string ext = Path.GetExtension(file).ToLowerInvariant();
+            if ((ext == ".png" || ext == ".jpg" || ext == ".jpeg") && (type == typeof(Object) || typeof(Texture).IsAssignableFrom(type) || type == typeof(Sprite)))
+            {
+                var texture = new Texture2D(2, 2) { name = Path.GetFileNameWithoutExtension(file) };
+                texture.LoadImage(File.ReadAllBytes(file));
+                return type == typeof(Sprite) ? Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f)) : (Object)texture;
+            }
+            if ((ext == ".wav" || ext == ".ogg" || ext == ".mp3") && (type == typeof(Object) || type == typeof(AudioClip)))
+                return new AudioClip { m_length = WavLength(File.ReadAllBytes(file)) };
             if (type == typeof(TextAsset) || (type == typeof(Object) && !json))
                 return new TextAsset(File.ReadAllBytes(file));
             if (!json) return null;
@@ -142,6 +151,17 @@ namespace UnityEngine
                 return type == typeof(GameObject) || type == typeof(Object) ? prefab : (Object)prefab.GetComponent(type);
             }
             return null;
+        }
+
+        /// <summary>Seconds of sound in a PCM WAV file (byte rate from the header); 0 for other formats.</summary>
+        static float WavLength(byte[] d)
+        {
+            if (d.Length < 44 || d[0] != 'R' || d[8] != 'W') return 0f;
+            int byteRate = BitConverter.ToInt32(d, 28);
+            for (int i = 12; i + 8 <= d.Length; i += 8 + BitConverter.ToInt32(d, i + 4))
+                if (d[i] == 'd' && d[i + 1] == 'a' && d[i + 2] == 't' && d[i + 3] == 'a')
+                    return byteRate > 0 ? BitConverter.ToInt32(d, i + 4) / (float)byteRate : 0f;
+            return 0f;
         }
 
         static GameObject NewPrefabObject(string name)

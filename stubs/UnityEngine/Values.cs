@@ -175,10 +175,10 @@ namespace UnityEngine
         /// <summary>In [0, 1], both ends included.</summary>
         public static float value { get { return (float)(s_random.Next(0, 0x1000000 + 1) / (double)0x1000000); } }
 
-        public static float Range(float min, float max) { return min + (max - min) * value; }
+        public static float Range(float minInclusive, float maxInclusive) { return minInclusive + (maxInclusive - minInclusive) * value; }
 
         /// <summary>An int in [min, max); min when max &lt;= min.</summary>
-        public static int Range(int min, int max) { return max <= min ? min : s_random.Next(min, max); }
+        public static int Range(int minInclusive, int maxExclusive) { return maxExclusive <= minInclusive ? minInclusive : s_random.Next(minInclusive, maxExclusive); }
 
         public static Vector2 insideUnitCircle
         {
@@ -228,6 +228,8 @@ namespace UnityEngine
         }
 
         public int length { get { return m_Curve.Length; } }
+
+        public Keyframe this[int index] { get { return m_Curve[index]; } }
 
         public float Evaluate(float time)
         {
