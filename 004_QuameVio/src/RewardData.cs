@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DG.DemiLib.Attributes;
 using UnityEngine;
 
 [System.Serializable]

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using Facebook.Unity;
-using Tacticsoft;
 using UnityEngine.SceneManagement;
 using UnityEngine;
 using UnityEngine.Purchasing;

@@ -1,5 +1,4 @@
 using System;
-using I2.Loc;
 using QuameVio.ExampleProject;
 using QuameVio.Popups;
 using QuameVio.ToolTips;

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using DG.Tweening.Plugins;
 using QuameVio.BubbleShooter;
 using QuameVio.ExampleProject;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System;
 using DG.Tweening;
 using Facebook.Unity;
-using MoreMountains.NiceVibrations;
 using QuameVio.Popups;
 using UnityEngine;
 using UnityEngine.SceneManagement;

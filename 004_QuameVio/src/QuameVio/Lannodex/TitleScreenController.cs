@@ -1,7 +1,6 @@
 using System.Collections;
 using DG.Tweening;
 using Facebook.Unity;
-using MoreMountains.NiceVibrations;
 using QuameVio.Popups;
 using UnityEngine;
 using UnityEngine.Events;
