@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using FullInspector;
-using GoogleSpreadSheet;
 using UnityEngine;
 using FullSerializer;
 using JetBrains.Annotations;

@@ -5,7 +5,6 @@ using QuameVio.Popups;
 using System;
 using QuameVio.Lannodex;
 using System.Collections.Generic;
-using MoPubInternal;
 using Sony;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using SwrveUnity.Selectors;
 using SwrveUnity.Messaging;
 using SwrveUnity;
 

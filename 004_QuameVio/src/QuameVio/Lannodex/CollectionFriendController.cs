@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using DDNA;
 using QuameVio.BubbleShooter;
 using UnityEngine;
 using UnityEngine.SceneManagement;

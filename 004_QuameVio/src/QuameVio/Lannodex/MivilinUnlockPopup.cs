@@ -1,9 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using PlayFab.ClientModels;
-using PlayFab.DataModels;
-using PlayFab.Json;
 using QuameVio;
 using QuameVio.Analytics;
 using QuameVio.Backend;
