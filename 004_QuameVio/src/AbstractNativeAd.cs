@@ -1,0 +1,5 @@
+/// <summary>
+/// Base of the native ad types.
+/// </summary>
+public abstract class AbstractNativeAd {
+}
