@@ -1,6 +1,17 @@
 using System;
-using QuameVio.ResourceEconomy;
 using UnityEngine;
+
+/// <summary>
+/// One mission: the NPC who gives it, the NPC it unlocks, and the localization id of its opening
+/// blurb.
+/// </summary>
+[Serializable]
+public class MissionInfo {
+	public string missionId;
+	public string missionGiverSmurfId;
+	public string unlocksSmurfId;
+	public string missionStartBlurb;
+}
 
 [Serializable]
 public class MissionItemInfo {

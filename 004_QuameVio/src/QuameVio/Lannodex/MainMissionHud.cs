@@ -267,8 +267,8 @@ namespace QuameVio.Lannodex
 
 			if (m_currentlyDisplayingMission != null)
 			{
-				HashSet<ItemGoalData> itemGoals = m_missionService.GetItemGoals(m_currentlyDisplayingMission.missionId);
-				data.itemGoals = itemGoals;
+				HashSet<ItemGoal> itemGoals = m_missionService.GetItemGoals(m_currentlyDisplayingMission.missionId);
+				data.itemGoals = new List<ItemGoal>(itemGoals).ToArray();
 				data.localizedBlurb = Localization.GetText(m_currentlyDisplayingMission.missionStartBlurb);
 
 				data.missionId = m_currentlyDisplayingMission.missionId;
@@ -384,8 +384,8 @@ namespace QuameVio.Lannodex
 
 			MissionPopupData data = new MissionPopupData();
 
-			HashSet<ItemGoalData> itemGoals = m_missionService.GetItemGoals(m_currentlyDisplayingMission.missionId);
-			data.itemGoals = itemGoals;
+			HashSet<ItemGoal> itemGoals = m_missionService.GetItemGoals(m_currentlyDisplayingMission.missionId);
+			data.itemGoals = new List<ItemGoal>(itemGoals).ToArray();
 			data.localizedBlurb = Localization.GetText(m_currentlyDisplayingMission.missionStartBlurb);
 	
 			// The popup scales in from the given transform, or from the mission button by default.

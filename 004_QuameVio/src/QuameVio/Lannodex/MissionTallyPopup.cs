@@ -1,5 +1,4 @@
 using DG.Tweening;
-using SmurfsVillage.QuestCrew;
 using System;
 using QuameVio.BubbleShooter;
 using UnityEngine;
