@@ -216,7 +216,7 @@ public class UserLevelStats : MonoBehaviour
 
 			//score details:
 			{"smurfberriesWon", smurfberriesWon },
-			{"userCoins", QuameVio.Lannodex.LannodexSaveService.Instance.playerData.GetCoins() },
+			{"userCoins", QuameVio.Lannodex.SmurfsSaveService.Instance.playerData.GetCoins() },
 			{"totalBubbles", bubblesRemoved },
 			{"itemsRescued", collectedItems },
 			{"difficultyBonus", difficultyBonus },
@@ -233,7 +233,7 @@ public class UserLevelStats : MonoBehaviour
 		isMinimapLevel = false;
 
 		//Count up until they win a level.
-		if (outcome != LevelOutcome.WIN && !isHeftyLevel && !isMinimapLevel)
+		if (outcome != LevelOutcome.WON && !isHeftyLevel && !isMinimapLevel)
 		{
 			// Each non-win outcome raises the stored attempt count.
 			attemptsOnLevel++;

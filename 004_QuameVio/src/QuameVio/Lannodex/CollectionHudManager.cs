@@ -92,7 +92,7 @@ namespace QuameVio.Lannodex
         private ChallengeModeHUD m_challengeModeHud;
 
         [SerializeField]
-        private SmurfsMinimapEventHUD m_minimapHud;
+        private LannodexMinimapEventHUD m_minimapHud;
 
         [SerializeField]
         private IconDatabase m_iconDatabase;
@@ -101,7 +101,7 @@ namespace QuameVio.Lannodex
         private SmurfDatabase m_smurfDatabase;
         public SeasonalEventHUD seasonalEventHud { get { return m_seasonalEventHud; } }
         public ChallengeModeHUD challengeModeHud { get { return m_challengeModeHud; } }
-        public SmurfsMinimapEventHUD minimapHud { get { return m_minimapHud; } }
+        public LannodexMinimapEventHUD minimapHud { get { return m_minimapHud; } }
 
         public IconDatabase IconDB { get { return m_iconDatabase; } }
         public SmurfDatabase SmurfDB { get { return m_smurfDatabase; } }
@@ -563,8 +563,8 @@ namespace QuameVio.Lannodex
                 return;
             }
 
-            // Gameplay is not started until in-app messages report READY.
-            if (Sony.IAM.InAppMessageStatus != Sony.IAMState.READY)
+            // Gameplay is not started until in-app messages report IDLE.
+            if (Sony.IAM.InAppMessageStatus != Sony.IAMState.IDLE)
             {
                 return;
             }

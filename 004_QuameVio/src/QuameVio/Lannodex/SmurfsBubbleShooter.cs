@@ -148,11 +148,11 @@ namespace QuameVio.Lannodex {
         }
 
         private void BindToMivilinBoard() {
-            MivilinBoard board = Board as MivilinBoard;
-            // With any board type other than MivilinBoard the super animation is never hooked up;
+            SmurfBoard board = Board as SmurfBoard;
+            // With any board type other than SmurfBoard the super animation is never hooked up;
             // this is logged rather than thrown so the level can still run.
             if(board == null) {
-                Debug.LogError("SmurfsBubbleShooter should have a MivilinBoard assigned.");
+                Debug.LogError("SmurfsBubbleShooter should have a SmurfBoard assigned.");
                 return;
             }
             board.SuperActivated += super.PlaySuperAnim;
@@ -164,7 +164,7 @@ namespace QuameVio.Lannodex {
         }
 
         private void UnbindFromMivilinBoard() {
-            MivilinBoard board = Board as MivilinBoard;
+            SmurfBoard board = Board as SmurfBoard;
             if(board != null) {
                 board.SuperActivated -= super.PlaySuperAnim;
             }
@@ -178,7 +178,7 @@ namespace QuameVio.Lannodex {
             this.levelIndex = levelIndex;
             var smurfsLevelData = levelData;
             this.levelData = smurfsLevelData;
-            MivilinBoard mivilinBoard = Board as MivilinBoard;
+            SmurfBoard mivilinBoard = Board as SmurfBoard;
             super.LoadSuperStuff(smurfsLevelData, mivilinBoard, levelIndex);
             LoadCollectionStuff(smurfsLevelData);
             hasRainbowChest = HasRainbowChests(levelData);
@@ -713,9 +713,9 @@ namespace QuameVio.Lannodex {
             
             // Uses the shared static cache buffer; its contents are valid only up to the count
             // returned.
-            int bubbleCount = Board.GetAllCellsNonAlloc(ref BubbleShooter.PreAllocatedBubbleCache);
+            int bubbleCount = Board.GetAllCellsNonAlloc(ref QuameVio.BubbleShooter.BubbleShooter.PreAllocatedBubbleCache);
             for(int i = 0; i < bubbleCount; i++) {
-                IBubble bubble = BubbleShooter.PreAllocatedBubbleCache[i];
+                IBubble bubble = QuameVio.BubbleShooter.BubbleShooter.PreAllocatedBubbleCache[i];
                 if(bubble != null && !(bubble is FoamBubble) && !(bubble is SmurfsDuplicatorBubble)) {
                     m_cachedBubblesLayer[bubble] = bubble.gameObject.layer;
                     bubble.gameObject.layer = 20;
@@ -732,9 +732,9 @@ namespace QuameVio.Lannodex {
                 return;
             }
                             
-            int bubbleCount = Board.GetAllCellsNonAlloc(ref BubbleShooter.PreAllocatedBubbleCache);
+            int bubbleCount = Board.GetAllCellsNonAlloc(ref QuameVio.BubbleShooter.BubbleShooter.PreAllocatedBubbleCache);
             for(int i = 0; i < bubbleCount; i++) {
-                IBubble bubble = BubbleShooter.PreAllocatedBubbleCache[i];
+                IBubble bubble = QuameVio.BubbleShooter.BubbleShooter.PreAllocatedBubbleCache[i];
                 if(bubble != null && m_cachedBubblesLayer.ContainsKey(bubble)) {
                     bubble.gameObject.layer = m_cachedBubblesLayer[bubble];
                 }
@@ -866,9 +866,9 @@ namespace QuameVio.Lannodex {
                 QuestEventBus.Publish((int)EQuestCategory.CompletedBossLevel, 1);
             }
             
-            MivilinBoard mivilinBoard = Board as MivilinBoard;
-            if(mivilinBoard != null && mivilinBoard.mivilinAnim != null) {
-                mivilinBoard.mivilinAnim.PlaySuperMivilinAnim("Win", HideMivilin);
+            SmurfBoard mivilinBoard = Board as SmurfBoard;
+            if(mivilinBoard != null && mivilinBoard.smurfAnim != null) {
+                mivilinBoard.smurfAnim.PlaySuperSmurfAnim("Win", HideMivilin);
             }
 
             yield return StartCoroutine(base.WinSequence());
@@ -893,13 +893,13 @@ namespace QuameVio.Lannodex {
                 }
             }
 
-            MivilinBoard mivilinBoard = Board as MivilinBoard;
+            SmurfBoard mivilinBoard = Board as SmurfBoard;
             bool isAnimationFinished = false;
-            if(mivilinBoard != null && mivilinBoard.mivilinAnim != null) {
-                mivilinBoard.mivilinAnim.PlaySuperMivilinAnim("Lose", delegate { isAnimationFinished = true; });
+            if(mivilinBoard != null && mivilinBoard.smurfAnim != null) {
+                mivilinBoard.smurfAnim.PlaySuperSmurfAnim("Lose", delegate { isAnimationFinished = true; });
             }
 
-            // Waits for the lose animation and for the queue to empty. Without a MivilinBoard
+            // Waits for the lose animation and for the queue to empty. Without a SmurfBoard
             // animation the flag never becomes true, so the loop does not end.
             while(!isAnimationFinished || BubbleQueue.activeBubble != null) {
                 yield return null;
@@ -914,10 +914,10 @@ namespace QuameVio.Lannodex {
         }
         
         private void HideMivilin() {
-            MivilinBoard mivilinBoard = Board as MivilinBoard;
+            SmurfBoard mivilinBoard = Board as SmurfBoard;
             if(mivilinBoard != null) {
                 // Slides the character off to x = -50 over 2 s after the win animation.
-                mivilinBoard.mivilinAnim.transform.DOMoveX(-50f, 2f);
+                mivilinBoard.smurfAnim.transform.DOMoveX(-50f, 2f);
             }
         }
 
@@ -925,7 +925,7 @@ namespace QuameVio.Lannodex {
         /// Rescue and boss-with-NPC modes use the collection win rule.
         /// </summary>
         bool IsCollectionLevel(ILevelData mivilinLevelData) {
-            var isCollectionLevel = (mivilinLevelData.GameMode == GameMode.RescueMivilin.ToString()) ||
+            var isCollectionLevel = (mivilinLevelData.GameMode == GameMode.RescueSmurf.ToString()) ||
                 (mivilinLevelData.GameMode == GameMode.BossWithNpc.ToString());
             return isCollectionLevel;
         }
@@ -1140,10 +1140,10 @@ namespace QuameVio.Lannodex {
                 r > Board.lastOccupiedRow - 10;
                 r--) {
                 for(int c = 0; c < Board.colCount; c++) {
-                    int numBubbles = Board.GetCellsNonAlloc(ref BubbleShooter.PreAllocatedBubbleCache, c, r);
+                    int numBubbles = Board.GetCellsNonAlloc(ref QuameVio.BubbleShooter.BubbleShooter.PreAllocatedBubbleCache, c, r);
                     if(numBubbles == 1
-                            && BubbleShooter.PreAllocatedBubbleCache[0].bubbleType == (int)BubbleType.Standard) {
-                        coloredBubbles.Add(BubbleShooter.PreAllocatedBubbleCache[0]);
+                            && QuameVio.BubbleShooter.BubbleShooter.PreAllocatedBubbleCache[0].bubbleType == (int)BubbleType.Standard) {
+                        coloredBubbles.Add(QuameVio.BubbleShooter.BubbleShooter.PreAllocatedBubbleCache[0]);
                     }
                 }
             }

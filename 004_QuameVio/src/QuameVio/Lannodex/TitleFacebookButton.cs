@@ -45,9 +45,9 @@ namespace QuameVio.Lannodex
                     buttonLocker.RemoveLock(lockKey);
                 }
 
-                if (buttonText != null)
+                if (m_buttonText != null)
                 {
-                    buttonText.text = Frameworks.Localization.Localization.GetText("Logged In");
+                    m_buttonText.text = Frameworks.Localization.Localization.GetText("Logged In");
                 }
             }
 
@@ -71,7 +71,7 @@ namespace QuameVio.Lannodex
 
             // Under-age or unknown-age players never see the button; returning here skips the
             // rewarded and non-rewarded parent toggles.
-            if (!CoppaCompliance.ageSet || CoppaCompliance.underThirteen)
+            if (!CoppaCompliance.AgeSet || !CoppaCompliance.ThirteenOrOver)
             {
                 if (gameObject != null)
                 {

@@ -24,7 +24,7 @@ namespace QuameVio.Lannodex {
         GameObject spaSplash;
 
         Popups.IPopupService PopupService { get { return Popups.NewPopupService.Instance; } }
-		LannodexSaveService SaveService { get { return LannodexSaveService.Instance; } }
+		SmurfsSaveService SaveService { get { return SmurfsSaveService.Instance; } }
 
 		FacebookLoginFlowController m_facebookLoginFlowController;
 		bool m_isWaitingForInitialServerResponse;
@@ -141,10 +141,14 @@ namespace QuameVio.Lannodex {
         }
 
 		void OnFacebookLoginFlowEnd(FacebookLoginFlowController controller) {
+            HandleFacebookAndPlayerSyncComplete(controller.isFacebookLoginSuccessful, false);
+        }
+
+		public void HandleFacebookAndPlayerSyncComplete(bool syncSuccess, bool playerIdChanged) {
             m_facebookButton.gameObject.SetActive(!FbService.instance.IsLoggedIn && CoppaCompliance.AgeSet && CoppaCompliance.ThirteenOrOver);
             m_playButton.gameObject.SetActive(true);
 
-            if (controller.isFacebookLoginSuccessful) {
+            if (syncSuccess) {
                 GoToGameplay();
             }
         }
