@@ -17,7 +17,7 @@ namespace QuameVio.Lannodex
         [SerializeField]
         private Text m_progressText = null;
         [SerializeField]
-        private UIImageFillMeter m_fillImage = null;
+        private BubbleShooter.ImageFillMeter m_fillImage = null;
         [SerializeField]
         private Image m_rewardImage = null;
         [SerializeField]

@@ -132,7 +132,7 @@ namespace QuameVio.Lannodex
 						// never stack under the placement.
 						DestroyExistingDecoration ();
 
-						CollectionNpcGraphicLoader.GetGraphicInstance (NpcData.id, HandleNpcLoadedCallback, m_npcPlacement);
+						CollectionNpcGraphicLoader.Instance.GetGraphicInstance (NpcData.id, HandleNpcLoadedCallback, m_npcPlacement);
 
 						yield return null;
 				}

@@ -32,7 +32,7 @@ namespace QuameVio.Lannodex
         private Transform m_missionButtonTransform;
 
         [SerializeField]
-        private UIImagerFillMeter m_progressBar;
+        private ImageFillMeter m_progressBar;
 
         [SerializeField]
         private CollectionHudManager m_hud;

@@ -11,7 +11,7 @@ namespace QuameVio.Lannodex
         #region SF & Delegates
         //Serialized Fields
         [SerializeField] private Text m_progressText;
-        [SerializeField] private UIImagerFillMeter m_progressMeter;
+        [SerializeField] private ImageFillMeter m_progressMeter;
         [SerializeField] private AudioClip m_meterFillingSFX;
         public event Action MinimapButtonClicked;
         #endregion

@@ -44,7 +44,7 @@ namespace QuameVio.Lannodex
         protected SmurfDatabase m_smurfDatabase;
 
         [SerializeField]
-        private QuameVio.BubbleShooter.UIImagerFillMeter m_missionGoalMeter;
+        private QuameVio.BubbleShooter.ImageFillMeter m_missionGoalMeter;
         [SerializeField]
         private AudioClip m_meterFillingSFX;
 

@@ -43,7 +43,7 @@ namespace QuameVio.Lannodex
 		protected SmurfDatabase m_smurfDatabase = null;
 
 		[SerializeField]
-		private UIImagerFillMeter m_missionGoalMeter;
+		private ImageFillMeter m_missionGoalMeter;
 
 		[SerializeField]
 		private RectTransform movementTarget;

@@ -533,7 +533,7 @@ namespace QuameVio.Lannodex
         private RewardDatabase m_rewardDatabase;
 
         [SerializeField]
-        private UIImagerFillMeter m_missionGoalMeter;
+        private ImageFillMeter m_missionGoalMeter;
 
         [SerializeField]
         private GameObject m_regularButtonsParent;

@@ -836,7 +836,7 @@ namespace QuameVio.Lannodex {
             // A newly seen request loads its graphic into the bubble. The instance arrives later
             // through HandleDecorLoad.
             if (!m_requestButton.gameObject.activeSelf && !string.IsNullOrEmpty(ViewModel.DecorationRequest)) {
-                CollectionNpcGraphicLoader.GetGraphicInstance(ViewModel.DecorationRequest, HandleDecorLoad, m_requestGraphicContainer);
+                CollectionNpcGraphicLoader.Instance.GetGraphicInstance(ViewModel.DecorationRequest, HandleDecorLoad, m_requestGraphicContainer);
                 m_requestButton.gameObject.SetActive(true);
 
                 // A new request interrupts a celebration. The character may walk again after 2

@@ -21,7 +21,7 @@ namespace QuameVio.Lannodex
         [SerializeField] private Animator progressToolTipAnimator;
         [SerializeField] private Text m_titleText;
         [SerializeField] private Text m_progressText;
-        [SerializeField] private UIImageFillMeter m_progressFillMeter;
+        [SerializeField] private BubbleShooter.ImageFillMeter m_progressFillMeter;
 
         public event Action OnOpen;
 

@@ -1,0 +1,8 @@
+using QuameVio.Windowing;
+
+/// <summary>
+/// View model the minimap HUD view binds to.
+/// </summary>
+public interface IMinimapHudViewModel : IViewModel
+{
+}

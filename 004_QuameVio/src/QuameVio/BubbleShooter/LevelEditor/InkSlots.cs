@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace QuameVio.BubbleShooter.LevelEditor
+{
+	/// <summary>
+	/// The level editor's panel of the two active paints.
+	/// </summary>
+	public class InkSlots : MonoBehaviour
+	{
+	}
+}
