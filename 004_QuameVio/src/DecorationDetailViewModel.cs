@@ -53,7 +53,7 @@ public class DecorationDetailViewModel : QuameVio.Windowing.BaseViewModel, IDeco
             }
         }
 
-        MivilinInventory.RemoveCoins(NpcPrice, CoinEffector.BUYDECORATION, NpcData.id);
+        SmurfInventory.RemoveCoins(NpcPrice, CoinEffector.BUYDECORATION, NpcData.id);
 
         if (BuyButtonAction != null)
         {

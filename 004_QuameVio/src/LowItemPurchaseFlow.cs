@@ -109,7 +109,7 @@ public class LowItemPurchaseFlow
                     coinEffector = CoinEffector.BUYSUPERFILL_LOW;
                     break;
             }
-            MivilinInventory.RemoveCoins(m_currentBoosterPrice, coinEffector, m_currentBoosterQuantity.ToString());
+            SmurfInventory.RemoveCoins(m_currentBoosterPrice, coinEffector, m_currentBoosterQuantity.ToString());
 
             // The granted popup also adds the boosters to the inventory after the coins are
             // removed.

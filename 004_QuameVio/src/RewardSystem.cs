@@ -452,37 +452,37 @@ public static class RewardSystem
 		case BoosterType.CoinsSingle:
 			if(type == RewardSequenceType.HEFTYSCHALLENGE)
 			{
-				MivilinInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.HEFTYCHALLENGE);
+				SmurfInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.HEFTYCHALLENGE);
 			}
 			else if(type == RewardSequenceType.SEASONAL)
 			{
-				MivilinInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.GIFTSEASONAL);
+				SmurfInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.GIFTSEASONAL);
 			}
 			else if (type == RewardSequenceType.DAILY_GIFT)
 			{
-				MivilinInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.DAILYGIFT);
+				SmurfInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.DAILYGIFT);
 			}
 			else if(type == RewardSequenceType.PAPAQUEST)
 			{
-				MivilinInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.NORMALPAPAQUESTV2REWARD);
+				SmurfInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.NORMALPAPAQUESTV2REWARD);
 			}
 			else if(type == RewardSequenceType.PINNEDQUEST)
 			{
-				MivilinInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.PINNEDPAPAQUESTV2REWARD);
+				SmurfInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.PINNEDPAPAQUESTV2REWARD);
 			}
 			else if(type == RewardSequenceType.IAP)
 			{
-				MivilinInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.BUYCOINS);
+				SmurfInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.BUYCOINS);
 			}
 			else if(type == RewardSequenceType.VIDEO_AD)
 			{
-				MivilinInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.VIDEO_AD);
+				SmurfInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.VIDEO_AD);
 			}
 			else
 			{
 				// This block gets hit for database initialization AFTER the level is completed and
 				// todays quest coins could be generated
-				MivilinInventory.AddCoins(reward.GetRolledQuantity(),CoinEffector.OTHER);
+				SmurfInventory.AddCoins(reward.GetRolledQuantity(),CoinEffector.OTHER);
 			}
 			return;
 

@@ -216,7 +216,7 @@ public class UserLevelStats : MonoBehaviour
 
 			//score details:
 			{"smurfberriesWon", smurfberriesWon },
-			{"userCoins", QuameVio.Lannodex.LannodexSaveService.Instance.playerData.GetCoins() },
+			{"userCoins", QuameVio.Lannodex.SmurfsSaveService.Instance.playerData.GetCoins() },
 			{"totalBubbles", bubblesRemoved },
 			{"itemsRescued", collectedItems },
 			{"difficultyBonus", difficultyBonus },

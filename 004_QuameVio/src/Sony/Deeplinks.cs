@@ -212,9 +212,9 @@ namespace Sony
 				case "missionBook":
 					break;
 				case "minimap":
-					if (FindObjectOfType<SmurfsMinimapEventHUD>() != null)
+					if (FindObjectOfType<LannodexMinimapEventHUD>() != null)
 					{
-						FindObjectOfType<SmurfsMinimapEventHUD>().OnClick();
+						FindObjectOfType<LannodexMinimapEventHUD>().OnClick();
 					}
 					break;
 				case "levelsChallenge":

@@ -28,9 +28,9 @@ namespace QuameVio.BubbleShooter
         public const string gymDataKey = "gymDataKey";
         
         [SerializeField]
-        private SmurfsGameplayHud m_hud;
+        private LannodexGameplayHud m_hud;
 
-        public SmurfsGameplayHud hud
+        public LannodexGameplayHud hud
         {
             get { return m_hud; }
         }

@@ -421,8 +421,8 @@ namespace QuameVio.BubbleShooter {
                         coloredBubble.Normalize();
                     }
                 }
-                if (bubble is Smurfs.Bubbles.DoubleColorBubble) {
-                    Smurfs.Bubbles.DoubleColorBubble coloredBubble = (Smurfs.Bubbles.DoubleColorBubble)bubble;
+                if (bubble is QuameVio.Lannodex.Bubbles.DoubleColorBubble) {
+                    QuameVio.Lannodex.Bubbles.DoubleColorBubble coloredBubble = (QuameVio.Lannodex.Bubbles.DoubleColorBubble)bubble;
                     if (coloredBubble.isRightRandomizable && memento.ColorRandomizers.ContainsKey(coloredBubble.rightRandomType)) {
                         coloredBubble.rightColorRandomizer = memento.ColorRandomizers[coloredBubble.rightRandomType];
                     }

@@ -565,7 +565,7 @@ namespace QuameVio.BubbleShooter
 
         public void SetBubbleIndexForAimline(int bubbleIndex)
         {
-            MivilinAimLine temp = aimLine as MivilinAimLine;
+            SmurfAimLine temp = aimLine as SmurfAimLine;
             if (temp != null)
             {
                 temp.SetImpactAimLineBubbleIndex(bubbleIndex);

@@ -23,7 +23,7 @@ namespace QuameVio.BubbleShooter
                 if (prevBubble != null && prevBubble.bubbleType == bubble.bubbleType)
                 {
                     Object.Destroy(bubble.gameObject);
-                    Smurfs.GhostBubble ghostPrevBubble = prevBubble as Smurfs.GhostBubble;
+                    QuameVio.Lannodex.GhostBubble ghostPrevBubble = prevBubble as QuameVio.Lannodex.GhostBubble;
                     if (ghostPrevBubble == null)
                     {
                         Debug.LogError("How did we get a matching bubble but it's not a PrimeExplodeBubble?");
@@ -42,7 +42,7 @@ namespace QuameVio.BubbleShooter
                     {
                         bubble.Position = gridPosition; 
                         SetCell(levelEditor.board, gridPosition, bubble);
-                        Smurfs.GhostBubble ghostNewBubble = bubble as Smurfs.GhostBubble;
+                        QuameVio.Lannodex.GhostBubble ghostNewBubble = bubble as QuameVio.Lannodex.GhostBubble;
                         if (ghostNewBubble == null)
                         {
                             Debug.LogError("How are we trying to put down something that is not a PrimeExplodeBubble?");

@@ -24,7 +24,7 @@ namespace QuameVio.BubbleShooter
                 IBubble bubble = levelEditor.board.GetCell(gridPosition, bubblePrefab.layer);
                 if (bubble != null && bubble.bubbleType == bubbleType)
                 {
-                    Smurfs.SmurfsMagicCauldronBubble magicCauldronBubble = bubble as Smurfs.SmurfsMagicCauldronBubble;
+                    QuameVio.Lannodex.LannodexMagicCauldronBubble magicCauldronBubble = bubble as QuameVio.Lannodex.LannodexMagicCauldronBubble;
                     if (magicCauldronBubble != null)
                     {
                         magicCauldronBubble.UpdateAttributes(m_cauldronRadius, m_isActive);
@@ -35,7 +35,7 @@ namespace QuameVio.BubbleShooter
                     // Any other bubble in the cell is dealt with by the base SetCell.
                     IBubble newBubble = GetBubble(levelEditor);
                     SetCell(levelEditor.board, gridPosition, newBubble);
-                    Smurfs.SmurfsMagicCauldronBubble magicCauldronBubble = newBubble as Smurfs.SmurfsMagicCauldronBubble;
+                    QuameVio.Lannodex.LannodexMagicCauldronBubble magicCauldronBubble = newBubble as QuameVio.Lannodex.LannodexMagicCauldronBubble;
                     if (magicCauldronBubble != null)
                     {
                         magicCauldronBubble.UpdateAttributes(m_cauldronRadius, m_isActive);

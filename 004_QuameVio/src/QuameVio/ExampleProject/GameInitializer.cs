@@ -11,7 +11,7 @@ namespace QuameVio.ExampleProject
 	public class GameInitializer : BaseGameInitializer
 	{
 		[SerializeField]
-		private Smurfs.SmurfsActualGame gamePrefab;
+		private QuameVio.Lannodex.SmurfsActualGame gamePrefab;
 
 		[SerializeField]
 		private TestGame testPrefab;
@@ -50,7 +50,7 @@ namespace QuameVio.ExampleProject
 
 		protected IPopupService popupService { get { return NewPopupService.Instance; } }
 
-		protected Smurfs.SmurfsSaveService SaveService { get { return Smurfs.SmurfsSaveService.Instance; } }
+		protected QuameVio.Lannodex.SmurfsSaveService SaveService { get { return QuameVio.Lannodex.SmurfsSaveService.Instance; } }
 
 		public override void Init()
 		{

@@ -56,7 +56,7 @@ namespace QuameVio.Lannodex
             if (quest.questData.questType == QuestType.placeDecoration)
             {
                 DecorationData decorationData;
-                if (MivilinDatabase.Instance.TryGetDecorationData(this.quest.questData.decorationId, out decorationData))
+                if (SmurfDatabase.Instance.TryGetDecorationData(this.quest.questData.decorationId, out decorationData))
                 {
                     string name = Localization.GetText(decorationData.nameLocalizationId);
                     m_descriptionText.text = Localization.GetText(quest.questData.descriptionLocalizationId).Replace("[x]", this.quest.questData.goalAmount.ToString())

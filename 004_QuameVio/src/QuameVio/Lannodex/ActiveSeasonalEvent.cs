@@ -228,9 +228,9 @@ namespace QuameVio.Lannodex
 			return DateTime.UtcNow - SaveService.playerData.activeSeasonalEventPlayerStartTime;
 		}
 
-		static LannodexSaveService SaveService
+		static SmurfsSaveService SaveService
 		{
-			get { return LannodexSaveService.Instance; }
+			get { return SmurfsSaveService.Instance; }
 		}
 	}
 }

@@ -20,13 +20,13 @@ namespace QuameVio.Lannodex
 		
 		protected void AnnounceSuperActivated()
 		{
-			var newBoard = board as MivilinBoard;
+			var newBoard = board as SmurfBoard;
 			
-			// Activation is announced only on a MivilinBoard; any other board logs an error and
+			// Activation is announced only on a SmurfBoard; any other board logs an error and
 			// skips it.
 			if (newBoard == null)
 			{
-				Debug.LogError("Missing a MivilinBoard. BombBubble cannot announce that a super has been activated.");
+				Debug.LogError("Missing a SmurfBoard. BombBubble cannot announce that a super has been activated.");
 				return;
 			}
 			

@@ -256,34 +256,34 @@ namespace QuameVio.Lannodex
                 {
                 	case BoosterType.MoreBubbles:
                     	UserLevelStats.boostersPurchased_extraBubbles = true;
-						MivilinInventory.RemoveCoins(cost, CoinEffector.BUYEXTRABUBBLES);
+						SmurfInventory.RemoveCoins(cost, CoinEffector.BUYEXTRABUBBLES);
                     	break;
                 	case BoosterType.QueueExtend:
-						MivilinInventory.RemoveCoins(cost, CoinEffector.BUYEXTRASWAP);
+						SmurfInventory.RemoveCoins(cost, CoinEffector.BUYEXTRASWAP);
                     	break;
                 	case BoosterType.VerticalZap:
                     	UserLevelStats.boostersPurchased_verticalZap++;
-						MivilinInventory.RemoveCoins(cost, CoinEffector.BUYVERTICALZAP);
+						SmurfInventory.RemoveCoins(cost, CoinEffector.BUYVERTICALZAP);
                     	break;
                 	case BoosterType.HorizontalZap:
                     	UserLevelStats.boostersPurchased_horizontalZap++;
-						MivilinInventory.RemoveCoins(cost, CoinEffector.BUYHORIZONTALZAP);
+						SmurfInventory.RemoveCoins(cost, CoinEffector.BUYHORIZONTALZAP);
                     	break;
                 	case BoosterType.RainbowBubble:
                     	UserLevelStats.boostersPurchased_rainbowBubble++;
-						MivilinInventory.RemoveCoins(cost, CoinEffector.BUYRAINBOWBUBBLE);
+						SmurfInventory.RemoveCoins(cost, CoinEffector.BUYRAINBOWBUBBLE);
                     	break;
                 	case BoosterType.SuperFill:
                     	UserLevelStats.boostersPurchased_superfill++;
-						MivilinInventory.RemoveCoins(cost, CoinEffector.BUYSUPERFILL);
+						SmurfInventory.RemoveCoins(cost, CoinEffector.BUYSUPERFILL);
                     	break;
                 	case BoosterType.ColorClear:
                     	UserLevelStats.boostersPurchased_colorClear++;
-						MivilinInventory.RemoveCoins(cost, CoinEffector.BUYCOLORCLEAR);
+						SmurfInventory.RemoveCoins(cost, CoinEffector.BUYCOLORCLEAR);
                     	break;
                 	case BoosterType.StarShower:
                     	UserLevelStats.boostersPurchased_starShower = true;
-						MivilinInventory.RemoveCoins(cost, CoinEffector.BUYSTARSHOWER);
+						SmurfInventory.RemoveCoins(cost, CoinEffector.BUYSTARSHOWER);
                     	break;
                 }
 

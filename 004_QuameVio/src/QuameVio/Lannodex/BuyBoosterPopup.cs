@@ -34,7 +34,7 @@ namespace QuameVio.Lannodex {
 			m_boosterCoinCostText.text = Localization.ConvertInt(costOfBooster);
 			m_boosterBlurbText.text = m_boosterDatabase.GetLocalizedDescription(boost);
 			m_boosterIconImage.sprite = m_iconDatabase.GetIcon(boost.ToString());
-			m_playerCoinCountText.text = Localization.ConvertInt(MivilinInventory.coinCount);
+			m_playerCoinCountText.text = Localization.ConvertInt(SmurfInventory.coinCount);
 			if (boost == BoosterType.MoreBubblesInGame) {
 				m_ingameMoreBubblesQuantityText.gameObject.SetActive(true);
 				m_ingameMoreBubblesQuantityText.text = string.Format("+{0}", GameConstants.GetInt("MORE_BUBBLES_IN_GAME_QUANTITY"));
@@ -91,7 +91,7 @@ namespace QuameVio.Lannodex {
 
 		private void UpdatePlayerCoinCount() {
 			if (m_playerCoinCountText != null) {
-				m_playerCoinCountText.text = Localization.ConvertInt(MivilinInventory.coinCount);
+				m_playerCoinCountText.text = Localization.ConvertInt(SmurfInventory.coinCount);
 			}
 		}
 

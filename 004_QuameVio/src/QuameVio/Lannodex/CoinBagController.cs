@@ -20,11 +20,11 @@ namespace QuameVio.Lannodex
 		[SerializeField]
 		private Transform m_coinBagCoinParent;
 		[SerializeField]
-		private MivilinInventory m_inventory;
+		private SmurfInventory m_inventory;
 		[SerializeField]
 		private CollectionHudManager m_hudManager;
 		[SerializeField]
-		private MivilinDatabase m_mivilinDatabase;
+		private SmurfDatabase m_mivilinDatabase;
 
 		[SerializeField]
 		private GameObject m_bagCoinPrefab;
@@ -548,7 +548,7 @@ namespace QuameVio.Lannodex
 				{
 					// Coins go through the static AddCoins; m_inventory is only used in the null
 					// check above.
-					MivilinInventory.AddCoins(coinsInBag, CoinEffector.COLLECTIONTAP_BURST);
+					SmurfInventory.AddCoins(coinsInBag, CoinEffector.COLLECTIONTAP_BURST);
 					if (SaveService == null)
 					{
 						LogIt.Error(this, "null SaveService");

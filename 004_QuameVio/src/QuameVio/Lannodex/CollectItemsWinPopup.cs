@@ -34,12 +34,12 @@ namespace QuameVio.Lannodex
 		private int m_totalItems = 0;
 		private int m_itemsFlown = 0;
 
-		private SmurfsGameplayHud m_smurfsGameplayHUD;
+		private LannodexGameplayHud m_smurfsGameplayHUD;
 		
 		/// <summary>
 		/// Goal i uses bar i. Only two bars are switched on and the HUD has only two icon slots.
 		/// </summary>
-		public void PopuplateData(ItemGoal[] itemGoals, SmurfsGameplayHud hud)
+		public void PopuplateData(ItemGoal[] itemGoals, LannodexGameplayHud hud)
 		{
 			m_itemGoals = itemGoals;
 			m_smurfsGameplayHUD = hud;

@@ -93,7 +93,7 @@ namespace QuameVio.Lannodex
         private ChallengeModeHUD m_challengeModeHud;
 
         [SerializeField]
-        private SmurfsMinimapEventHUD m_minimapHud;
+        private LannodexMinimapEventHUD m_minimapHud;
 
         [SerializeField]
         private IconDatabase m_iconDatabase;
@@ -102,7 +102,7 @@ namespace QuameVio.Lannodex
         private SmurfDatabase m_smurfDatabase;
         public SeasonalEventHUD seasonalEventHud { get { return m_seasonalEventHud; } }
         public ChallengeModeHUD challengeModeHud { get { return m_challengeModeHud; } }
-        public SmurfsMinimapEventHUD minimapHud { get { return m_minimapHud; } }
+        public LannodexMinimapEventHUD minimapHud { get { return m_minimapHud; } }
 
         public IconDatabase IconDB { get { return m_iconDatabase; } }
         public SmurfDatabase SmurfDB { get { return m_smurfDatabase; } }

@@ -66,9 +66,9 @@ namespace QuameVio.Lannodex
             m_popDecidersBasedOnHitBubble[typeof(MorphBubble)] = PopDeciderForColoredBubble;
             m_popDecidersBasedOnHitBubble[typeof(SmurfsIceBubble)] = PopDeciderPopSameTypeOfBubble;
             m_popDecidersBasedOnHitBubble[typeof(ThreeWayBlastBubble)] = PopDeciderActivateSameTypeOfBubble;
-            m_popDecidersBasedOnHitBubble[typeof(SmurfsMagicMirrorBubble)] = PopDeciderForColoredBubble;
+            m_popDecidersBasedOnHitBubble[typeof(LannodexMagicMirrorBubble)] = PopDeciderForColoredBubble;
             m_popDecidersBasedOnHitBubble[typeof(PlusBubble)] = PopDeciderActivateSameTypeOfBubble;
-            m_popDecidersBasedOnHitBubble[typeof(SmurfsMagicCauldronBubble)] = PopDeciderPopSameTypeOfBubble;
+            m_popDecidersBasedOnHitBubble[typeof(LannodexMagicCauldronBubble)] = PopDeciderPopSameTypeOfBubble;
             m_popDecidersBasedOnHitBubble[typeof(GhostBubble)] = PopDeciderForColoredBubble;
             m_popDecidersBasedOnHitBubble[typeof(SmurfsGlassBubble)] = PopDeciderPopSameTypeOfBubble;
             m_popDecidersBasedOnHitBubble[typeof(FreeFloatingBubble)] = PopDeciderForColoredBubble;
@@ -277,7 +277,7 @@ namespace QuameVio.Lannodex
                 return hitBubble.bubbleColorMask;
             }
 
-            if (bubble1 is SmurfsMagicMirrorBubble)
+            if (bubble1 is LannodexMagicMirrorBubble)
             {
                 return bubble1.bubbleColorMask;
             }
@@ -423,7 +423,7 @@ namespace QuameVio.Lannodex
 
             var isBasicBubble = bubbleToMaybePop is ColoredBubble
                 || bubbleToMaybePop is DoubleColorBubble
-                || bubbleToMaybePop is SmurfsMagicMirrorBubble
+                || bubbleToMaybePop is LannodexMagicMirrorBubble
                 || bubbleToMaybePop is MorphBubble;
 
             if (isBasicBubble)

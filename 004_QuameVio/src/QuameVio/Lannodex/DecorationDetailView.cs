@@ -170,7 +170,7 @@ namespace QuameVio.Lannodex
 				{
 						bool canPurchase = false;
 
-						var balance = LannodexSaveService.Instance.playerData.GetUnadjustedMivilinBerries();
+						var balance = SmurfsSaveService.Instance.playerData.GetUnadjustedMivilinBerries();
 
 						// Equality counts as affordable: a balance of 50 buys a 50-berry item,
 						// leaving 0.
@@ -186,7 +186,7 @@ namespace QuameVio.Lannodex
 				{
 						// Berries are removed before the item view and listeners are updated, so
 						// handlers see the deducted balance.
-						MivilinInventory.RemoveBerries (NpcPrice, BerryEffector.DECORPURCHASE, NpcData.id);
+						SmurfInventory.RemoveBerries (NpcPrice, BerryEffector.DECORPURCHASE, NpcData.id);
 
 						m_npcItemView.ShowPlaceButton ();
 

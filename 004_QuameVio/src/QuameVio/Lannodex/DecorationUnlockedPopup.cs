@@ -13,7 +13,7 @@ namespace QuameVio.Lannodex
 		public class DecorationUnlockedPopup : AnimatorOneShotAnimation
 		{
 				[SerializeField]
-				private MivilinDatabase m_npcDatabase;
+				private SmurfDatabase m_npcDatabase;
 				[SerializeField]
 				private Text m_unlockedText;
 				[SerializeField]

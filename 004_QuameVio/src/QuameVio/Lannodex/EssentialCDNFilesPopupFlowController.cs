@@ -21,9 +21,9 @@ namespace QuameVio.Lannodex
 			get { return SmurfsSaveService.Instance; }
 		}
 
-		private MivilinDatabase npcDatabase
+		private SmurfDatabase npcDatabase
 		{
-			get { return MivilinDatabase.Instance; }
+			get { return SmurfDatabase.Instance; }
 		}
 
 		public bool isActive { get; private set; }

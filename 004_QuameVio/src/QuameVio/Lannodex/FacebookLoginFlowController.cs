@@ -143,7 +143,7 @@ namespace QuameVio.Lannodex
 			// The flag is set before the coins are added, and both go into the same forced save,
 			// so a restart cannot pay the reward twice.
 			SaveService.playerData.earnedFacebookIncent = true;
-			MivilinInventory.AddCoins(m_facebookLoginRewardAmount, CoinEffector.GIFTFBCONNECT, null, false, Vector3.zero);
+			SmurfInventory.AddCoins(m_facebookLoginRewardAmount, CoinEffector.GIFTFBCONNECT, null, false, Vector3.zero);
 			SaveService.Save(true);
 			CloseFacebookLoginIncentivePopup();
 			EndFlow();

@@ -12,20 +12,20 @@ namespace QuameVio.Lannodex
 		[SerializeField]
 		private SingleBubbleObjectiveHud m_objectiveHud;
 		private bool isShown;
-		private LannodexBubbleShooter lannodexShooter;
+		private SmurfsBubbleShooter lannodexShooter;
 		private IBubble[] tempArray;
 
 		public int TotalTrackedBubbles { get; private set; }
 
 		public void Setup(QuameVio.BubbleShooter.BubbleShooter bubbleShooter)
 		{
-			// Any shooter that is not a LannodexBubbleShooter, including null, is logged and
+			// Any shooter that is not a SmurfsBubbleShooter, including null, is logged and
 			// leaves the HUD untouched and unsubscribed.
-			lannodexShooter = bubbleShooter as LannodexBubbleShooter;
+			lannodexShooter = bubbleShooter as SmurfsBubbleShooter;
 			if (lannodexShooter == null)
 			{
 				string shooterType = bubbleShooter == null ? "null" : bubbleShooter.GetType().ToString();
-				Debug.LogError("LannodexGameplayHud expected to receive a LannodexBubbleShooter but instead received " + shooterType);
+				Debug.LogError("LannodexGameplayHud expected to receive a SmurfsBubbleShooter but instead received " + shooterType);
 				return;
 			}
 

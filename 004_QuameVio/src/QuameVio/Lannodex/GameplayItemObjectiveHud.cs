@@ -13,7 +13,7 @@ namespace QuameVio.Lannodex
 
         public void Setup(QuameVio.BubbleShooter.BubbleShooter bubbleShooter)
         {
-            LannodexBubbleShooter lannodexBubbleShooter = bubbleShooter as LannodexBubbleShooter;
+            SmurfsBubbleShooter lannodexBubbleShooter = bubbleShooter as SmurfsBubbleShooter;
             if (lannodexBubbleShooter != null)
             {
                 ILevelData lData = lannodexBubbleShooter.levelData;

@@ -120,7 +120,7 @@ namespace QuameVio.Lannodex
                     continue;
                 }
                 
-                if (bubble is SmurfsMagicMirrorBubble)
+                if (bubble is LannodexMagicMirrorBubble)
                 {
                     ModifyPopEffectOnBubbleAndPop(bubble as BaseBubble, delayPop);
                     continue;

@@ -88,7 +88,7 @@ namespace QuameVio.Lannodex
 
 			// Adds 1 to turn the completed index into a level number and 1 more for the level
 			// after next; e.g. index 4 gives 6.
-			int nextLevel = LannodexSaveService.Instance.playerData.highestLevelCompletedIndex + 1 + 1;
+			int nextLevel = SmurfsSaveService.Instance.playerData.highestLevelCompletedIndex + 1 + 1;
 
 			for (int i = 0; i < locations.Count; i++)
 			{
@@ -136,7 +136,7 @@ namespace QuameVio.Lannodex
 
 			// NewLocationSaleEndTime is stored as DateTime ticks and compared against server time,
 			// not device time.
-			LannodexPlayerData playerData = null == LannodexSaveService.Instance ? null : LannodexSaveService.Instance.playerData;
+			SmurfsPlayerData playerData = null == SmurfsSaveService.Instance ? null : SmurfsSaveService.Instance.playerData;
 
 			if (null == playerData)
 			{
@@ -173,7 +173,7 @@ namespace QuameVio.Lannodex
 				return false;
 			}
 
-			LannodexPlayerData playerData = null == LannodexSaveService.Instance ? null : LannodexSaveService.Instance.playerData;
+			SmurfsPlayerData playerData = null == SmurfsSaveService.Instance ? null : SmurfsSaveService.Instance.playerData;
 
 			if (null == playerData)
 				return false;
@@ -232,7 +232,7 @@ namespace QuameVio.Lannodex
 				return;
 			}
 
-			LannodexPlayerData playerData = null == LannodexSaveService.Instance ? null : LannodexSaveService.Instance.playerData;
+			SmurfsPlayerData playerData = null == SmurfsSaveService.Instance ? null : SmurfsSaveService.Instance.playerData;
 
 			if (null == playerData)
 			{
@@ -276,17 +276,17 @@ namespace QuameVio.Lannodex
 			if (string.IsNullOrEmpty(iamTrigger))
 				LogIt.Error(this, "missing iamTrigger");
 			else
-				IAM.Request(iamTrigger, null, null, "saleButton-" + LannodexSaveService.Instance.playerData.NewLocationIdForSale);
+				IAM.Request(iamTrigger, null, null, "saleButton-" + SmurfsSaveService.Instance.playerData.NewLocationIdForSale);
 		}
 
 		private static string GetIamTriggerString()
 		{
-			if (null == LannodexSaveService.Instance || null == LannodexSaveService.Instance.playerData)
+			if (null == SmurfsSaveService.Instance || null == SmurfsSaveService.Instance.playerData)
 			{
 				LogIt.Warn(nameof(IamLocationSaleButton), "Missing playerData");
 				return null;
 			}
-			if (string.IsNullOrEmpty(LannodexSaveService.Instance.playerData.NewLocationIdForSale))
+			if (string.IsNullOrEmpty(SmurfsSaveService.Instance.playerData.NewLocationIdForSale))
 			{
 				LogIt.Log(nameof(IamLocationSaleButton), "No NewLocationIdForSale");
 				return null;
@@ -294,7 +294,7 @@ namespace QuameVio.Lannodex
 
 			// Trigger name is "iam.saleButton-" plus the location id; the click passes the same id
 			// without the "iam." prefix as its source tag.
-			return "iam.saleButton-" + LannodexSaveService.Instance.playerData.NewLocationIdForSale;
+			return "iam.saleButton-" + SmurfsSaveService.Instance.playerData.NewLocationIdForSale;
 		}
 
 		private WaitForSeconds m_waitForFiveMinutesBackingField = null;

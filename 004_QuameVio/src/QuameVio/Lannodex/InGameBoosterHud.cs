@@ -239,9 +239,9 @@ namespace QuameVio.Lannodex
 			}
 		}
 
-		public LannodexSaveService SaveService
+		public SmurfsSaveService SaveService
 		{
-			get { return LannodexSaveService.Instance; }
+			get { return SmurfsSaveService.Instance; }
 		}
 	}
 }

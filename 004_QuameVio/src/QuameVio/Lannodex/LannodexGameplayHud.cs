@@ -10,8 +10,8 @@ using QuameVio.UI;
 namespace QuameVio.Lannodex
 {
 	/// <summary>
-	/// In-level HUD that routes power-up, super meter and buy popups to the LannodexBubbleShooter;
-	/// assumes bubbleShooter is a LannodexBubbleShooter, since most handlers use
+	/// In-level HUD that routes power-up, super meter and buy popups to the SmurfsBubbleShooter;
+	/// assumes bubbleShooter is a SmurfsBubbleShooter, since most handlers use
 	/// mivilinBubbleShooter without a null check.
 	/// </summary>
 	public class LannodexGameplayHud : BaseGameplayHUD
@@ -403,7 +403,7 @@ namespace QuameVio.Lannodex
 					case BoosterType.VerticalZap:
 
 						UserLevelStats.boostersPurchased_verticalZap ++;
-						MivilinInventory.RemoveCoins(boosterCost, CoinEffector.BUYVERTICALZAP);
+						SmurfInventory.RemoveCoins(boosterCost, CoinEffector.BUYVERTICALZAP);
 						DeactivateActiveBoosterIfAny ();
 						ActivateBooster (BoosterType.VerticalZap);
 
@@ -412,7 +412,7 @@ namespace QuameVio.Lannodex
 					case BoosterType.HorizontalZap:
 
 						UserLevelStats.boostersPurchased_horizontalZap ++;
-						MivilinInventory.RemoveCoins(boosterCost, CoinEffector.BUYHORIZONTALZAP);
+						SmurfInventory.RemoveCoins(boosterCost, CoinEffector.BUYHORIZONTALZAP);
 						DeactivateActiveBoosterIfAny ();
 						ActivateBooster (BoosterType.HorizontalZap);
 
@@ -420,7 +420,7 @@ namespace QuameVio.Lannodex
 					case BoosterType.RainbowBubble:
 						UserLevelStats.boostersPurchased_rainbowBubble ++;
 
-						MivilinInventory.RemoveCoins(boosterCost, CoinEffector.BUYRAINBOWBUBBLE);
+						SmurfInventory.RemoveCoins(boosterCost, CoinEffector.BUYRAINBOWBUBBLE);
 						DeactivateActiveBoosterIfAny ();
 						ActivateBooster (BoosterType.RainbowBubble);
 
@@ -428,14 +428,14 @@ namespace QuameVio.Lannodex
 					case BoosterType.ColorClear:
 						UserLevelStats.boostersPurchased_colorClear ++;
 
-						MivilinInventory.RemoveCoins(boosterCost, CoinEffector.BUYCOLORCLEAR);
+						SmurfInventory.RemoveCoins(boosterCost, CoinEffector.BUYCOLORCLEAR);
 						DeactivateActiveBoosterIfAny ();
 						ActivateBooster (BoosterType.ColorClear);
 
 						break;
 					case BoosterType.MoreBubblesInGame:
 
-						MivilinInventory.RemoveCoins(boosterCost, CoinEffector.BUYMOREBUBBLESINGAME);
+						SmurfInventory.RemoveCoins(boosterCost, CoinEffector.BUYMOREBUBBLESINGAME);
 
 						// Input stays locked until OnAddBubbleDone resets it.
 						// CloseBoosterStorePopup below resets the locker, so it is locked again
@@ -733,7 +733,7 @@ namespace QuameVio.Lannodex
 			{
 				Sony.Analytics.VirtualPurchase_Event(type.ToString(), boosterCost);
 				UserLevelStats.boostersPurchased_superfill_ingame ++;
-				MivilinInventory.RemoveCoins(boosterCost, CoinEffector.BUYSUPERFILLINLEVEL);
+				SmurfInventory.RemoveCoins(boosterCost, CoinEffector.BUYSUPERFILLINLEVEL);
 
 				mivilinBubbleShooter.super.Fill();
 				mivilinBubbleShooter.IncrementUsedBooster(type);
@@ -865,16 +865,16 @@ namespace QuameVio.Lannodex
 		}
 
 		/// <summary>
-		/// Null when the shooter is not a LannodexBubbleShooter.
+		/// Null when the shooter is not a SmurfsBubbleShooter.
 		/// </summary>
-		private LannodexBubbleShooter mivilinBubbleShooter
+		private SmurfsBubbleShooter mivilinBubbleShooter
 		{
-			get { return bubbleShooter as LannodexBubbleShooter; }
+			get { return bubbleShooter as SmurfsBubbleShooter; }
 		}
 
-		private LannodexSaveService saveService
+		private SmurfsSaveService saveService
 		{
-			get { return LannodexSaveService.Instance; }
+			get { return SmurfsSaveService.Instance; }
 		}
 
 		IPopupService popupService

@@ -269,9 +269,9 @@ namespace QuameVio.Lannodex
                         {
                             isObstacle = true;
                         }
-                        else if (bubble is LannodexIceBubble)
+                        else if (bubble is SmurfsIceBubble)
                         {
-                            isObstacle = !(bubble as LannodexIceBubble).isRevealed;
+                            isObstacle = !(bubble as SmurfsIceBubble).isRevealed;
                         }
                     }
                 }

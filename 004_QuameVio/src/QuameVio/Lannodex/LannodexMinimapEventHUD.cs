@@ -325,7 +325,7 @@ namespace QuameVio.Lannodex
         private void LannodexMinimapEventEndedPopupOnCloseEvent()
         {
             MinimapEventManager.Instance.CompleteCurrentEvent();
-            LannodexSaveService.Instance.Save(false);
+            SmurfsSaveService.Instance.Save(false);
             CloseEventEndedPopup();
             DispatchInitCompleteEvent();
             // The event is complete now, so the badge details are hidden.

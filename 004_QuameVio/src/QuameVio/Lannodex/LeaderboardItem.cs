@@ -47,7 +47,7 @@ namespace QuameVio.Lannodex
         GameObject m_shareButton;
 
         string m_facebookId = string.Empty;
-        LannodexPlayerData m_playerData;
+        SmurfsPlayerData m_playerData;
 
         bool m_isActivePlayer;
 
@@ -71,7 +71,7 @@ namespace QuameVio.Lannodex
         /// fbId is used for both the name and picture requests; both callbacks arrive later and can
         /// come in any order.
         /// </summary>
-        public void Init(string fbId, int playerLevel, int playerRank, LannodexPlayerData playerData, bool isActivePlayer, int numberOfCrowns)
+        public void Init(string fbId, int playerLevel, int playerRank, SmurfsPlayerData playerData, bool isActivePlayer, int numberOfCrowns)
         {
             this.FacebookId = fbId;
 
@@ -250,7 +250,7 @@ namespace QuameVio.Lannodex
             }
         }
 
-        LannodexPlayerData PlayerData
+        SmurfsPlayerData PlayerData
         {
             get { return m_playerData; }
             set { m_playerData = value; }

@@ -120,7 +120,7 @@ namespace QuameVio.Lannodex {
 
         void Awake() 
         {
-            Model = new LannodexMinimapModel(LannodexSaveService.Instance);
+            Model = new QuameVio.Minimap.SmurfsMinimapModel(SmurfsSaveService.Instance);
             m_currentEvent = MinimapEventManager.Instance.GetActiveOrUpcomingEvent();
         }
         
@@ -345,7 +345,7 @@ namespace QuameVio.Lannodex {
             // Marks the event complete and saves before leaving the scene so the ended state
             // persists.
             QuameVio.MinimapEvent.MinimapEventManager.Instance.CompleteCurrentEvent();
-            LannodexSaveService.Instance.Save(false);
+            SmurfsSaveService.Instance.Save(false);
             CloseEventEndedPopup();
             GotoCollectionScene();
         }

@@ -388,7 +388,7 @@ namespace QuameVio.Lannodex
                 }
                 string iconToUse = data.itemGoals[0].itemName;
                 // NPC goals have no icon of their own, so the icon comes from the bubble icon name
-                // in MivilinDatabase.
+                // in SmurfDatabase.
                 if (isNpc)
                 {
                     iconToUse = m_mivilinDatabase.GetBubbleIconName(data.itemGoals[0].itemName);
@@ -528,7 +528,7 @@ namespace QuameVio.Lannodex
         private IconDatabase m_iconDatabase;
 
         [SerializeField]
-        protected MivilinDatabase m_mivilinDatabase;
+        protected SmurfDatabase m_mivilinDatabase;
 
         [SerializeField]
         private RewardDatabase m_rewardDatabase;

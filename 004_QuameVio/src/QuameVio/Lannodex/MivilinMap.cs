@@ -18,7 +18,7 @@ namespace QuameVio.Lannodex
 		private MissionService m_missionService;
 		
 		[SerializeField]
-		private MivilinDatabase m_smurfsDatabase;
+		private SmurfDatabase m_smurfsDatabase;
 
 		[SerializeField]
 		private string villageSceneName = "Village";
@@ -52,9 +52,9 @@ namespace QuameVio.Lannodex
 			coinCountHud.transform.localScale = Vector3.one;
 			coinCountHud.transform.localPosition = Vector3.zero;
 
-			// FindObjectOfType returns null when no MivilinInventory is in the scene, and the HUD
+			// FindObjectOfType returns null when no SmurfInventory is in the scene, and the HUD
 			// then gets null.
-			coinCountHud.inventory = FindObjectOfType<MivilinInventory>();
+			coinCountHud.inventory = FindObjectOfType<SmurfInventory>();
 		}
 
 		private void PlayCinematic(CinematicData cinemaData)
@@ -97,7 +97,7 @@ namespace QuameVio.Lannodex
 
 		public void OpenLevelInfoPopup(int levelIndex)
 		{
-			var popup = popupService.GetPopup<MivilinLevelInfoPopup>(m_levelInfoPopupName);
+			var popup = popupService.GetPopup<SmurfLevelInfoPopup>(m_levelInfoPopupName);
 
 			if (popup == null)
 			{
@@ -136,7 +136,7 @@ namespace QuameVio.Lannodex
 
 		private void CloseLevelInfoPopup()
 		{
-			var popup = popupService.GetPopup<MivilinLevelInfoPopup>(m_levelInfoPopupName);
+			var popup = popupService.GetPopup<SmurfLevelInfoPopup>(m_levelInfoPopupName);
 
 			if (popup == null)
 			{

@@ -44,7 +44,7 @@ namespace QuameVio.Lannodex
         #region Inspector variables
 
         [SerializeField]
-        private MivilinDatabase m_mivilinDatabase;
+        private SmurfDatabase m_mivilinDatabase;
 
         [SerializeField]
         private IconDatabase m_iconDatabase;
@@ -82,7 +82,7 @@ namespace QuameVio.Lannodex
         private bool m_isMivilin;
         private bool m_isDecoration;
 
-        private MivilinData m_mivilinData;
+        private SmurfData m_mivilinData;
         private DecorationData m_decorationData;
 
         private string m_currentMivilinId;

@@ -77,7 +77,7 @@ namespace QuameVio.Lannodex
             }
 
             // Coins are read once per intro and are not refreshed while the popup stays open.
-            m_playerCoinText.text = Localization.ConvertInt(LannodexSaveService.Instance.playerData.GetCoins());
+            m_playerCoinText.text = Localization.ConvertInt(SmurfsSaveService.Instance.playerData.GetCoins());
 
             base.OnIntroStart();
         }

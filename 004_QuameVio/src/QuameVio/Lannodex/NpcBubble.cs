@@ -276,7 +276,7 @@ namespace QuameVio.Lannodex
             float yAcceleration = 0f;
 
             float elapsedTime = 0f;
-            SmurfsGameplayHud gameplayHud = FindObjectOfType<SmurfsGameplayHud>();
+            LannodexGameplayHud gameplayHud = FindObjectOfType<LannodexGameplayHud>();
             RectTransform targetTransform = gameplayHud.itemObjectiveHud.GetItemTransform("RainbowChest");
             if (targetTransform == null)
             {

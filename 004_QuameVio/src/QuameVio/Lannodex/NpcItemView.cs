@@ -54,7 +54,7 @@ namespace QuameVio.Lannodex
         [SerializeField] private GameObject m_priceBGObject;
         [SerializeField] private Text m_priceText;
         [SerializeField] private Text m_quantityText;
-        [SerializeField] private MivilinThumbnailIconDatabase m_smurfsThumbnailDatabase;
+        [SerializeField] private SmurfThumbnailIconDatabase m_smurfsThumbnailDatabase;
         [SerializeField] private CollectNpcGraphicController m_npcGraphicController;
         [SerializeField] private CanvasGroup m_canvasGroup;
         [SerializeField] private Transform m_tooltipRoot;
@@ -327,7 +327,7 @@ namespace QuameVio.Lannodex
 
         void HandleRequestButtonClick()
         {
-            if (m_isLocked == false && NpcData != null && MivilinDatabase.Instance.GetNpcType(NpcData.id) == NpcType.MIVILIN)
+            if (m_isLocked == false && NpcData != null && SmurfDatabase.Instance.GetNpcType(NpcData.id) == NpcType.MIVILIN)
             {
                 NpcPlacematData? mivilinPlacementData = Array.Find(SmurfsSaveService.Instance.playerData.placematPositions.npcs, x => x.npcId == NpcData.id);
 

@@ -145,7 +145,7 @@ namespace QuameVio.Lannodex
 
         void OpenMinimapEventCompletedPopup()
         {
-            SmurfsMinimapEventCompletedPopup popup = popupService.GetPopup<SmurfsMinimapEventCompletedPopup>("SmurfsMinimapEventCompletedPopup");
+            LannodexMinimapEventCompletedPopup popup = popupService.GetPopup<LannodexMinimapEventCompletedPopup>("SmurfsMinimapEventCompletedPopup");
 
             popup.CloseEvent += MinimapCompletedPopupOnCloseEvent;
             popupService.OpenAndGoToFrontOfQueue(popup);
@@ -190,7 +190,7 @@ namespace QuameVio.Lannodex
 
         void CloseMinimapEventCompletedPopup()
         {
-            SmurfsMinimapEventCompletedPopup popup = popupService.GetPopup<SmurfsMinimapEventCompletedPopup>("SmurfsMinimapEventCompletedPopup");
+            LannodexMinimapEventCompletedPopup popup = popupService.GetPopup<LannodexMinimapEventCompletedPopup>("SmurfsMinimapEventCompletedPopup");
 
             popup.CloseEvent -= MinimapCompletedPopupOnCloseEvent;
             popupService.ClosePopup(popup);

@@ -17,7 +17,7 @@ namespace QuameVio.Lannodex
         public static event Action RefreshEvent;
 
         private static bool s_isInitialized = false;
-        private static LannodexSaveService s_saveService;
+        private static SmurfsSaveService s_saveService;
         private const string jsonFileName = "QuestDatabaseV2.json";
 
         private static List<Quest> s_activeQuests;
@@ -30,7 +30,7 @@ namespace QuameVio.Lannodex
         private static List<QuestDifficulty> s_questDifficultyCadence;
         private static readonly QuestDifficulty[] s_defaultQuestDifficultyCadence = new QuestDifficulty[] { QuestDifficulty.easy, QuestDifficulty.easy, QuestDifficulty.easy, QuestDifficulty.easy, QuestDifficulty.medium, QuestDifficulty.medium, QuestDifficulty.hard, QuestDifficulty.easy, QuestDifficulty.medium, QuestDifficulty.medium, QuestDifficulty.hard, QuestDifficulty.hard, QuestDifficulty.hard, QuestDifficulty.hard, QuestDifficulty.easy, QuestDifficulty.medium, QuestDifficulty.hard, QuestDifficulty.easy, QuestDifficulty.medium, QuestDifficulty.hard };
 
-        public static void Initialize(LannodexSaveService saveService)
+        public static void Initialize(SmurfsSaveService saveService)
         {
             // A second call does nothing, so the runner object, the event subscriptions and the
             // active list are created only once.

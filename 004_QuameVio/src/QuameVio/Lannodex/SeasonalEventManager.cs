@@ -18,7 +18,7 @@ namespace QuameVio.Lannodex
 
         private SeasonalEventDatabase m_seasonalEventDatabase;
         private static DownloadManager s_downloadManager;
-        private static LannodexSaveService s_saveService;
+        private static SmurfsSaveService s_saveService;
 
         public const string DefaultCohortName = "CONTROL";
 
@@ -47,7 +47,7 @@ namespace QuameVio.Lannodex
         /// Must run before the component's Start, since Start reads s_downloadManager. The bundled
         /// Resources database is the fallback until a downloaded JSON copy replaces it.
         /// </summary>
-        public static void CreateInstance(LannodexSaveService saveService, DownloadManager downloadManager)
+        public static void CreateInstance(SmurfsSaveService saveService, DownloadManager downloadManager)
         {
             s_saveService = saveService;
             s_downloadManager = downloadManager;

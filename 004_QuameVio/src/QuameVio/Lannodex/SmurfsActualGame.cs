@@ -180,7 +180,7 @@ public class SmurfsActualGame : Game
         }
     }
 
-    public virtual void Init(int levelIndex, ILevelData lData, IHeartService heartService, IPopupService popupService, SmurfsGameplayHud hud) {
+    public virtual void Init(int levelIndex, ILevelData lData, IHeartService heartService, IPopupService popupService, LannodexGameplayHud hud) {
         this.levelIndex = levelIndex;
         this.heartService = heartService;
         base.Init(lData, popupService, hud);

@@ -148,11 +148,11 @@ namespace QuameVio.Lannodex {
         }
 
         private void BindToMivilinBoard() {
-            MivilinBoard board = Board as MivilinBoard;
-            // With any board type other than MivilinBoard the super animation is never hooked up;
+            SmurfBoard board = Board as SmurfBoard;
+            // With any board type other than SmurfBoard the super animation is never hooked up;
             // this is logged rather than thrown so the level can still run.
             if(board == null) {
-                Debug.LogError("SmurfsBubbleShooter should have a MivilinBoard assigned.");
+                Debug.LogError("SmurfsBubbleShooter should have a SmurfBoard assigned.");
                 return;
             }
             board.SuperActivated += super.PlaySuperAnim;
@@ -164,7 +164,7 @@ namespace QuameVio.Lannodex {
         }
 
         private void UnbindFromMivilinBoard() {
-            MivilinBoard board = Board as MivilinBoard;
+            SmurfBoard board = Board as SmurfBoard;
             if(board != null) {
                 board.SuperActivated -= super.PlaySuperAnim;
             }
@@ -178,7 +178,7 @@ namespace QuameVio.Lannodex {
             this.levelIndex = levelIndex;
             var smurfsLevelData = levelData;
             this.levelData = smurfsLevelData;
-            MivilinBoard mivilinBoard = Board as MivilinBoard;
+            SmurfBoard mivilinBoard = Board as SmurfBoard;
             super.LoadSuperStuff(smurfsLevelData, mivilinBoard, levelIndex);
             LoadCollectionStuff(smurfsLevelData);
             hasRainbowChest = HasRainbowChests(levelData);
@@ -866,9 +866,9 @@ namespace QuameVio.Lannodex {
                 QuestEventBus.Publish((int)EQuestCategory.CompletedBossLevel, 1);
             }
             
-            MivilinBoard mivilinBoard = Board as MivilinBoard;
-            if(mivilinBoard != null && mivilinBoard.mivilinAnim != null) {
-                mivilinBoard.mivilinAnim.PlaySuperMivilinAnim("Win", HideMivilin);
+            SmurfBoard mivilinBoard = Board as SmurfBoard;
+            if(mivilinBoard != null && mivilinBoard.smurfAnim != null) {
+                mivilinBoard.smurfAnim.PlaySuperSmurfAnim("Win", HideMivilin);
             }
 
             yield return StartCoroutine(base.WinSequence());
@@ -893,13 +893,13 @@ namespace QuameVio.Lannodex {
                 }
             }
 
-            MivilinBoard mivilinBoard = Board as MivilinBoard;
+            SmurfBoard mivilinBoard = Board as SmurfBoard;
             bool isAnimationFinished = false;
-            if(mivilinBoard != null && mivilinBoard.mivilinAnim != null) {
-                mivilinBoard.mivilinAnim.PlaySuperMivilinAnim("Lose", delegate { isAnimationFinished = true; });
+            if(mivilinBoard != null && mivilinBoard.smurfAnim != null) {
+                mivilinBoard.smurfAnim.PlaySuperSmurfAnim("Lose", delegate { isAnimationFinished = true; });
             }
 
-            // Waits for the lose animation and for the queue to empty. Without a MivilinBoard
+            // Waits for the lose animation and for the queue to empty. Without a SmurfBoard
             // animation the flag never becomes true, so the loop does not end.
             while(!isAnimationFinished || BubbleQueue.activeBubble != null) {
                 yield return null;
@@ -914,10 +914,10 @@ namespace QuameVio.Lannodex {
         }
         
         private void HideMivilin() {
-            MivilinBoard mivilinBoard = Board as MivilinBoard;
+            SmurfBoard mivilinBoard = Board as SmurfBoard;
             if(mivilinBoard != null) {
                 // Slides the character off to x = -50 over 2 s after the win animation.
-                mivilinBoard.mivilinAnim.transform.DOMoveX(-50f, 2f);
+                mivilinBoard.smurfAnim.transform.DOMoveX(-50f, 2f);
             }
         }
 

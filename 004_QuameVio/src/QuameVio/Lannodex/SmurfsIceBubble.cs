@@ -301,15 +301,15 @@ namespace QuameVio.Lannodex
 
         private void LockBoard()
         {
-            MivilinBoard mivilinBoard = board as MivilinBoard;
-            // Assumes the board is a MivilinBoard; any other board type leaves this null and the
+            SmurfBoard mivilinBoard = board as SmurfBoard;
+            // Assumes the board is a SmurfBoard; any other board type leaves this null and the
             // next line throws.
             mivilinBoard.TurnLocks.Add(m_boardLockKey);
             m_lockedBoard = true;
         }
         private void UnlockBoard()
         {
-            MivilinBoard mivilinBoard = board as MivilinBoard;
+            SmurfBoard mivilinBoard = board as SmurfBoard;
             mivilinBoard.TurnLocks.Remove(m_boardLockKey);
             m_lockedBoard = false;
         }

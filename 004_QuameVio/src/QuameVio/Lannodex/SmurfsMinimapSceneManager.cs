@@ -314,8 +314,8 @@ namespace QuameVio.Lannodex
         IEnumerator OpenCollectPrizePopup()
         {
             yield return new WaitForSeconds(m_prizePopupDelay);
-            SmurfsMinimapEventCollectPrizePopup smurfsMinimapEventCollectPrizePopup =
-                m_popupService.GetPopup<SmurfsMinimapEventCollectPrizePopup>(
+            LannodexMinimapEventCollectPrizePopup smurfsMinimapEventCollectPrizePopup =
+                m_popupService.GetPopup<LannodexMinimapEventCollectPrizePopup>(
                     "SmurfsMinimapEventCollectPrizePopup");
             
             if (smurfsMinimapEventCollectPrizePopup != null)
@@ -330,8 +330,8 @@ namespace QuameVio.Lannodex
         
         private void HandleCloseCollectPrizePopup()
         {
-            SmurfsMinimapEventCollectPrizePopup smurfsMinimapEventCollectPrizePopup =
-                m_popupService.GetPopup<SmurfsMinimapEventCollectPrizePopup>(
+            LannodexMinimapEventCollectPrizePopup smurfsMinimapEventCollectPrizePopup =
+                m_popupService.GetPopup<LannodexMinimapEventCollectPrizePopup>(
                     "SmurfsMinimapEventCollectPrizePopup");
             
             if (smurfsMinimapEventCollectPrizePopup != null)
@@ -351,8 +351,8 @@ namespace QuameVio.Lannodex
 
         private void OpenEventEndedPopup()
         {
-            SmurfsMinimapEventEndedPopup smurfsMinimapEventEndedPopup =
-                m_popupService.GetPopup<SmurfsMinimapEventEndedPopup>(
+            LannodexMinimapEventEndedPopup smurfsMinimapEventEndedPopup =
+                m_popupService.GetPopup<LannodexMinimapEventEndedPopup>(
                     "SmurfsMinimapEventEndedPopup");
             
             Sony.Analytics.DDNA_Minimap_Event(MinimapEffector.FAILED);
@@ -376,8 +376,8 @@ namespace QuameVio.Lannodex
 
         private void CloseEventEndedPopup()
         {
-            SmurfsMinimapEventEndedPopup smurfsMinimapEventEndedPopup =
-                m_popupService.GetPopup<SmurfsMinimapEventEndedPopup>(
+            LannodexMinimapEventEndedPopup smurfsMinimapEventEndedPopup =
+                m_popupService.GetPopup<LannodexMinimapEventEndedPopup>(
                     "SmurfsMinimapEventEndedPopup");
 
             if (smurfsMinimapEventEndedPopup != null)

@@ -38,7 +38,7 @@ namespace QuameVio.Lannodex {
 				m_isInited = true;
 
 				if(m_mainPlayButtonHud) {
-					m_mainPlayButtonHud.UpdateStreakLevel(LannodexSaveService.Instance.playerData.currentStreakProgress);
+					m_mainPlayButtonHud.UpdateStreakLevel(SmurfsSaveService.Instance.playerData.currentStreakProgress);
 				}
 
 				gameObject.SetActive(true);

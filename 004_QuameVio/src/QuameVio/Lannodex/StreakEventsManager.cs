@@ -18,7 +18,7 @@ namespace QuameVio.Lannodex {
 		const string jsonFileName = "StreakEventsDatabase.json";
 
 		static DownloadManager s_downloadManager;
-		static LannodexSaveService s_saveService;
+		static SmurfsSaveService s_saveService;
 
 		/// <summary>
 		/// Requires CreateInstance to have run first; the static fields are otherwise null.
@@ -67,7 +67,7 @@ namespace QuameVio.Lannodex {
 			s_saveService.Save();
 		}
 
-		public static void CreateInstance(LannodexSaveService saveService, DownloadManager downloadManager) {
+		public static void CreateInstance(SmurfsSaveService saveService, DownloadManager downloadManager) {
 			s_saveService = saveService;
 			s_downloadManager = downloadManager;
 

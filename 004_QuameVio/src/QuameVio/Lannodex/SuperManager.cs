@@ -42,7 +42,7 @@ namespace QuameVio.Lannodex
 		private bool m_fillSuperBlocked;
 
 		private SuperFillContainer m_superContainer;
-		private MivilinBoard m_mivilinBoard;
+		private SmurfBoard m_mivilinBoard;
 		private BubbleQueue m_bubbleQueue;
 
 		private BubbleLauncher m_bubbleLauncher;
@@ -55,9 +55,9 @@ namespace QuameVio.Lannodex
 		
 		public void PlaySuperAnim( IBubble poppedSuperBubble)
 		{
-			if (m_mivilinBoard.mivilinAnim != null)
+			if (m_mivilinBoard.smurfAnim != null)
 			{
-				m_mivilinBoard.mivilinAnim.Super();
+				m_mivilinBoard.smurfAnim.Super();
 			}
 		}
 
@@ -102,9 +102,9 @@ namespace QuameVio.Lannodex
 
 			SuperActivatedEvent?.Invoke();
 
-			if ( m_mivilinBoard != null && m_mivilinBoard.mivilinSfxSuper != null)
+			if ( m_mivilinBoard != null && m_mivilinBoard.smurfSfxSuper != null)
 			{
-				AudioManager.instance.PlaySoundEffect(m_mivilinBoard.mivilinSfxSuper);
+				AudioManager.instance.PlaySoundEffect(m_mivilinBoard.smurfSfxSuper);
 			}
 			
 			m_bubbleLauncher.SetBubbleIndexForAimline(superBubbleType);
@@ -259,13 +259,13 @@ namespace QuameVio.Lannodex
 			return result;
 		}
 
-		public void LoadSuperStuff(ILevelData smurfsLevelData, MivilinBoard sBoard, int levelIndex)
+		public void LoadSuperStuff(ILevelData smurfsLevelData, SmurfBoard sBoard, int levelIndex)
 		{
 			superType = smurfsLevelData.SmurfsData.SuperType;
 			
 			m_mivilinBoard = sBoard;
 			//show board stuff
-			m_mivilinBoard.ShowSuperMivilinAnim(superType);
+			m_mivilinBoard.ShowSuperSmurfAnim(superType);
 			
 			supersAreEnabled = !string.IsNullOrEmpty(superType) && superType != "None";
 			var fillSuperAmount = smurfsLevelData.SmurfsData.SuperBubblesRequired;

@@ -25,7 +25,7 @@ namespace QuameVio.Lannodex {
         GameObject spaSplash;
 
         Popups.IPopupService PopupService { get { return Popups.NewPopupService.Instance; } }
-		LannodexSaveService SaveService { get { return LannodexSaveService.Instance; } }
+		SmurfsSaveService SaveService { get { return SmurfsSaveService.Instance; } }
 
 		FacebookLoginFlowController m_facebookLoginFlowController;
 		bool m_isWaitingForInitialServerResponse;

@@ -8,7 +8,7 @@ namespace QuameVio.Lannodex
 	[ActionCategory("Bubble Shooter")]
 	public class UsePrelevelBoosterInventoryAction : BubbleShooterAction
 	{
-		private LannodexSaveService SaveService { get { return LannodexSaveService.Instance; } }
+		private SmurfsSaveService SaveService { get { return SmurfsSaveService.Instance; } }
 
 		/// <summary>
 		/// Spends one of each booster that the level config lists as a starting booster. Saves

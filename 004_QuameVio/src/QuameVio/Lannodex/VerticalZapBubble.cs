@@ -99,7 +99,7 @@ namespace QuameVio.Lannodex
 
                     ModifyPopEffectOnBubbleAndPop(tempBubble as BaseBubble, delayPop);
                 }
-                else if(tempBubble is SmurfsMagicMirrorBubble)
+                else if(tempBubble is LannodexMagicMirrorBubble)
                 {
                     ModifyPopEffectOnBubbleAndPop(tempBubble as BaseBubble, delayPop);
                 }

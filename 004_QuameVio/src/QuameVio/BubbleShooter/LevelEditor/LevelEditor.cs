@@ -15,7 +15,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
-using static QuameVio.Bubbles.BubbleColorMaskExtensions;
+using static QuameVio.BubbleShooter.BubbleColorMaskExtensions;
 
 namespace QuameVio.BubbleShooter.LevelEditor
 {

@@ -30,7 +30,7 @@ namespace QuameVio.BubbleShooter.LevelEditor
                 // If the bubble we want to paint is the same type as the bubble we want to replace, 
                 // just update the blastIndex, don't redraw the bubble. 
                 Destroy(attemptedPaintBubble.gameObject);
-                var bubbleAsThreeWay = occupiedBubble as Smurfs.ThreeWayBlastBubble;
+                var bubbleAsThreeWay = occupiedBubble as QuameVio.Lannodex.ThreeWayBlastBubble;
 
                 if (bubbleAsThreeWay == null)
                 {
@@ -49,7 +49,7 @@ namespace QuameVio.BubbleShooter.LevelEditor
                 // when they don't match or there is no bubble at that position, 
                 // we can paint the new one and update the block index. 
                 SetCell(levelEditor.board, gridPosition, attemptedPaintBubble);
-                var bubbleAsThreeWay = attemptedPaintBubble as Smurfs.ThreeWayBlastBubble;
+                var bubbleAsThreeWay = attemptedPaintBubble as QuameVio.Lannodex.ThreeWayBlastBubble;
 
                 if (bubbleAsThreeWay == null)
                 {
