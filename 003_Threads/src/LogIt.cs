@@ -496,6 +496,15 @@ public static class LogIt
 		}
 	}
 	
+	/// <summary>
+	/// Mutes (or unmutes) every kind of message but errors at once, through the per-kind flags of the settings.
+	/// </summary>
+	[PublicAPI]
+	public static bool MuteNonErrors
+	{
+		get { return Settings.MuteLogs && Settings.MuteWarnings; }
+		set { Settings.MuteLogs = Settings.MuteWarnings = Settings.MuteGarth = Settings.MuteTom = Settings.MuteMukul = Settings.MuteJones = Settings.MuteJohnny = Settings.MuteDavid = value; }
+	}
 	private static bool MuteLogs
 	{
 		get

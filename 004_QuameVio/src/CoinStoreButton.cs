@@ -141,7 +141,7 @@ public class CoinStoreButton : MonoBehaviour
             }
             else
             {
-                bool ownsSmurf = m_storeItemData.HasOwnedSmurf(SmurfsSaveService.Instance.playerData.unlockedNPCs);
+                bool ownsSmurf = m_storeItemData.HasOwnedMivilin(SmurfsSaveService.Instance.playerData.unlockedNPCs);
                 gameObject.SetActive(!ownsSmurf);
             }
         }
@@ -176,7 +176,7 @@ public class CoinStoreButton : MonoBehaviour
         {
             m_bundleContentType |= BundleContentType.Hearts;
         }
-        if (storeItemData.smurfIdList != null && storeItemData.smurfIdList.Count > 0)
+        if (storeItemData.mivilinIdList != null && storeItemData.mivilinIdList.Count > 0)
         {
             m_bundleContentType |= BundleContentType.Smurf;
         }

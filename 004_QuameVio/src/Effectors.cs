@@ -121,5 +121,7 @@ public enum StreakEffector
     STARTED,
     ENDED,
     LEVELWON,
-    LEVELLOST
+    LEVELLOST,
+    IN_PROGRESS,
+    MISSIONCOMPLETE
 }

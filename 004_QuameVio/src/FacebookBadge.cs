@@ -66,7 +66,7 @@ public class FacebookBadge : MonoBehaviour
     }
 
     // Waits for the sale button to decide; the badge stays hidden when that button is shown.
-    while (IamSaleButton.BtnStatus == IamSaleButton.Status.NOT_INITIALIZED)
+    while (IamSaleButton.BtnStatus == IamSaleButton.Status.INITING)
     {
       yield return null;
     }

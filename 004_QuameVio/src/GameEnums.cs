@@ -34,7 +34,8 @@ public enum RewardSequenceType
     IAP,
     VIDEO_AD,
     SECONDCHANCE,
-    OTHER
+    OTHER,
+    LEVEL
 }
 
 public enum LoadTimeTrackType

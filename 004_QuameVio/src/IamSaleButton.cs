@@ -306,7 +306,7 @@ public class IamSaleButton : MonoBehaviour {
                 string[] npcs_arr = npcs.Split(',');
                 foreach(string npcId in npcs_arr) {
                     string tmp = npcId.Trim();
-                    if(SmurfDatabase.Instance.GetNpcType(tmp) != SmurfDatabase.NPCType.Smurf) continue;
+                    if(SmurfDatabase.Instance.GetNpcType(tmp) != NpcType.SMURF) continue;
                     if(save.playerData.unlockedNPCs.Contains(tmp)) {
                         return true;   
                     }

@@ -200,7 +200,7 @@ public class MissionService : MonoBehaviour
 
         // From 329 on, this checks the previously cached reward: if it was a character, the new
         // roll yields null and no second character is drawn in a row.
-        if (s_npcDatabase.GetNpcType(this.cachedNpcReward) == NpcType.NPC)
+        if (s_npcDatabase.GetNpcType(this.cachedNpcReward) == NpcType.SMURF)
         {
             return null;
         }
@@ -376,7 +376,7 @@ public class MissionService : MonoBehaviour
 
         var npcReward = this.GetNpcRewardForMission((int)nextMissionLevelIndex);
         // A null or non-character reward shows a chest.
-        if (this.s_npcDatabase.GetNpcType(npcReward) != NpcType.NPC)
+        if (this.s_npcDatabase.GetNpcType(npcReward) != NpcType.SMURF)
         {
             return "RainbowChest";
         }

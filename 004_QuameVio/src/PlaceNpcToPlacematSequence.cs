@@ -148,7 +148,7 @@ public class PlaceNpcToPlacematSequence : MonoBehaviour
             var offset = Vector3.right * 0.7f;
 
             Vector3 targetPosition;
-            if (this.npcType == NpcType.NPC)
+            if (this.npcType == NpcType.SMURF)
             {
                 targetPosition = this.collectionPanesController.GetTransformOfSmurfsTab().position;
             }
@@ -175,7 +175,7 @@ public class PlaceNpcToPlacematSequence : MonoBehaviour
         // Quest progress counts only decorations actually placed on the board.
         if (this.locationId != "INVENTORY" && this.npcType == NpcType.DECORATION)
         {
-            QuestEventBus.Publish((int)QuestType.NPC_PLACED, 1, this.npcData.id);
+            QuestEventBus.Publish((int)QuestType.placeDecoration, 1, this.npcData.id);
         }
 
         this.Cleanup();

@@ -27,7 +27,7 @@ public class ProcessLowItemEventAction : QuameVio.Lannodex.CollectionAction
             Sony.IAM.Request(eventIds[i]);
             // Each in-app message must return to IDLE, and any low item purchase flow must stop
             // blocking, before the next id is requested, so messages never overlap.
-            while (Sony.IAM.InAppMessageStatus != Sony.IAM.Status.IDLE)
+            while (Sony.IAM.InAppMessageStatus != Sony.IAMState.IDLE)
             {
                 yield return null;
             }

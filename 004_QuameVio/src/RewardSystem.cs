@@ -458,7 +458,7 @@ public static class RewardSystem
 			{
 				SmurfInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.GIFTSEASONAL);
 			}
-			else if (type == RewardSequenceType.DAILY_GIFT)
+			else if (type == RewardSequenceType.DAILYGIFT)
 			{
 				SmurfInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.DAILYGIFT);
 			}

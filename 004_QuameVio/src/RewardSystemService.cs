@@ -565,7 +565,7 @@ public class RewardSystemService : MonoBehaviour
                 {
                     SmurfInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.GIFTSEASONAL);
                 }
-                else if (type == RewardSequenceType.DAILY)
+                else if (type == RewardSequenceType.DAILYGIFT)
                 {
                     SmurfInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.DAILYGIFT);
                 }
@@ -603,7 +603,7 @@ public class RewardSystemService : MonoBehaviour
                 {
                     SmurfInventory.AddBerries(reward.GetRolledQuantity(), BerryEffector.GIFTSEASONAL);
                 }
-                else if (type == RewardSequenceType.DAILY)
+                else if (type == RewardSequenceType.DAILYGIFT)
                 {
                     SmurfInventory.AddBerries(reward.GetRolledQuantity(), BerryEffector.DAILYGIFT);
                 }

@@ -12,7 +12,8 @@ public class StoreItemData
         LTO_BUNDLE = 0,
         BUNDLE,
         COIN_PACK,
-        COIN_CONVERSION
+        COIN_CONVERSION,
+        NONE
     }
 
     /// <summary>
@@ -34,6 +35,8 @@ public class StoreItemData
     public Dictionary<BoosterType, int> boosterQuantityData; // smurfball quantity [for iap item display name]
     public List<string> mivilinIdList;
     public List<List<string>> mivilinIdBackups;
+    public string smurfId;
+    public string decorationId;
     public Dictionary<string, int> decorationIdList; // decoration item and its qunatity
     public DataType dataType;
 

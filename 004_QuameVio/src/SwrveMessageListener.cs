@@ -29,7 +29,7 @@ public class SwrveMessageListener : ISwrveMessageListener
 				// For example "iap-Gems-12" gives class "Gems" and item id 12.
 				string classNameAndItemId = action.Replace("iap-", string.Empty);
 				string[] seperated = classNameAndItemId.Split('-');
-                Sony.Analytics.DDNA_Store_Event(StoreEffectorEnum.OPEN, seperated[0], int.Parse(seperated[1]), "Deeplink");
+                Sony.Analytics.Store_Event(StoreEffectorEnum.OPEN, seperated[0], int.Parse(seperated[1]), "Deeplink");
 			}
 		}
 	}

@@ -233,7 +233,7 @@ public class UserLevelStats : MonoBehaviour
 		isMinimapLevel = false;
 
 		//Count up until they win a level.
-		if (outcome != LevelOutcome.WIN && !isHeftyLevel && !isMinimapLevel)
+		if (outcome != LevelOutcome.WON && !isHeftyLevel && !isMinimapLevel)
 		{
 			// Each non-win outcome raises the stored attempt count.
 			attemptsOnLevel++;

@@ -1,6 +1,7 @@
 using HutongGames.PlayMaker;
 using System.Collections.Generic;
 using UnityEngine;
+using QuameVio.Lannodex;
 
 namespace QuameVio
 {
@@ -35,7 +36,7 @@ namespace QuameVio
 
                     // Every placemat entry whose npc id is in the list is moved to the center tile
                     // of the new location.
-                    PlacematViewModel.SetNpcLocationInData(npc.npcId, locationId, PlacematViewModel.GetCenterTile());
+                    PlacematViewModel.SetNpcLocationInData(npc.uniqueNpcId, locationId, PlacematViewModel.GetCenterTile());
                 }
 
                 Finish();

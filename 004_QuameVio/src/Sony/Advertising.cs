@@ -425,7 +425,7 @@ namespace Sony
 			}
 			// Placement 0 is the main location, any other value the orbit location; it must match
 			// the configured location number.
-			AdLocation adEvent = ((placement == 0) ? AdLocation.INTERSTITIAL_MAIN : AdLocation.INTERSTITIAL_ORBIT);
+			AdLocation adEvent = ((placement == 0) ? AdLocation.INTERSTITIAL_PRELVL : AdLocation.INTERSTITIAL_POSTLVL);
 			if (placement != interstitialRules.location)
 			{
 				GarriVan.Log(instance, "Aborting interstitial display: Placement not enabled.");

@@ -429,7 +429,7 @@ namespace Sony
             analyticsArgs.Add(PROGRESS_KEY, activeEvent.progress);
 
             //all quest effectors but the start one should have time spent registered
-            if (effector != QuestEffector.START)
+            if (effector != QuestEffector.STARTED)
             {
                 analyticsArgs.Add(TIME_SPENT_KEY, System.Convert.ToInt32(activeEvent.TimeSpent().TotalMinutes));
             }

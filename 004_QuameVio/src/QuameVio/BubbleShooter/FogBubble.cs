@@ -167,7 +167,7 @@ namespace QuameVio.BubbleShooter
         {
 			// Marks the pop as a match so that neighboring fogs react through OnBubblePopped in
 			// the same way.
-			bubble.wasPoppedBy = BaseBubble.PopCondition.Match;
+			bubble.wasPoppedBy = PopCondition.Match;
             Pop();
             affectedBubble = null;
         }
@@ -191,7 +191,7 @@ namespace QuameVio.BubbleShooter
         {
 			// Only match pops spread to neighboring fog, which keeps chains started by other pop
 			// causes from clearing it.
-			if(bubble.wasPoppedBy != BaseBubble.PopCondition.Match) { return;}
+			if(bubble.wasPoppedBy != PopCondition.Match) { return;}
 			
 			if(Position.IsNeighbor(bubble.Position) && isPoppable)
 			{

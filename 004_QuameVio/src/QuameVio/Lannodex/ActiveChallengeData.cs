@@ -76,7 +76,7 @@ namespace QuameVio.Lannodex {
             }
 
             // Colored Bubble Mission Type
-            if (challengeData.missionType == EventMissionType.Bubbles) {
+            if (challengeData.missionType == EventMissionType.PopBubbles) {
                 var colorBubble = bubble as ColoredBubbleBase;
                 if (colorBubble != null) {
                     // An empty color list counts any colored bubble. Otherwise each listed color

@@ -82,7 +82,7 @@ namespace QuameVio.Lannodex
 				return;
 			}
 
-			if (seasonalEventData.missionType == EventMissionType.PopXWithColorY)
+			if (seasonalEventData.missionType == EventMissionType.PopBubbles)
 			{
 				ColoredBubbleBase colorBubble = bubble as ColoredBubbleBase;
 				if (colorBubble != null)

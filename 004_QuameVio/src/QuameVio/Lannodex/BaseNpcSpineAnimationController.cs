@@ -241,7 +241,7 @@ namespace QuameVio.Lannodex
             string winner = m_idleRaffle.PickWinner();
 
             // Queuing the clip already playing would restart it; skipping keeps the current loop.
-            if (animationState.GetCurrent(0).animation.name == winner)
+            if (animationState.GetCurrent(0).Animation.name == winner)
             {//same animation, no need to reset it
                 return;
             }
@@ -257,7 +257,7 @@ namespace QuameVio.Lannodex
                 return false;
             }
             
-            string clipName = trackEntry.animation.name;
+            string clipName = trackEntry.Animation.name;
             if (string.IsNullOrEmpty(clipName))
             {
                 return false;

@@ -513,7 +513,7 @@ namespace QuameVio.Lannodex
 				return false;
 			}
 
-			return m_mivilinDatabase.HasMivilinData(npcId);
+			return m_mivilinDatabase.HasSmurfData(npcId);
 		}
 
 

@@ -216,7 +216,7 @@ namespace QuameVio.Lannodex
                 StoreItemData item = GameConstants.StoreItemDataInfos.Find(x => x.id == sourceArray[i]);
                 if (item != null && !m_bundleIdsReplacedByLTO.Contains(item.id))
                 {
-                    if (item.dataType == StoreItemData.DATATYPE.LTOBundle)
+                    if (item.dataType == StoreItemData.DataType.LTO_BUNDLE)
                     {
                         // LTO Gracetime
                         if (item.limitedTimeOfferEndTime <= DateTime.UtcNow)
@@ -229,7 +229,7 @@ namespace QuameVio.Lannodex
                         }
 
                         // Check if already owned 'SMURF'
-                        if (item.HasOwnedSmurf(SmurfsSaveService.Instance.playerData.unlockedNPCs))
+                        if (item.HasOwnedMivilin(SmurfsSaveService.Instance.playerData.unlockedNPCs))
                         {
                             continue;
                         }

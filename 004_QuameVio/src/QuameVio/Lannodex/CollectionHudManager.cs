@@ -564,8 +564,8 @@ namespace QuameVio.Lannodex
                 return;
             }
 
-            // Gameplay is not started until in-app messages report READY.
-            if (Sony.IAM.InAppMessageStatus != Sony.IAMState.READY)
+            // Gameplay is not started until in-app messages report IDLE.
+            if (Sony.IAM.InAppMessageStatus != Sony.IAMState.IDLE)
             {
                 return;
             }

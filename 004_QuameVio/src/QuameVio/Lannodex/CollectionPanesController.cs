@@ -719,7 +719,7 @@ namespace QuameVio.Lannodex {
             SmurfsRequestService.Instance.FulfillSmurfDecorRequest(requestNpcId, uniqueNpcId);
           }
         }
-        if (type == NpcType.NPC){
+        if (type == NpcType.SMURF){
           m_collectionHudManager.PlacematViewModel.ForceWaveNpc(uniqueNpcId);
         }
       }

@@ -170,7 +170,7 @@ namespace QuameVio.Lannodex
 				{
 						bool canPurchase = false;
 
-						var balance = SmurfsSaveService.Instance.playerData.GetUnadjustedMivilinBerries();
+						var balance = SmurfsSaveService.Instance.playerData.GetUnadjustedSmurfBerries();
 
 						// Equality counts as affordable: a balance of 50 buys a 50-berry item,
 						// leaving 0.

@@ -575,7 +575,7 @@ namespace QuameVio.Lannodex
             ftue.shownCount++;
 
             //fire the analytics sent up
-            Analytics.Tutorial_Event(ftue.name);
+            Sony.Analytics.Tutorial_Event(ftue.name);
 
             // setup allowable inputs, and wait for the level to load until we open the ftue
             InputLocker.allowedInputs = InputLocker.Inputs.NONE;

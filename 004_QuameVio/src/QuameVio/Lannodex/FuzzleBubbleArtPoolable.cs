@@ -60,7 +60,7 @@ namespace QuameVio.Lannodex
                 Spine.TrackEntry trackEntry = m_animation.AnimationState.SetAnimation(0, m_defaultIdleAnimation, false);
                 // Starts at a random point in the clip so neighbouring bubbles spawned together
                 // don't idle in lockstep.
-                trackEntry.trackTime = UnityEngine.Random.Range(0, trackEntry.animation.duration);
+                trackEntry.trackTime = UnityEngine.Random.Range(0, trackEntry.Animation.duration);
                 // Paired with the unsubscribe in OnDespawn; without that, a pooled instance would
                 // add a second handler on each reuse.
                 m_animation.AnimationState.Complete += AnimationStateOnComplete;

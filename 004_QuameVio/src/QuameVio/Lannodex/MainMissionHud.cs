@@ -240,9 +240,9 @@ namespace QuameVio.Lannodex
 			// The event name records whether the unlock badge was showing when the inventory
 			// opened.
 			if (m_recentUnlockBadge.activeSelf)
-				Sony.Analytics.DDNA_Basic_Event( "collection_inventoryOpened_badge" );
+				Sony.Analytics.Basic_Event( "collection_inventoryOpened_badge" );
 			else
-				Sony.Analytics.DDNA_Basic_Event( "collection_inventoryOpened" );
+				Sony.Analytics.Basic_Event( "collection_inventoryOpened" );
 		}
 
 		/// <summary>

@@ -131,7 +131,7 @@ namespace QuameVio.Lannodex
 
             m_unlockButton.onClick.AddListener(HandleUnlockButtonClickEvent);
             m_isUnlocking = false;
-            m_isMivilin = m_mivilinDatabase.TryGetMivilinData(mivilinId, out m_mivilinData);
+            m_isMivilin = m_mivilinDatabase.TryGetSmurfData(mivilinId, out m_mivilinData);
             m_isDecoration = m_mivilinDatabase.TryGetDecorationData(mivilinId, out m_decorationData);
 
             // An id found in neither database falls back to an empty localization id.

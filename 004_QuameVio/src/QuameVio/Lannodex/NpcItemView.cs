@@ -127,7 +127,7 @@ namespace QuameVio.Lannodex
             }
 
             // Decorations always use the blue background; a character uses pink only while locked.
-            if (NpcType != NpcType.MIVILIN)
+            if (NpcType != NpcType.SMURF)
             {
                 m_blueBG.gameObject.SetActive(true);
                 m_pinkBG.gameObject.SetActive(false);
@@ -264,7 +264,7 @@ namespace QuameVio.Lannodex
         private void LoadSprite()
         {
 
-            if (NpcType == NpcType.MIVILIN)
+            if (NpcType == NpcType.SMURF)
             {
                 m_npcGraphicController.SetSprite(m_smurfsThumbnailDatabase.GetSprite(NpcData.id));
             }
@@ -327,7 +327,7 @@ namespace QuameVio.Lannodex
 
         void HandleRequestButtonClick()
         {
-            if (m_isLocked == false && NpcData != null && SmurfDatabase.Instance.GetNpcType(NpcData.id) == NpcType.MIVILIN)
+            if (m_isLocked == false && NpcData != null && SmurfDatabase.Instance.GetNpcType(NpcData.id) == NpcType.SMURF)
             {
                 NpcPlacematData? mivilinPlacementData = Array.Find(SmurfsSaveService.Instance.playerData.placematPositions.npcs, x => x.npcId == NpcData.id);
 

@@ -7,6 +7,9 @@ namespace QuameVio.Lannodex
 	{
 		SMURF,
 		DECORATION,
-		OTHER = 3
+		OTHER = 3,
+		RAINBOW,
+		PURCHASABLE,
+		GOLDENGIFTBOX
 	}
 }

@@ -164,7 +164,7 @@ namespace QuameVio.Lannodex
         /// </summary>
         public override void SetWorldSpacePoints(Vector2[] points)
         {
-            if (m_bubbleLauncher.aimLineMode == BubbleLauncher.AimLineMode.RegularAimLine)
+            if (m_bubbleLauncher.aimLineMode == BubbleLauncher.AimLineMode.basic)
             {
                 base.SetWorldSpacePoints(points);
                 return;

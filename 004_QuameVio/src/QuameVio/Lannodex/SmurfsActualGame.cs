@@ -589,7 +589,7 @@ private void OpenMissionTallyScreen() {
 	}
 	
 	private void OnMissionTallyNextClicked() {
-        Sony.Advertising.PlayInterstitial(Sony.AdLocation.POSTLEVEL);
+        Sony.Advertising.PlayInterstitial(1);
 
 		// Past the last playable level, "next" goes to the collection instead.
 		if (levelIndex >= MaxPlayableLevel.MaxLevelNumber) {
@@ -602,7 +602,7 @@ private void OpenMissionTallyScreen() {
 	}
 	
 	private void OnMissionTallyCloseClicked() {
-        Sony.Advertising.PlayInterstitial(Sony.AdLocation.POSTLEVEL);
+        Sony.Advertising.PlayInterstitial(1);
 
         CloseMissionTallyScreen();
 		if (isMinimapLevel)
@@ -669,16 +669,16 @@ private void OpenMissionTallyScreen() {
     }
 
     private void OpenStreakEventPopup() {
-        var popup = QuameVio.Popups.NewPopupService.Instance.GetPopup<QuameVio.Popups.StreakEventPopupView>("StreakEventPopup");
+        var popup = QuameVio.Popups.NewPopupService.Instance.GetPopup<StreakEventPopupView>("StreakEventPopup");
         string buttonText = Frameworks.Localization.Localization.GetText("Continue");//default
-        var viewModel = new QuameVio.Popups.StreakEventPopupViewModel(false, false, this.m_iconDatabase, CloseStreakEventPopup);
+        var viewModel = new StreakEventPopupViewModel(false, false, this.m_iconDatabase, CloseStreakEventPopup);
         popup.ViewModel = viewModel;
         popup.CloseEvent += CloseStreakEventPopup;
         QuameVio.Popups.NewPopupService.Instance.OpenAndGoToFrontOfQueue(popup);
     }
 
     private void CloseStreakEventPopup() {
-        var popup = QuameVio.Popups.NewPopupService.Instance.GetPopup<QuameVio.Popups.StreakEventPopupView>("StreakEventPopup");
+        var popup = QuameVio.Popups.NewPopupService.Instance.GetPopup<StreakEventPopupView>("StreakEventPopup");
         popup.CloseEvent -= CloseStreakEventPopup;
         QuameVio.Popups.NewPopupService.Instance.ClosePopup(popup);
         OpenNextVictoryPopup();
@@ -1549,19 +1549,19 @@ private void OpenMissionTallyScreen() {
     }
 
     private void OnMinimapLosePopupQuitClicked() {
-        Sony.Advertising.PlayInterstitial(Sony.AdLocation.POSTLEVEL);
+        Sony.Advertising.PlayInterstitial(1);
 
         CloseMinimapLosePopup();
         GoToWorldMap();
-		HandleEndLevelTracking(didJustQuit ? LevelOutcome.ABANDON :LevelOutcome.LOST );
+		HandleEndLevelTracking(didJustQuit ? LevelOutcome.QUIT :LevelOutcome.LOST );
     }
 
     private void OnMinimapLosePopupReplayClicked() {
-        Sony.Advertising.PlayInterstitial(Sony.AdLocation.POSTLEVEL);
+        Sony.Advertising.PlayInterstitial(1);
 
         CloseMinimapLosePopup();
         GoToWorldMap();
-		HandleEndLevelTracking(didJustQuit ? LevelOutcome.ABANDON :LevelOutcome.LOST , true );
+		HandleEndLevelTracking(didJustQuit ? LevelOutcome.QUIT :LevelOutcome.LOST , true );
     }
 
 	
@@ -1613,20 +1613,20 @@ private void OpenMissionTallyScreen() {
     }
 
     private void OnLosePopupQuitClicked() {
-  		Sony.Advertising.PlayInterstitial(Sony.AdLocation.POSTLEVEL);
+  		Sony.Advertising.PlayInterstitial(1);
 		CloseLosePopup();
 		GoToWorldMap();
-		HandleEndLevelTracking(didJustQuit ? LevelOutcome.ABANDON : LevelOutcome.LOST );
+		HandleEndLevelTracking(didJustQuit ? LevelOutcome.QUIT : LevelOutcome.LOST );
     }
 
     private void OnLosePopupReplayClicked(int levelIgnored) {
-		Sony.Advertising.PlayInterstitial(Sony.AdLocation.POSTLEVEL);
+		Sony.Advertising.PlayInterstitial(1);
 
         CloseLosePopup();
         // With no hearts left, replay is replaced by the no-hearts popup.
         if (heartService.heartsRemaining > 0) {
             Replay();
-			HandleEndLevelTracking(didJustQuit ? LevelOutcome.ABANDON : LevelOutcome.LOST , true);
+			HandleEndLevelTracking(didJustQuit ? LevelOutcome.QUIT : LevelOutcome.LOST , true);
         } else {
             OpenNoHeartsPopup();
         }

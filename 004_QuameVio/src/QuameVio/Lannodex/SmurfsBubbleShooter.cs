@@ -925,7 +925,7 @@ namespace QuameVio.Lannodex {
         /// Rescue and boss-with-NPC modes use the collection win rule.
         /// </summary>
         bool IsCollectionLevel(ILevelData mivilinLevelData) {
-            var isCollectionLevel = (mivilinLevelData.GameMode == GameMode.RescueMivilin.ToString()) ||
+            var isCollectionLevel = (mivilinLevelData.GameMode == GameMode.RescueSmurf.ToString()) ||
                 (mivilinLevelData.GameMode == GameMode.BossWithNpc.ToString());
             return isCollectionLevel;
         }

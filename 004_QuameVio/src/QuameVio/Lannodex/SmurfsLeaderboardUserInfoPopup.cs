@@ -75,7 +75,7 @@ namespace QuameVio.Lannodex
                     LogIt.Error(this, "null TransactionalManager");
                     return;
                 }
-                TransactionalManager.instance.SendNotifications(TransactionalManager.NotificationType.PushNotificationAndMail,
+                TransactionalManager.instance.SendNotifications(TransactionalManager.NotificationType.HeartSent,
                         new List<string>() { PlayerData.FacebookId }, null);
             }
         }

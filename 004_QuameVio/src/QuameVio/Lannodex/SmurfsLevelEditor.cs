@@ -285,7 +285,7 @@ namespace QuameVio.Lannodex
                     this.m_segmentSeparator.isVisible = true;
                     break;
                 case GameMode.PopBubbles:
-                case GameMode.RescueMivilin:
+                case GameMode.RescueSmurf:
                     this.m_segmentSeparator.isVisible = false;
                     break;
                 default:

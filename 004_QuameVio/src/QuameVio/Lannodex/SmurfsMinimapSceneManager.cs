@@ -143,7 +143,7 @@ namespace QuameVio.Lannodex
                 m_bgAnimator.SetInteger("Intro", 1);
                 SmurfsMinimapEventService.Instance.IntroAnimShownToUser();
                 
-                Sony.Analytics.DDNA_Minimap_Event(MinimapEffector.STARTED);
+                Sony.Analytics.Minimap_Event(MinimapEffector.STARTED);
                 
                 yield return new WaitForSeconds(m_introAnimationDelay);
             }
@@ -223,7 +223,7 @@ namespace QuameVio.Lannodex
                 }
                 else if (lastLevelStatus == "LOSE")
                 {
-                    Sony.Analytics.DDNA_Minimap_Event(MinimapEffector.SENT_BACK);
+                    Sony.Analytics.Minimap_Event(MinimapEffector.SENT_BACK);
                     m_avatarAnimator.SetTrigger(m_fallbackTriggerAvatar);
                     
                     // A loss resets event progress, so the GetCurrentEventProgress calls just
@@ -284,7 +284,7 @@ namespace QuameVio.Lannodex
             //check if the minimap event has ended/ or all levels are completed
             if (m_currentProgress == MinimapEventManager.numberOfLevels)
             {
-                Sony.Analytics.DDNA_Minimap_Event(MinimapEffector.WON);
+                Sony.Analytics.Minimap_Event(MinimapEffector.WON);
                 // this means that the user has completed the event
                 m_bgAnimator.SetTrigger("Win");        
                 
@@ -355,7 +355,7 @@ namespace QuameVio.Lannodex
                 m_popupService.GetPopup<LannodexMinimapEventEndedPopup>(
                     "SmurfsMinimapEventEndedPopup");
             
-            Sony.Analytics.DDNA_Minimap_Event(MinimapEffector.FAILED);
+            Sony.Analytics.Minimap_Event(MinimapEffector.FAILED);
 
             if (smurfsMinimapEventEndedPopup != null)
             {
@@ -418,7 +418,7 @@ namespace QuameVio.Lannodex
                     else
                     {
                         m_collectionHudManager.OpenNoHeartsPopup();
-                        Sony.Analytics.DDNA_Basic_Event("collection_play_noHearts");
+                        Sony.Analytics.Basic_Event("collection_play_noHearts");
                     }
                 }
             }

@@ -69,7 +69,7 @@ namespace QuameVio.Lannodex
                 if (!m_smurfDatabase.TryGetData(m_graphicDatabase.npcGraphicData[i].npcId, out SmurfData data))
                     continue;
                 
-                if (data.smurfUnlockType != SmurfData.SmurfUnlockType.Mission || data.npcType != NpcDataBase.NpcType.Npc)
+                if (data.smurfUnlockType != SmurfData.SmurfUnlockType.Mission || data.npcType != NpcType.SMURF)
                     continue;
 
                 var createdItem = Instantiate(m_individualSmurfItem, Vector3.zero, Quaternion.identity, m_missionGridParent);
@@ -90,7 +90,7 @@ namespace QuameVio.Lannodex
                     continue;
                 
                 // Every unlock type other than Mission goes to the event grid.
-                if (data.smurfUnlockType == SmurfData.SmurfUnlockType.Mission || data.npcType != NpcDataBase.NpcType.Npc)
+                if (data.smurfUnlockType == SmurfData.SmurfUnlockType.Mission || data.npcType != NpcType.SMURF)
                     continue;
 
                 var createdItem = Instantiate(m_individualSmurfItem, Vector3.zero, Quaternion.identity, m_eventSmurfsGridParent);

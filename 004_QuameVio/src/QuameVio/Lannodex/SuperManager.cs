@@ -11,7 +11,8 @@ namespace QuameVio.Lannodex
 		{
 			Unknown,
 			Pop,
-			Drop
+			Drop,
+			OtherMove
 		}
 		
 		/// <summary>
@@ -110,7 +111,7 @@ namespace QuameVio.Lannodex
 			m_bubbleLauncher.SetBubbleIndexForAimline(superBubbleType);
 
             // Activating a super counts as one popped bubble for quests.
-            QuestEventBus.Publish(QuestType.BubblesPopped, 1);
+            QuestEventBus.Publish(QuestType.popAnyBubble, 1);
 		}
 		
 		

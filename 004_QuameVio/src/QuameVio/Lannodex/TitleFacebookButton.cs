@@ -71,7 +71,7 @@ namespace QuameVio.Lannodex
 
             // Under-age or unknown-age players never see the button; returning here skips the
             // rewarded and non-rewarded parent toggles.
-            if (!CoppaCompliance.ageSet || CoppaCompliance.underThirteen)
+            if (!CoppaCompliance.AgeSet || !CoppaCompliance.ThirteenOrOver)
             {
                 if (gameObject != null)
                 {

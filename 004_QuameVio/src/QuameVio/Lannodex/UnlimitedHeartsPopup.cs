@@ -42,7 +42,7 @@ namespace QuameVio.Lannodex
             UpdateCountdownText();
 
             // Close the popup if the power expires. 
-            if (!m_heartService.unlimitedHeartsActive && !isTransitioningIn && !isTransitioningOut)
+            if (!m_heartService.isUnlimitedHeartsActive && !isTransitioningIn && !isTransitioningOut)
             {
                 OnConfirmClicked();
             }
@@ -53,7 +53,7 @@ namespace QuameVio.Lannodex
         /// </summary>
         void UpdateCountdownText()
         {
-            if (m_heartService.unlimitedHeartsActive)
+            if (m_heartService.isUnlimitedHeartsActive)
             {
                 // With no time value the text keeps whatever it showed last.
                 if (m_heartService.unlimitedHeartsTimeLeft != null)

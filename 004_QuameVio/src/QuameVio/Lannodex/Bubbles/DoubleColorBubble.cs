@@ -365,11 +365,11 @@ namespace QuameVio.Lannodex.Bubbles
         SuperManager.PopOrDrop popOrDrop = default(SuperManager.PopOrDrop);
         if (isDropped)
         {
-          popOrDrop = SuperManager.PopOrDrop.dropped;
+          popOrDrop = SuperManager.PopOrDrop.Drop;
         }
         else if (isPopped) 
         {
-          popOrDrop = SuperManager.PopOrDrop.pop;
+          popOrDrop = SuperManager.PopOrDrop.Pop;
         }
 
         bool canFill = superManager.CanFillSuperMeter(this, popOrDrop);
