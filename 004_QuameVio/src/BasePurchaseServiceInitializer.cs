@@ -149,7 +149,7 @@ public abstract class BasePurchaseServiceInitializer : MonoBehaviour
         // when the scene changes.
         DontDestroyOnLoad(gameObject);
 
-        PurchaseService.Instance.InitService(productList, AndroidIapKey, ReceiptValidator, false, HandleInitResult);
+        PurchaseService.Instance.InitService(productList, AndroidIapKey, ReceiptValidator, false, HandleInitResult, this);
     }
 
     /// <summary>
@@ -184,6 +184,6 @@ public abstract class BasePurchaseServiceInitializer : MonoBehaviour
         // Product list and key are read again here, so a retry registers the same ids and key as
         // the first attempt. Its result comes back to HandleInitResult, which keeps the retry loop
         // going until a call succeeds.
-        PurchaseService.Instance.InitService(productList, AndroidIapKey, ReceiptValidator, false, HandleInitResult);
+        PurchaseService.Instance.InitService(productList, AndroidIapKey, ReceiptValidator, false, HandleInitResult, this);
     }
 }

@@ -11,6 +11,7 @@ public class BoosterTouple : IComparer<BoosterTouple>
   public bool isQuantityRandom;
   public int minQuantity;
   public int maxQuantity;
+  public string iconOverride;
   /// <summary>
   /// Not serialized, so it is absent after loading from JSON.
   /// </summary>
@@ -32,7 +33,7 @@ public class BoosterTouple : IComparer<BoosterTouple>
     this.NPCID = other.NPCID;
   }
 
-  public BoosterTouple(BoosterType _booster, int _quantity, string _npcId)
+  public BoosterTouple(BoosterType _booster, int _quantity, string _npcId = null)
   {
     isQuantityRandom = false;
     booster = _booster;

@@ -23,13 +23,13 @@ public class DynamoLookupPresenter : MonoBehaviour
 	{
 		var playerId = m_idInputField.text;
 		// The third argument is true only for Facebook ids.
-		m_dynamoDb.LoadPlayerById(DynamoCallback, playerId, false, true);
+		m_dynamoDb.LoadPlayerById(DynamoCallback, playerId, false);
 	}
 
 	public void LookupViaFacebookId()
 	{
 		var facebookId = m_idInputField.text;
-		m_dynamoDb.LoadPlayerById(DynamoCallback, facebookId, true, true);
+		m_dynamoDb.LoadPlayerById(DynamoCallback, facebookId, true);
 	}
 
 	/// <summary>

@@ -195,7 +195,7 @@ public class FlashSalePopup : ConfirmCancelPopup
         RewardSystemService.Instance.UpdateRewardDataInInventory(rewardData, RewardSequenceType.IAP);
 
         // Forces a save right after the grant so the paid reward is stored at once.
-        m_saveService.Save(forceGameSave: true);
+        m_saveService.Save(shouldSync: true);
 
         if (DoneEvent != null)
             DoneEvent();

@@ -1,13 +1,4 @@
 /// <summary>
-/// Starts at 1, so default(LeftRight), which is 0, matches no member.
-/// </summary>
-public enum LeftRight
-{
-    Left = 1,
-    Right = 2
-}
-
-/// <summary>
 /// HasSymbolAndMatch equals HasSymbol | HasMatch (1 | 2 = 3), so the values combine as bits.
 /// </summary>
 internal enum MatchState

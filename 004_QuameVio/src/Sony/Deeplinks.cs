@@ -727,7 +727,7 @@ namespace Sony
 				
 			string emailBody = "Add any additional details of the issue here\n\n"
 				+ "Device ID: " + SystemInfo.deviceUniqueIdentifier + "\n"
-				+ "User ID: " + smurfsSaveService.userId + "\n"
+				+ "User ID: " + smurfsSaveService.playerData.playerId + "\n"
 				+ "Facebook ID: " + fbId + "\n"
 				+ "Device Version: " + SystemInfo.deviceModel + "\n"
 				+ "Client Version: " + CurrentBundleVersion.version + "\n"

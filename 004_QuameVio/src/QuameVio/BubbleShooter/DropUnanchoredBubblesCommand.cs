@@ -45,7 +45,7 @@ namespace QuameVio.BubbleShooter
 		{
 			m_currentlyRunning = false;
 			m_bubbleShooter = bubbleShooter;
-			m_board = bubbleShooter.board;
+			m_board = bubbleShooter.Board;
 
 			int startSearchLimit = 15;
 			m_queue = new List<IBubble>(startSearchLimit);
@@ -81,12 +81,12 @@ namespace QuameVio.BubbleShooter
 			int numberOfColumns = m_board.colCount;
 			int numberOfRows = m_board.rowCount;
 
-			int numberOfCells = m_board.GetCellsNonAlloc(ref BubbleShooter.preAllocatedBubbleCache);
+			int numberOfCells = m_board.GetCellsNonAlloc(ref BubbleShooter.PreAllocatedBubbleCache);
 
 			// Fill up a dictionary in which we can do arbitrary bubble querying by converting 2D indices int a single int index.
 			for (int cellIndex = 0; cellIndex < numberOfCells; ++cellIndex)
 			{
-				var bubble = BubbleShooter.preAllocatedBubbleCache[cellIndex];
+				var bubble = BubbleShooter.PreAllocatedBubbleCache[cellIndex];
 
 				if (bubble == null)
 				{
@@ -99,7 +99,7 @@ namespace QuameVio.BubbleShooter
 				// own index.
 				m_bubbleMatrix.Add(bubbleMatrixIndex, new BubbleAnchor(bubble));
 				
-				if (bubble.isAnchor || bubble.row == m_bubbleShooter.firstRowIndex)
+				if (bubble.isAnchor || bubble.row == m_bubbleShooter.FirstRowIndex)
 				{
 					// A bubble about to pop cannot anchor anything, even on the first row.
 					if (!bubble.isScheduledToPop)

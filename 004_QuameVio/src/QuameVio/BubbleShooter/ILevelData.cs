@@ -27,7 +27,7 @@ namespace QuameVio.BubbleShooter
 		int starScore1 { get; set; }
 		int starScore2 { get; set; }
 		int starScore3 { get; set; }
-		SmurfsLevelData SmurfsData { get; set; }
+		LannodexLevelData SmurfsData { get; set; }
 
 		int targetWinRate { get; set; }
 	}

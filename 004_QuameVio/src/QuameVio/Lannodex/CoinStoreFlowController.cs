@@ -23,7 +23,7 @@ namespace QuameVio.Lannodex
         private StoreItemData m_currentStoreItemData;
         private CollectionPanesController m_collectionPanesControler;
 
-        public CoinStoreFlowController(CollectionPanesController collectionPanesControler)
+        public CoinStoreFlowController(CollectionPanesController collectionPanesControler = null)
         {
             m_collectionPanesControler = collectionPanesControler; 
         }

@@ -32,6 +32,15 @@ namespace QuameVio.Lannodex
     Button m_button;
     public Text m_buttonText;
 
+    [SerializeField]
+    protected ButtonLocker buttonLocker;
+
+    [SerializeField]
+    protected string lockKey = "FacebookButton";
+
+    [SerializeField]
+    protected Image m_giftIcon;
+
     public int loginReward
     {
       get { return GameConstants.GetInt("FACEBOOK_CONNECT_REWARD2"); }
@@ -46,6 +55,24 @@ namespace QuameVio.Lannodex
     {
       m_button = GetComponent<Button>();
       m_buttonText = GetComponentInChildren<Text>();
+      OnAwake();
+    }
+
+    protected virtual void OnAwake()
+    {
+    }
+
+    /// <summary>
+    /// Called once the cloud sync that follows a login from this button has succeeded.
+    /// </summary>
+    protected virtual void HandleFacebookAndPlayerSyncComplete(bool syncSuccess, bool playerIdChanged)
+    {
+    }
+
+    void HandleCloudSyncAfterLogin(bool playerIdChanged)
+    {
+      SaveService.CloudSyncSuccessfulEvent -= HandleCloudSyncAfterLogin;
+      HandleFacebookAndPlayerSyncComplete(true, playerIdChanged);
     }
 
     void InitializeButton()
@@ -173,6 +200,8 @@ namespace QuameVio.Lannodex
     void HandleLoginSuccess()
     {
       SetUpButtonForAlreadyLoggedIn();
+      SaveService.CloudSyncSuccessfulEvent -= HandleCloudSyncAfterLogin;
+      SaveService.CloudSyncSuccessfulEvent += HandleCloudSyncAfterLogin;
       LogFacebookConnectedEvent(true);
     }
 

@@ -267,7 +267,7 @@ namespace QuameVio.Lannodex
             for(var i = 0; i < m_LiftRange.Length; ++i )
             {
                 var liftShift = m_LiftRange[i];
-                var candidate = new VectorHex(Position.col + liftShift, Position.row - 1);
+                var candidate = new VectorHex(Position.col + liftShift, Position.row - 1, VectorHex.CoordinateSystem.ColumnRow);
 
                 if (!board.IsValidGridPosition(candidate)) { continue; }
                 if (HasCollided(candidate)) { continue; }

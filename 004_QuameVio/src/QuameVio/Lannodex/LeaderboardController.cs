@@ -82,7 +82,7 @@ namespace QuameVio.Lannodex
 				Debug.Log("Attempting to get player data for userId " + key + " with name " + friends[key]);
 				// One request per friend; replies may come back in any order, so each fills the
 				// next empty stack rather than the friend's own slot.
-				m_dynamoDb.LoadPlayerById(HandlePlayerDataCallback, key);
+				m_dynamoDb.LoadPlayerById(HandlePlayerDataCallback, key, true);
 			}
 		}
 

@@ -328,7 +328,7 @@ namespace QuameVio.Lannodex
 			}
 
             // Saves locally only, not to the cloud, before the FSM changes the background.
-            SmurfsSaveService.Instance.Save(updateCloud: false);
+            SmurfsSaveService.Instance.Save(shouldSync: false);
 
 			m_collectionFsm.SendEvent(EventName);
         }

@@ -1,16 +1,6 @@
 using QuameVio.Windowing;
 
 namespace QuameVio.Lannodex {
-	// CONTRACT
-	public interface IMultiPurchaseSuccessPopupViewModel : IViewModel {
-		/// <summary>
-		/// Reward whose booster list the popup displays.
-		/// </summary>
-		RewardData RewardData { get;}
-	}
-}
-
-namespace QuameVio.Lannodex {
 	// IMPLEMENTATION
 	public class MultiPurchaseSuccessPopupViewModel : BaseViewModel, IMultiPurchaseSuccessPopupViewModel {
 		RewardData m_rewardData;

@@ -16,7 +16,7 @@ namespace QuameVio.Lannodex
     public class SmurfGameInitializer : BaseGameInitializer, IInstaniateBubbleShooter
     {
         public event Action<int, ILevelData> LevelDataLoaded;
-        public event Action<BubbleShooter> BubbleShooterInstantiated;
+        public event Action<QuameVio.BubbleShooter.BubbleShooter> BubbleShooterInstantiated;
         /// <summary>
         /// Starts with an empty handler, so raising it needs no null check.
         /// </summary>
@@ -85,7 +85,7 @@ namespace QuameVio.Lannodex
 
         }
 
-        private void HandleBubbleShooterInstantiated(BubbleShooter newBubbleShooter)
+        private void HandleBubbleShooterInstantiated(QuameVio.BubbleShooter.BubbleShooter newBubbleShooter)
         {
             // Each bubble shooter gets a fresh board instance before any listener sees it.
             newBubbleShooter.Board = Instantiate(m_boardPrefab);
@@ -96,7 +96,7 @@ namespace QuameVio.Lannodex
             }
         }
 
-        private void AssignBossAnimationLoaderIfBossLevel(BubbleShooter bShooter)
+        private void AssignBossAnimationLoaderIfBossLevel(QuameVio.BubbleShooter.BubbleShooter bShooter)
         {
             BossBubbleShooter bossShooter = bShooter as BossBubbleShooter;
             if (bossShooter != null)

@@ -511,7 +511,7 @@ public class SmurfsActualGame : Game
 
 private void OpenMissionTallyScreen() {
         SaveService.Save( false );
-		MissionTallyPopup popup = popupService.GetPopup<MissionTallyPopup>("MissionTallyPopup");
+		global::MissionTallyPopup popup = popupService.GetPopup<global::MissionTallyPopup>("MissionTallyPopup");
 
 		int streakProgress = 0;
 		var currentActiveStreakEvent = StreakEventsManager.GetActiveEvent();
@@ -617,7 +617,7 @@ private void OpenMissionTallyScreen() {
 	}
 	
 	private void CloseMissionTallyScreen() {
-		var popup = popupService.GetPopup<MissionTallyPopup>("MissionTallyPopup");
+		var popup = popupService.GetPopup<global::MissionTallyPopup>("MissionTallyPopup");
 		popup.CloseEvent -= OnMissionTallyCloseClicked;
 		popup.GoToCollectionEvent -= OnMissionTallyCloseClicked;
 		popup.PlayButtonClickedEvent -= OnMissionTallyNextClicked;

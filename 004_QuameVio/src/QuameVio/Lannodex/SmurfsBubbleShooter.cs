@@ -713,9 +713,9 @@ namespace QuameVio.Lannodex {
             
             // Uses the shared static cache buffer; its contents are valid only up to the count
             // returned.
-            int bubbleCount = Board.GetAllCellsNonAlloc(ref BubbleShooter.PreAllocatedBubbleCache);
+            int bubbleCount = Board.GetAllCellsNonAlloc(ref QuameVio.BubbleShooter.BubbleShooter.PreAllocatedBubbleCache);
             for(int i = 0; i < bubbleCount; i++) {
-                IBubble bubble = BubbleShooter.PreAllocatedBubbleCache[i];
+                IBubble bubble = QuameVio.BubbleShooter.BubbleShooter.PreAllocatedBubbleCache[i];
                 if(bubble != null && !(bubble is FoamBubble) && !(bubble is SmurfsDuplicatorBubble)) {
                     m_cachedBubblesLayer[bubble] = bubble.gameObject.layer;
                     bubble.gameObject.layer = 20;
@@ -732,9 +732,9 @@ namespace QuameVio.Lannodex {
                 return;
             }
                             
-            int bubbleCount = Board.GetAllCellsNonAlloc(ref BubbleShooter.PreAllocatedBubbleCache);
+            int bubbleCount = Board.GetAllCellsNonAlloc(ref QuameVio.BubbleShooter.BubbleShooter.PreAllocatedBubbleCache);
             for(int i = 0; i < bubbleCount; i++) {
-                IBubble bubble = BubbleShooter.PreAllocatedBubbleCache[i];
+                IBubble bubble = QuameVio.BubbleShooter.BubbleShooter.PreAllocatedBubbleCache[i];
                 if(bubble != null && m_cachedBubblesLayer.ContainsKey(bubble)) {
                     bubble.gameObject.layer = m_cachedBubblesLayer[bubble];
                 }
@@ -1140,10 +1140,10 @@ namespace QuameVio.Lannodex {
                 r > Board.lastOccupiedRow - 10;
                 r--) {
                 for(int c = 0; c < Board.colCount; c++) {
-                    int numBubbles = Board.GetCellsNonAlloc(ref BubbleShooter.PreAllocatedBubbleCache, c, r);
+                    int numBubbles = Board.GetCellsNonAlloc(ref QuameVio.BubbleShooter.BubbleShooter.PreAllocatedBubbleCache, c, r);
                     if(numBubbles == 1
-                            && BubbleShooter.PreAllocatedBubbleCache[0].bubbleType == (int)BubbleType.Standard) {
-                        coloredBubbles.Add(BubbleShooter.PreAllocatedBubbleCache[0]);
+                            && QuameVio.BubbleShooter.BubbleShooter.PreAllocatedBubbleCache[0].bubbleType == (int)BubbleType.Standard) {
+                        coloredBubbles.Add(QuameVio.BubbleShooter.BubbleShooter.PreAllocatedBubbleCache[0]);
                     }
                 }
             }

@@ -106,7 +106,7 @@ namespace QuameVio.Lannodex
 
             if (m_smurfsPaneClicked == true || m_decorationsPaneClicked == true)
             {
-                SaveService.Save(null);
+                SaveService.Save();
             }
 
             m_smurfsPanePopup.DisableActualPane();

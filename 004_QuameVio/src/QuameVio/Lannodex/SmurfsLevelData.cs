@@ -255,8 +255,8 @@ namespace QuameVio.Lannodex
 		/// This starts as a new instance, so the obsolete forwarders work before anything is
 		/// assigned.
 		/// </summary>
-		private BubbleShooter.SmurfsLevelData m_smurfsDataBackingField = new BubbleShooter.SmurfsLevelData();
-		public BubbleShooter.SmurfsLevelData SmurfsData
+		private LannodexLevelData m_smurfsDataBackingField = new LannodexLevelData();
+		public LannodexLevelData SmurfsData
 		{
 			get { return m_smurfsDataBackingField; }
 			set { m_smurfsDataBackingField = value; }

@@ -409,7 +409,7 @@ namespace QuameVio.Lannodex
                         if (SmurfsSaveService.Instance != null)
                         {
                             //Trigger saving the data game
-                            SmurfsSaveService.Instance.Save(null);    
+                            SmurfsSaveService.Instance.Save();    
                         }
                         
                         BaseGameInitializer.PlayLevelWithMapZoom("SmurfsGameplay", onlineLevel);

@@ -31,6 +31,11 @@ public class SmurfsSaveService : BaseSaveService<SmurfsPlayerData>
 
 	public static bool cloudSyncSuccessful { get; set; }
 
+	/// <summary>
+	/// Raised after each successful cloud sync; the argument tells whether the save moved to another player id.
+	/// </summary>
+	public event Action<bool> CloudSyncSuccessfulEvent;
+
 	private SmurfsDynamoDB m_dynamo;
 
 	private SmurfsDynamoDB Dynamo
@@ -243,20 +248,20 @@ public class SmurfsSaveService : BaseSaveService<SmurfsPlayerData>
 				// Without a playerId, the record is looked up by the hashed device id, and if
 				// nothing is found, by the raw device id. The merged result is later saved under
 				// the hashed id further down, so a record found by the raw id ends up re-keyed.
-				loadPlayerYield = new LoadPlayerYieldable(Dynamo, GetHashedDeviceId(), ignoreOnLogIn: false);
+				loadPlayerYield = new LoadPlayerYieldable(Dynamo, GetHashedDeviceId(), isFacebookId: false);
 
 				yield return loadPlayerYield;
 
 				//If nothing is stored under the hashed id, we fall back to the non-hashed one; the data then gets saved with the hashed version
 				if (loadPlayerYield.notFound)
 				{
-					loadPlayerYield = new LoadPlayerYieldable(Dynamo, UnityEngine.SystemInfo.deviceUniqueIdentifier, ignoreOnLogIn: false);
+					loadPlayerYield = new LoadPlayerYieldable(Dynamo, UnityEngine.SystemInfo.deviceUniqueIdentifier, isFacebookId: false);
 					yield return loadPlayerYield;
 				}
 			}
 			else
 			{
-				loadPlayerYield = new LoadPlayerYieldable(Dynamo, playerData.playerId, ignoreOnLogIn: false);
+				loadPlayerYield = new LoadPlayerYieldable(Dynamo, playerData.playerId, isFacebookId: false);
 
 				yield return loadPlayerYield;
 			}
@@ -287,7 +292,7 @@ public class SmurfsSaveService : BaseSaveService<SmurfsPlayerData>
 				// The device record is then queued for deletion, leaving one record per player.
 				if (!string.IsNullOrEmpty(remotePlayerData.facebookId))
 				{
-					loadPlayerYield = new LoadPlayerYieldable(Dynamo, remotePlayerData.facebookId, ignoreOnLogIn: false);
+					loadPlayerYield = new LoadPlayerYieldable(Dynamo, remotePlayerData.facebookId, isFacebookId: true);
 
 					yield return loadPlayerYield;
 
@@ -367,6 +372,7 @@ public class SmurfsSaveService : BaseSaveService<SmurfsPlayerData>
 		}
 
 		string playerId = mergedPlayerData.playerId;
+		bool playerIdChanged = playerId != playerData.playerId;
 
 		// The merged data is merged once more into local, so anything that changed locally during
 		// the coroutine's yields is kept. playerId is then restored because MergePlayerData never
@@ -377,6 +383,7 @@ public class SmurfsSaveService : BaseSaveService<SmurfsPlayerData>
 
 		isSyncingPlayerData = false;
 		cloudSyncSuccessful = true;
+		CloudSyncSuccessfulEvent?.Invoke(playerIdChanged);
 
 		Sony.Analytics.UpdatePlayerInventory();
 		Sony.Analytics.UpdateBoosterInventory();

@@ -45,9 +45,9 @@ namespace QuameVio.Lannodex
                     buttonLocker.RemoveLock(lockKey);
                 }
 
-                if (buttonText != null)
+                if (m_buttonText != null)
                 {
-                    buttonText.text = Frameworks.Localization.Localization.GetText("Logged In");
+                    m_buttonText.text = Frameworks.Localization.Localization.GetText("Logged In");
                 }
             }
 

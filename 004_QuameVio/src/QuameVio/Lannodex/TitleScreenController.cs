@@ -142,10 +142,14 @@ namespace QuameVio.Lannodex {
         }
 
 		void OnFacebookLoginFlowEnd(FacebookLoginFlowController controller) {
+            HandleFacebookAndPlayerSyncComplete(controller.isFacebookLoginSuccessful, false);
+        }
+
+		public void HandleFacebookAndPlayerSyncComplete(bool syncSuccess, bool playerIdChanged) {
             m_facebookButton.gameObject.SetActive(!FbService.instance.IsLoggedIn && CoppaCompliance.AgeSet && CoppaCompliance.ThirteenOrOver);
             m_playButton.gameObject.SetActive(true);
 
-            if (controller.isFacebookLoginSuccessful) {
+            if (syncSuccess) {
                 GoToGameplay();
             }
         }

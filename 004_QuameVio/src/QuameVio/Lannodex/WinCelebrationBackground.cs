@@ -45,7 +45,7 @@ namespace QuameVio.Lannodex
         /// The cast yields null for a shooter that is not a SmurfsBubbleShooter, and the next line
         /// would then throw.
         /// </summary>
-        private void HandleBubbleShooterInstantiated(BubbleShooter newBubbleShooter) {
+        private void HandleBubbleShooterInstantiated(QuameVio.BubbleShooter.BubbleShooter newBubbleShooter) {
             this.m_bubbleShooter = newBubbleShooter as SmurfsBubbleShooter;
             // Removing before adding keeps the win handler attached only once when the same
             // shooter is announced again.

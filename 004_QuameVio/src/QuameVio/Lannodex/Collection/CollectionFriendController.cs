@@ -66,7 +66,7 @@ namespace QuameVio.Lannodex.Collection
         {
             LeaderboardUserInfoData.SavePrefForSceneChange();
             LoadingScreen.LoadLevel( "Collection" );
-            Sony.Analytics.BeginTrackLoadTime(Sony.LoadTimeTrackType.FRIEND_COLLECTION);
+            Sony.Analytics.BeginTrackLoadTime(LoadTimeTrackType.FRIEND_COLLECTION);
             
         }
 		
