@@ -83,5 +83,6 @@ public interface IMinimapModel
 
 	void PlayLevel(string levelFilename, int levelNumber);
 	void LeaveMinimapScene();
+	void EditorCheatResetCompletedEvents();
 
 }

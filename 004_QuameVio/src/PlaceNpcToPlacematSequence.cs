@@ -210,7 +210,7 @@ public class PlaceNpcToPlacematSequence : MonoBehaviour
             // a ten-character GUID prefix; characters keep their plain id.
             npcId = this.npcData.id + System.Guid.NewGuid().ToString().Substring(0, 10);
         }
-        npcs[npcs.Length - 1] = new NpcPlacematData(npcId, this.npcData.id, mLocationId, this.tilePosition);
+        npcs[npcs.Length - 1] = new NpcPlacematData(npcId, this.npcData.id, mLocationId, this.tilePosition, false);
         this.placematViewModel.CreateNpc(npcs[npcs.Length - 1], this.npcAnimation);
         this.placematViewModel.Model.Npcs = npcs;
     }

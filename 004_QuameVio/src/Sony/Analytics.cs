@@ -16,6 +16,24 @@ namespace Sony
 
         private const string ONETIMEFUNNEL_KEY = "ANALYTICS_ONETIMEFUNNEL";
         private const string PRODUCT_ID_PREFIX = "com.telbetra.smurfslostvillage.";
+        // Event and parameter names: EVENT_NAME_KEY is the key AnalyticsBase requires; each other
+        // name is its constant in lower camel case without the _KEY or _EVENT ending.
+        private const string PINNED_QUEST_EVENT = "pinnedQuest", AB_TEST_EVENT = "abTest", AMOUNT_KEY = "amount", BASIC_EVENT_EVENT = "basicEvent";
+        private const string BONUS_MISSION_EVENT = "bonusMission", BOOSTER_REWARD_KEY = "boosterReward", CHEST_EFFECTOR_KEY = "chestEffector", CHEST_EVENT = "chest";
+        private const string CHEST_MISSION_CADENCE = "chestMissionCadence", CHEST_MISSION_VISUAL = "chestMissionVisual", CHEST_TYPE_KEY = "chestType", CLIENT_VERSION_KEY = "clientVersion";
+        private const string COINS_EVENT = "coins", COINS_KEY = "coins", COINS_REWARD_KEY = "coinsReward", COLOR_CLEAR_PURCHASED_KEY = "colorClearPurchased";
+        private const string DEVICENAME_KEY = "devicename", ELEMENT_NAME_KEY = "elementName", EVENT_GUID_KEY = "eventGuid", EVENT_NAME_KEY = "eventName";
+        private const string FIRST_PURCHASE_MADE_KEY = "firstPurchaseMade", HZAP_PURCHASED_KEY = "hzapPurchased", IAP_EVENT = "iap", LEVELS_CHALLENGE_EVENT = "levelsChallenge";
+        private const string LIVES_EVENT = "lives", LIVES_KEY = "lives", LOAD_TIME_EVENT = "loadTime", LOAD_TRACK_TYPE_KEY = "loadTrackType";
+        private const string MINIMAP_EVENT = "minimap", MINIMAP_ID_KEY = "minimapId", MINIMAP_LEVEL_NUMBER_KEY = "minimapLevelNumber", MORE_BUBBLES_PURCHASED_KEY = "moreBubblesPurchased";
+        private const string NPC_REWARD_KEY = "npcReward", PAPAS_QUESTV2_COHORT_KEY = "questv2Cohort", PAPAS_QUESTV2_DIFFICULTY_KEY = "questv2Difficulty", PAPAS_QUESTV2_EFFECTOR_KEY = "questv2Effector";
+        private const string PAPAS_QUESTV2_EVENT = "questv2", PAPAS_QUESTV2_GOALAMOUNT_KEY = "questv2Goalamount", PAPAS_QUESTV2_GROUP_KEY = "questv2Group", PAPAS_QUESTV2_ID_KEY = "questv2Id";
+        private const string PAPAS_QUESTV2_PROGRESS_AMOUNT_KEY = "questv2ProgressAmount", PAPAS_QUESTV2_REWARDTYPE_KEY = "questv2Rewardtype", PRICE_KEY = "price", PROGRESS_KEY = "progress";
+        private const string RAINBOW_PURCHASED_KEY = "rainbowPurchased", SMURFBERRIES_KEY = "berries", SMURFBERRY_EVENT = "berry", SMURFBERRY_REWARD_KEY = "berryReward";
+        private const string SMURF_KEY = "npc", SMURF_REQUEST_EVENT = "npcRequest", SMURF_UNLOCKED_EVENT = "npcUnlocked", STARSHOWER_PURCHASED_KEY = "starshowerPurchased";
+        private const string STORE_EFFECTOR = "storeEffector", STORE_EVENT = "store", STREAK_EVENT = "streak", SUPERFILL_PURCHASED_KEY = "superfillPurchased";
+        private const string TESTING_COHORT_KEY = "testingCohort", TIMESPENT_KEY = "timespent", TIME_SPENT_KEY = "timeSpent", TUTORIAL_EVENT = "tutorial";
+        private const string USER_STATS_EVENT = "userStats", VZAP_PURCHASED_KEY = "vzapPurchased";
         private static Analytics instance;
 
         private static LoadTimeTrackType currentLoadTrackType;
@@ -478,6 +496,18 @@ namespace Sony
             instance.Finalize_Game_Event(analyticsArgs);
         }
 
+
+        public static void PinnedQuest_Event(PinnedQuestEffector effector, PinnedQuestData questData, int progress)
+        {
+            Dictionary<string, object> analyticsArgs = new Dictionary<string, object>();
+            analyticsArgs.Add(EVENT_NAME_KEY, PINNED_QUEST_EVENT);
+            analyticsArgs.Add(PAPAS_QUESTV2_ID_KEY, questData.Id);
+            analyticsArgs.Add(PAPAS_QUESTV2_EFFECTOR_KEY, effector.ToString());
+            analyticsArgs.Add(PAPAS_QUESTV2_PROGRESS_AMOUNT_KEY, progress);
+            analyticsArgs.Add(PAPAS_QUESTV2_GOALAMOUNT_KEY, questData.PinnedQuestAmount);
+
+            instance.Finalize_Game_Event(analyticsArgs);
+        }
 
         public static void Lives_Event(LifeEffector effector, int amount = -1, string skuId = "")
         {

@@ -34,9 +34,24 @@ namespace QuameVio.ExampleProject
 		{
 			var game = Instantiate(testPrefab);
 
-			string levelFileName = GetLevelConfiguration<string>(levelFileNameKey, null);
+			string levelFileName = GetLevelConfiguration<string>(levelAbsoluteFilepathKey, null);
 	
 			game.Init(levelFileName, lData, PopupService, hud);
+		}
+
+		/// <summary>
+		/// The test game loads its level file; the normal game the level after the configured index from the level database.
+		/// </summary>
+		protected override ILevelData GetLevelData()
+		{
+			if (GetLevelConfiguration(isTestingKey, false))
+			{
+				ILevelData levelData;
+				LevelLoader.Instance.TryLoadFromAbsolutePath(GetLevelConfiguration<string>(levelAbsoluteFilepathKey, null), out levelData);
+				return levelData;
+			}
+
+			return QuameVio.Lannodex.LevelDatabase.GetLevelData(GetLevelConfiguration(levelIndexKey, 0) + 1);
 		}
 	}
 	
@@ -112,7 +127,7 @@ namespace QuameVio.ExampleProject
 			CloseLevelInfoPopup();
 
 			BaseGameInitializer.SetLevelConfiguration("levelIndex", levelIndex);
-			BaseGameInitializer.PlayLevel(gameplaySceneName, false);
+			BaseGameInitializer.PlayLevel(gameplaySceneName);
 		}
 
 		private void CloseLevelInfoPopup()

@@ -64,5 +64,19 @@ namespace QuameVio.Lannodex
 		/// one.
 		/// </summary>
 		public const int FreezeBall = 88;
+
+		/// <summary>
+		/// Types the game checks for that have no id above; each gets an id of its own, past the
+		/// ones in use.
+		/// </summary>
+		public const int NearbyBubbleClear = 120;
+		public const int Star = 121;
+		public const int Npccenterbubble = 122;
+		public const int CelebrationChest = 123;
+		public const int EightColorBubble = 124;
+		public const int HorizontalSwapBubble = 125;
+		public const int DoubleHitBubble = 126;
+		public const int FluffballBubble = 127;
+		public const int FluffBubble = 128;
 	}
 }

@@ -22,6 +22,8 @@ namespace QuameVio.Lannodex
         [SerializeField]
         Transform coinIconTransform;
     
+        public SmurfInventory inventory;
+
         public event Action ShopButtonClickAction;
     
         /// <summary>

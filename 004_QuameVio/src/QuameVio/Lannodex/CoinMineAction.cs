@@ -10,7 +10,7 @@ namespace QuameVio.Lannodex
         {
             base.OnEnter();
             // Spawns the bags and finishes at once, without waiting for any player input.
-            CoinBagController.SpawnCoinBags();
+            Object.FindObjectOfType<CoinBagController>().SpawnCoinBags();
             Finish();
         }
     }

@@ -213,14 +213,14 @@ namespace QuameVio.Lannodex {
 		/// eligible NPCs without a bag, then saves the model and the spawn time.
 		/// </summary>
 		void SpawnNewBagsInData() {
-			PlacematModel placematModel = m_placematPresenter.Model;
+			PlacematPlayerData placematModel = m_placematPresenter.Model;
 			NpcPlacematData[] placematData = placematModel.npcs;
 
 			if (placematData == null || placematData.Length <= 0) {
 				LogIt.Error(this, "Unable to SpawnExistingBags. Received null placematModel.npcs.");
 			}
 
-			if (PlacematModel.ContainsVectorZeroPosition(placematModel)) {
+			if (PlacematPlayerData.ContainsVectorZeroPosition(placematModel)) {
 				LogIt.Error(this, "Placemat NPCs have zero positions");
 			}
 
@@ -470,7 +470,7 @@ namespace QuameVio.Lannodex {
 		}
 
 		TimeSpan? GetTimeBetweenIndividualCoinSpawns() {
-			PlacematModel placematModel = m_placematPresenter.Model;
+			PlacematPlayerData placematModel = m_placematPresenter.Model;
 			NpcPlacematData[] placematData = placematModel.npcs;
 
 			// figure out how many coins to hit the sauce
@@ -549,7 +549,7 @@ namespace QuameVio.Lannodex {
 			}
 
 			SmurfData smurfData;
-			bool found = m_smurfDatabase.TryGetData(npcId: npcId, value: out smurfData);
+			bool found = m_smurfDatabase.TryGetSmurfData(npcId, out smurfData);
 			if (found) {
 				return (smurfData.supressCoins == false);
 			}

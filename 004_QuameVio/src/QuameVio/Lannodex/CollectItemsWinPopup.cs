@@ -101,8 +101,7 @@ namespace QuameVio.Lannodex
 
 				var itemIcon = m_itemBars[i].itemIcon;
 				itemIcon.sprite = m_iconDatabase.GetIcon(m_itemGoals[i].itemName);
-				// Goal 0 starts at the HUD's first icon, and every later goal at the second.
-				var hudItemIcon = i == 0 ? m_smurfsGameplayHUD.itemObjectiveHud.firstIconTransform : m_smurfsGameplayHUD.itemObjectiveHud.secondIconTransform;
+				var hudItemIcon = m_smurfsGameplayHUD.itemObjectiveHud.GetItemTransform(m_itemGoals[i].itemName);
 
 				for (int j = 0; j < numberOfItemsCollectedThisLevel; j++)
 				{

@@ -12,6 +12,35 @@ namespace QuameVio.Lannodex {
 
         private bool m_hasSprite;
 
+        [SerializeField]
+        private string m_idleAnimName;
+
+        private string m_currentAnimName;
+
+        public string NpcIdleAnim => m_idleAnimName;
+
+        public string GetCurrentAnimationName() {
+            return m_currentAnimName;
+        }
+
+        /// <summary>
+        /// Plays the clip on the graphic's Animator, when it has one; the clip's own settings make it loop.
+        /// </summary>
+        public void PlayLoopingAnimation(string animName) {
+            Animator animator = GetComponentInChildren<Animator>();
+            if (animator != null) {
+                animator.Play(animName);
+            }
+            m_currentAnimName = animName;
+        }
+
+        public void FreezeNPC(bool freeze) {
+            Animator animator = GetComponentInChildren<Animator>();
+            if (animator != null) {
+                animator.speed = freeze ? 0f : 1f;
+            }
+        }
+
         private void Awake() {
             // Hides the image on start unless SetSprite already ran with a non-null sprite before
             // Awake.

@@ -39,7 +39,7 @@ namespace QuameVio.Lannodex
          SmurfData smurfData;
          // Unknown ids show the default "smurfBubble" icon; a known id whose icon is missing keeps
          // the image's current sprite.
-         if (m_smurfDatabase.TryGetData(npcId, out smurfData))
+         if (m_smurfDatabase.TryGetSmurfData(npcId, out smurfData))
          {
             var iconSprite = m_iconDatabase.GetIcon(smurfData.bubbleIconName);
             if (iconSprite)

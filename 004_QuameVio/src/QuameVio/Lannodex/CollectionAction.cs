@@ -110,6 +110,14 @@ namespace QuameVio.Lannodex
             }
         }
 
+        protected PlacematPresenter placematPresenter
+        {
+            get
+            {
+                return m_fsmReferences.placematPresenter;
+            }
+        }
+
         protected PlacematViewModel PlacematViewModel
         {
             get

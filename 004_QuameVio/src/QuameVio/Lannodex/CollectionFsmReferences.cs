@@ -52,6 +52,9 @@ namespace QuameVio.Lannodex
         [SerializeField]
         private RewardedAdFreeCoins m_rewardAdFreeCoinButtonObject;
 
+        [SerializeField]
+        private PlacematPresenter m_placematPresenter;
+
         #endregion // Private variables
 
         #region Convenience getters
@@ -145,6 +148,8 @@ namespace QuameVio.Lannodex
         public CoinShopFtueManager CoinShopFtueManager {get { return m_coinShopFtueManager; }}
 
         public RewardedAdFreeCoins RewardedAdFreeCoinsButtonObject { get { return m_rewardAdFreeCoinButtonObject; } }
+
+        public PlacematPresenter placematPresenter { get { return m_placematPresenter; } }
 
         #endregion // Convenience getters
 

@@ -96,6 +96,9 @@ namespace QuameVio.Lannodex
         private LannodexMinimapEventHUD m_minimapHud;
 
         [SerializeField]
+        private MainMissionHud m_mainMissionHud;
+
+        [SerializeField]
         private IconDatabase m_iconDatabase;
 
         [SerializeField]
@@ -103,6 +106,12 @@ namespace QuameVio.Lannodex
         public SeasonalEventHUD seasonalEventHud { get { return m_seasonalEventHud; } }
         public ChallengeModeHUD challengeModeHud { get { return m_challengeModeHud; } }
         public LannodexMinimapEventHUD minimapHud { get { return m_minimapHud; } }
+        public MainMissionHud mainMissionHud { get { return m_mainMissionHud; } }
+        public Transform CoinIconTransformRef { get { return m_coinCountHud.GetIconTransform(); } }
+
+        public event Action GoingToGameplayStarted;
+        public event Action StreakEventPopupCloseAction;
+        public event Action StreakEventEndedPopupCloseAction;
 
         public IconDatabase IconDB { get { return m_iconDatabase; } }
         public SmurfDatabase SmurfDB { get { return m_smurfDatabase; } }
@@ -718,6 +727,7 @@ namespace QuameVio.Lannodex
             saveService.Save(true);
 
             BaseGameInitializer.SetLevelConfiguration("replayLevel", false);
+            GoingToGameplayStarted?.Invoke();
             BaseGameInitializer.PlayLevel(gameplaySceneName);
 
             Sony.Analytics.Basic_Event("collection_play");
@@ -1331,6 +1341,7 @@ namespace QuameVio.Lannodex
             StreakEventPopupView popup = m_popupService.GetPopup<StreakEventPopupView>("StreakEventPopup");
             popup.CloseEvent -= CloseStreakEventPopup;
             m_popupService.ClosePopup(popup);
+            StreakEventPopupCloseAction?.Invoke();
         }
 
         public void OpenStreakEventEndedPopup()
@@ -1361,6 +1372,7 @@ namespace QuameVio.Lannodex
             ClosePopup popup = m_popupService.GetPopup<ClosePopup>("StreakEventEndedPopup");
             popup.CloseEvent -= StreakPopupEndedOnCloseEvent;
             m_popupService.ClosePopup(popup);
+            StreakEventEndedPopupCloseAction?.Invoke();
 
             StreakEventData? currentStreakEvent = StreakEventsManager.GetActiveEvent();
             if (currentStreakEvent != null && currentStreakEvent.Value.TimeRemaining != null && currentStreakEvent.Value.TimeRemaining.Value.TotalSeconds > 0)

@@ -74,7 +74,7 @@ namespace QuameVio.Lannodex
             for (int i = 0; i < m_graphicDatabase.npcGraphicData.Length; i++)
             {
                 SmurfData tempSmurfData;
-                if (m_smurfDatabase.TryGetData(m_graphicDatabase.npcGraphicData[i].npcId, out tempSmurfData) && tempSmurfData.npcType == NpcType.DECORATION)
+                if (m_smurfDatabase.TryGetSmurfData(m_graphicDatabase.npcGraphicData[i].npcId, out tempSmurfData) && tempSmurfData.npcType == NpcType.DECORATION)
                 {
                     InventorySmurfItem inventoryItem = Instantiate(m_individualSmurfItem, Vector3.zero, Quaternion.identity, m_gridParent);
                     // Resets the local position after parenting so the grid layout starts from the
@@ -100,7 +100,7 @@ namespace QuameVio.Lannodex
                 if (m_smurfDatabase.NpcExists(inventoryItem.NpcId))
                 {
                     SmurfData tempSmurfData;
-                    if (m_smurfDatabase.TryGetData(inventoryItem.NpcId, out tempSmurfData))
+                    if (m_smurfDatabase.TryGetSmurfData(inventoryItem.NpcId, out tempSmurfData))
                     {
                         // Found the data, unlocks the item
 

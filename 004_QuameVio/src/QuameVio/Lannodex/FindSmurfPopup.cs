@@ -42,9 +42,9 @@ namespace QuameVio.Lannodex
 
             // The out parameter overwrites this value, so the instance made here is never read.
             SmurfData reward = new SmurfData();
-            if (m_smurfDatabase.TryGetData(rewardId, out reward))
+            if (m_smurfDatabase.TryGetSmurfData(rewardId, out reward))
             {
-                text += Localization.GetText(reward.prettyName);
+                text += Localization.GetText(reward.nameLocalizationId);
                 m_missionBlurbText.text = text;
             } else
             {

@@ -25,6 +25,10 @@ namespace QuameVio.Lannodex
 		bool IsPickedUp { get; set; }
 		bool IsGettingStored { get; set; }
 		bool TriggerDestroy { get; set; } 
+		/// <summary>
+		/// Set to ask the view to spawn a coin bag on this character; the view hands the bag to the action.
+		/// </summary>
+		System.Action<CoinBag> RequestSpawnCoinBagAsync { get; set; }
 		RectTransform ScalerParent { get; }
 		CollectNpcAnimController ExistingAnimController { get; set; }
 		bool BlockedFromDropping { get; set; }

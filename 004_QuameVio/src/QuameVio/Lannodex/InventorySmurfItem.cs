@@ -93,7 +93,7 @@ namespace QuameVio.Lannodex
         /// <summary>
         ///     Id of the NPC
         /// </summary>
-        public string NpcId => m_npcData.smurfId;
+        public string NpcId => m_npcData.id;
 
         /// <summary>
         ///     Is the NPC item stored
@@ -238,7 +238,7 @@ namespace QuameVio.Lannodex
             }
             else
             {
-                if (_smurfData.smurfUnlockType == UnlockType.BASEGAME)
+                if (_smurfData.smurfUnlockType == SmurfData.SmurfUnlockType.BASEGAME)
                 {
                     m_blueBG.gameObject.SetActive(true);
                     m_pinkBG.gameObject.SetActive(false);
@@ -327,7 +327,7 @@ namespace QuameVio.Lannodex
             // LoadedCallback applies the same state when it arrives.
             if (m_npcGraphicController != null)
             {
-                m_npcGraphicController.SetColorForNPC(m_unlockedColor);
+                m_npcGraphicController.SetColor(m_unlockedColor);
 
                 if (m_isNpcLoaded && m_npcGraphicController.GetCurrentAnimationName() != m_npcGraphicController.NpcIdleAnim)
                 {
@@ -348,7 +348,7 @@ namespace QuameVio.Lannodex
             {
                 // This overrides the unlocked colour set above, so stored characters show the
                 // default colour and unstored ones a distinct colour.
-                m_npcGraphicController.SetColorForNPC(IsStored ? m_defaultColorForNPC : m_notStoredColorForNPC);
+                m_npcGraphicController.SetColor(IsStored ? m_defaultColorForNPC : m_notStoredColorForNPC);
             }
         }
 
@@ -381,11 +381,11 @@ namespace QuameVio.Lannodex
                 // play idle animation
                 if (!String.IsNullOrEmpty(m_npcGraphicController.NpcIdleAnim))
                     m_npcGraphicController.PlayLoopingAnimation(m_npcGraphicController.NpcIdleAnim);
-                m_npcGraphicController.SetColorForNPC(m_lockedColor);
+                m_npcGraphicController.SetColor(m_lockedColor);
 
                 if (m_itemTitleText)
                 {
-                    if (m_npcData.smurfUnlockType == UnlockType.BASEGAME)
+                    if (m_npcData.smurfUnlockType == SmurfData.SmurfUnlockType.BASEGAME)
                     {
                         if (Localization.HasTextId(missionUnlockKey))
                         {
@@ -409,7 +409,7 @@ namespace QuameVio.Lannodex
                             // dependent on daily gifting
                             m_itemTitleText.text = Localization.GetText(dailyGiftUnlockKey);
                         }
-                        else if (m_npcData.smurfUnlockType == UnlockType.SEASONALEVENT)
+                        else if (m_npcData.smurfUnlockType == SmurfData.SmurfUnlockType.SEASONALEVENT)
                         {
                             // dependent on seasonal event
                             m_itemTitleText.text = Localization.GetText(seasonalEventUnlockKey);
@@ -424,7 +424,7 @@ namespace QuameVio.Lannodex
             }
             else
             {
-                m_npcGraphicController.SetColorForNPC(m_unlockedColor);
+                m_npcGraphicController.SetColor(m_unlockedColor);
                 m_npcGraphicController.FreezeNPC(false);
 
                 // unlocked smurf, show idle animation and the NPC name in the title
@@ -433,10 +433,10 @@ namespace QuameVio.Lannodex
 
                 if (m_itemTitleText)
                 {
-                    m_itemTitleText.text = Localization.GetText(m_npcData.prettyName);
+                    m_itemTitleText.text = Localization.GetText(m_npcData.nameLocalizationId);
                 }
 
-                m_npcGraphicController.SetColorForNPC(IsStored ? m_defaultColorForNPC : m_notStoredColorForNPC);
+                m_npcGraphicController.SetColor(IsStored ? m_defaultColorForNPC : m_notStoredColorForNPC);
             }
 
             // Also set here so a load finishing before or without Update's flag still enables
@@ -487,7 +487,7 @@ namespace QuameVio.Lannodex
             // IsStored value.
             IsStored = true;
             m_itemAnimator.SetBool(animatorStoredKey, true);
-            m_npcGraphicController.SetColorForNPC(m_defaultColorForNPC);
+            m_npcGraphicController.SetColor(m_defaultColorForNPC);
         }
     }
 }

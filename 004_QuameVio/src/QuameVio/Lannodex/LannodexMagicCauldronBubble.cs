@@ -232,7 +232,7 @@ namespace QuameVio.Lannodex
                 {
                     if (bubble != null)
                     {
-                        if (bubble.bubbleType == (int)BubbleType.NONE)
+                        if (bubble.bubbleType == (int)BubbleType.Unsupported)
                         {
                             isEmpty = true;
                         }
@@ -265,7 +265,7 @@ namespace QuameVio.Lannodex
                 {
                     if (bubble != null)
                     {
-                        if (bubble.bubbleType != (int)BubbleType.NONE && bubble.bubbleType != (int)BubbleType.REGULAR)
+                        if (bubble.bubbleType != (int)BubbleType.Unsupported && bubble.bubbleType != (int)BubbleType.NormalColored)
                         {
                             isObstacle = true;
                         }

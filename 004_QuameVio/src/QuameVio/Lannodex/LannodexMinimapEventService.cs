@@ -60,7 +60,7 @@ namespace QuameVio.Lannodex
 			MinimapEventData currentEvent = null;
 			while (currentEvent == null)
 			{
-				currentEvent = MinimapEventManager.Instance.GetActiveEvent();
+				currentEvent = MinimapEventManager.Instance.GetActiveOrUpcomingEvent();
 
 				if (currentEvent == null)
 				{
@@ -82,7 +82,7 @@ namespace QuameVio.Lannodex
 		/// </summary>
 		public void CompleteCurrentEvent()
 		{
-			MinimapEventData currentEvent = MinimapEventManager.Instance.GetActiveEvent();
+			MinimapEventData currentEvent = MinimapEventManager.Instance.GetActiveOrUpcomingEvent();
 			if (currentEvent == null)
 			{
 				LogIt.Error(this, "Expected a currentEvent to complete.");
@@ -121,7 +121,7 @@ namespace QuameVio.Lannodex
 
 		public string GetRewardIdForCurrentEvent()
 		{
-			MinimapEventData currentEvent = MinimapEventManager.Instance.GetActiveEvent();
+			MinimapEventData currentEvent = MinimapEventManager.Instance.GetActiveOrUpcomingEvent();
 			// Null when no event is active.
 			return currentEvent != null ? currentEvent.rewardDataId : null;
 		}
@@ -263,7 +263,7 @@ namespace QuameVio.Lannodex
 		{
 			yield return null;
 
-			MinimapEventData currentEvent = MinimapEventManager.Instance.GetActiveEvent();
+			MinimapEventData currentEvent = MinimapEventManager.Instance.GetActiveOrUpcomingEvent();
 			if (currentEvent == null)
 			{
 				LogIt.Error(this, "null currentEvent");

@@ -297,7 +297,7 @@ namespace QuameVio.Lannodex
 
 			if (goDirectlyToSmurfsTab)
 			{
-				popup.GoToSmurfPaneWhenOpen();
+				popup.GoToMivilinPaneWhenOpen();
 			}
 		}
 

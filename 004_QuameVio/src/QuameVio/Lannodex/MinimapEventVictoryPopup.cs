@@ -26,7 +26,7 @@ namespace QuameVio.Lannodex
             
             // Opened after a win, so the progress before this level is the current progress minus
             // one. Example: 3 of 10 done shows 2/10 and a fill of 0.2.
-            m_qProgressBeforeLevel = SmurfsMinimapEventService.Instance.GetCurrentEventProgress()-1;
+            m_qProgressBeforeLevel = QuameVio.MinimapEvent.MinimapEventManager.Instance.GetCurrentEventProgress()-1;
             var startingFillAmount = m_qProgressBeforeLevel / (float)QuameVio.MinimapEvent.MinimapEventManager.numberOfLevels;
             
             m_progressText.text = m_qProgressBeforeLevel + "/" + QuameVio.MinimapEvent.MinimapEventManager.numberOfLevels;
@@ -50,7 +50,7 @@ namespace QuameVio.Lannodex
         private void UpdateData()
         {
             int progressFill = m_qProgressBeforeLevel;
-            int progressTo   = SmurfsMinimapEventService.Instance.GetCurrentEventProgress();
+            int progressTo   = QuameVio.MinimapEvent.MinimapEventManager.Instance.GetCurrentEventProgress();
             int progressTotal  = QuameVio.MinimapEvent.MinimapEventManager.numberOfLevels;
             
             //Adding a filling sound on tweening

@@ -208,7 +208,7 @@ namespace QuameVio.Lannodex
 				SmurfData smurf;
 				// A goal naming a smurf shows that smurf's bubble icon, or the RainbowBox icon
 				// when its coins are suppressed.
-				if (isSmurfType && m_smurfDatabase.TryGetData(name,out smurf))
+				if (isSmurfType && m_smurfDatabase.TryGetSmurfData(name,out smurf))
 				{
 					if (smurf.supressCoins)
 					{
@@ -241,7 +241,7 @@ namespace QuameVio.Lannodex
 				SmurfData smurf;
 				// Unlike the first goal, the resolved icon name is written back into
 				// data.itemGoals.
-				if (isSmurfType && m_smurfDatabase.TryGetData(data.itemGoals[1].itemName,out smurf))
+				if (isSmurfType && m_smurfDatabase.TryGetSmurfData(data.itemGoals[1].itemName,out smurf))
 				{
 					if (smurf.supressCoins)
 					{
@@ -271,7 +271,7 @@ namespace QuameVio.Lannodex
 
 				bool isSmurfType = m_smurfDatabase.NpcExists (data.itemGoals[2].itemName);
 				SmurfData smurf;
-				if (isSmurfType && m_smurfDatabase.TryGetData (data.itemGoals[2].itemName, out smurf))
+				if (isSmurfType && m_smurfDatabase.TryGetSmurfData(data.itemGoals[2].itemName, out smurf))
 				{
 					if (smurf.supressCoins)
 					{

@@ -160,7 +160,7 @@ namespace QuameVio.Lannodex
 			BaseGameInitializer.SetLevelConfiguration("isMiniMapLevel", false);
 			
 			BaseGameInitializer.SetLevelConfiguration("levelIndex", levelIndex);
-			BaseGameInitializer.PlayLevel(gameplaySceneName, false);
+			BaseGameInitializer.PlayLevel(gameplaySceneName);
 		}
 		
 		public void GoToVillage()

@@ -42,6 +42,13 @@ namespace QuameVio.Lannodex {
         public bool wasRefunded;
 
         /// <summary>
+        /// Coin bag state: whether this NPC may carry a bag, the coins in it, and whether it has one now.
+        /// </summary>
+        public bool canHasCoins;
+        public int CoinsInBag;
+        public bool HasCoinBag;
+
+        /// <summary>
         /// Chains to the private constructor, which zeroes every field and sets the default
         /// location before these assignments overwrite it.
         /// </summary>

@@ -227,14 +227,14 @@ namespace QuameVio.Lannodex
             // Stays false until the pop-in tween ends, which blocks drag and tap while the
             // character is still appearing.
             m_isAnimLoaded = false;
-            var npcAnimationData = m_smurfDatabase.GetAnimData(npcId);
-            if (npcAnimationData == null)
+            BasePlaceableData npcData;
+            if (!m_smurfDatabase.TryGetBasePlaceableData(npcId, out npcData))
             {
                 LogIt.Error(this, "null npcAnimationData");
                 yield break;
             }
 
-            var animResourceLoader = animLoader.GetAnimInstanceAsync(npcId, (CollectionNpcAnimationData)npcAnimationData);
+            var animResourceLoader = animLoader.GetAnimInstanceAsync(npcId, npcData.modelData);
 
             yield return animResourceLoader;
 
@@ -386,7 +386,7 @@ namespace QuameVio.Lannodex
             else
             {
                 anim1TransformRectTransform = 
-                    FindObjectOfType<CollectionPanesController>().GetTransformOfLannodexTab();
+                    FindObjectOfType<CollectionPanesController>().GetTransformOfSmurfsTab();
             }
 
 

@@ -210,6 +210,12 @@ namespace QuameVio.Lannodex
 			set { SetProperty(ref m_triggerDestroyBackingField, value, "TriggerDestroy"); }
 		}
 
+		public Action<CoinBag> RequestSpawnCoinBagAsync
+		{
+			get { return m_requestSpawnCoinBagAsyncBackingField; }
+			set { SetProperty(ref m_requestSpawnCoinBagAsyncBackingField, value, "RequestSpawnCoinBagAsync"); }
+		}
+
 		public RectTransform ScalerParent
 		{
 			get { return m_scalerParentBackingField; }
@@ -276,6 +282,7 @@ namespace QuameVio.Lannodex
 		private bool m_isPickedUpBackingField;
 		private bool m_isGettingStoredBackingField;
 		private bool m_triggerDestroyBackingField;
+		private Action<CoinBag> m_requestSpawnCoinBagAsyncBackingField;
 		private RectTransform m_scalerParentBackingField;
 		private string m_decorationRequest;
 		private bool m_decorationRequestComplete;

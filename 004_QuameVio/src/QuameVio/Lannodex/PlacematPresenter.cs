@@ -76,7 +76,7 @@ namespace QuameVio.Lannodex {
 		private PlacematNpc m_missionGiverNpc;
 		private bool m_areNpcsInteractable = true;
 
-		private PlacematModel m_tempPlacematModel = new PlacematModel ();
+		private PlacematPlayerData m_tempPlacematModel = new PlacematPlayerData ();
 
 		private string m_lastClickedNpc = string.Empty;
 
@@ -158,7 +158,7 @@ namespace QuameVio.Lannodex {
 		}
 
 		public bool IsSmurfAvailableOnLocation (string npcId, string location) {
-			PlacematModel data = this.Model;
+			PlacematPlayerData data = this.Model;
 			if (data.npcs.Length == 0) {
 				LogIt.Mukul("The count of npcs in the model are zero");
 				return false;
@@ -346,7 +346,7 @@ namespace QuameVio.Lannodex {
 		/// model is regenerated from unlocked npcs and written back. Without playerData a fresh,
 		/// unsaved model is returned.
 		/// </summary>
-		public PlacematModel Model {
+		public PlacematPlayerData Model {
 			get {
 				if (m_tempModelSet) {
 					if (m_tempPlacematModel.npcs == null) {
@@ -356,12 +356,12 @@ namespace QuameVio.Lannodex {
 				}
 				if (saveService == null || saveService.playerData == null) {
 					LogIt.Error(this, "null playerData.");
-					return new PlacematModel();
+					return new PlacematPlayerData();
 				}
 
 				if (saveService.playerData.placematPositions.npcs == null || saveService.playerData.placematPositions.npcs.Length <= 0) {
 					LogIt.Error(this, "Unable to find PlacematPositions. Generating.");
-					PlacematModel tempModel = new PlacematModel();
+					PlacematPlayerData tempModel = new PlacematPlayerData();
 					tempModel.npcs = CreatePlacematModel();
 					saveService.playerData.placematPositions = tempModel;
 				}
@@ -389,7 +389,7 @@ namespace QuameVio.Lannodex {
 		/// <summary>
 		/// Once set, all saving in this presenter is disabled for the rest of its lifetime.
 		/// </summary>
-		public void SetTempPlacematModel (PlacematModel _placematModel) {
+		public void SetTempPlacematModel (PlacematPlayerData _placematModel) {
 			if (_placematModel.npcs == null) {
 				LogIt.Error(this, "null _placematModel.npcs");
 			}
@@ -419,9 +419,9 @@ namespace QuameVio.Lannodex {
 				}
 
 				SmurfData unlockedNpcSmurfData;
-				if (m_smurfDatabase.TryGetData(unlockedNpcId, out unlockedNpcSmurfData)) {
+				if (m_smurfDatabase.TryGetSmurfData(unlockedNpcId, out unlockedNpcSmurfData)) {
 					Vector2 newMatPosition = VectorHelper.GetNonZeroVector2();
-					NpcPlacematData npcPlacematData = new NpcPlacematData(unlockedNpcId, !unlockedNpcSmurfData.supressCoins, newMatPosition, "villageLocation");
+					NpcPlacematData npcPlacematData = new NpcPlacematData(unlockedNpcId, unlockedNpcId, "villageLocation", new int2(0), false) { canHasCoins = !unlockedNpcSmurfData.supressCoins, matPosition = newMatPosition };
 					npcPlacematDatas.Add(npcPlacematData);
 				} else {
 					LogIt.Error(this, "Unable to find smurfData for " + unlockedNpcId);
@@ -434,7 +434,7 @@ namespace QuameVio.Lannodex {
 			return npcPlacematDatas.ToArray();
 		}
 
-		private void ValidateModel (PlacematModel m_model) {
+		private void ValidateModel (PlacematPlayerData m_model) {
 			if (m_model.npcs != null) {
 				for (int i = 0; i < m_model.npcs.Length; i++) {
 					if (string.IsNullOrEmpty(m_model.npcs [i].npcId)) {
@@ -444,7 +444,7 @@ namespace QuameVio.Lannodex {
 			}
 		}
 
-		private void RepositionNpcs (PlacematModel model) {
+		private void RepositionNpcs (PlacematPlayerData model) {
 			if (model.npcs == null || model.npcs.Length <= 0) {
 				RemoveAllNpcs();
 				return;
@@ -489,7 +489,7 @@ namespace QuameVio.Lannodex {
 		/// Removes mat npcs that are in storage, belong to another location, or are absent from the
 		/// model.
 		/// </summary>
-		private void RemoveUnlistedNpcs (PlacematModel model) {
+		private void RemoveUnlistedNpcs (PlacematPlayerData model) {
 			if (m_placematNpcs == null) {
 				LogIt.Error(this, "null m_placematNpcs");
 				return;

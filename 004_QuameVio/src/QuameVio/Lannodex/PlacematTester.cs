@@ -9,7 +9,7 @@ namespace QuameVio.Lannodex
 	/// </summary>
 	public class PlacematTester : MonoBehaviour {
 		[SerializeField]private PlacematPresenter m_presenter;
-		[SerializeField]private PlacematModel m_model;
+		[SerializeField]private PlacematPlayerData m_model;
 
 		private void Start () {
 			SendModelToPresenter();

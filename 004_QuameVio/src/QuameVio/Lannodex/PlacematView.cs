@@ -14,6 +14,20 @@ namespace QuameVio.Lannodex
         [SerializeField] private PlacematNpcView m_placematNpcViewPrefab;
         [SerializeField] private Transform m_npcsParent;
 
+        // Parts the free-position PlacematPresenter drives.
+        [SerializeField] private PinchToZoom m_pinchToZoom;
+        [SerializeField] private UnityEngine.EventSystems.StandaloneInputModule m_inputModule;
+        [SerializeField] private UnityEngine.UI.ScrollRect m_scrollRect;
+        [SerializeField] private Animator m_missionGiverScrim;
+        [SerializeField] private PlacematNpc m_placematNpcPrefab;
+
+        public PinchToZoom PinchToZoom => m_pinchToZoom;
+        public UnityEngine.EventSystems.StandaloneInputModule inputModule => m_inputModule;
+        public UnityEngine.UI.ScrollRect scrollRect => m_scrollRect;
+        public Animator missionGiverScrim => m_missionGiverScrim;
+        public PlacematNpc placematNpcPrefab => m_placematNpcPrefab;
+        public Transform npcsParent => m_npcsParent;
+
         private readonly List<PlacematNpcView> m_workingListForReorderingTransforms = new List<PlacematNpcView>();
         private HashSet<IPlacematNpcViewModel> m_oldNpcViewModelsToRemove = new HashSet<IPlacematNpcViewModel>();
 

@@ -8,5 +8,17 @@ namespace QuameVio.Lannodex {
     [Serializable]
     public class SmurfData : BasePlaceableData {
         public bool CanWalk;
+
+        /// <summary>
+        /// How the character is unlocked: BASEGAME by completing levels (requiredLevelNumberCompleted), SEASONALEVENT by an event.
+        /// </summary>
+        public enum SmurfUnlockType { BASEGAME, SEASONALEVENT }
+
+        public SmurfUnlockType smurfUnlockType;
+        public int requiredLevelNumberCompleted;
+        public bool supressCoins;
+        public string bubbleIconName;
+
+        public NpcType npcType => NpcType.SMURF;
     }
 }

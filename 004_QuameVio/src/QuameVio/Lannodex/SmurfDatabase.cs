@@ -99,6 +99,43 @@ namespace QuameVio.Lannodex {
             return decorationDictionary.ContainsKey(id);
         }
 
+        public bool NpcExists(string id) {
+            return HasSmurfData(id) || HasDecorationData(id);
+        }
+
+        public int Count => smurfDataCollection.Count;
+
+        public string GetBubbleIconName(string id) {
+            SmurfData smurfData;
+            return TryGetSmurfData(id, out smurfData) ? smurfData.bubbleIconName : null;
+        }
+
+        /// <summary>
+        /// Ids of the characters that completing levelsCompleted levels unlocks.
+        /// </summary>
+        public List<string> GetCollectedNpcIds(int levelsCompleted) {
+            List<string> ids = new List<string>();
+            foreach (SmurfData smurfData in smurfDataCollection) {
+                if (smurfData.smurfUnlockType == SmurfData.SmurfUnlockType.BASEGAME && smurfData.requiredLevelNumberCompleted <= levelsCompleted) {
+                    ids.Add(smurfData.id);
+                }
+            }
+            return ids;
+        }
+
+        public int GetCollectedNpcCount(int levelsCompleted) {
+            return GetCollectedNpcIds(levelsCompleted).Count;
+        }
+
+        /// <summary>
+        /// The player's unlocked NPCs together with those their completed levels grant.
+        /// </summary>
+        public HashSet<string> GetUnlockedNpcIds(SmurfsPlayerData playerData) {
+            HashSet<string> ids = playerData.unlockedNPCs == null ? new HashSet<string>() : new HashSet<string>(playerData.unlockedNPCs);
+            ids.UnionWith(GetCollectedNpcIds(playerData.highestLevelCompletedIndex + 1));
+            return ids;
+        }
+
         /// <summary>
         /// On a miss npcData is a new empty entry, never null.
         /// </summary>

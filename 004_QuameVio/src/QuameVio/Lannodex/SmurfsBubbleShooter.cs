@@ -208,7 +208,7 @@ namespace QuameVio.Lannodex {
         private int GetCollectionGoalCount(ILevelData lData) {
             int goalCount = 0;
             for(int i = 0; i < lData.bubbles.Count; i++) {
-                if(lData.bubbles[i].bubbleType == (int)BubbleType.Npcbubble) {
+                if(lData.bubbles[i].bubbleType == (int)BubbleType.NpcBubble) {
                     goalCount += 1;
                 } else if(lData.bubbles[i].bubbleType == (int)BubbleType.Npccenterbubble) {
                     return 1;
@@ -280,16 +280,16 @@ namespace QuameVio.Lannodex {
             // the fireworks threshold counts only bubbles cleared by this shot.
             m_bubblesDroppedOrPoppedThisTurn = 0;
             
-            if (thrownBubble.bubbleType == (int)BubbleType.Rainbow) 
+            if (thrownBubble.bubbleType == (int)BubbleType.RainbowBubble) 
                 QuestEventBus.Publish((int)EQuestCategory.UsedRainbowBubble, 1);
             
-            if (thrownBubble.bubbleType == (int)BubbleType.ColorClear) 
+            if (thrownBubble.bubbleType == (int)BubbleType.ColorClearBooster) 
                 QuestEventBus.Publish((int)EQuestCategory.UsedColorClearBubble, 1);
             
-            if (thrownBubble.bubbleType == (int)BubbleType.HorizontalZap) 
+            if (thrownBubble.bubbleType == (int)BubbleType.HorizontalZapBubble) 
                 QuestEventBus.Publish((int)EQuestCategory.UsedHorizontalZapBubble, 1);
             
-            if (thrownBubble.bubbleType == (int)BubbleType.VerticalZap) 
+            if (thrownBubble.bubbleType == (int)BubbleType.VerticalZapBubble) 
                 QuestEventBus.Publish((int)EQuestCategory.UsedVerticalZapBubble, 1);
 
             // Any throw ends the looping super-activation sound, whatever kind of bubble was
@@ -603,10 +603,10 @@ namespace QuameVio.Lannodex {
             }
             
             BubbleQueue.bubbleCount = BubbleQueue.bubbleCount + 1;
-            BubbleQueue.InsertBubbleInQueue((int)BubbleType.Rainbow);
+            BubbleQueue.InsertBubbleInQueue((int)BubbleType.RainbowBubble);
             BubbleQueue.Reposition();
             UserLevelStats.boostersUsed_rainbowBubble++;
-            BubbleLauncher.SetBubbleIndexForAimline((int)BubbleType.Rainbow);
+            BubbleLauncher.SetBubbleIndexForAimline((int)BubbleType.RainbowBubble);
         }
 
         /// <summary>
@@ -628,10 +628,10 @@ namespace QuameVio.Lannodex {
             }
             
             BubbleQueue.bubbleCount = BubbleQueue.bubbleCount + 1;
-            BubbleQueue.InsertBubbleInQueue((int)BubbleType.HorizontalZap);
+            BubbleQueue.InsertBubbleInQueue((int)BubbleType.HorizontalZapBubble);
             BubbleQueue.Reposition();
             UserLevelStats.boostersUsed_horizontalZap++;
-            BubbleLauncher.SetBubbleIndexForAimline((int)BubbleType.HorizontalZap);
+            BubbleLauncher.SetBubbleIndexForAimline((int)BubbleType.HorizontalZapBubble);
         }
         
         public void DeactivateHorizontalZap() {
@@ -649,10 +649,10 @@ namespace QuameVio.Lannodex {
             }
             
             BubbleQueue.bubbleCount = BubbleQueue.bubbleCount + 1;
-            BubbleQueue.InsertBubbleInQueue((int)BubbleType.VerticalZap);
+            BubbleQueue.InsertBubbleInQueue((int)BubbleType.VerticalZapBubble);
             BubbleQueue.Reposition();
             UserLevelStats.boostersUsed_verticalZap++;
-            BubbleLauncher.SetBubbleIndexForAimline((int)BubbleType.VerticalZap);
+            BubbleLauncher.SetBubbleIndexForAimline((int)BubbleType.VerticalZapBubble);
         }
         
         public void DeactivateVerticalZap() {
@@ -670,13 +670,13 @@ namespace QuameVio.Lannodex {
             }
             
             BubbleQueue.bubbleCount = BubbleQueue.bubbleCount + 1;
-            BubbleQueue.InsertBubbleInQueue((int)BubbleType.ColorClear);
+            BubbleQueue.InsertBubbleInQueue((int)BubbleType.ColorClearBooster);
             BubbleQueue.Reposition();
             UserLevelStats.boostersUsed_colorClear++;
             // Board bubbles are moved to layer 20 while colour clear is loaded. Their original
             // layers are kept so Deactivate or the throw can put them back.
             SetAllBubblesOnSinkHoleLayer();
-            BubbleLauncher.SetBubbleIndexForAimline((int)BubbleType.ColorClear);
+            BubbleLauncher.SetBubbleIndexForAimline((int)BubbleType.ColorClearBooster);
         }
 
         public void DeactivateColorClearBoosterBubble() {
@@ -815,14 +815,14 @@ namespace QuameVio.Lannodex {
                 int bubbleCount = Board.GetAllCellsNonAlloc(ref m_allBubblesForIsGameWonCheck);
                 for(int i = 0; i < bubbleCount; i++) {
                     //Return false if a normal bubble is left
-                    if(m_allBubblesForIsGameWonCheck[i].bubbleType == (int)BubbleType.Standard ||
+                    if(m_allBubblesForIsGameWonCheck[i].bubbleType == (int)BubbleType.NormalColored ||
                         m_allBubblesForIsGameWonCheck[i].bubbleType == (int)BubbleType.EightColorBubble ||
                         m_allBubblesForIsGameWonCheck[i].bubbleType == (int)BubbleType.HorizontalSwapBubble ||
                         m_allBubblesForIsGameWonCheck[i].bubbleType == (int)BubbleType.DoubleHitBubble ||
                         m_allBubblesForIsGameWonCheck[i] is GhostBubble ||
                         m_allBubblesForIsGameWonCheck[i].bubbleType == (int)BubbleType.FluffballBubble ||
                         m_allBubblesForIsGameWonCheck[i].bubbleType == (int)BubbleType.FluffBubble ||
-                        m_allBubblesForIsGameWonCheck[i].bubbleType == (int)BubbleType.SmurfsDuplicatorBubble
+                        m_allBubblesForIsGameWonCheck[i].bubbleType == (int)BubbleType.DuplicatorBubble
                     ) {
                         return false;
                     }
@@ -851,7 +851,7 @@ namespace QuameVio.Lannodex {
         protected override IEnumerator EndTurnSequence() {
             // Between turns the aim line shows the standard bubble; StartTurnSequence switches it
             // back to the active bubble's type.
-            BubbleLauncher.SetBubbleIndexForAimline((int)BubbleType.Standard);
+            BubbleLauncher.SetBubbleIndexForAimline((int)BubbleType.NormalColored);
             return base.EndTurnSequence();
         }
         
@@ -1142,7 +1142,7 @@ namespace QuameVio.Lannodex {
                 for(int c = 0; c < Board.colCount; c++) {
                     int numBubbles = Board.GetCellsNonAlloc(ref QuameVio.BubbleShooter.BubbleShooter.PreAllocatedBubbleCache, c, r);
                     if(numBubbles == 1
-                            && QuameVio.BubbleShooter.BubbleShooter.PreAllocatedBubbleCache[0].bubbleType == (int)BubbleType.Standard) {
+                            && QuameVio.BubbleShooter.BubbleShooter.PreAllocatedBubbleCache[0].bubbleType == (int)BubbleType.NormalColored) {
                         coloredBubbles.Add(QuameVio.BubbleShooter.BubbleShooter.PreAllocatedBubbleCache[0]);
                     }
                 }
@@ -1217,16 +1217,16 @@ namespace QuameVio.Lannodex {
         /// </summary>
         public bool IsBoosterActive(BoosterType boosterType) {
             if(boosterType == BoosterType.RainbowBubble) {
-                return BubbleQueue.activeBubble != null && BubbleQueue.activeBubble.bubbleType == (int)BubbleType.Rainbow;
+                return BubbleQueue.activeBubble != null && BubbleQueue.activeBubble.bubbleType == (int)BubbleType.RainbowBubble;
             }
             if(boosterType == BoosterType.VerticalZap) {
-                return BubbleQueue.activeBubble != null && BubbleQueue.activeBubble.bubbleType == (int)BubbleType.VerticalZap;
+                return BubbleQueue.activeBubble != null && BubbleQueue.activeBubble.bubbleType == (int)BubbleType.VerticalZapBubble;
             }
             if(boosterType == BoosterType.HorizontalZap) {
-                return BubbleQueue.activeBubble != null && BubbleQueue.activeBubble.bubbleType == (int)BubbleType.HorizontalZap;
+                return BubbleQueue.activeBubble != null && BubbleQueue.activeBubble.bubbleType == (int)BubbleType.HorizontalZapBubble;
             }
             if(boosterType == BoosterType.ColorClear) {
-                return BubbleQueue.activeBubble != null && BubbleQueue.activeBubble.bubbleType == (int)BubbleType.ColorClear;
+                return BubbleQueue.activeBubble != null && BubbleQueue.activeBubble.bubbleType == (int)BubbleType.ColorClearBooster;
             }
             return false;
         }
@@ -1242,19 +1242,19 @@ namespace QuameVio.Lannodex {
         /// Unlike IsBoosterActive, these properties read activeBubble without a null check.
         /// </summary>
         public bool IsRainbowBoosterActive {
-            get { return BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.Rainbow; }
+            get { return BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.RainbowBubble; }
         }
         
         public bool IsVerticalZapBoosterActive {
-            get { return BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.VerticalZap; }
+            get { return BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.VerticalZapBubble; }
         }
         
         public bool IsHorizontalZapBoosterActive {
-            get { return BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.HorizontalZap; }
+            get { return BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.HorizontalZapBubble; }
         }
         
         public bool IsPaintBucketBoosterActive {
-            get { return BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.ColorClear; }
+            get { return BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.ColorClearBooster; }
         }
 
         public bool BoosterOrSuperIsActiveInLauncher {
@@ -1269,10 +1269,10 @@ namespace QuameVio.Lannodex {
         
         public bool IsSuperActive {
             get {
-                return BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.Super0 ||
-                    BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.Super1 ||
-                    BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.Super2 ||
-                    BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.Super3;
+                return BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.SuperBubble ||
+                    BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.BounceSuper ||
+                    BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.NorthSuper ||
+                    BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.VSplit;
             }
         }
 

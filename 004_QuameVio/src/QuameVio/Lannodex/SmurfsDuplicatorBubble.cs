@@ -209,7 +209,7 @@ namespace QuameVio.Lannodex
         {
             // Only colored bubbles landing exactly on this cell set the shared hit color; other
             // types leave it unchanged.
-            if (position == Position && landingBubble.bubbleType == BubbleType.Colored)
+            if (position == Position && landingBubble.bubbleType == BubbleType.NormalColored)
             {
                 ColoredBubble coloredBubble = landingBubble as ColoredBubble;
                 mirrorHitColor = coloredBubble.bubbleColorMask;

@@ -28,7 +28,7 @@ namespace QuameVio.Lannodex
             if (!m_rewardDataLoaded)
             {
                 //Get reward data
-                m_rewardData = SmurfsMinimapEventService.Instance.GetRewardDataForCurrentEvent();
+                m_rewardData = QuameVio.MinimapEvent.MinimapEventManager.Instance.GetRewardDataForCurrentEvent();
                 // With a null reward or no boosters, the slots are left untouched rather than
                 // cleared.
                 if (m_rewardData != null && m_rewardData.boosters.Count > 0)

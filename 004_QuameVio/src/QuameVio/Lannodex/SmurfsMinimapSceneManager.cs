@@ -102,7 +102,7 @@ namespace QuameVio.Lannodex
             // opened while the map is still animating.
             if (m_buttonAnimationsDone)
             {
-                int currentProgress = SmurfsMinimapEventService.Instance.GetCurrentEventProgress();
+                int currentProgress = MinimapEventManager.Instance.GetCurrentEventProgress();
                 // Progress equal to numberOfLevels means every level is done, so there is no next
                 // level to open.
                 if (currentProgress < MinimapEventManager.numberOfLevels)
@@ -138,10 +138,10 @@ namespace QuameVio.Lannodex
             m_buttonAnimationsDone = false;
             // The intro plays once per event. It is marked as shown before the delay, so leaving
             // the scene mid-intro does not replay it.
-            if (!SmurfsMinimapEventService.Instance.IsIntroAnimShown())
+            if (!MinimapEventManager.Instance.IsIntroAnimShown())
             {
                 m_bgAnimator.SetInteger("Intro", 1);
-                SmurfsMinimapEventService.Instance.IntroAnimShownToUser();
+                MinimapEventManager.Instance.IntroAnimShownToUser();
                 
                 Sony.Analytics.Minimap_Event(MinimapEffector.STARTED);
                 
@@ -150,7 +150,7 @@ namespace QuameVio.Lannodex
             
             m_bgAnimator.SetInteger("Intro", 2);
             
-            string lastLevelOutcome = SmurfsMinimapEventService.Instance.GetLastLevelStatus();
+            string lastLevelOutcome = MinimapEventManager.Instance.GetLastLevelStatus();
             // After a loss, TriggerAvatarAnimations sets up the nodes itself before playing the
             // fallback, so they are not set up here first.
             if (lastLevelOutcome != "LOSE")
@@ -193,8 +193,8 @@ namespace QuameVio.Lannodex
 
         private void TriggerAvatarAnimations()
         {
-            m_currentProgress = SmurfsMinimapEventService.Instance.GetCurrentEventProgress();
-            string lastLevelStatus = SmurfsMinimapEventService.Instance.GetLastLevelStatus();
+            m_currentProgress = MinimapEventManager.Instance.GetCurrentEventProgress();
+            string lastLevelStatus = MinimapEventManager.Instance.GetLastLevelStatus();
             // With no recorded outcome the avatar already stands on the next node (progress + 1).
             // After a win or loss it starts one node back at progress, but never below 1, so the
             // Next or Fallback trigger can move it.
@@ -212,7 +212,7 @@ namespace QuameVio.Lannodex
             }
             
             //This value should be reset after we get the data and trigger the animation
-            SmurfsMinimapEventService.Instance.ResetLevelWinStatus();
+            MinimapEventManager.Instance.ResetLevelWinStatus();
 
             if (!string.IsNullOrEmpty(lastLevelStatus))
             {
@@ -228,7 +228,7 @@ namespace QuameVio.Lannodex
                     
                     // A loss resets event progress, so the GetCurrentEventProgress calls just
                     // below already see the reset value.
-                    SmurfsMinimapEventService.Instance.ResetCurrentMinimapEvent();
+                    MinimapEventManager.Instance.ResetMinimapLevelProgress();
                 }
                 
                 TriggerInitialButtonAnimations();
@@ -249,8 +249,8 @@ namespace QuameVio.Lannodex
 
         private void TriggerInitialButtonAnimations()
         {
-            m_currentProgress = SmurfsMinimapEventService.Instance.GetCurrentEventProgress();
-            string lastLevelStatus = SmurfsMinimapEventService.Instance.GetLastLevelStatus();
+            m_currentProgress = MinimapEventManager.Instance.GetCurrentEventProgress();
+            string lastLevelStatus = MinimapEventManager.Instance.GetLastLevelStatus();
             
             for (int i = 0; i < m_buttonAnimators.Length; i++)
             {
@@ -279,7 +279,7 @@ namespace QuameVio.Lannodex
 
         private void TriggerButtonAnimations()
         {
-            m_currentProgress = SmurfsMinimapEventService.Instance.GetCurrentEventProgress();
+            m_currentProgress = MinimapEventManager.Instance.GetCurrentEventProgress();
             
             //check if the minimap event has ended/ or all levels are completed
             if (m_currentProgress == MinimapEventManager.numberOfLevels)
@@ -369,7 +369,7 @@ namespace QuameVio.Lannodex
         {
             // The event is completed before leaving, so returning to the collection scene does not
             // reopen this expired event.
-            SmurfsMinimapEventService.Instance.CompleteCurrentEvent();
+            MinimapEventManager.Instance.CompleteCurrentEvent();
             CloseEventEndedPopup();
             GotoCollectionScene();
         }
@@ -389,11 +389,12 @@ namespace QuameVio.Lannodex
 
         public void OpenLevel(int levelNumber)
         {
-            if (SmurfsMinimapEventService.Instance.IsUserAllowedToPlayLevel(levelNumber))
+            if (MinimapEventManager.Instance.IsUserAllowedToPlayLevel(levelNumber))
             {
                 // levelNumber is 1-based, while levelsFileList and m_buttonAnimators are 0-based.
                 string path = CurrentMinimapEventData.levelsFileList[levelNumber - 1];
-                ILevelData onlineLevel = LevelLoader.LoadFromFile<SmurfsLevelData>(DownloadManager.Instance.GetLocalPath(path));
+                ILevelData onlineLevel;
+                LevelLoader.Instance.TryLoadFromDownloadManager(path, out onlineLevel);
 
                 if (onlineLevel != null)
                 {
@@ -412,7 +413,7 @@ namespace QuameVio.Lannodex
                             SmurfsSaveService.Instance.Save();    
                         }
                         
-                        BaseGameInitializer.PlayLevelWithMapZoom("SmurfsGameplay", onlineLevel);
+                        BaseGameInitializer.PlayLevel("SmurfsGameplay");
                         Sony.Analytics.BeginTrackLoadTime(LoadTimeTrackType.MINIMAP_GAME);
                     }
                     else
@@ -428,7 +429,7 @@ namespace QuameVio.Lannodex
                 levelLocked.toolTipText.id = "MiniMapEvent_LevelLockedText";
                 ToolTipService.instance.OpenAt(levelLocked, (Vector2)m_buttonAnimators[levelNumber - 1].transform.position);
                 LogIt.Mukul("You are not allowed to play this level...you gotta complete Level :" +
-                     (SmurfsMinimapEventService.Instance.GetCurrentEventProgress()+1));
+                     (MinimapEventManager.Instance.GetCurrentEventProgress()+1));
             }
         }
         
@@ -444,7 +445,7 @@ namespace QuameVio.Lannodex
         public void ForceWin()
         {
             // Editor-only cheat reached from the context menu. It records a win for a fixed level.
-            SmurfsMinimapEventService.Instance.RecordLevelWin(5);
+            MinimapEventManager.Instance.RecordLevelWin(5);
         }
         
         [ContextMenu("Force Time end")]

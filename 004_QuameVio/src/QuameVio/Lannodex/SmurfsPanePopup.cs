@@ -66,10 +66,10 @@ namespace QuameVio.Lannodex
         {
             for (var i = 0; i < m_graphicDatabase.npcGraphicData.Length; i++)
             {
-                if (!m_smurfDatabase.TryGetData(m_graphicDatabase.npcGraphicData[i].npcId, out SmurfData data))
+                if (!m_smurfDatabase.TryGetSmurfData(m_graphicDatabase.npcGraphicData[i].npcId, out SmurfData data))
                     continue;
                 
-                if (data.smurfUnlockType != SmurfData.SmurfUnlockType.Mission || data.npcType != NpcType.SMURF)
+                if (data.smurfUnlockType != SmurfData.SmurfUnlockType.BASEGAME || data.npcType != NpcType.SMURF)
                     continue;
 
                 var createdItem = Instantiate(m_individualSmurfItem, Vector3.zero, Quaternion.identity, m_missionGridParent);
@@ -86,11 +86,11 @@ namespace QuameVio.Lannodex
 
             for (var i = 0; i < m_graphicDatabase.npcGraphicData.Length; i++)
             {
-                if (!m_smurfDatabase.TryGetData(m_graphicDatabase.npcGraphicData[i].npcId, out SmurfData data))
+                if (!m_smurfDatabase.TryGetSmurfData(m_graphicDatabase.npcGraphicData[i].npcId, out SmurfData data))
                     continue;
                 
                 // Every unlock type other than Mission goes to the event grid.
-                if (data.smurfUnlockType == SmurfData.SmurfUnlockType.Mission || data.npcType != NpcType.SMURF)
+                if (data.smurfUnlockType == SmurfData.SmurfUnlockType.BASEGAME || data.npcType != NpcType.SMURF)
                     continue;
 
                 var createdItem = Instantiate(m_individualSmurfItem, Vector3.zero, Quaternion.identity, m_eventSmurfsGridParent);
@@ -117,7 +117,7 @@ namespace QuameVio.Lannodex
                     continue;
                 }
                 
-                if (!m_smurfDatabase.TryGetData(smurfInItem.NpcId, out SmurfData data))
+                if (!m_smurfDatabase.TryGetSmurfData(smurfInItem.NpcId, out SmurfData data))
                 {
                     smurfInItem.LockSmurf();
                     continue;

@@ -31,8 +31,8 @@ namespace QuameVio.Lannodex
             {
                 if(maybeEvent.Value.TimeRemaining == null || maybeEvent.Value.TimeRemaining.Value.TotalSeconds <= 0f)
                 {
-                        hud.StreakEventHudRef.StreakEventEndedPopupCloseAction += OnStreakEventEndedPopupCloseAction;
-                        hud.StreakEventHudRef.OpenStreakEventEndedPopup();
+                        hud.StreakEventEndedPopupCloseAction += OnStreakEventEndedPopupCloseAction;
+                        hud.OpenStreakEventEndedPopup();
                 }
                 else
                 {
@@ -48,8 +48,8 @@ namespace QuameVio.Lannodex
 
                 if (maybeEvent.Value.TimeRemaining != null && maybeEvent.Value.TimeRemaining.Value.TotalSeconds > 0f)
                 {
-                    hud.StreakEventHudRef.StreakEventPopupCloseAction += OnStreakEventPopupCloseAction;
-                    hud.StreakEventHudRef.OpenStreakEventPopup(true);
+                    hud.StreakEventPopupCloseAction += OnStreakEventPopupCloseAction;
+                    hud.OpenStreakEventPopup(true);
                 }
                 else
                 {
@@ -62,13 +62,13 @@ namespace QuameVio.Lannodex
         {
             // The handler unsubscribes itself, so a later popup close does not finish this action
             // again.
-            hud.StreakEventHudRef.StreakEventEndedPopupCloseAction -= OnStreakEventEndedPopupCloseAction;
+            hud.StreakEventEndedPopupCloseAction -= OnStreakEventEndedPopupCloseAction;
             Finish();
         }
 
         private void OnStreakEventPopupCloseAction()
         {
-            hud.StreakEventHudRef.StreakEventPopupCloseAction -= OnStreakEventPopupCloseAction;
+            hud.StreakEventPopupCloseAction -= OnStreakEventPopupCloseAction;
             Finish();
         }
     }

@@ -124,11 +124,11 @@ namespace QuameVio.Lannodex
 			switch (superType)
 			{
 				case "Bomb":
-					 return (int)BubbleType.Bomb;
+					 return (int)BubbleType.SuperBubble;
 				case "Bounce":
-					return (int)BubbleType.Bounce;
+					return (int)BubbleType.BounceSuper;
 				case "North":
-					return (int)BubbleType.North;
+					return (int)BubbleType.NorthSuper;
 				case "V Split":
 					return (int)BubbleType.VSplit;
 			}
@@ -184,7 +184,7 @@ namespace QuameVio.Lannodex
 			}
 			
 			var type = m_bubbleLauncher.lastBubbleShot.bubbleType;
-			if (type == (int)BubbleType.Bomb || type == (int)BubbleType.North || type == (int)BubbleType.VSplit || type == (int)BubbleType.Bounce)
+			if (type == (int)BubbleType.SuperBubble || type == (int)BubbleType.NorthSuper || type == (int)BubbleType.VSplit || type == (int)BubbleType.BounceSuper)
 			{
 				return false;
 			}

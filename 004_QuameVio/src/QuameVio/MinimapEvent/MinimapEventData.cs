@@ -116,6 +116,7 @@ namespace QuameVio.MinimapEvent
         /// </summary>
         public string[] levelsFileList = new string[5];
         public string[] rewardPool;
+        public string rewardDataId;
         public int hoursBeforeComingSoon;
 
         public Dictionary<string, string> filesToDownload = new Dictionary<string, string>();

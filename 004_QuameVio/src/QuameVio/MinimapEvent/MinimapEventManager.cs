@@ -300,6 +300,81 @@ namespace QuameVio.MinimapEvent
             return m_saveService.playerData.activeMinimapEventProgress;
         }
 
+        /// <summary>
+        /// The player's event, or null without a manager or an event.
+        /// </summary>
+        public static MinimapEventData CurrentMinimapEventData
+        {
+            get { return Instance != null ? Instance.GetActiveOrUpcomingEvent() : null; }
+        }
+
+        public static int numberOfLevels
+        {
+            get { return CurrentMinimapEventData != null ? CurrentMinimapEventData.numberOfLevels : 0; }
+        }
+
+        /// <summary>
+        /// Server time left until the event ends; null without an event or an end time.
+        /// </summary>
+        public static TimeSpan? timeRemaining
+        {
+            get
+            {
+                MinimapEventData currentEvent = CurrentMinimapEventData;
+                if (currentEvent == null || currentEvent.parsedEndTime == null)
+                {
+                    return null;
+                }
+                return currentEvent.parsedEndTime.Value - ServerTime.GetCurrentServerDateTime();
+            }
+        }
+
+        /// <summary>
+        /// hh:mm:ss with the days counted into the hours, as the event HUD shows it.
+        /// </summary>
+        public static string TimeRemainingText
+        {
+            get
+            {
+                TimeSpan left = timeRemaining ?? TimeSpan.Zero;
+                return string.Format("{0:00}:{1:00}:{2:00}", left.Hours + left.Days * 24, left.Minutes, left.Seconds);
+            }
+        }
+
+        public bool IsIntroAnimShown()
+        {
+            return m_saveService.playerData.activeMinimapEventIntroAnimShown;
+        }
+
+        public void IntroAnimShownToUser()
+        {
+            m_saveService.playerData.activeMinimapEventIntroAnimShown = true;
+        }
+
+        /// <summary>
+        /// LEVEL_OUTCOME_WIN_KEY, LEVEL_OUTCOME_LOSE_KEY or empty when nothing was played since the last reset.
+        /// </summary>
+        public string GetLastLevelStatus()
+        {
+            return m_saveService.playerData.activeMinimapEventLastLevelOutcome;
+        }
+
+        /// <summary>
+        /// Levels are played in order: every level up to the one after the last won is open.
+        /// </summary>
+        public bool IsUserAllowedToPlayLevel(int levelNumber)
+        {
+            return levelNumber >= 1 && levelNumber <= GetCurrentEventProgress() + 1;
+        }
+
+        /// <summary>
+        /// The prize of the event: a jeweled chest roll, as handed out when the event is completed.
+        /// </summary>
+        public RewardData GetRewardDataForCurrentEvent()
+        {
+            return RewardSystemService.Instance.GetRewardForChestType(m_saveService.playerData.highestLevelCompletedIndex, ChestType.Jeweled);
+        }
+
         public void ResetLevelWinStatus()
         {
             m_saveService.playerData.activeMinimapEventLastLevelOutcome = string.Empty;

@@ -128,16 +128,13 @@ namespace QuameVio.Lannodex.Collection
 
             for ( int i = 0; i < newData.npcs.Length; i++ )
             {
-                // NpcPlacematData is copied out of the array, so this assignment changes only the
-                // local copy and not newData.
-                NpcPlacematData npcData = newData.npcs[i];
-                if ( string.IsNullOrEmpty( npcData.location ) )
+                if ( string.IsNullOrEmpty( newData.npcs[i].location ) )
                 {
-                    npcData.location = "villageLocation";
+                    newData.npcs[i].location = "villageLocation";
                 }
             }
 
-            // The model is built from the loaded data, not from newData.
+            data.placematPositions = newData;
             IPlacematModel placemat = new CachedPlacematModel( data );
             m_placematViewModel.Model = placemat;
         }
@@ -187,8 +184,8 @@ namespace QuameVio.Lannodex.Collection
                     return new HashSet<string>();
                 }
  
-                // Add to Placemat screen any npcs that have been unlocked
-                HashSet<string> unlockedNpcs = data.unlockedNPCs == null ? new HashSet<string>() : new HashSet<string>( data.unlockedNPCs );
+                // Add to Placemat screen any npcs that have been unlocked, directly or by completed levels
+                HashSet<string> unlockedNpcs = smurfDatabase.GetUnlockedNpcIds( data );
 
 
                 return unlockedNpcs;
