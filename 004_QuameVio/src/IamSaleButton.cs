@@ -193,7 +193,7 @@ public class IamSaleButton : MonoBehaviour {
         int purchases = PlayerPrefs.GetInt("Sony_IamSalePurchasedAmount", 0);
         // The cap is checked again on tap, since purchases may have happened since Setup.
         if(purchases < GameConstants.iamSaleInfo.maxPurchases) {
-            IAM.Request(iamTrigger, source:"saleButton");
+            IAM.Request(iamTrigger, null, null, "saleButton");
         }
         else {
             m_artObject.SetActive(false);

@@ -177,8 +177,8 @@ namespace QuameVio.BubbleShooter {
             {
                 // A level of another type becomes null here and is passed on to the serializer as
                 // null.
-                LannodexLevelData data = level as LannodexLevelData;            
-                string jsonLevelContent = SerializationHelpers.SerializeToContent<LannodexLevelData, JsonNetSerializer>(data);
+                QuameVio.Lannodex.SmurfsLevelData data = level as QuameVio.Lannodex.SmurfsLevelData;            
+                string jsonLevelContent = SerializationHelpers.SerializeToContent<QuameVio.Lannodex.SmurfsLevelData, JsonNetSerializer>(data);
                 byte[] compressedLevel = StringCompression.Zip(jsonLevelContent);
                 bytes = Encryption.Encrypt(compressedLevel);
                 return true;
@@ -214,7 +214,7 @@ namespace QuameVio.BubbleShooter {
         {
             try
             {
-                levelData = SerializationHelpers.DeserializeFromContent<LannodexLevelData, JsonNetSerializer>(json);
+                levelData = SerializationHelpers.DeserializeFromContent<QuameVio.Lannodex.SmurfsLevelData, JsonNetSerializer>(json);
                 return true;
             }
             catch (System.Exception e)

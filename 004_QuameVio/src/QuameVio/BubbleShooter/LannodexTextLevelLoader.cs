@@ -166,8 +166,8 @@ namespace QuameVio.BubbleShooter {
         {
             try
             {
-                LannodexLevelData data = level as LannodexLevelData;            
-                string jsonLevelContent = SerializationHelpers.SerializeToContent<LannodexLevelData, JsonNetSerializer>(data);
+                QuameVio.Lannodex.SmurfsLevelData data = level as QuameVio.Lannodex.SmurfsLevelData;            
+                string jsonLevelContent = SerializationHelpers.SerializeToContent<QuameVio.Lannodex.SmurfsLevelData, JsonNetSerializer>(data);
                 byte[] compressedLevel = StringCompression.Zip(jsonLevelContent);
                 bytes = Encryption.Encrypt(compressedLevel);
                 return true;
@@ -203,7 +203,7 @@ namespace QuameVio.BubbleShooter {
         {
             try
             {
-                levelData = SerializationHelpers.DeserializeFromContent<LannodexLevelData, JsonNetSerializer>(json);
+                levelData = SerializationHelpers.DeserializeFromContent<QuameVio.Lannodex.SmurfsLevelData, JsonNetSerializer>(json);
                 return true;
             }
             catch (System.Exception e)

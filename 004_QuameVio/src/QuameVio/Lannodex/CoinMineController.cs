@@ -580,7 +580,7 @@ namespace QuameVio.Lannodex {
 				if (m_inventory == null) {
 					LogIt.Error(this, "Cannot add coins. null m_inventory");
 				} else {
-					m_inventory.AddCoins(count: bagValue, effector: CoinEffector.COLLECTIONTAP_BURST);
+					SmurfInventory.AddCoins(bagValue, CoinEffector.COLLECTIONTAP_BURST);
 					if (SaveService == null) {
 						LogIt.Error(this, "null SaveService");
 					} else {
@@ -601,7 +601,7 @@ namespace QuameVio.Lannodex {
 				AudioManager.instance.PlaySoundEffect(m_coinTapSFX);
 			}
 
-			coin.LerpToTarget(target: m_coinHudLocation, onReached: CoinReachedHud);
+			coin.LerpToTarget(target: m_coinHudLocation, onFinished: CoinReachedHud);
 		}
 
 		void OpenBag(CoinBag bag) {
@@ -670,7 +670,7 @@ namespace QuameVio.Lannodex {
 
 			// Payout uses this stored count, not the number of coins that reach the HUD.
 			CoinCountByBagId[bag.GetHashCode()] = coinsInBag;
-			bag.Init(onTapped: OpenBag, npcId: npc.npcId, coins: coinsInBag);
+			bag.Init(onTap: OpenBag, npcId: npc.npcId, coinsInBag: coinsInBag);
 		}
 
 		void SpawnBagCoins(CoinBag sourceBag) {
@@ -708,7 +708,7 @@ namespace QuameVio.Lannodex {
 
 			// BagId ties each scattered coin back to its bag's entry in CoinCountByBagId.
 			var coinData = new CoinMineCoinData() {npc = null, type = CoinMineCoinType.SAD, BagId = bagId};
-			coin.Init(onTapped: StartCollecting, data: coinData);
+			coin.Init(onTap: StartCollecting, data: coinData);
 			var tempCoin = coin as CoinMineSadCoin;
 			if (tempCoin == null) {
 				Debug.LogError("coin is not a CoinMineSadCoin");

@@ -1317,7 +1317,8 @@ namespace QuameVio.Lannodex
                 Sony.Analytics.Streak_Event(
                     StreakEffector.IN_PROGRESS,
                     StreakEventsManager.GetActiveEvent().Value.Id,
-                    StreakEventsManager.GetActiveEvent().Value.BoostersInOrder);
+                    StreakEventsManager.GetActiveEvent().Value.BoostersInOrder,
+                    saveService.playerData.currentStreakProgress);
             }
 
             StreakEventPopupView popup = m_popupService.GetPopup<StreakEventPopupView>("StreakEventPopup");
@@ -1351,7 +1352,8 @@ namespace QuameVio.Lannodex
                 Sony.Analytics.Streak_Event(
                     StreakEffector.ENDED,
                     StreakEventsManager.GetActiveEvent().Value.Id,
-                    StreakEventsManager.GetActiveEvent().Value.BoostersInOrder);
+                    StreakEventsManager.GetActiveEvent().Value.BoostersInOrder,
+                    saveService.playerData.currentStreakProgress);
             }
             ClosePopup popup = m_popupService.GetPopup<ClosePopup>("StreakEventEndedPopup");
             popup.CloseEvent += StreakPopupEndedOnCloseEvent;

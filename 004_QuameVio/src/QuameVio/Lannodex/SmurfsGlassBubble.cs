@@ -48,7 +48,7 @@ namespace QuameVio.Lannodex
                 foreach (BubbleDistance connection in connectedGlassBubbles)
                 {
                     connection.bubble.wasPoppedBy = PopCondition.Match;
-                    connection.bubble.SchedulePop(initialDelay + (subsequentDelay * connection.distance));
+                    connection.bubble.SchedulePop(initialDelay + (subsequentDelay * connection.distance), false);
                 }
             }
 

@@ -94,6 +94,7 @@ namespace QuameVio.Lannodex
         public event Action<int> StarScore1ChangedEvent;
         public event Action<int> StarScore2ChangedEvent;
         public event Action<int> StarScore3ChangedEvent;
+        public event Action<int> TargetWinRateChangedEvent;
 #endregion
 
 #region Properties and enemy class specific events
@@ -197,7 +198,7 @@ namespace QuameVio.Lannodex
 
         public int rowCount { get; set; }
 
-        public List<BubbleTypeBubbleDataPair> bubbles { get; set; }
+        public List<BubbleShooter.BubbleTypeBubbleDataPair> bubbles { get; set; }
 
         /// <summary>
         /// The color probability randomizers.
@@ -250,6 +251,11 @@ namespace QuameVio.Lannodex
         /// The actual score required to get 3 star.
         /// </summary>
         public int starScore3 { get; set; }
+
+        /// <summary>
+        /// The win rate, in percent, the level is tuned for.
+        /// </summary>
+        public int targetWinRate { get; set; }
 
 		/// <summary>
 		/// This starts as a new instance, so the obsolete forwarders work before anything is

@@ -203,7 +203,7 @@ namespace QuameVio.Lannodex
 				if (popOrDrop == PopOrDrop.Pop) // we have to match the last color exactly if we pop it. since wild will never be last
 				{
 					bool result1 = m_bubbleLauncher.lastBubbleShot.bubbleColorMask == superColor;
-					bool result2 = doubleColorBubble; //if it's a mivilin bubble we are good.
+					bool result2 = doubleColorBubble != null; //if it's a mivilin bubble we are good.
 					bool result3 = superColor != BubbleColorMask.colorless;
 					
 					return result1 && result2 && result3;

@@ -90,10 +90,10 @@ namespace QuameVio.ServerService
                     downloadUri: null,
                     localPath: GenerateLocalPath(filenameWithExtension),
                     fileState: FileStateEnum.UnverifiedLocal,
-                    lastModifiedClient: timestamp,
-                    lastModifiedServer: timestamp,
-                    fileSizeClient: -1,
-                    fileSizeServer: -1);
+                    lastModifiedOnClient: timestamp,
+                    lastModifiedOnServer: timestamp,
+                    fileSizeOnClient: -1,
+                    fileSizeOnServer: -1);
 
                 m_fileInfoDictionary[filenameWithExtension] = fileInfo;
             }
@@ -176,7 +176,7 @@ namespace QuameVio.ServerService
             return Application.temporaryCachePath + "/";
         }
 
-        private string GenerateLocalPath(string filenameWithExtension)
+        public string GenerateLocalPath(string filenameWithExtension)
         {
             return GetLocalStoragePath() + filenameWithExtension;
         }
@@ -289,7 +289,7 @@ namespace QuameVio.ServerService
         {
             if (Instance != null)
             {
-                LogIt.Error(@class: "SonyDownloadManager", text: "Instance already exists");
+                LogIt.Error(className: "SonyDownloadManager", errorMessage: "Instance already exists");
             }
 
             GameObject go = new GameObject("SonyDownloadManager");

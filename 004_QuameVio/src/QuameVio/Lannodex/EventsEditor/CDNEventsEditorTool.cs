@@ -56,7 +56,7 @@ namespace QuameVio.Lannodex.EventsEditor
         [Serializable]
         private struct TocResponse
         {
-            public List<TocElement> TOC;
+            public List<QuameVio.ServerService.PriorityDownloadManager.TocElement> TOC;
         }
 
         /// <summary>
