@@ -4,7 +4,6 @@ using QuameVio.BubbleShooter;
 using QuameVio.Popups;
 using QuameVio.Lannodex;
 using UnityEngine;
-using Sony = QuameVio.Lannodex.Sony;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;
 

@@ -53,7 +53,7 @@ public class CollectionHudHider : MonoBehaviour
         var isBlockByHoldState = (Time.time - m_pointerDownTime >= m_holdTreshold);
         // Drag was started, immediately ui hud hidden
         // pointer down and in the hold state ui hud hidden
-        m_noInput = !m_isCollectionScreenBeingDragged && !PlacematNpcView.isAnyNpcBeingDragged && !isBlockByHoldState;
+        m_noInput = !m_isCollectionScreenBeingDragged && !QuameVio.Lannodex.PlacematNpcView.isAnyNpcBeingDragged && !isBlockByHoldState;
 
         // The idle timer starts only on the frame input ends, not on every idle frame.
         if (m_noInput && (wasNoInput != m_noInput))

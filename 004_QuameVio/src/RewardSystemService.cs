@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using QuameVio.Lannodex;
 using QuameVio.ExampleProject;
 using System.Text;
-using Smurfs;
 using QuameVio.ServerService;
 
 public struct PossibleRewards

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.Purchasing;
 using System;
+using RALRENOR.Framework;
 
 namespace QuameVio.Frameworks {
 	public interface IPurchaseService : IService {

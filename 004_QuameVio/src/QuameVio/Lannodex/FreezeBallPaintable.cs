@@ -8,7 +8,7 @@ namespace QuameVio.Lannodex
     /// </summary>
     public class FreezeBallPaintable : BubblePaintable
     {
-        public override void OnClick (LevelEditor levelEditor, VectorHex gridPosition)
+        public override void OnClick (QuameVio.BubbleShooter.LevelEditor.LevelEditor levelEditor, VectorHex gridPosition)
         {
             var board = levelEditor.board;
             var oldBubble = board.GetCell (gridPosition);

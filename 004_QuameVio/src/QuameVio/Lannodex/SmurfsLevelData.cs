@@ -261,8 +261,8 @@ namespace QuameVio.Lannodex
 		/// This starts as a new instance, so the obsolete forwarders work before anything is
 		/// assigned.
 		/// </summary>
-		private LannodexLevelData m_smurfsDataBackingField = new LannodexLevelData();
-		public LannodexLevelData SmurfsData
+		private BubbleShooter.LannodexLevelData m_smurfsDataBackingField = new BubbleShooter.LannodexLevelData();
+		public BubbleShooter.LannodexLevelData SmurfsData
 		{
 			get { return m_smurfsDataBackingField; }
 			set { m_smurfsDataBackingField = value; }

@@ -4,7 +4,6 @@ using QuameVio.Facebook;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
-using Environment = QuameVio.BubbleShooter.Environment;
 
 namespace QuameVio.Lannodex.Collection
 {

@@ -1,5 +1,6 @@
 using FullInspector;
 using QuameVio.Windowing;
+using QuameVio.BubbleShooter.LevelEditor;
 using UnityEngine;
 
 namespace QuameVio.Lannodex.LevelEditor {
