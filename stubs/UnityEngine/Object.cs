@@ -177,7 +177,7 @@ namespace UnityEngine
             if (parent != null) copy.transform.SetParent(parent, instantiateInWorldSpace);
             if (parent == null || !instantiateInWorldSpace)
             {
-                copy.transform.localPosition = src.localPosition;
+                if (!(src is RectTransform)) copy.transform.localPosition = src.localPosition;
                 copy.transform.localRotation = src.localRotation;
                 copy.transform.localScale = src.localScale;
             }

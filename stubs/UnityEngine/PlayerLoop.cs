@@ -34,7 +34,8 @@ namespace UnityEngine
         /// <summary>Seconds of game time that one frame advances (scaled by Time.timeScale).</summary>
         public static float FrameStep = 1f / 60f;
 
-        /// <summary>When true, Run paces frames to the wall clock; tests leave it false and run frames back to back.</summary>
+        /// <summary>When true, Run paces frames to the wall clock; tests leave it false and run frames back to back, each
+        /// waiting for the web requests in flight, so that a request is answered by the next frame.</summary>
         public static bool RealTime;
 
         internal static Phase CurrentPhase { get; private set; }
@@ -143,6 +144,7 @@ namespace UnityEngine
                 }
 
             CurrentPhase = Phase.Update;
+            if (!RealTime) Networking.Http.AwaitInFlight();
             Dispatch("Update");
             RunCoroutines(Phase.Update);
             RunTimers();

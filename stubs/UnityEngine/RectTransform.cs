@@ -17,17 +17,30 @@ namespace UnityEngine
         public Vector2 anchorMax { get { return m_AnchorMax; } set { m_AnchorMax = value; } }
         public Vector2 pivot { get { return m_Pivot; } set { m_Pivot = value; } }
 
-        /// <summary>The pivot's place relative to the anchors' reference point on the parent's rect.</summary>
+        [SerializeField] Vector2 m_AnchoredPosition;
+
+        /// <summary>The pivot's place relative to the anchors' reference point on the parent's rect; the local position
+        /// follows from it, so it stays when the parent's rect or the anchors change, as in the engine.</summary>
         public Vector2 anchoredPosition
         {
-            get { return (Vector2)localPosition - AnchorReference; }
-            set { var v = value + AnchorReference; localPosition = new Vector3(v.x, v.y, localPosition.z); }
+            get { return m_AnchoredPosition; }
+            set { m_AnchoredPosition = value; hasChanged = true; }
         }
 
         public Vector3 anchoredPosition3D
         {
-            get { var a = anchoredPosition; return new Vector3(a.x, a.y, localPosition.z); }
-            set { anchoredPosition = value; localPosition = new Vector3(localPosition.x, localPosition.y, value.z); }
+            get { return new Vector3(m_AnchoredPosition.x, m_AnchoredPosition.y, localPosition.z); }
+            set { m_AnchoredPosition = value; localPosition = new Vector3(localPosition.x, localPosition.y, value.z); }
+        }
+
+        internal override Vector3 LocalPositionValue
+        {
+            get { var p = m_AnchoredPosition + AnchorReference; return new Vector3(p.x, p.y, base.LocalPositionValue.z); }
+            set
+            {
+                m_AnchoredPosition = (Vector2)value - AnchorReference;
+                base.LocalPositionValue = new Vector3(0f, 0f, value.z);
+            }
         }
 
         Rect ParentRect { get { return parent is RectTransform p ? p.rect : new Rect(0f, 0f, 0f, 0f); } }

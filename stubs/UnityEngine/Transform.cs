@@ -120,10 +120,10 @@ namespace UnityEngine
 
         internal void MoveTo(Transform other)
         {
-            other.m_localPosition = m_localPosition;
             other.m_localRotation = m_localRotation;
             other.m_localScale = m_localScale;
             other.m_parent = m_parent;
+            other.LocalPositionValue = LocalPositionValue;
             if (m_parent != null) m_parent.m_children[m_parent.m_children.IndexOf(this)] = other;
             other.m_children.AddRange(m_children);
             foreach (var c in m_children) c.m_parent = other;
@@ -140,10 +140,17 @@ namespace UnityEngine
 
         // ---- local space ----
 
-        public Vector3 localPosition
+        /// <summary>Where the local position is kept; a RectTransform keeps it as its anchored position.</summary>
+        internal virtual Vector3 LocalPositionValue
         {
             get { return m_localPosition; }
-            set { m_localPosition = value; hasChanged = true; }
+            set { m_localPosition = value; }
+        }
+
+        public Vector3 localPosition
+        {
+            get { return LocalPositionValue; }
+            set { LocalPositionValue = value; hasChanged = true; }
         }
 
         public Quaternion localRotation
@@ -168,7 +175,7 @@ namespace UnityEngine
 
         public Vector3 position
         {
-            get { return m_parent == null ? m_localPosition : m_parent.TransformPoint(m_localPosition); }
+            get { return m_parent == null ? localPosition : m_parent.TransformPoint(localPosition); }
             set { localPosition = m_parent == null ? value : m_parent.InverseTransformPoint(value); }
         }
 

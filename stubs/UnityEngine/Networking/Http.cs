@@ -47,7 +47,27 @@ namespace UnityEngine.Networking
             return uri;
         }
 
+        static readonly List<Task> s_inFlight = new List<Task>();
+
+        /// <summary>Waits (up to a minute) for the requests in flight: frames run back to back (PlayerLoop.RealTime off)
+        /// then see each request answered by the frame after the one that sent it.</summary>
+        internal static void AwaitInFlight()
+        {
+            Task[] pending;
+            lock (s_inFlight) pending = s_inFlight.ToArray();
+            if (pending.Length > 0) Task.WaitAll(pending, TimeSpan.FromMinutes(1));
+        }
+
         internal static Task<HttpResult> Send(string method, string url, byte[] body, IDictionary<string, string> headers,
+            int timeoutSeconds, string saveToFile)
+        {
+            var task = Run(method, url, body, headers, timeoutSeconds, saveToFile);
+            lock (s_inFlight) s_inFlight.Add(task);
+            task.ContinueWith(t => { lock (s_inFlight) s_inFlight.Remove(t); });
+            return task;
+        }
+
+        static Task<HttpResult> Run(string method, string url, byte[] body, IDictionary<string, string> headers,
             int timeoutSeconds, string saveToFile)
         {
             return Task.Run(async () =>
