@@ -44,9 +44,6 @@ namespace UnityEngine
     public class RuntimeAnimatorController : Object
     {
         [SerializeField] internal AnimatorControllerParameter[] m_parameters = new AnimatorControllerParameter[0];
-        [SerializeField] AnimationClip[] m_clips = new AnimationClip[0];
-
-        public AnimationClip[] animationClips { get { return m_clips; } }
     }
 
     public class AnimationClip : Object
@@ -131,7 +128,6 @@ namespace UnityEngine
     public abstract class StateMachineBehaviour : ScriptableObject
     {
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
     }
 
     /// <summary>The legacy Animation component: its clips; nothing runs.</summary>
@@ -159,6 +155,5 @@ namespace UnityEngine
 
         public void Rewind() { }
 
-        public bool IsPlaying(string name) { return false; }
     }
 }

@@ -25,7 +25,6 @@ namespace UnityEngine
 
         public AudioClip clip { get { return m_audioClip; } set { m_audioClip = value; } }
         public float volume { get { return m_Volume; } set { m_Volume = Mathf.Clamp01(value); } }
-        public float pitch { get; set; } = 1f;
         public bool loop { get { return m_Loop; } set { m_Loop = value; } }
         public bool mute { get; set; }
         public bool playOnAwake { get { return m_PlayOnAwake; } set { m_PlayOnAwake = value; } }
@@ -38,8 +37,6 @@ namespace UnityEngine
         public void Play() { m_startTime = Time.time; }
         public void Stop() { m_startTime = -1f; }
         public void Pause() { m_startTime = -1f; }
-        public void PlayOneShot(AudioClip clip) { }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }
 
     public sealed class ParticleSystem : Component
@@ -54,8 +51,6 @@ namespace UnityEngine
         public MainModule main { get { return new MainModule(this); } }
 
         public bool isPlaying { get { return m_startTime >= 0f && (m_looping || Time.time < m_startTime + m_duration); } }
-        public bool isStopped { get { return !isPlaying; } }
-        public int particleCount { get { return 0; } }
 
         public void Play() { Play(true); }
 

@@ -10,7 +10,6 @@ namespace UnityEngine
     {
         [SerializeField] Vector2 m_Offset;
         public Vector2 offset { get { return m_Offset; } set { m_Offset = value; } }
-        public bool isTrigger { get; set; }
 
         internal Vector2 WorldCenter { get { return transform.TransformPoint(m_Offset); } }
 
@@ -127,7 +126,7 @@ namespace UnityEngine
         public bool isKinematic { get; set; }
         public float gravityScale { get; set; } = 1f;
         public Vector2 velocity { get; set; }
-        public float angularVelocity { get; set; }
+        public float angularVelocity { get; private set; }
 
         /// <summary>Nothing moves here; the push is kept as a velocity change for unit mass.</summary>
         public void AddForce(Vector2 force) { velocity += force * Time.fixedDeltaTime; }
@@ -143,15 +142,13 @@ namespace UnityEngine
         public float fraction { get; set; }
         public Collider2D collider { get; set; }
         public Transform transform { get { return collider != null ? collider.transform : null; } }
-        public Rigidbody2D rigidbody { get { return collider != null ? collider.GetComponentInParent<Rigidbody2D>() : null; } }
 
         public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
     }
 
     public static class Physics2D
     {
-        public const int DefaultRaycastLayers = ~(1 << 2);
-        public const int AllLayers = -1;
+        const int DefaultRaycastLayers = ~(1 << 2);
 
         public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
 

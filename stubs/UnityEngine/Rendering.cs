@@ -9,8 +9,6 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
     public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
     public enum AndroidActivityIndicatorStyle { DontShow = -1, Large = 0, InversedLarge = 1, Small = 2, InversedSmall = 3 }
 
@@ -42,12 +40,6 @@ namespace UnityEngine
         public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
         public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 
-        public Material sharedMaterial
-        {
-            get { return m_material; }
-            set { m_material = value; m_instanced = false; }
-        }
-
         /// <summary>As in the engine: the first read gives this renderer its own copy of the shared material.</summary>
         public Material material
         {
@@ -73,8 +65,6 @@ namespace UnityEngine
 
         public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
         public Color color { get { return m_Color; } set { m_Color = value; } }
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
 
         public override Bounds bounds
         {
@@ -93,10 +83,6 @@ namespace UnityEngine
         [SerializeField] List<Vector3> m_positions = new List<Vector3>();
 
         public bool useWorldSpace { get; set; } = true;
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
 
         public int positionCount
         {
@@ -109,7 +95,6 @@ namespace UnityEngine
         }
 
         public void SetPosition(int index, Vector3 position) { m_positions[index] = position; }
-        public Vector3 GetPosition(int index) { return m_positions[index]; }
     }
 
     public sealed class TextMesh : Component
@@ -148,19 +133,14 @@ namespace UnityEngine
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public Vector2 mainTextureOffset { get { return Get("_MainTex_ST_Offset", Vector2.zero); } set { m_values["_MainTex_ST_Offset"] = value; } }
-        public Vector2 mainTextureScale { get { return Get("_MainTex_ST_Scale", Vector2.one); } set { m_values["_MainTex_ST_Scale"] = value; } }
 
         T Get<T>(string key, T fallback) { return m_values.TryGetValue(key, out var v) && v is T t ? t : fallback; }
 
-        public bool HasProperty(string name) { return m_values.ContainsKey(name); }
-        public void SetColor(string name, Color value) { m_values[name] = value; }
-        public Color GetColor(string name) { return Get(name, Color.white); }
+        void SetColor(string name, Color value) { m_values[name] = value; }
+        Color GetColor(string name) { return Get(name, Color.white); }
         public void SetFloat(string name, float value) { m_values[name] = value; }
-        public float GetFloat(string name) { return Get(name, 0f); }
-        public void SetInt(string name, int value) { m_values[name] = (float)value; }
-        public int GetInt(string name) { return (int)Get(name, 0f); }
-        public void SetTexture(string name, Texture value) { m_values[name] = value; }
-        public Texture GetTexture(string name) { return Get<Texture>(name, null); }
+        void SetTexture(string name, Texture value) { m_values[name] = value; }
+        Texture GetTexture(string name) { return Get<Texture>(name, null); }
     }
 
     public class Texture : Object
@@ -168,17 +148,12 @@ namespace UnityEngine
         public virtual int width { get; set; }
         public virtual int height { get; set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
     }
 
     /// <summary>A texture of a size; no pixels are kept beyond what LoadImage learns from the file's header.</summary>
     public sealed class Texture2D : Texture
     {
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height) { format = textureFormat; }
-
-        public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
-
         static Texture2D s_black;
         public static Texture2D blackTexture { get { return s_black ? s_black : (s_black = new Texture2D(4, 4) { name = "UnityBlack" }); } }
 
@@ -231,7 +206,7 @@ namespace UnityEngine
         public Rect rect { get; private set; }
         /// <summary>The pivot in pixels from the rect's bottom-left corner.</summary>
         public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; } = 100f;
+        float pixelsPerUnit { get; set; } = 100f;
 
         public Bounds bounds
         {
@@ -272,7 +247,6 @@ namespace UnityEngine
 
         public static int width { get { return Size(0, 1080); } }
         public static int height { get { return Size(1, 1920); } }
-        public static float dpi { get { return 440f; } }
     }
 
     /// <summary>An orthographic camera looking along its forward axis; its viewport rect maps onto the fixed screen.</summary>
@@ -350,11 +324,9 @@ namespace UnityEngine
     {
         [SerializeField] float m_Alpha = 1f;
         [SerializeField] bool m_Interactable = true;
-        [SerializeField] bool m_BlocksRaycasts = true;
 
         public float alpha { get { return m_Alpha; } set { m_Alpha = Mathf.Clamp01(value); } }
         public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
-        public bool blocksRaycasts { get { return m_BlocksRaycasts; } set { m_BlocksRaycasts = value; } }
     }
 
     public static class RectTransformUtility
@@ -378,15 +350,12 @@ namespace UnityEngine
         public static int antiAliasing { get; set; }
         static int s_level;
         public static void SetQualityLevel(int index) { s_level = index; }
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) { s_level = index; }
-        public static int GetQualityLevel() { return s_level; }
     }
 
     public static class Handheld
     {
         static AndroidActivityIndicatorStyle s_style = AndroidActivityIndicatorStyle.DontShow;
         public static void SetActivityIndicatorStyle(AndroidActivityIndicatorStyle style) { s_style = style; }
-        public static int GetActivityIndicatorStyle() { return (int)s_style; }
     }
 
     /// <summary>The engine's cache of downloaded asset bundles; none are kept here, so there is nothing to clean.</summary>

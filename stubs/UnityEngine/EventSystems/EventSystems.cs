@@ -34,16 +34,10 @@ namespace UnityEngine.EventSystems
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
-        public int pointerId { get; set; } = -1;
         public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
         public bool dragging { get; set; }
         public bool eligibleForClick { get; set; }
-        public int clickCount { get; set; }
         public InputButton button { get; set; }
-        public GameObject pointerPress { get; set; }
-        public GameObject pointerDrag { get; set; }
     }
 
     public class EventSystem : UIBehaviour
@@ -56,8 +50,6 @@ namespace UnityEngine.EventSystems
         protected virtual void OnDisable() { if (current == this) current = null; }
 
         /// <summary>No pointer is ever over the UI: there is no device.</summary>
-        public bool IsPointerOverGameObject() { return false; }
-
         public bool IsPointerOverGameObject(int pointerId) { return false; }
     }
 

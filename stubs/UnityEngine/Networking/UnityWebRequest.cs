@@ -14,7 +14,6 @@ namespace UnityEngine.Networking
 
         public byte[] data { get { return m_data; } }
         public string text { get { return m_data == null ? null : Encoding.UTF8.GetString(m_data); } }
-        public bool isDone { get { return m_data != null; } }
 
         internal virtual string FilePath { get { return null; } }
 
@@ -54,9 +53,9 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequest : IDisposable
     {
-        public const string kHttpVerbGET = "GET";
-        public const string kHttpVerbPOST = "POST";
-        public const string kHttpVerbPUT = "PUT";
+        const string kHttpVerbGET = "GET";
+        const string kHttpVerbPOST = "POST";
+        const string kHttpVerbPUT = "PUT";
 
         readonly Dictionary<string, string> m_headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         Task<HttpResult> m_task;
@@ -95,8 +94,6 @@ namespace UnityEngine.Networking
         }
 
         public void SetRequestHeader(string name, string value) { m_headers[name] = value; }
-
-        public string GetRequestHeader(string name) { return m_headers.TryGetValue(name, out var v) ? v : null; }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -142,17 +139,6 @@ namespace UnityEngine.Networking
                 return m_result.status >= 400 ? m_result.statusLine : null;
             }
         }
-
-        public float downloadProgress { get { return isDone ? 1f : m_task != null ? 0f : -1f; } }
-
-        public string GetResponseHeader(string name)
-        {
-            if (!isDone) return null;
-            foreach (var h in m_result.headers) if (string.Equals(h.Key, name, StringComparison.OrdinalIgnoreCase)) return h.Value;
-            return null;
-        }
-
-        public Dictionary<string, string> GetResponseHeaders() { return isDone ? new Dictionary<string, string>(m_result.headers) : null; }
 
         public void Dispose() { }
     }

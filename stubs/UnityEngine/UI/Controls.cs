@@ -24,12 +24,9 @@ namespace UnityEngine.UI
     {
         [SerializeField] bool m_Interactable = true;
         [SerializeField] ColorBlock m_Colors;
-        [SerializeField] Graphic m_TargetGraphic;
 
         public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
         public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; } }
-        public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
-        public Image image { get { return m_TargetGraphic as Image; } set { m_TargetGraphic = value; } }
 
         /// <summary>Interactable, and no CanvasGroup above it says otherwise.</summary>
         public virtual bool IsInteractable()
@@ -147,22 +144,9 @@ namespace UnityEngine.UI
         }
 
         /// <summary>Shows the chosen option's text in the caption.</summary>
-        public void RefreshShownValue()
+        void RefreshShownValue()
         {
             if (m_CaptionText != null) m_CaptionText.text = m_Value < m_Options.Count && m_Options[m_Value] != null ? m_Options[m_Value].text ?? "" : "";
-        }
-
-        public void AddOptions(List<string> options)
-        {
-            foreach (var o in options) m_Options.Add(new OptionData(o));
-            RefreshShownValue();
-        }
-
-        public void ClearOptions()
-        {
-            m_Options.Clear();
-            m_Value = 0;
-            RefreshShownValue();
         }
 
         protected virtual void Start() { RefreshShownValue(); }

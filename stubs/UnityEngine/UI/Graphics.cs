@@ -9,8 +9,7 @@ namespace UnityEngine.UI
 {
     public class VertexHelper : IDisposable
     {
-        public int currentVertCount { get; private set; }
-        public void Clear() { currentVertCount = 0; }
+        public void Clear() { }
         public void Dispose() { }
     }
 
@@ -29,7 +28,6 @@ namespace UnityEngine.UI
 
         public virtual void SetMaterialDirty() { }
         public virtual void SetVerticesDirty() { }
-        public virtual void SetAllDirty() { SetMaterialDirty(); SetVerticesDirty(); }
         protected virtual void OnPopulateMesh(VertexHelper vh) { vh.Clear(); }
 
         /// <summary>Nothing is drawn, so a fade has nothing to change.</summary>
@@ -38,7 +36,6 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 
     /// <summary>The sizes the engine's text generator settled on; here the best-fit size is estimated.</summary>
@@ -59,8 +56,6 @@ namespace UnityEngine.UI
         public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
         public int fontSize { get { return m_FontSize; } set { m_FontSize = value; } }
         public bool resizeTextForBestFit { get { return m_BestFit; } set { m_BestFit = value; } }
-        public int resizeTextMinSize { get { return m_MinSize; } set { m_MinSize = value; } }
-        public int resizeTextMaxSize { get { return m_MaxSize; } set { m_MaxSize = value; } }
 
         /// <summary>With best fit on, the largest size in [min, max] at which the text, wrapped at glyphs half a size
         /// wide and lines one size high, fits the rectangle; else the set size.</summary>
@@ -117,10 +112,8 @@ namespace UnityEngine.UI
     public class Shadow : BaseMeshEffect
     {
         [SerializeField] Color m_EffectColor = new Color(0f, 0f, 0f, 0.5f);
-        [SerializeField] Vector2 m_EffectDistance = new Vector2(1f, -1f);
 
         public Color effectColor { get { return m_EffectColor; } set { m_EffectColor = value; } }
-        public Vector2 effectDistance { get { return m_EffectDistance; } set { m_EffectDistance = value; } }
 
         public override void ModifyMesh(VertexHelper vh) { }
     }
