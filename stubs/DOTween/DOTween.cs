@@ -26,6 +26,7 @@ namespace DG.Tweening
         internal bool m_autoKill = true, m_playing = true, m_started, m_complete, m_killed;
         internal TweenCallback m_onUpdate, m_onComplete;
         internal object m_target;
+        public float easeOvershootOrAmplitude = 1.70158f, easePeriod;
 
         internal Tween() { DOTween.Add(this); }
 
@@ -49,7 +50,7 @@ namespace DG.Tweening
             int loop = done ? m_loops - 1 : (int)(t / m_duration);
             float f = done ? 1f : t / m_duration - loop;
             if (m_loopType == LoopType.Yoyo && loop % 2 == 1) f = 1f - f;
-            Apply(m_curve != null ? m_curve(f) : DOTween.Evaluate(m_ease, f));
+            Apply(m_curve != null ? m_curve(f) : DOTween.Evaluate(m_ease, f, easeOvershootOrAmplitude));
             m_onUpdate?.Invoke();
             if (!done) return;
             m_complete = true;
@@ -168,9 +169,9 @@ namespace DG.Tweening
             return n;
         }
 
-        internal static float Evaluate(Ease ease, float t)
+        /// <summary>The eased fraction; overshoot is how far Back eases go past the end.</summary>
+        internal static float Evaluate(Ease ease, float t, float overshoot)
         {
-            const float c1 = 1.70158f;
             switch (ease)
             {
                 case Ease.InSine: return 1f - (float)Math.Cos(t * Math.PI / 2);
@@ -181,7 +182,7 @@ namespace DG.Tweening
                 case Ease.OutQuart: return 1f - (float)Math.Pow(1f - t, 4);
                 case Ease.InCirc: return 1f - (float)Math.Sqrt(1f - t * t);
                 case Ease.OutCirc: return (float)Math.Sqrt(1f - (t - 1f) * (t - 1f));
-                case Ease.OutBack: return 1f + (c1 + 1f) * (float)Math.Pow(t - 1f, 3) + c1 * (t - 1f) * (t - 1f);
+                case Ease.OutBack: return 1f + (overshoot + 1f) * (float)Math.Pow(t - 1f, 3) + overshoot * (t - 1f) * (t - 1f);
                 case Ease.OutBounce:
                     if (t < 1f / 2.75f) return 7.5625f * t * t;
                     if (t < 2f / 2.75f) { t -= 1.5f / 2.75f; return 7.5625f * t * t + 0.75f; }

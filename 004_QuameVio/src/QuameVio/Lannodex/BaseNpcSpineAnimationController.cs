@@ -146,7 +146,7 @@ namespace QuameVio.Lannodex
             {
                 return false;
             }
-			Animation anim = skeletonData.FindAnimation(animClipName);
+			Spine.Animation anim = skeletonData.FindAnimation(animClipName);
             if (anim == null)
 			{
 				return false;
