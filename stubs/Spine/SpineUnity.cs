@@ -130,7 +130,7 @@ namespace Spine.Unity
     [RequireComponent(typeof(Animator))]
     public class SkeletonAnimator : SkeletonRenderer { }
 
-    public class SkeletonGraphic : MonoBehaviour
+    public class SkeletonGraphic : UnityEngine.UI.MaskableGraphic
     {
         public SkeletonDataAsset skeletonDataAsset;
         public string initialSkinName;
@@ -143,9 +143,8 @@ namespace Spine.Unity
 
         public static SkeletonGraphic NewSkeletonGraphicGameObject(SkeletonDataAsset skeletonDataAsset, Transform parent)
         {
-            var go = new GameObject("New Spine GameObject", typeof(RectTransform));
-            go.transform.SetParent(parent, false);
-            var graphic = go.AddComponent<SkeletonGraphic>();
+            var graphic = new GameObject("New Spine GameObject").AddComponent<SkeletonGraphic>();
+            graphic.transform.SetParent(parent, false);
             graphic.skeletonDataAsset = skeletonDataAsset;
             graphic.Initialize(false);
             return graphic;
