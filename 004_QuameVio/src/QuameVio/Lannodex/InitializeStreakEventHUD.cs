@@ -11,7 +11,7 @@ namespace QuameVio.Lannodex
 
             // The HUD object is activated before Init, which may rely on it being active.
             hud.StreakEventHudRef.gameObject.SetActive(true);
-            hud.StreakEventHudRef.Init();
+            hud.StreakEventHudRef.Init(StreakEventsManager.GetActiveEvent());
 
             Finish();
         }

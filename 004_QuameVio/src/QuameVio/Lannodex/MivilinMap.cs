@@ -115,7 +115,7 @@ namespace QuameVio.Lannodex
 				BubbleShooter.ILevelData levelData = LevelDatabase.GetLevelData(levelIndex + 1);
 				ItemProgress[] progress = SmurfsLevelData.GetLevelCollectObjectives(levelData);
 				popup.levelIndex = levelIndex;
-				popup.UpdateLevelInfoPopupData(progress, levelData);
+				popup.UpdateLevelInfoPopupData(levelData, 0, false, false, levelData.targetWinRate);
 			}
 			else
 			{
@@ -123,7 +123,7 @@ namespace QuameVio.Lannodex
 				BubbleShooter.ILevelData levelData = LevelDatabase.GetLevelData(levelIndex + 1);
 				ItemProgress[] progress = SmurfsLevelData.GetLevelCollectObjectives(levelData);
 				popup.levelIndex = levelIndex;
-				popup.UpdateLevelInfoPopupData(progress, levelData);
+				popup.UpdateLevelInfoPopupData(levelData, 0, false, false, levelData.targetWinRate);
 			}
 
 			popup.PlayEvent += OnLevelInfoPopupPlayClicked;

@@ -301,7 +301,7 @@ namespace QuameVio.Lannodex {
                 if (m_animController.ArtScalerRoot != null) {
                     m_animController.ArtScalerRoot.localPosition = Vector3.zero;
 
-                    RectTransform artTransform = m_animController.ArtScalerRoot;
+                    Transform artTransform = m_animController.ArtScalerRoot;
                     // Places the store button above the art. It is set once here and does not
                     // follow later art movement.
                     m_storeButton.transform.position = artTransform.transform.position + new Vector3(0, m_storeButtonYOffset, 0);
