@@ -169,7 +169,7 @@ namespace QuameVio.Lannodex
 
         }
 
-        private void LevelInfoPopupOnIntroStartEvent(IPopup obj)
+        private void LevelInfoPopupOnIntroStartEvent(QuameVio.Popups.IPopup obj)
         {
             // Only SuperFill, MoreBubbles and StarShower get toggled; a purchase of any other type
             // leaves the selection as it is.

@@ -746,7 +746,7 @@ namespace QuameVio.Lannodex
             popup.isOn = false;
         }
 
-        private void DisableStartFtue(IPopup popup)
+        private void DisableStartFtue(QuameVio.Popups.IPopup popup)
         {
             popup.OutroEndEvent -= DisableStartFtue;
             popup.gameObjectActive = false;

@@ -415,7 +415,7 @@ namespace QuameVio.Lannodex
 			PopupService.OpenAndCloseOthers(m_currentlyShowingPopup);
 		}
 
-		private void HandlePopupOutroEndEvent(IPopup popup)
+		private void HandlePopupOutroEndEvent(QuameVio.Popups.IPopup popup)
 		{
 			m_currentlyShowingPopup.OutroEndEvent -= HandlePopupOutroEndEvent;
 			m_currentlyShowingPopup = null;
