@@ -124,11 +124,11 @@ namespace QuameVio.Lannodex
 			switch (superType)
 			{
 				case "Bomb":
-					 return (int)BubbleType.Bomb;
+					 return (int)BubbleType.SuperBubble;
 				case "Bounce":
-					return (int)BubbleType.Bounce;
+					return (int)BubbleType.BounceSuper;
 				case "North":
-					return (int)BubbleType.North;
+					return (int)BubbleType.NorthSuper;
 				case "V Split":
 					return (int)BubbleType.VSplit;
 			}
@@ -184,7 +184,7 @@ namespace QuameVio.Lannodex
 			}
 			
 			var type = m_bubbleLauncher.lastBubbleShot.bubbleType;
-			if (type == (int)BubbleType.Bomb || type == (int)BubbleType.North || type == (int)BubbleType.VSplit || type == (int)BubbleType.Bounce)
+			if (type == (int)BubbleType.SuperBubble || type == (int)BubbleType.NorthSuper || type == (int)BubbleType.VSplit || type == (int)BubbleType.BounceSuper)
 			{
 				return false;
 			}
@@ -203,7 +203,7 @@ namespace QuameVio.Lannodex
 				if (popOrDrop == PopOrDrop.Pop) // we have to match the last color exactly if we pop it. since wild will never be last
 				{
 					bool result1 = m_bubbleLauncher.lastBubbleShot.bubbleColorMask == superColor;
-					bool result2 = doubleColorBubble; //if it's a mivilin bubble we are good.
+					bool result2 = doubleColorBubble != null; //if it's a mivilin bubble we are good.
 					bool result3 = superColor != BubbleColorMask.colorless;
 					
 					return result1 && result2 && result3;
