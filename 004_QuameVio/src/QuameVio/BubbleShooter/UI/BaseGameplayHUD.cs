@@ -5,8 +5,9 @@ using UnityEngine.UI;
 namespace QuameVio.BubbleShooter.UI
 {
 	/// <summary>
-	/// Base of the in-level HUD. Init binds it to a bubble shooter and sets it up; it is shown
-	/// while isOn, takes clicks while interactable, and its pause button raises PauseClicked.
+	/// Base of the in-level HUD. Init binds it to a bubble shooter and sets it up; isOn drives its
+	/// animator's on parameter, it takes clicks while interactable, and its pause button raises
+	/// PauseClicked.
 	/// </summary>
 	public abstract class BaseGameplayHUD : MonoBehaviour
 	{
@@ -16,6 +17,10 @@ namespace QuameVio.BubbleShooter.UI
 		[SerializeField]
 		private CanvasGroup m_canvasGroup;
 
+		[SerializeField]
+		private string m_isOnParameter = "IsOn";
+
+		private bool m_isOn;
 		private bool m_interactable = true;
 
 		public event Action PauseClicked;
@@ -26,8 +31,16 @@ namespace QuameVio.BubbleShooter.UI
 
 		public bool isOn
 		{
-			get { return gameObject.activeSelf; }
-			set { gameObject.SetActive(value); }
+			get { return m_isOn; }
+			set
+			{
+				m_isOn = value;
+				Animator animator = GetComponent<Animator>();
+				if (animator != null)
+				{
+					animator.SetBool(m_isOnParameter, value);
+				}
+			}
 		}
 
 		public bool interactable
