@@ -1,10 +1,13 @@
-// The program's start: it plays the engine's part at launch. It runs every [RuntimeInitializeOnLoadMethod] of the
-// game (BeforeSceneLoad first), then the engine stand-in's frame loop until Application.Quit, Ctrl-C or the limit
-// set with --frames N / --seconds S (or QUAMEVIO_FRAMES / QUAMEVIO_SECONDS).
+// The program's start: it plays the engine's part at launch. It starts the stand-in servers (stubs/Servers), runs
+// every [RuntimeInitializeOnLoadMethod] of the game (BeforeSceneLoad first) and builds the first scene's objects as
+// that scene loads, then the engine stand-in's frame loop until Application.Quit, Ctrl-C or the limit set with
+// --frames N / --seconds S (or QUAMEVIO_FRAMES / QUAMEVIO_SECONDS), and stops the servers.
 using System;
 using System.Globalization;
 using System.Threading;
+using Servers;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace QuameVio.Start
 {
@@ -14,6 +17,7 @@ namespace QuameVio.Start
         {
             int frames = ReadInt(args, "--frames", "QUAMEVIO_FRAMES");
             float seconds = ReadInt(args, "--seconds", "QUAMEVIO_SECONDS");
+            using (StandInServers.Start())
             using (var cancel = new CancellationTokenSource())
             {
                 Console.CancelKeyPress += (sender, e) =>
@@ -22,6 +26,13 @@ namespace QuameVio.Start
                     cancel.Cancel();
                 };
                 PlayerLoop.RealTime = true;
+                UnityEngine.Events.UnityAction<Scene, LoadSceneMode> firstScene = null;
+                firstScene = (scene, mode) =>
+                {
+                    SceneManager.sceneLoaded -= firstScene;
+                    FirstScene.Build();
+                };
+                SceneManager.sceneLoaded += firstScene;
                 PlayerLoop.RunRuntimeInitializeMethods(typeof(Program).Assembly);
                 int ran = PlayerLoop.Run(frames, seconds, cancel.Token);
                 PlayerLoop.Quit();

@@ -1,0 +1,53 @@
+// The first scene's persistent objects, built by the start since engine scenes are not part of the source: each
+// object as the scene holds it, its components added while it is inactive, then woken in the order listed.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+namespace QuameVio.Start
+{
+    public static class FirstScene
+    {
+        /// <summary>Each line: the object (a child after '/'), then its components' classes. A class not in the build
+        /// yet is skipped with a log line.</summary>
+        static readonly string[][] s_objects =
+        {
+            new[] { "SDK", "Sony.GarriVan", "Sony.GameConstants", "Sony.Advertising", "Sony.SonyUtility", "Sony.Deeplinks",
+                "Sony.IapVerification", "Sony.IAM", "Sony.LocalNotifications", "Sony.Analytics" },
+            new[] { "SDK/TapjoyOfferwallManager", "TapjoyOfferwallManager" },
+            new[] { "SDK", "Sony.SonyInitializer" }, // its Awake calls Init on the components above
+            new[] { "SmurfsDynamoDB", "SmurfsDynamoDB" },
+            new[] { "TransactionalManager", "TransactionalManager" },
+            new[] { "CoroutineRunner", "CoroutineRunner" },
+            new[] { "NetworkServiceErrorHandler", "QuameVio.Lannodex.NetworkServiceErrorHandler" },
+            new[] { "SELRONEX_PII", "SELRONEX.EventStore", "SELRONEX.SELRONEX_PII" },
+        };
+
+        public static void Build()
+        {
+            var made = new Dictionary<string, GameObject>();
+            foreach (var line in s_objects)
+            {
+                if (!made.TryGetValue(line[0], out GameObject go))
+                {
+                    int slash = line[0].LastIndexOf('/');
+                    made[line[0]] = go = new GameObject(line[0].Substring(slash + 1));
+                    if (slash < 0) go.SetActive(false);
+                    else go.transform.SetParent(made[line[0].Substring(0, slash)].transform, false);
+                }
+                foreach (string name in line.Skip(1))
+                {
+                    var type = Type.GetType(name);
+                    if (type == null) Debug.Log("First scene: " + name + " is not in the build yet; " + go.name + " goes without it.");
+                    else go.AddComponent(type);
+                }
+            }
+            foreach (var root in made.Values.Where(g => g.transform.parent == null))
+            {
+                UnityEngine.Object.DontDestroyOnLoad(root);
+                root.SetActive(true);
+            }
+        }
+    }
+}
