@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace QuameVio.Start
 {
@@ -23,6 +24,19 @@ namespace QuameVio.Start
             new[] { "NetworkServiceErrorHandler", "QuameVio.Lannodex.NetworkServiceErrorHandler" },
             new[] { "SELRONEX_PII", "SELRONEX.EventStore", "SELRONEX.SELRONEX_PII" },
         };
+
+        /// <summary>Builds the objects when the first scene loads, before the [RuntimeInitializeOnLoadMethod]s that run
+        /// after it.</summary>
+        public static void BuildWhenLoaded()
+        {
+            UnityEngine.Events.UnityAction<Scene, LoadSceneMode> onLoaded = null;
+            onLoaded = (scene, mode) =>
+            {
+                SceneManager.sceneLoaded -= onLoaded;
+                Build();
+            };
+            SceneManager.sceneLoaded += onLoaded;
+        }
 
         public static void Build()
         {

@@ -7,7 +7,6 @@ using System.Globalization;
 using System.Threading;
 using Servers;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 namespace QuameVio.Start
 {
@@ -26,13 +25,7 @@ namespace QuameVio.Start
                     cancel.Cancel();
                 };
                 PlayerLoop.RealTime = true;
-                UnityEngine.Events.UnityAction<Scene, LoadSceneMode> firstScene = null;
-                firstScene = (scene, mode) =>
-                {
-                    SceneManager.sceneLoaded -= firstScene;
-                    FirstScene.Build();
-                };
-                SceneManager.sceneLoaded += firstScene;
+                FirstScene.BuildWhenLoaded();
                 PlayerLoop.RunRuntimeInitializeMethods(typeof(Program).Assembly);
                 int ran = PlayerLoop.Run(frames, seconds, cancel.Token);
                 PlayerLoop.Quit();
