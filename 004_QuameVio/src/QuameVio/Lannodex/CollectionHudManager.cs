@@ -92,7 +92,10 @@ namespace QuameVio.Lannodex
         private ChallengeModeHUD m_challengeModeHud;
 
         [SerializeField]
-        private SmurfsMinimapEventHUD m_minimapHud;
+        private LannodexMinimapEventHUD m_minimapHud;
+
+        [SerializeField]
+        private MainMissionHud m_mainMissionHud;
 
         [SerializeField]
         private IconDatabase m_iconDatabase;
@@ -101,7 +104,13 @@ namespace QuameVio.Lannodex
         private SmurfDatabase m_smurfDatabase;
         public SeasonalEventHUD seasonalEventHud { get { return m_seasonalEventHud; } }
         public ChallengeModeHUD challengeModeHud { get { return m_challengeModeHud; } }
-        public SmurfsMinimapEventHUD minimapHud { get { return m_minimapHud; } }
+        public LannodexMinimapEventHUD minimapHud { get { return m_minimapHud; } }
+        public MainMissionHud mainMissionHud { get { return m_mainMissionHud; } }
+        public Transform CoinIconTransformRef { get { return m_coinCountHud.GetIconTransform(); } }
+
+        public event Action GoingToGameplayStarted;
+        public event Action StreakEventPopupCloseAction;
+        public event Action StreakEventEndedPopupCloseAction;
 
         public IconDatabase IconDB { get { return m_iconDatabase; } }
         public SmurfDatabase SmurfDB { get { return m_smurfDatabase; } }
@@ -563,8 +572,8 @@ namespace QuameVio.Lannodex
                 return;
             }
 
-            // Gameplay is not started until in-app messages report READY.
-            if (Sony.IAM.InAppMessageStatus != Sony.IAMState.READY)
+            // Gameplay is not started until in-app messages report IDLE.
+            if (Sony.IAM.InAppMessageStatus != Sony.IAMState.IDLE)
             {
                 return;
             }
@@ -717,6 +726,7 @@ namespace QuameVio.Lannodex
             saveService.Save(true);
 
             BaseGameInitializer.SetLevelConfiguration("replayLevel", false);
+            GoingToGameplayStarted?.Invoke();
             BaseGameInitializer.PlayLevel(gameplaySceneName);
 
             Sony.Analytics.Basic_Event("collection_play");
@@ -1306,7 +1316,8 @@ namespace QuameVio.Lannodex
                 Sony.Analytics.Streak_Event(
                     StreakEffector.IN_PROGRESS,
                     StreakEventsManager.GetActiveEvent().Value.Id,
-                    StreakEventsManager.GetActiveEvent().Value.BoostersInOrder);
+                    StreakEventsManager.GetActiveEvent().Value.BoostersInOrder,
+                    saveService.playerData.currentStreakProgress);
             }
 
             StreakEventPopupView popup = m_popupService.GetPopup<StreakEventPopupView>("StreakEventPopup");
@@ -1330,6 +1341,7 @@ namespace QuameVio.Lannodex
             StreakEventPopupView popup = m_popupService.GetPopup<StreakEventPopupView>("StreakEventPopup");
             popup.CloseEvent -= CloseStreakEventPopup;
             m_popupService.ClosePopup(popup);
+            StreakEventPopupCloseAction?.Invoke();
         }
 
         public void OpenStreakEventEndedPopup()
@@ -1339,7 +1351,8 @@ namespace QuameVio.Lannodex
                 Sony.Analytics.Streak_Event(
                     StreakEffector.ENDED,
                     StreakEventsManager.GetActiveEvent().Value.Id,
-                    StreakEventsManager.GetActiveEvent().Value.BoostersInOrder);
+                    StreakEventsManager.GetActiveEvent().Value.BoostersInOrder,
+                    saveService.playerData.currentStreakProgress);
             }
             ClosePopup popup = m_popupService.GetPopup<ClosePopup>("StreakEventEndedPopup");
             popup.CloseEvent += StreakPopupEndedOnCloseEvent;
@@ -1360,6 +1373,7 @@ namespace QuameVio.Lannodex
             ClosePopup popup = m_popupService.GetPopup<ClosePopup>("StreakEventEndedPopup");
             popup.CloseEvent -= StreakPopupEndedOnCloseEvent;
             m_popupService.ClosePopup(popup);
+            StreakEventEndedPopupCloseAction?.Invoke();
 
             StreakEventData? currentStreakEvent = StreakEventsManager.GetActiveEvent();
             if (currentStreakEvent != null && currentStreakEvent.Value.TimeRemaining != null && currentStreakEvent.Value.TimeRemaining.Value.TotalSeconds > 0)

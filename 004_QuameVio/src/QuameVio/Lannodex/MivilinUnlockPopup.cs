@@ -41,7 +41,7 @@ namespace QuameVio.Lannodex
         #region Inspector variables
 
         [SerializeField]
-        private MivilinDatabase m_mivilinDatabase;
+        private SmurfDatabase m_mivilinDatabase;
 
         [SerializeField]
         private IconDatabase m_iconDatabase;
@@ -79,7 +79,7 @@ namespace QuameVio.Lannodex
         private bool m_isMivilin;
         private bool m_isDecoration;
 
-        private MivilinData m_mivilinData;
+        private SmurfData m_mivilinData;
         private DecorationData m_decorationData;
 
         private string m_currentMivilinId;
@@ -128,7 +128,7 @@ namespace QuameVio.Lannodex
 
             m_unlockButton.onClick.AddListener(HandleUnlockButtonClickEvent);
             m_isUnlocking = false;
-            m_isMivilin = m_mivilinDatabase.TryGetMivilinData(mivilinId, out m_mivilinData);
+            m_isMivilin = m_mivilinDatabase.TryGetSmurfData(mivilinId, out m_mivilinData);
             m_isDecoration = m_mivilinDatabase.TryGetDecorationData(mivilinId, out m_decorationData);
 
             // An id found in neither database falls back to an empty localization id.

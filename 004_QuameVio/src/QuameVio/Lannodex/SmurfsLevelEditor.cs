@@ -284,7 +284,7 @@ namespace QuameVio.Lannodex
                     this.m_segmentSeparator.isVisible = true;
                     break;
                 case GameMode.PopBubbles:
-                case GameMode.RescueMivilin:
+                case GameMode.RescueSmurf:
                     this.m_segmentSeparator.isVisible = false;
                     break;
                 default:
@@ -395,7 +395,7 @@ namespace QuameVio.Lannodex
         {
             // New levels start in PopBubbles mode with a red super, so Load and the colour picker
             // have valid values to parse.
-            FlatLevelData levelData =  new FlatLevelData();
+            SmurfsLevelData levelData =  new SmurfsLevelData();
             levelData.GameMode = GameMode.PopBubbles.ToString();
             levelData.SmurfsData.SuperColor = BubbleColorMask.red.ToString();
             return levelData;
