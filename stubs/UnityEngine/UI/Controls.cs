@@ -135,7 +135,8 @@ namespace UnityEngine.UI
             get { return m_Value; }
             set
             {
-                value = Mathf.Clamp(value, 0, Math.Max(0, m_Options.Count - 1));
+                if (m_Options.Count == 0) return;
+                value = Mathf.Clamp(value, 0, m_Options.Count - 1);
                 if (m_Value == value) return;
                 m_Value = value;
                 RefreshShownValue();
