@@ -18,7 +18,7 @@ namespace QuameVio.BubbleShooter
 
         private LevelLoader      ()
         {
-            m_implementations.Add(new FlatBuffersLoader());
+            m_implementations.Add(new LannodexLevelLoader());
         }
 
         /// <summary>
@@ -79,9 +79,9 @@ namespace QuameVio.BubbleShooter
             {
                 try
                 {
-                    // Saving goes only through the FlatBuffers loader even if other loaders are
+                    // Saving goes only through the level-file loader even if other loaders are
                     // registered.
-                    if (implementation is FlatBuffersLoader)
+                    if (implementation is LannodexLevelLoader)
                     {
                         implementation.Save(filePath, levelData);
                     }

@@ -349,7 +349,7 @@ namespace QuameVio.Lannodex
         /// </summary>
         private void PickSuperSmurfImage(ILevelData lData)
         {
-            string heroId = FlatLevelData.GetSuperSmurfId(lData);
+            string heroId = SmurfsLevelData.GetSuperSmurfId(lData);
 
             m_brainyImage.gameObject.SetActive(heroId == "BrainySmurf");
             m_clumsyImage.gameObject.SetActive(heroId == "ClumsySmurf");

@@ -396,7 +396,7 @@ namespace QuameVio.Lannodex
         {
             // New levels start in PopBubbles mode with a red super, so Load and the colour picker
             // have valid values to parse.
-            FlatLevelData levelData =  new FlatLevelData();
+            SmurfsLevelData levelData =  new SmurfsLevelData();
             levelData.GameMode = GameMode.PopBubbles.ToString();
             levelData.SmurfsData.SuperColor = BubbleColorMask.red.ToString();
             return levelData;
