@@ -120,10 +120,10 @@ namespace UnityEngine
 
         internal void MoveTo(Transform other)
         {
-            other.m_localPosition = m_localPosition;
             other.m_localRotation = m_localRotation;
             other.m_localScale = m_localScale;
             other.m_parent = m_parent;
+            other.LocalPositionValue = LocalPositionValue;
             if (m_parent != null) m_parent.m_children[m_parent.m_children.IndexOf(this)] = other;
             other.m_children.AddRange(m_children);
             foreach (var c in m_children) c.m_parent = other;
@@ -140,10 +140,17 @@ namespace UnityEngine
 
         // ---- local space ----
 
-        public Vector3 localPosition
+        /// <summary>Where the local position is kept; a RectTransform keeps it as its anchored position.</summary>
+        internal virtual Vector3 LocalPositionValue
         {
             get { return m_localPosition; }
-            set { m_localPosition = value; hasChanged = true; }
+            set { m_localPosition = value; }
+        }
+
+        public Vector3 localPosition
+        {
+            get { return LocalPositionValue; }
+            set { LocalPositionValue = value; hasChanged = true; }
         }
 
         public Quaternion localRotation
@@ -168,7 +175,7 @@ namespace UnityEngine
 
         public Vector3 position
         {
-            get { return m_parent == null ? m_localPosition : m_parent.TransformPoint(m_localPosition); }
+            get { return m_parent == null ? localPosition : m_parent.TransformPoint(localPosition); }
             set { localPosition = m_parent == null ? value : m_parent.InverseTransformPoint(value); }
         }
 
@@ -192,6 +199,24 @@ namespace UnityEngine
         public Vector3 right { get { return rotation * Vector3.right; } set { rotation = Quaternion.FromToRotation(Vector3.right, value); } }
         public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.FromToRotation(Vector3.up, value); } }
         public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
+
+        public Matrix4x4 localToWorldMatrix { get { return Matrix4x4.TRS(position, rotation, lossyScale); } }
+
+        /// <summary>The inverse of localToWorldMatrix, built from the inverse rotation and scale.</summary>
+        public Matrix4x4 worldToLocalMatrix
+        {
+            get
+            {
+                var m = new Matrix4x4 { m33 = 1f };
+                Vector3 o = InverseTransformPoint(Vector3.zero), x = InverseTransformVector(Vector3.right),
+                    y = InverseTransformVector(Vector3.up), z = InverseTransformVector(Vector3.forward);
+                m.m00 = x.x; m.m10 = x.y; m.m20 = x.z;
+                m.m01 = y.x; m.m11 = y.y; m.m21 = y.z;
+                m.m02 = z.x; m.m12 = z.y; m.m22 = z.z;
+                m.m03 = o.x; m.m13 = o.y; m.m23 = o.z;
+                return m;
+            }
+        }
 
         public Vector3 TransformPoint(Vector3 p)
         {

@@ -82,7 +82,7 @@ namespace QuameVio.Lannodex
 				return;
 			}
 
-			if (seasonalEventData.missionType == EventMissionType.PopXWithColorY)
+			if (seasonalEventData.missionType == EventMissionType.PopBubbles)
 			{
 				ColoredBubbleBase colorBubble = bubble as ColoredBubbleBase;
 				if (colorBubble != null)
@@ -228,9 +228,9 @@ namespace QuameVio.Lannodex
 			return DateTime.UtcNow - SaveService.playerData.activeSeasonalEventPlayerStartTime;
 		}
 
-		static LannodexSaveService SaveService
+		static SmurfsSaveService SaveService
 		{
-			get { return LannodexSaveService.Instance; }
+			get { return SmurfsSaveService.Instance; }
 		}
 	}
 }

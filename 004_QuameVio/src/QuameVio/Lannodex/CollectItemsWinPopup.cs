@@ -34,12 +34,12 @@ namespace QuameVio.Lannodex
 		private int m_totalItems = 0;
 		private int m_itemsFlown = 0;
 
-		private SmurfsGameplayHud m_smurfsGameplayHUD;
+		private LannodexGameplayHud m_smurfsGameplayHUD;
 		
 		/// <summary>
 		/// Goal i uses bar i. Only two bars are switched on and the HUD has only two icon slots.
 		/// </summary>
-		public void PopuplateData(ItemGoal[] itemGoals, SmurfsGameplayHud hud)
+		public void PopuplateData(ItemGoal[] itemGoals, LannodexGameplayHud hud)
 		{
 			m_itemGoals = itemGoals;
 			m_smurfsGameplayHUD = hud;
@@ -101,8 +101,7 @@ namespace QuameVio.Lannodex
 
 				var itemIcon = m_itemBars[i].itemIcon;
 				itemIcon.sprite = m_iconDatabase.GetIcon(m_itemGoals[i].itemName);
-				// Goal 0 starts at the HUD's first icon, and every later goal at the second.
-				var hudItemIcon = i == 0 ? m_smurfsGameplayHUD.itemObjectiveHud.firstIconTransform : m_smurfsGameplayHUD.itemObjectiveHud.secondIconTransform;
+				var hudItemIcon = m_smurfsGameplayHUD.itemObjectiveHud.GetItemTransform(m_itemGoals[i].itemName);
 
 				for (int j = 0; j < numberOfItemsCollectedThisLevel; j++)
 				{

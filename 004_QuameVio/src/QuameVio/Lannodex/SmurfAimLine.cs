@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using QuameVio.BubbleShooter;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 namespace QuameVio.Lannodex
 {
@@ -164,7 +163,7 @@ namespace QuameVio.Lannodex
         /// </summary>
         public override void SetWorldSpacePoints(Vector2[] points)
         {
-            if (m_bubbleLauncher.aimLineMode == BubbleLauncher.AimLineMode.RegularAimLine)
+            if (m_bubbleLauncher.aimLineMode == BubbleLauncher.AimLineMode.basic)
             {
                 base.SetWorldSpacePoints(points);
                 return;

@@ -2,7 +2,6 @@ using System;
 using QuameVio.BubbleShooter;
 using QuameVio.BubbleShooter.LevelEditor;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 
 namespace QuameVio.Lannodex
@@ -285,7 +284,7 @@ namespace QuameVio.Lannodex
                     this.m_segmentSeparator.isVisible = true;
                     break;
                 case GameMode.PopBubbles:
-                case GameMode.RescueMivilin:
+                case GameMode.RescueSmurf:
                     this.m_segmentSeparator.isVisible = false;
                     break;
                 default:

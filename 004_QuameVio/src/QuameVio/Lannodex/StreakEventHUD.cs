@@ -1,7 +1,6 @@
 using System;
 using DG.Tweening;
 using Facebook.Unity;
-using MoreMountains.NiceVibrations;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -38,7 +37,7 @@ namespace QuameVio.Lannodex {
 				m_isInited = true;
 
 				if(m_mainPlayButtonHud) {
-					m_mainPlayButtonHud.UpdateStreakLevel(LannodexSaveService.Instance.playerData.currentStreakProgress);
+					m_mainPlayButtonHud.UpdateStreakLevel(SmurfsSaveService.Instance.playerData.currentStreakProgress);
 				}
 
 				gameObject.SetActive(true);

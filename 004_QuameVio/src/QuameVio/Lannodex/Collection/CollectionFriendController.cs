@@ -4,7 +4,6 @@ using QuameVio.Facebook;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
-using Environment = QuameVio.BubbleShooter.Environment;
 
 namespace QuameVio.Lannodex.Collection
 {
@@ -66,7 +65,7 @@ namespace QuameVio.Lannodex.Collection
         {
             LeaderboardUserInfoData.SavePrefForSceneChange();
             LoadingScreen.LoadLevel( "Collection" );
-            Sony.Analytics.BeginTrackLoadTime(Sony.LoadTimeTrackType.FRIEND_COLLECTION);
+            Sony.Analytics.BeginTrackLoadTime(LoadTimeTrackType.FRIEND_COLLECTION);
             
         }
 		
@@ -128,16 +127,13 @@ namespace QuameVio.Lannodex.Collection
 
             for ( int i = 0; i < newData.npcs.Length; i++ )
             {
-                // NpcPlacematData is copied out of the array, so this assignment changes only the
-                // local copy and not newData.
-                NpcPlacematData npcData = newData.npcs[i];
-                if ( string.IsNullOrEmpty( npcData.location ) )
+                if ( string.IsNullOrEmpty( newData.npcs[i].location ) )
                 {
-                    npcData.location = "villageLocation";
+                    newData.npcs[i].location = "villageLocation";
                 }
             }
 
-            // The model is built from the loaded data, not from newData.
+            data.placematPositions = newData;
             IPlacematModel placemat = new CachedPlacematModel( data );
             m_placematViewModel.Model = placemat;
         }
@@ -187,8 +183,8 @@ namespace QuameVio.Lannodex.Collection
                     return new HashSet<string>();
                 }
  
-                // Add to Placemat screen any npcs that have been unlocked
-                HashSet<string> unlockedNpcs = data.unlockedNPCs == null ? new HashSet<string>() : new HashSet<string>( data.unlockedNPCs );
+                // Add to Placemat screen any npcs that have been unlocked, directly or by completed levels
+                HashSet<string> unlockedNpcs = smurfDatabase.GetUnlockedNpcIds( data );
 
 
                 return unlockedNpcs;
