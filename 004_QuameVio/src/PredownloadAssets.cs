@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using QuameVio.ServerService;
 
 /// <summary>
 /// Starts background downloads of the shared platform bundles, such as music and background

@@ -6,6 +6,7 @@ using QuameVio.Lannodex;
 using QuameVio.ExampleProject;
 using System.Text;
 using Smurfs;
+using QuameVio.ServerService;
 
 public struct PossibleRewards
 {

@@ -1,5 +1,6 @@
 using QuameVio.Lannodex;
 using UnityEngine;
+using QuameVio.ServerService;
 
 /// <summary>
 /// responsible in loading IAP item data locally in runtime

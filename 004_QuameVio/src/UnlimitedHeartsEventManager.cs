@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using QuameVio.ServerService;
 
 /// <summary>
 /// Singleton that loads the unlimited hearts schedule from a downloaded file and refreshes it when

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Facebook.Unity;
 using UnityEngine.UI;
+using QuameVio.ServerService;
 
 namespace QuameVio.Frameworks {
 

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.Purchasing;
 using System;
+using QuameVio.ServerService;
 
 namespace QuameVio.Frameworks {
 	public interface IPurchaseService : IService {

@@ -30,6 +30,18 @@ namespace QuameVio.ServerService
 
         public bool IsDownloading { get; private set; }
 
+        public bool IsInitialized { get { return m_isInitialized; } }
+
+        /// <summary>
+        /// Raised once, when the TOC is first read.
+        /// </summary>
+        public event Action InitializedEvent;
+
+        /// <summary>
+        /// The TOC by file name; null until it has been read.
+        /// </summary>
+        public Dictionary<string, TocElement> Manifest { get { return Toc; } }
+
         public string LastErrorMsg { get; private set; }
 
         #region internal fields
@@ -172,6 +184,20 @@ namespace QuameVio.ServerService
             }
 
             return null;
+        }
+
+        public bool TryGetFileInfo(string filenameWithExtension, out FileInfo fileInfo)
+        {
+            return FileInfoDictionary.TryGetValue(filenameWithExtension, out fileInfo);
+        }
+
+        /// <summary>
+        /// Queues the request even when a copy is on the device, so an outdated copy is replaced.
+        /// </summary>
+        public void QueueDownload(DownloadRequest request)
+        {
+            DownloadQueue.Add(request);
+            ProcessDownloadQueue();
         }
 
         public string GenerateLocalPath(string filenameWithExtension)
@@ -335,7 +361,11 @@ namespace QuameVio.ServerService
                 MigrateFilesFromOldToNewDirectory();
                 DeleteOldDownloadedFiles();
 
-                m_isInitialized = true;
+                if (!m_isInitialized)
+                {
+                    m_isInitialized = true;
+                    InitializedEvent?.Invoke();
+                }
             }
             else
             {

@@ -1,0 +1,9 @@
+namespace QuameVio.ServerService
+{
+    /// <summary>
+    /// Marks the game's services.
+    /// </summary>
+    public interface IService
+    {
+    }
+}
