@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using QuameVio.Frameworks.Audio;
 
 public class BossAnimationController : MonoBehaviour
 {

@@ -1,6 +1,7 @@
 using UnityEngine;
 using QuameVio.Lannodex;
 using QuameVio.BubbleShooter;
+using QuameVio.Frameworks.Audio;
 
 public class CutsceneDirector : MonoBehaviour
 {

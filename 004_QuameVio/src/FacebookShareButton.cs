@@ -1,5 +1,4 @@
 using QuameVio.Lannodex;
-using QuameVio.Frameworks.AudioSystem;
 using QuameVio.Frameworks.Localization;
 using UnityEngine;
 using UnityEngine.Events;

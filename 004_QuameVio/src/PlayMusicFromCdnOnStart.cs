@@ -1,5 +1,6 @@
 using QuameVio.ServerService;
 using UnityEngine;
+using QuameVio.Frameworks.Audio;
 
 public class PlayMusicFromCdnOnStart : MonoBehaviour
 {

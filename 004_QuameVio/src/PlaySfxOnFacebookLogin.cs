@@ -1,4 +1,5 @@
 using UnityEngine;
+using QuameVio.Frameworks.Audio;
 
 /// <summary>
 /// Plays a FB login success SFX on specific facebook event

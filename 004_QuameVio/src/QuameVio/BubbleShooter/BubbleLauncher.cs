@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using QuameVio.Lannodex;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.BubbleShooter
 {

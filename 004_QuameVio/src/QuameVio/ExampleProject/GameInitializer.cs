@@ -1,6 +1,7 @@
 using QuameVio.BubbleShooter;
 using QuameVio.Popups;
 using UnityEngine;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.ExampleProject
 {

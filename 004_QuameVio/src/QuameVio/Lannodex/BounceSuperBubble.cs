@@ -5,6 +5,7 @@ using Newtonsoft.Json.Utilities;
 using QuameVio.BubbleShooter;
 using QuameVio.Lannodex.Bubbles;
 using UnityEngine;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

@@ -4,6 +4,7 @@ using QuameVio.BubbleShooter;
 using QuameVio.Frameworks.Localization;
 using UnityEngine;
 using UnityEngine.UI;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

@@ -3,6 +3,7 @@ using QuameVio.BubbleShooter;
 using QuameVio.Lannodex.Collection;
 using QuameVio.ToolTips;
 using UnityEngine;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

@@ -8,6 +8,7 @@ using QuameVio.Popups;
 using QuameVio.Lannodex.Collection;
 using UnityEngine;
 using UnityEngine.UI;
+using QuameVio.Frameworks.Audio;
 
 
 namespace QuameVio.Lannodex

@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.Serialization;
 
 using QuameVio.BubbleShooter;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

@@ -8,6 +8,7 @@ using UnityEngine.SceneManagement;
 
 using QuameVio.BubbleShooter;
 using QuameVio.BubbleShooter.LevelEditor;
+using QuameVio.Frameworks.Audio;
 
 
 namespace QuameVio.Lannodex

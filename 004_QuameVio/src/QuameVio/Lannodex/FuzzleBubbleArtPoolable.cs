@@ -1,5 +1,6 @@
 using UnityEngine;
 using QuameVio.BubbleShooter;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

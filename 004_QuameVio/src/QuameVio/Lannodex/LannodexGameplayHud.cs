@@ -6,6 +6,7 @@ using QuameVio.Popups;
 using QuameVio.BubbleShooter;
 using QuameVio.BubbleShooter.UI;
 using QuameVio.UI;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using QuameVio.BubbleShooter;
 using UnityEngine;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 { 

@@ -1,6 +1,7 @@
 using QuameVio.BubbleShooter;
 using UnityEngine;
 using UnityEngine.UI;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

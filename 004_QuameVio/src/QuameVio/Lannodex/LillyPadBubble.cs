@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq.Expressions;
 using UnityEngine;
 using QuameVio.BubbleShooter;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

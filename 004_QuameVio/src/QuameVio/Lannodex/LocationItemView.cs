@@ -4,6 +4,7 @@ using QuameVio.Frameworks.Localization;
 using QuameVio.Lannodex.Collection;
 using UnityEngine;
 using UnityEngine.UI;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

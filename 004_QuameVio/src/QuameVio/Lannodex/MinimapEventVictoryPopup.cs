@@ -3,6 +3,7 @@ using QuameVio.BubbleShooter;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

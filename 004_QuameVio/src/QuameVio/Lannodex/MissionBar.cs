@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using QuameVio.BubbleShooter;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

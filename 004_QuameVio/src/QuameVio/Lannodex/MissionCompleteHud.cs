@@ -4,6 +4,7 @@ using QuameVio.Frameworks.Bus;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex {
 	public class MissionCompleteHud : MonoBehaviour {

@@ -4,6 +4,7 @@ using UnityEngine.UI;
 
 using QuameVio.Frameworks.Localization;
 using DG.Tweening;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

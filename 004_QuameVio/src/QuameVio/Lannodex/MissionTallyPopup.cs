@@ -3,6 +3,7 @@ using System;
 using QuameVio.BubbleShooter;
 using UnityEngine;
 using UnityEngine.UI;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

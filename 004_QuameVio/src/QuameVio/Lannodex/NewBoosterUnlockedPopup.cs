@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using QuameVio.BubbleShooter;
 using System.Collections;
 using System.Collections.Generic;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex 
 {

@@ -10,6 +10,7 @@ namespace QuameVio.Lannodex
 {
     using UnityEngine;
     using UnityEngine.EventSystems;
+    using QuameVio.Frameworks.Audio;
 
     /// <summary>
     /// One draggable character on the mat; it handles drag, tap-to-store and its own animation

@@ -4,6 +4,7 @@ using QuameVio.Windowing;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex {
     /// <summary>

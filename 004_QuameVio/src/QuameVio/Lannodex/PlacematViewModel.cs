@@ -9,6 +9,7 @@ using UnityEngine.Serialization;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;
 using System.Linq;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

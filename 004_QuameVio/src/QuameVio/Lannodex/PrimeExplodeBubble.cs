@@ -6,6 +6,7 @@ using QuameVio.BubbleShooter;
 using QuameVio.BubbleShooter.LevelEditor;
 
 using DG.Tweening;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

@@ -2,6 +2,7 @@ using QuameVio;
 using QuameVio.BubbleShooter;
 using UnityEngine;
 using UnityEngine.UI;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex 
 {

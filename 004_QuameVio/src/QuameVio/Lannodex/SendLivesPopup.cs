@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using QuameVio.BubbleShooter;
 using Facebook.Unity;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex 
 {

@@ -1,5 +1,6 @@
 using QuameVio.BubbleShooter;
 using UnityEngine;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

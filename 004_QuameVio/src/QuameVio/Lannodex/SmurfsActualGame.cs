@@ -11,6 +11,7 @@ using QuameVio.ExampleProject;
 using QuameVio.Lannodex.Collection;
 using QuameVio.Leaderboard;
 using QuameVio.MinimapEvent;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

@@ -5,6 +5,7 @@ using DG.Tweening;
 using QuameVio.BubbleShooter;
 using UnityEngine;
 using UnityEngine.UI;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex {
     /// <summary>

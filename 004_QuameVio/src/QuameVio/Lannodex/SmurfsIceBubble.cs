@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using QuameVio.BubbleShooter;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

@@ -2,6 +2,7 @@ using System;
 using QuameVio.BubbleShooter;
 using QuameVio.Lannodex.Bubbles;
 using UnityEngine;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

@@ -3,6 +3,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using QuameVio.BubbleShooter;
 using DG.Tweening;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

@@ -8,6 +8,7 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using QuameVio.BubbleShooter;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex {
 	/// <summary>
