@@ -9,6 +9,7 @@ using UnityEngine.UI;
 
 using Object = UnityEngine.Object;
 using QuameVio.Lannodex;
+using QuameVio.ServerService;
 
 /// <summary>
 /// Owns the background texture shown in the collection screen and the black overlay used to hide

@@ -10,6 +10,7 @@ using QuameVio.UITools.HotSwap;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using QuameVio.ServerService;
 
 namespace QuameVio.Lannodex {
 	/// <summary>

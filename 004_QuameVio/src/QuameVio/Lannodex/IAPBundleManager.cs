@@ -1,6 +1,7 @@
 using QuameVio.Behaviors;
 using QuameVio.Lannodex;
 using UnityEngine;
+using QuameVio.ServerService;
 
 namespace QuameVio.Lannodex
 {

@@ -3,6 +3,7 @@ using System.Text.RegularExpressions;
 
 using QuameVio.BubbleShooter;
 using UnityEngine;
+using QuameVio.ServerService;
 
 namespace QuameVio.Lannodex
 {

@@ -5,6 +5,7 @@ using QuameVio.Popups;
 using UnityEngine;
 
 using QuameVio.BubbleShooter;
+using QuameVio.ServerService;
 
 namespace QuameVio.Lannodex
 {

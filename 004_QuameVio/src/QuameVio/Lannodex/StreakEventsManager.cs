@@ -5,6 +5,7 @@ using QuameVio.Popups;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using QuameVio.ServerService;
 
 namespace QuameVio.Lannodex {
 	/// <summary>

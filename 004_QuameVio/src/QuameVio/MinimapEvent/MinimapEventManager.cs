@@ -5,6 +5,7 @@ using FullInspector;
 using QuameVio.Lannodex;
 using UnityEngine;
 using UnityEngine.Networking;
+using QuameVio.ServerService;
 
 namespace QuameVio.MinimapEvent
 {

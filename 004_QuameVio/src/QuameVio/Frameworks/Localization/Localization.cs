@@ -3,6 +3,7 @@ using System.Globalization;
 using System.IO;
 using JetBrains.Annotations;
 using UnityEngine;
+using QuameVio.ServerService;
 
 
 namespace QuameVio.Frameworks.Localization
