@@ -165,7 +165,7 @@ namespace QuameVio.Purchasing
                           IReceiptValidator validator,
                           bool enableDebugLogging,
                           Action<bool> initResultCallback,
-                          BasePurchaseServiceInitializer dontDestroyCoroutineRunner);
+                          BasePurchaseServiceInitializer dontDestroyCoroutineRunner = null);
 
         /// <summary>
         /// Adds skus to the purchase service.
