@@ -35,6 +35,6 @@ namespace QuameVio.Lannodex
         /// <summary>
         /// FB message type of the message
         /// </summary>
-        public FbService.MessageType mailMessageType;
+        public Inbox.MessageType mailMessageType;
     }
 }
