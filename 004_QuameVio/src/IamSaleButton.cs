@@ -193,7 +193,7 @@ public class IamSaleButton : MonoBehaviour {
         int purchases = PlayerPrefs.GetInt("Sony_IamSalePurchasedAmount", 0);
         // The cap is checked again on tap, since purchases may have happened since Setup.
         if(purchases < GameConstants.iamSaleInfo.maxPurchases) {
-            IAM.Request(iamTrigger, source:"saleButton");
+            IAM.Request(iamTrigger, null, null, "saleButton");
         }
         else {
             m_artObject.SetActive(false);
@@ -306,7 +306,7 @@ public class IamSaleButton : MonoBehaviour {
                 string[] npcs_arr = npcs.Split(',');
                 foreach(string npcId in npcs_arr) {
                     string tmp = npcId.Trim();
-                    if(SmurfDatabase.Instance.GetNpcType(tmp) != SmurfDatabase.NPCType.Smurf) continue;
+                    if(SmurfDatabase.Instance.GetNpcType(tmp) != NpcType.SMURF) continue;
                     if(save.playerData.unlockedNPCs.Contains(tmp)) {
                         return true;   
                     }

@@ -149,7 +149,7 @@ public class PlaceNpcToPlacematSequence : MonoBehaviour
             var offset = Vector3.right * 0.7f;
 
             Vector3 targetPosition;
-            if (this.npcType == NpcType.NPC)
+            if (this.npcType == NpcType.SMURF)
             {
                 targetPosition = this.collectionPanesController.GetTransformOfSmurfsTab().position;
             }
@@ -176,7 +176,7 @@ public class PlaceNpcToPlacematSequence : MonoBehaviour
         // Quest progress counts only decorations actually placed on the board.
         if (this.locationId != "INVENTORY" && this.npcType == NpcType.DECORATION)
         {
-            QuestEventBus.Publish((int)QuestType.NPC_PLACED, 1, this.npcData.id);
+            QuestEventBus.Publish((int)QuestType.placeDecoration, 1, this.npcData.id);
         }
 
         this.Cleanup();
@@ -211,7 +211,7 @@ public class PlaceNpcToPlacematSequence : MonoBehaviour
             // a ten-character GUID prefix; characters keep their plain id.
             npcId = this.npcData.id + System.Guid.NewGuid().ToString().Substring(0, 10);
         }
-        npcs[npcs.Length - 1] = new NpcPlacematData(npcId, this.npcData.id, mLocationId, this.tilePosition);
+        npcs[npcs.Length - 1] = new NpcPlacematData(npcId, this.npcData.id, mLocationId, this.tilePosition, false);
         this.placematViewModel.CreateNpc(npcs[npcs.Length - 1], this.npcAnimation);
         this.placematViewModel.Model.Npcs = npcs;
     }

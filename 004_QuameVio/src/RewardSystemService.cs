@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using QuameVio.Lannodex;
 using QuameVio.ExampleProject;
 using System.Text;
-using Smurfs;
 using QuameVio.ServerService;
 
 public struct PossibleRewards
@@ -566,7 +565,7 @@ public class RewardSystemService : MonoBehaviour
                 {
                     SmurfInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.GIFTSEASONAL);
                 }
-                else if (type == RewardSequenceType.DAILY)
+                else if (type == RewardSequenceType.DAILYGIFT)
                 {
                     SmurfInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.DAILYGIFT);
                 }
@@ -604,7 +603,7 @@ public class RewardSystemService : MonoBehaviour
                 {
                     SmurfInventory.AddBerries(reward.GetRolledQuantity(), BerryEffector.GIFTSEASONAL);
                 }
-                else if (type == RewardSequenceType.DAILY)
+                else if (type == RewardSequenceType.DAILYGIFT)
                 {
                     SmurfInventory.AddBerries(reward.GetRolledQuantity(), BerryEffector.DAILYGIFT);
                 }

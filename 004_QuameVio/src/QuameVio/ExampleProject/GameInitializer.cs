@@ -12,7 +12,7 @@ namespace QuameVio.ExampleProject
 	public class GameInitializer : BaseGameInitializer
 	{
 		[SerializeField]
-		private Smurfs.SmurfsActualGame gamePrefab;
+		private QuameVio.Lannodex.SmurfsActualGame gamePrefab;
 
 		[SerializeField]
 		private TestGame testPrefab;
@@ -35,9 +35,24 @@ namespace QuameVio.ExampleProject
 		{
 			var game = Instantiate(testPrefab);
 
-			string levelFileName = GetLevelConfiguration<string>(levelFileNameKey, null);
+			string levelFileName = GetLevelConfiguration<string>(levelAbsoluteFilepathKey, null);
 	
 			game.Init(levelFileName, lData, PopupService, hud);
+		}
+
+		/// <summary>
+		/// The test game loads its level file; the normal game the level after the configured index from the level database.
+		/// </summary>
+		protected override ILevelData GetLevelData()
+		{
+			if (GetLevelConfiguration(isTestingKey, false))
+			{
+				ILevelData levelData;
+				LevelLoader.Instance.TryLoadFromAbsolutePath(GetLevelConfiguration<string>(levelAbsoluteFilepathKey, null), out levelData);
+				return levelData;
+			}
+
+			return QuameVio.Lannodex.LevelDatabase.GetLevelData(GetLevelConfiguration(levelIndexKey, 0) + 1);
 		}
 	}
 	
@@ -51,7 +66,7 @@ namespace QuameVio.ExampleProject
 
 		protected IPopupService popupService { get { return NewPopupService.Instance; } }
 
-		protected Smurfs.SmurfsSaveService SaveService { get { return Smurfs.SmurfsSaveService.Instance; } }
+		protected QuameVio.Lannodex.SmurfsSaveService SaveService { get { return QuameVio.Lannodex.SmurfsSaveService.Instance; } }
 
 		public override void Init()
 		{
@@ -113,7 +128,7 @@ namespace QuameVio.ExampleProject
 			CloseLevelInfoPopup();
 
 			BaseGameInitializer.SetLevelConfiguration("levelIndex", levelIndex);
-			BaseGameInitializer.PlayLevel(gameplaySceneName, false);
+			BaseGameInitializer.PlayLevel(gameplaySceneName);
 		}
 
 		private void CloseLevelInfoPopup()

@@ -214,14 +214,14 @@ namespace QuameVio.Lannodex {
 		/// eligible NPCs without a bag, then saves the model and the spawn time.
 		/// </summary>
 		void SpawnNewBagsInData() {
-			PlacematModel placematModel = m_placematPresenter.Model;
+			PlacematPlayerData placematModel = m_placematPresenter.Model;
 			NpcPlacematData[] placematData = placematModel.npcs;
 
 			if (placematData == null || placematData.Length <= 0) {
 				LogIt.Error(this, "Unable to SpawnExistingBags. Received null placematModel.npcs.");
 			}
 
-			if (PlacematModel.ContainsVectorZeroPosition(placematModel)) {
+			if (PlacematPlayerData.ContainsVectorZeroPosition(placematModel)) {
 				LogIt.Error(this, "Placemat NPCs have zero positions");
 			}
 
@@ -471,7 +471,7 @@ namespace QuameVio.Lannodex {
 		}
 
 		TimeSpan? GetTimeBetweenIndividualCoinSpawns() {
-			PlacematModel placematModel = m_placematPresenter.Model;
+			PlacematPlayerData placematModel = m_placematPresenter.Model;
 			NpcPlacematData[] placematData = placematModel.npcs;
 
 			// figure out how many coins to hit the sauce
@@ -550,7 +550,7 @@ namespace QuameVio.Lannodex {
 			}
 
 			SmurfData smurfData;
-			bool found = m_smurfDatabase.TryGetData(npcId: npcId, value: out smurfData);
+			bool found = m_smurfDatabase.TryGetSmurfData(npcId, out smurfData);
 			if (found) {
 				return (smurfData.supressCoins == false);
 			}
@@ -581,7 +581,7 @@ namespace QuameVio.Lannodex {
 				if (m_inventory == null) {
 					LogIt.Error(this, "Cannot add coins. null m_inventory");
 				} else {
-					m_inventory.AddCoins(count: bagValue, effector: CoinEffector.COLLECTIONTAP_BURST);
+					SmurfInventory.AddCoins(bagValue, CoinEffector.COLLECTIONTAP_BURST);
 					if (SaveService == null) {
 						LogIt.Error(this, "null SaveService");
 					} else {
@@ -602,7 +602,7 @@ namespace QuameVio.Lannodex {
 				AudioManager.instance.PlaySoundEffect(m_coinTapSFX);
 			}
 
-			coin.LerpToTarget(target: m_coinHudLocation, onReached: CoinReachedHud);
+			coin.LerpToTarget(target: m_coinHudLocation, onFinished: CoinReachedHud);
 		}
 
 		void OpenBag(CoinBag bag) {
@@ -671,7 +671,7 @@ namespace QuameVio.Lannodex {
 
 			// Payout uses this stored count, not the number of coins that reach the HUD.
 			CoinCountByBagId[bag.GetHashCode()] = coinsInBag;
-			bag.Init(onTapped: OpenBag, npcId: npc.npcId, coins: coinsInBag);
+			bag.Init(onTap: OpenBag, npcId: npc.npcId, coinsInBag: coinsInBag);
 		}
 
 		void SpawnBagCoins(CoinBag sourceBag) {
@@ -709,7 +709,7 @@ namespace QuameVio.Lannodex {
 
 			// BagId ties each scattered coin back to its bag's entry in CoinCountByBagId.
 			var coinData = new CoinMineCoinData() {npc = null, type = CoinMineCoinType.SAD, BagId = bagId};
-			coin.Init(onTapped: StartCollecting, data: coinData);
+			coin.Init(onTap: StartCollecting, data: coinData);
 			var tempCoin = coin as CoinMineSadCoin;
 			if (tempCoin == null) {
 				Debug.LogError("coin is not a CoinMineSadCoin");

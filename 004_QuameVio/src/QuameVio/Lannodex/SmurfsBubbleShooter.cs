@@ -149,11 +149,11 @@ namespace QuameVio.Lannodex {
         }
 
         private void BindToMivilinBoard() {
-            MivilinBoard board = Board as MivilinBoard;
-            // With any board type other than MivilinBoard the super animation is never hooked up;
+            SmurfBoard board = Board as SmurfBoard;
+            // With any board type other than SmurfBoard the super animation is never hooked up;
             // this is logged rather than thrown so the level can still run.
             if(board == null) {
-                Debug.LogError("SmurfsBubbleShooter should have a MivilinBoard assigned.");
+                Debug.LogError("SmurfsBubbleShooter should have a SmurfBoard assigned.");
                 return;
             }
             board.SuperActivated += super.PlaySuperAnim;
@@ -165,7 +165,7 @@ namespace QuameVio.Lannodex {
         }
 
         private void UnbindFromMivilinBoard() {
-            MivilinBoard board = Board as MivilinBoard;
+            SmurfBoard board = Board as SmurfBoard;
             if(board != null) {
                 board.SuperActivated -= super.PlaySuperAnim;
             }
@@ -179,7 +179,7 @@ namespace QuameVio.Lannodex {
             this.levelIndex = levelIndex;
             var smurfsLevelData = levelData;
             this.levelData = smurfsLevelData;
-            MivilinBoard mivilinBoard = Board as MivilinBoard;
+            SmurfBoard mivilinBoard = Board as SmurfBoard;
             super.LoadSuperStuff(smurfsLevelData, mivilinBoard, levelIndex);
             LoadCollectionStuff(smurfsLevelData);
             hasRainbowChest = HasRainbowChests(levelData);
@@ -209,7 +209,7 @@ namespace QuameVio.Lannodex {
         private int GetCollectionGoalCount(ILevelData lData) {
             int goalCount = 0;
             for(int i = 0; i < lData.bubbles.Count; i++) {
-                if(lData.bubbles[i].bubbleType == (int)BubbleType.Npcbubble) {
+                if(lData.bubbles[i].bubbleType == (int)BubbleType.NpcBubble) {
                     goalCount += 1;
                 } else if(lData.bubbles[i].bubbleType == (int)BubbleType.Npccenterbubble) {
                     return 1;
@@ -281,16 +281,16 @@ namespace QuameVio.Lannodex {
             // the fireworks threshold counts only bubbles cleared by this shot.
             m_bubblesDroppedOrPoppedThisTurn = 0;
             
-            if (thrownBubble.bubbleType == (int)BubbleType.Rainbow) 
+            if (thrownBubble.bubbleType == (int)BubbleType.RainbowBubble) 
                 QuestEventBus.Publish((int)EQuestCategory.UsedRainbowBubble, 1);
             
-            if (thrownBubble.bubbleType == (int)BubbleType.ColorClear) 
+            if (thrownBubble.bubbleType == (int)BubbleType.ColorClearBooster) 
                 QuestEventBus.Publish((int)EQuestCategory.UsedColorClearBubble, 1);
             
-            if (thrownBubble.bubbleType == (int)BubbleType.HorizontalZap) 
+            if (thrownBubble.bubbleType == (int)BubbleType.HorizontalZapBubble) 
                 QuestEventBus.Publish((int)EQuestCategory.UsedHorizontalZapBubble, 1);
             
-            if (thrownBubble.bubbleType == (int)BubbleType.VerticalZap) 
+            if (thrownBubble.bubbleType == (int)BubbleType.VerticalZapBubble) 
                 QuestEventBus.Publish((int)EQuestCategory.UsedVerticalZapBubble, 1);
 
             // Any throw ends the looping super-activation sound, whatever kind of bubble was
@@ -604,10 +604,10 @@ namespace QuameVio.Lannodex {
             }
             
             BubbleQueue.bubbleCount = BubbleQueue.bubbleCount + 1;
-            BubbleQueue.InsertBubbleInQueue((int)BubbleType.Rainbow);
+            BubbleQueue.InsertBubbleInQueue((int)BubbleType.RainbowBubble);
             BubbleQueue.Reposition();
             UserLevelStats.boostersUsed_rainbowBubble++;
-            BubbleLauncher.SetBubbleIndexForAimline((int)BubbleType.Rainbow);
+            BubbleLauncher.SetBubbleIndexForAimline((int)BubbleType.RainbowBubble);
         }
 
         /// <summary>
@@ -629,10 +629,10 @@ namespace QuameVio.Lannodex {
             }
             
             BubbleQueue.bubbleCount = BubbleQueue.bubbleCount + 1;
-            BubbleQueue.InsertBubbleInQueue((int)BubbleType.HorizontalZap);
+            BubbleQueue.InsertBubbleInQueue((int)BubbleType.HorizontalZapBubble);
             BubbleQueue.Reposition();
             UserLevelStats.boostersUsed_horizontalZap++;
-            BubbleLauncher.SetBubbleIndexForAimline((int)BubbleType.HorizontalZap);
+            BubbleLauncher.SetBubbleIndexForAimline((int)BubbleType.HorizontalZapBubble);
         }
         
         public void DeactivateHorizontalZap() {
@@ -650,10 +650,10 @@ namespace QuameVio.Lannodex {
             }
             
             BubbleQueue.bubbleCount = BubbleQueue.bubbleCount + 1;
-            BubbleQueue.InsertBubbleInQueue((int)BubbleType.VerticalZap);
+            BubbleQueue.InsertBubbleInQueue((int)BubbleType.VerticalZapBubble);
             BubbleQueue.Reposition();
             UserLevelStats.boostersUsed_verticalZap++;
-            BubbleLauncher.SetBubbleIndexForAimline((int)BubbleType.VerticalZap);
+            BubbleLauncher.SetBubbleIndexForAimline((int)BubbleType.VerticalZapBubble);
         }
         
         public void DeactivateVerticalZap() {
@@ -671,13 +671,13 @@ namespace QuameVio.Lannodex {
             }
             
             BubbleQueue.bubbleCount = BubbleQueue.bubbleCount + 1;
-            BubbleQueue.InsertBubbleInQueue((int)BubbleType.ColorClear);
+            BubbleQueue.InsertBubbleInQueue((int)BubbleType.ColorClearBooster);
             BubbleQueue.Reposition();
             UserLevelStats.boostersUsed_colorClear++;
             // Board bubbles are moved to layer 20 while colour clear is loaded. Their original
             // layers are kept so Deactivate or the throw can put them back.
             SetAllBubblesOnSinkHoleLayer();
-            BubbleLauncher.SetBubbleIndexForAimline((int)BubbleType.ColorClear);
+            BubbleLauncher.SetBubbleIndexForAimline((int)BubbleType.ColorClearBooster);
         }
 
         public void DeactivateColorClearBoosterBubble() {
@@ -714,9 +714,9 @@ namespace QuameVio.Lannodex {
             
             // Uses the shared static cache buffer; its contents are valid only up to the count
             // returned.
-            int bubbleCount = Board.GetAllCellsNonAlloc(ref BubbleShooter.PreAllocatedBubbleCache);
+            int bubbleCount = Board.GetAllCellsNonAlloc(ref QuameVio.BubbleShooter.BubbleShooter.PreAllocatedBubbleCache);
             for(int i = 0; i < bubbleCount; i++) {
-                IBubble bubble = BubbleShooter.PreAllocatedBubbleCache[i];
+                IBubble bubble = QuameVio.BubbleShooter.BubbleShooter.PreAllocatedBubbleCache[i];
                 if(bubble != null && !(bubble is FoamBubble) && !(bubble is SmurfsDuplicatorBubble)) {
                     m_cachedBubblesLayer[bubble] = bubble.gameObject.layer;
                     bubble.gameObject.layer = 20;
@@ -733,9 +733,9 @@ namespace QuameVio.Lannodex {
                 return;
             }
                             
-            int bubbleCount = Board.GetAllCellsNonAlloc(ref BubbleShooter.PreAllocatedBubbleCache);
+            int bubbleCount = Board.GetAllCellsNonAlloc(ref QuameVio.BubbleShooter.BubbleShooter.PreAllocatedBubbleCache);
             for(int i = 0; i < bubbleCount; i++) {
-                IBubble bubble = BubbleShooter.PreAllocatedBubbleCache[i];
+                IBubble bubble = QuameVio.BubbleShooter.BubbleShooter.PreAllocatedBubbleCache[i];
                 if(bubble != null && m_cachedBubblesLayer.ContainsKey(bubble)) {
                     bubble.gameObject.layer = m_cachedBubblesLayer[bubble];
                 }
@@ -816,14 +816,14 @@ namespace QuameVio.Lannodex {
                 int bubbleCount = Board.GetAllCellsNonAlloc(ref m_allBubblesForIsGameWonCheck);
                 for(int i = 0; i < bubbleCount; i++) {
                     //Return false if a normal bubble is left
-                    if(m_allBubblesForIsGameWonCheck[i].bubbleType == (int)BubbleType.Standard ||
+                    if(m_allBubblesForIsGameWonCheck[i].bubbleType == (int)BubbleType.NormalColored ||
                         m_allBubblesForIsGameWonCheck[i].bubbleType == (int)BubbleType.EightColorBubble ||
                         m_allBubblesForIsGameWonCheck[i].bubbleType == (int)BubbleType.HorizontalSwapBubble ||
                         m_allBubblesForIsGameWonCheck[i].bubbleType == (int)BubbleType.DoubleHitBubble ||
                         m_allBubblesForIsGameWonCheck[i] is GhostBubble ||
                         m_allBubblesForIsGameWonCheck[i].bubbleType == (int)BubbleType.FluffballBubble ||
                         m_allBubblesForIsGameWonCheck[i].bubbleType == (int)BubbleType.FluffBubble ||
-                        m_allBubblesForIsGameWonCheck[i].bubbleType == (int)BubbleType.SmurfsDuplicatorBubble
+                        m_allBubblesForIsGameWonCheck[i].bubbleType == (int)BubbleType.DuplicatorBubble
                     ) {
                         return false;
                     }
@@ -852,7 +852,7 @@ namespace QuameVio.Lannodex {
         protected override IEnumerator EndTurnSequence() {
             // Between turns the aim line shows the standard bubble; StartTurnSequence switches it
             // back to the active bubble's type.
-            BubbleLauncher.SetBubbleIndexForAimline((int)BubbleType.Standard);
+            BubbleLauncher.SetBubbleIndexForAimline((int)BubbleType.NormalColored);
             return base.EndTurnSequence();
         }
         
@@ -867,9 +867,9 @@ namespace QuameVio.Lannodex {
                 QuestEventBus.Publish((int)EQuestCategory.CompletedBossLevel, 1);
             }
             
-            MivilinBoard mivilinBoard = Board as MivilinBoard;
-            if(mivilinBoard != null && mivilinBoard.mivilinAnim != null) {
-                mivilinBoard.mivilinAnim.PlaySuperMivilinAnim("Win", HideMivilin);
+            SmurfBoard mivilinBoard = Board as SmurfBoard;
+            if(mivilinBoard != null && mivilinBoard.smurfAnim != null) {
+                mivilinBoard.smurfAnim.PlaySuperSmurfAnim("Win", HideMivilin);
             }
 
             yield return StartCoroutine(base.WinSequence());
@@ -894,13 +894,13 @@ namespace QuameVio.Lannodex {
                 }
             }
 
-            MivilinBoard mivilinBoard = Board as MivilinBoard;
+            SmurfBoard mivilinBoard = Board as SmurfBoard;
             bool isAnimationFinished = false;
-            if(mivilinBoard != null && mivilinBoard.mivilinAnim != null) {
-                mivilinBoard.mivilinAnim.PlaySuperMivilinAnim("Lose", delegate { isAnimationFinished = true; });
+            if(mivilinBoard != null && mivilinBoard.smurfAnim != null) {
+                mivilinBoard.smurfAnim.PlaySuperSmurfAnim("Lose", delegate { isAnimationFinished = true; });
             }
 
-            // Waits for the lose animation and for the queue to empty. Without a MivilinBoard
+            // Waits for the lose animation and for the queue to empty. Without a SmurfBoard
             // animation the flag never becomes true, so the loop does not end.
             while(!isAnimationFinished || BubbleQueue.activeBubble != null) {
                 yield return null;
@@ -915,10 +915,10 @@ namespace QuameVio.Lannodex {
         }
         
         private void HideMivilin() {
-            MivilinBoard mivilinBoard = Board as MivilinBoard;
+            SmurfBoard mivilinBoard = Board as SmurfBoard;
             if(mivilinBoard != null) {
                 // Slides the character off to x = -50 over 2 s after the win animation.
-                mivilinBoard.mivilinAnim.transform.DOMoveX(-50f, 2f);
+                mivilinBoard.smurfAnim.transform.DOMoveX(-50f, 2f);
             }
         }
 
@@ -926,7 +926,7 @@ namespace QuameVio.Lannodex {
         /// Rescue and boss-with-NPC modes use the collection win rule.
         /// </summary>
         bool IsCollectionLevel(ILevelData mivilinLevelData) {
-            var isCollectionLevel = (mivilinLevelData.GameMode == GameMode.RescueMivilin.ToString()) ||
+            var isCollectionLevel = (mivilinLevelData.GameMode == GameMode.RescueSmurf.ToString()) ||
                 (mivilinLevelData.GameMode == GameMode.BossWithNpc.ToString());
             return isCollectionLevel;
         }
@@ -1141,10 +1141,10 @@ namespace QuameVio.Lannodex {
                 r > Board.lastOccupiedRow - 10;
                 r--) {
                 for(int c = 0; c < Board.colCount; c++) {
-                    int numBubbles = Board.GetCellsNonAlloc(ref BubbleShooter.PreAllocatedBubbleCache, c, r);
+                    int numBubbles = Board.GetCellsNonAlloc(ref QuameVio.BubbleShooter.BubbleShooter.PreAllocatedBubbleCache, c, r);
                     if(numBubbles == 1
-                            && BubbleShooter.PreAllocatedBubbleCache[0].bubbleType == (int)BubbleType.Standard) {
-                        coloredBubbles.Add(BubbleShooter.PreAllocatedBubbleCache[0]);
+                            && QuameVio.BubbleShooter.BubbleShooter.PreAllocatedBubbleCache[0].bubbleType == (int)BubbleType.NormalColored) {
+                        coloredBubbles.Add(QuameVio.BubbleShooter.BubbleShooter.PreAllocatedBubbleCache[0]);
                     }
                 }
             }
@@ -1218,16 +1218,16 @@ namespace QuameVio.Lannodex {
         /// </summary>
         public bool IsBoosterActive(BoosterType boosterType) {
             if(boosterType == BoosterType.RainbowBubble) {
-                return BubbleQueue.activeBubble != null && BubbleQueue.activeBubble.bubbleType == (int)BubbleType.Rainbow;
+                return BubbleQueue.activeBubble != null && BubbleQueue.activeBubble.bubbleType == (int)BubbleType.RainbowBubble;
             }
             if(boosterType == BoosterType.VerticalZap) {
-                return BubbleQueue.activeBubble != null && BubbleQueue.activeBubble.bubbleType == (int)BubbleType.VerticalZap;
+                return BubbleQueue.activeBubble != null && BubbleQueue.activeBubble.bubbleType == (int)BubbleType.VerticalZapBubble;
             }
             if(boosterType == BoosterType.HorizontalZap) {
-                return BubbleQueue.activeBubble != null && BubbleQueue.activeBubble.bubbleType == (int)BubbleType.HorizontalZap;
+                return BubbleQueue.activeBubble != null && BubbleQueue.activeBubble.bubbleType == (int)BubbleType.HorizontalZapBubble;
             }
             if(boosterType == BoosterType.ColorClear) {
-                return BubbleQueue.activeBubble != null && BubbleQueue.activeBubble.bubbleType == (int)BubbleType.ColorClear;
+                return BubbleQueue.activeBubble != null && BubbleQueue.activeBubble.bubbleType == (int)BubbleType.ColorClearBooster;
             }
             return false;
         }
@@ -1243,19 +1243,19 @@ namespace QuameVio.Lannodex {
         /// Unlike IsBoosterActive, these properties read activeBubble without a null check.
         /// </summary>
         public bool IsRainbowBoosterActive {
-            get { return BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.Rainbow; }
+            get { return BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.RainbowBubble; }
         }
         
         public bool IsVerticalZapBoosterActive {
-            get { return BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.VerticalZap; }
+            get { return BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.VerticalZapBubble; }
         }
         
         public bool IsHorizontalZapBoosterActive {
-            get { return BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.HorizontalZap; }
+            get { return BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.HorizontalZapBubble; }
         }
         
         public bool IsPaintBucketBoosterActive {
-            get { return BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.ColorClear; }
+            get { return BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.ColorClearBooster; }
         }
 
         public bool BoosterOrSuperIsActiveInLauncher {
@@ -1270,10 +1270,10 @@ namespace QuameVio.Lannodex {
         
         public bool IsSuperActive {
             get {
-                return BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.Super0 ||
-                    BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.Super1 ||
-                    BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.Super2 ||
-                    BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.Super3;
+                return BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.SuperBubble ||
+                    BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.BounceSuper ||
+                    BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.NorthSuper ||
+                    BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.VSplit;
             }
         }
 
