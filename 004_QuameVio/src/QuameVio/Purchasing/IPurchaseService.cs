@@ -165,7 +165,7 @@ namespace QuameVio.Purchasing
                           IReceiptValidator validator,
                           bool enableDebugLogging,
                           Action<bool> initResultCallback,
-                          BasePurchaseServiceInitializer dontDestroyCoroutineRunner = null);
+                          BasePurchaseServiceInitializer dontDestroyCoroutineRunner);
 
         /// <summary>
         /// Adds skus to the purchase service.

@@ -43,7 +43,7 @@ namespace QuameVio.Purchasing
         /// <summary>
         /// The public key stays with the store; receipts are judged by the validator.
         /// </summary>
-        public void InitService(string[] skus, string androidPublicKey, IReceiptValidator validator, bool enableDebugLogging, Action<bool> initResultCallback, BasePurchaseServiceInitializer dontDestroyCoroutineRunner = null)
+        public void InitService(string[] skus, string androidPublicKey, IReceiptValidator validator, bool enableDebugLogging, Action<bool> initResultCallback, BasePurchaseServiceInitializer dontDestroyCoroutineRunner)
         {
             m_validator = validator;
             m_debugLogging = enableDebugLogging;
