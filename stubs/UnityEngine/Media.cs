@@ -9,6 +9,8 @@ namespace UnityEngine
     public enum ParticleSystemSimulationSpace { Local = 0, World = 1, Custom = 2 }
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
 
+    public enum AudioType { UNKNOWN = 0, MPEG = 13 }
+
     public sealed class AudioClip : Object
     {
         [SerializeField] internal float m_length;

@@ -155,7 +155,7 @@ namespace UnityEngine
         }
 
         /// <summary>Seconds of sound in a PCM WAV file (byte rate from the header); 0 for other formats.</summary>
-        static float WavLength(byte[] d)
+        internal static float WavLength(byte[] d)
         {
             if (d.Length < 44 || d[0] != 'R' || d[8] != 'W') return 0f;
             int byteRate = BitConverter.ToInt32(d, 28);

@@ -78,6 +78,12 @@ namespace UnityEngine
 
         public Texture2D textureNonReadable { get { return texture; } }
 
+        /// <summary>A clip of the sound's length (read from WAV data; 0 for other formats); the samples are not kept.</summary>
+        public AudioClip GetAudioClip(bool threeD, bool stream, AudioType audioType)
+        {
+            return new AudioClip { name = Path.GetFileNameWithoutExtension(url ?? ""), m_length = AssetFile.WavLength(bytes) };
+        }
+
         /// <summary>Escapes for a URL as the engine does: UTF-8, space as '+'.</summary>
         public static string EscapeURL(string s) { return WebUtility.UrlEncode(s); }
 
