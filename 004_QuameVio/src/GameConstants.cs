@@ -5,11 +5,11 @@ using SwrveUnity.ResourceManager;
 using UnityEngine;
 
 /// <summary>
-/// The remote settings, read from the Swrve resources each time they update:
-/// GAME_CONSTANTS (one attribute per constant; every value is a string, and also an int and a
-/// float where it parses as one), STORE_ITEM_BUNDLE_PACKn / STORE_ITEM_COIN_PACKn /
-/// STORE_ITEM_COIN_CONVERSIONn (n from 1 up to the first missing; while none is served the built-in
-/// catalogue GameConstantsUtils.StubStoreItemData stands), STORE_ITEM_LAYOUT, IAM_SALE_INFO and
+/// The remote settings, read from the Swrve resources each time they update: every resource with
+/// a "value" attribute is a constant (its value a string, and also an int and a float where it
+/// parses as one); STORE_ITEM_BUNDLE_PACKn / STORE_ITEM_COIN_PACKn / STORE_ITEM_COIN_CONVERSIONn
+/// (n from 1 up to the first missing; while none is served the built-in catalogue
+/// GameConstantsUtils.StubStoreItemData stands), STORE_ITEM_LAYOUT, IAM_SALE_INFO and
 /// NOTIFICATION_RULES.
 /// </summary>
 public class GameConstants : MonoBehaviour
@@ -65,26 +65,24 @@ public class GameConstants : MonoBehaviour
 	public static void OnSwrveResourcesUpdated()
 	{
 		SwrveResourceManager resources = SwrveComponent.Instance.SDK.ResourceManager;
-		SwrveResource constants = resources.GetResource("GAME_CONSTANTS");
-		if (constants == null)
-		{
-			LogIt.Error("GameConstants", "The Swrve resources hold no GAME_CONSTANTS.");
-			return;
-		}
-
 		ints.Clear();
 		strings.Clear();
 		floats.Clear();
-		foreach (KeyValuePair<string, string> pair in constants.Attributes)
+		foreach (KeyValuePair<string, SwrveResource> resource in resources.UserResources)
 		{
+			string value;
 			int intValue;
 			float floatValue;
-			strings[pair.Key] = pair.Value;
-			if (int.TryParse(pair.Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out intValue))
-				ints[pair.Key] = intValue;
-			if (float.TryParse(pair.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out floatValue))
-				floats[pair.Key] = floatValue;
+			if (!resource.Value.Attributes.TryGetValue("value", out value))
+				continue;
+			strings[resource.Key] = value;
+			if (int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out intValue))
+				ints[resource.Key] = intValue;
+			if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out floatValue))
+				floats[resource.Key] = floatValue;
 		}
+		if (strings.Count == 0)
+			LogIt.Error("GameConstants", "The Swrve resources hold no constants.");
 
 		var storeItems = new List<StoreItemData>();
 		foreach (string prefix in s_storeItemResourcePrefixes)
