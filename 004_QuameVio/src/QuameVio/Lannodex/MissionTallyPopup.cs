@@ -1,9 +1,9 @@
 using DG.Tweening;
-using SmurfsVillage.QuestCrew;
 using System;
 using QuameVio.BubbleShooter;
 using UnityEngine;
 using UnityEngine.UI;
+using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {
