@@ -4,52 +4,40 @@ using UnityEngine;
 
 namespace QuameVio.BubbleShooter
 {
-	/// <summary>
-	/// Plays its animator's one-shot state: Play shows the object, sets the play trigger, and after
-	/// the clip's length raises EndEvent.
-	/// </summary>
-	public class AnimatorOneShotAnimation : MonoBehaviour, IOneShotAnimation
-	{
-		[SerializeField]
-		private Animator m_animator;
+    /// <summary>
+    /// A one-shot animation: Play sets the animator's play trigger, and the animation ends after its
+    /// duration.
+    /// </summary>
+    public class AnimatorOneShotAnimation : MonoBehaviour, IOneShotAnimation
+    {
+        public event Action<IOneShotAnimation> StartEvent;
+        public event Action<IOneShotAnimation> EndEvent;
 
-		[SerializeField]
-		private string m_playTrigger = "Play";
+        [SerializeField]
+        private string m_playTrigger = "Play";
+        [SerializeField]
+        private float m_duration = 1f;
 
-		[SerializeField]
-		private AnimationClip m_clip;
+        public bool isPlaying { get; private set; }
 
-		public event Action<IOneShotAnimation> StartEvent;
-		public event Action<IOneShotAnimation> EndEvent;
+        public void Play()
+        {
+            gameObject.SetActive(true);
+            Animator animator = GetComponent<Animator>();
+            if (animator)
+            {
+                animator.SetTrigger(m_playTrigger);
+            }
+            StartCoroutine(PlayRoutine());
+        }
 
-		public bool isPlaying { get; private set; }
-
-		public void Play()
-		{
-			gameObject.SetActive(true);
-			StopAllCoroutines();
-			StartCoroutine(PlayRoutine());
-		}
-
-		private IEnumerator PlayRoutine()
-		{
-			isPlaying = true;
-			if (StartEvent != null)
-			{
-				StartEvent(this);
-			}
-
-			if (m_animator != null)
-			{
-				m_animator.SetTrigger(m_playTrigger);
-			}
-
-			yield return new WaitForSeconds(m_clip != null ? m_clip.length : 0f);
-			isPlaying = false;
-			if (EndEvent != null)
-			{
-				EndEvent(this);
-			}
-		}
-	}
+        private IEnumerator PlayRoutine()
+        {
+            isPlaying = true;
+            StartEvent?.Invoke(this);
+            yield return new WaitForSeconds(m_duration);
+            isPlaying = false;
+            EndEvent?.Invoke(this);
+        }
+    }
 }
