@@ -44,7 +44,7 @@ namespace QuameVio.Lannodex
 			}
 
 			m_items.Sort((left, right) => left.sortingIndex.CompareTo(right.sortingIndex));
-			foreach (DecorationsPaneView.DecorationItemData item in m_items)
+			for (int i = 0; i < m_items.Count; i++)
 			{
 				m_slots.Add(Instantiate(m_slotPrefab, m_slotParent, false));
 			}
