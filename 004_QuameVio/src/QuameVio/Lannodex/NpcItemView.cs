@@ -5,7 +5,6 @@ using QuameVio.BubbleShooter;
 using QuameVio.Frameworks.Localization;
 using QuameVio.Popups;
 using QuameVio.ToolTips;
-using QuameVio.Frameworks.Popups;
 using QuameVio.Scripts.Common;
 using UnityEngine;
 using UnityEngine.Serialization;

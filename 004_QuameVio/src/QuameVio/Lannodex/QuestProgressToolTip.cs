@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using DG.Tweening;
 using QuameVio.Frameworks.Localization;
-using QuameVio.Frameworks.Popups;
 using QuameVio.Popups;
 using QuameVio.ToolTips;
 using UnityEngine;

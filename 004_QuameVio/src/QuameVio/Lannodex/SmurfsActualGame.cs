@@ -9,7 +9,6 @@ using QuameVio.Frameworks.Localization;
 using QuameVio.Popups;
 using QuameVio.ExampleProject;
 using QuameVio.Lannodex.Collection;
-using QuameVio.Leaderboard;
 using QuameVio.MinimapEvent;
 using QuameVio.Frameworks.Audio;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using QuameVio.Frameworks.Analytics;
 using UnityEngine.SceneManagement;
 
 namespace QuameVio.Lannodex

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using QuameVio.BubbleShooter;
-using QuameVio.Facebook;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
