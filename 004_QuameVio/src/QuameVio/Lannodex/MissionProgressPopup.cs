@@ -44,7 +44,7 @@ namespace QuameVio.Lannodex
 		protected SmurfDatabase m_smurfDatabase = null;
 
 		[SerializeField]
-		private UIImagerFillMeter m_missionGoalMeter;
+		private ImageFillMeter m_missionGoalMeter;
 
 		[SerializeField]
 		private RectTransform movementTarget;
