@@ -6,7 +6,6 @@ using QuameVio.Threads;
 using Sony;
 using UnityEngine;
 using Xunit;
-using Analytics = UnityEngine.Analytics.Analytics;
 
 namespace QuameVio.Tests
 {
@@ -36,7 +35,7 @@ namespace QuameVio.Tests
                 LogIt.Warn("Reporter", "muted");
                 LogIt.Error("Reporter", "boom");
                 Assert.Equal(new[] { "Reporter: boom" }, seen);
-                Assert.Contains(Analytics.SentEvents, e => e.Key == "error" && (string)e.Value["message"] == "boom" && (string)e.Value["class"] == "Reporter");
+                Assert.Contains(UnityEngine.Analytics.Analytics.SentEvents, e => e.Key == "error" && (string)e.Value["message"] == "boom" && (string)e.Value["class"] == "Reporter");
 
                 settings.MuteLogs = false;
                 LogIt.Log("heard");
