@@ -32,7 +32,7 @@ public abstract class BasePurchaseServiceInitializer : MonoBehaviour
     /// <summary>
     /// Google Play licensing RSA Public key
     /// </summary>
-    private string AndroidIapKey
+    protected virtual string AndroidIapKey
     {
         get
         {
@@ -61,6 +61,14 @@ public abstract class BasePurchaseServiceInitializer : MonoBehaviour
     /// <summary>
     /// Product ids registered with the store.
     /// </summary>
+    /// <summary>
+    /// The product ids given to the purchase service; a game passes its own.
+    /// </summary>
+    protected virtual string[] Skus
+    {
+        get { return productList; }
+    }
+
     private string[] productList
     {
         get
@@ -149,7 +157,7 @@ public abstract class BasePurchaseServiceInitializer : MonoBehaviour
         // when the scene changes.
         DontDestroyOnLoad(gameObject);
 
-        PurchaseService.Instance.InitService(productList, AndroidIapKey, ReceiptValidator, false, HandleInitResult, this);
+        PurchaseService.Instance.InitService(Skus, AndroidIapKey, ReceiptValidator, false, HandleInitResult, this);
     }
 
     /// <summary>
@@ -184,6 +192,6 @@ public abstract class BasePurchaseServiceInitializer : MonoBehaviour
         // Product list and key are read again here, so a retry registers the same ids and key as
         // the first attempt. Its result comes back to HandleInitResult, which keeps the retry loop
         // going until a call succeeds.
-        PurchaseService.Instance.InitService(productList, AndroidIapKey, ReceiptValidator, false, HandleInitResult, this);
+        PurchaseService.Instance.InitService(Skus, AndroidIapKey, ReceiptValidator, false, HandleInitResult, this);
     }
 }

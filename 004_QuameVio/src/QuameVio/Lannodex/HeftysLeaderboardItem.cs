@@ -1,5 +1,4 @@
 using System;
-using QuameVio.Frameworks.Verification;
 using UnityEngine;
 using UnityEngine.UI;
 
