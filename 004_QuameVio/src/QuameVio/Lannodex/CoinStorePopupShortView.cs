@@ -39,7 +39,7 @@ namespace QuameVio.Lannodex
 		private float m_animationDuration = 0.25f;
 
 		[SerializeField]
-		private AnimationCurve m_ease = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+		private AnimationCurve m_ease = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
 
 		private readonly List<CoinStoreButton> m_buttons = new List<CoinStoreButton>();
 
