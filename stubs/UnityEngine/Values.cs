@@ -196,6 +196,12 @@ namespace UnityEngine
 
         public Keyframe this[int index] { get { return m_Curve[index]; } }
 
+        /// <summary>From valueStart to valueEnd with flat ends (zero tangents).</summary>
+        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
+        {
+            return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
+        }
+
         public float Evaluate(float time)
         {
             var k = m_Curve;
