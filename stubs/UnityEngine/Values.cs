@@ -24,13 +24,10 @@ namespace UnityEngine
         public Vector2 center { get { return new Vector2(x + width / 2f, y + height / 2f); } set { x = value.x - width / 2f; y = value.y - height / 2f; } }
         public Vector2 min { get { return new Vector2(xMin, yMin); } }
         public Vector2 max { get { return new Vector2(xMax, yMax); } }
-        public float xMin { get { return Math.Min(x, x + width); } }
-        public float xMax { get { return Math.Max(x, x + width); } }
-        public float yMin { get { return Math.Min(y, y + height); } }
-        public float yMax { get { return Math.Max(y, y + height); } }
-
-        public bool Contains(Vector2 point) { return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax; }
-        public bool Contains(Vector3 point) { return Contains((Vector2)point); }
+        public float xMin { get { return x; } set { float oldMax = xMax; x = value; width = oldMax - x; } }
+        public float xMax { get { return x + width; } set { width = value - x; } }
+        public float yMin { get { return y; } set { float oldMax = yMax; y = value; height = oldMax - y; } }
+        public float yMax { get { return y + height; } set { height = value - y; } }
 
         public bool Overlaps(Rect other)
         {
