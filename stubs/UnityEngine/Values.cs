@@ -29,6 +29,9 @@ namespace UnityEngine
         public float yMin { get { return y; } set { float oldMax = yMax; y = value; height = oldMax - y; } }
         public float yMax { get { return y + height; } set { height = value - y; } }
 
+        public bool Contains(Vector2 point) { return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax; }
+        public bool Contains(Vector3 point) { return Contains((Vector2)point); }
+
         public bool Overlaps(Rect other)
         {
             return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
