@@ -834,6 +834,27 @@ namespace QuameVio.Lannodex {
         }
 
         /// <summary>
+        /// Spends the pre-level boosters from the inventory, then plays them and the streak
+        /// boosters, each waited for to its end event.
+        /// </summary>
+        protected override IEnumerator IntroSequence() {
+            yield return StartCoroutine(RunState(new UsePrelevelBoosterInventoryAction()));
+
+            bool ended = false;
+            Action end = () => ended = true;
+            PrelevelBoosterActivationSequenceEndEvent += end;
+            ActivatePrelevelBoosters();
+            yield return new WaitUntil(() => ended);
+            PrelevelBoosterActivationSequenceEndEvent -= end;
+
+            ended = false;
+            StreakBoosterActivationSequenceEndEvent += end;
+            ActivateStreakBoosters();
+            yield return new WaitUntil(() => ended);
+            StreakBoosterActivationSequenceEndEvent -= end;
+        }
+
+        /// <summary>
         /// Per-turn counters and the fireworks guard reset here, which allows one more fireworks
         /// burst this turn.
         /// </summary>

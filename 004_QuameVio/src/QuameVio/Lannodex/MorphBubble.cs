@@ -1,0 +1,8 @@
+using QuameVio.BubbleShooter;
+
+namespace QuameVio.Lannodex
+{
+	public class MorphBubble : ColoredBubble
+	{
+	}
+}
