@@ -3,7 +3,6 @@ using System.IO;
 using UnityEngine;
 using HutongGames.PlayMaker;
 using QuameVio;
-using QuameVio.AssetBundleUnity;
 using QuameVio.Lannodex;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using QuameVio.DynamicContent;
 
 public class CinematicDatabase : ScriptableObject
 {

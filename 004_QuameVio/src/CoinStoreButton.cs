@@ -1,5 +1,4 @@
 using DG.Tweening;
-using QuameVio.Frameworks.CoreConstants;
 using QuameVio.Frameworks.Localization;
 using QuameVio.Purchasing;
 using QuameVio.Lannodex;

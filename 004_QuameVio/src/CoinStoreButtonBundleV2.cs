@@ -3,7 +3,6 @@ using QuameVio.Frameworks.Localization;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Purchasing;
-using SmurfStoreData;
 using QuameVio.Frameworks.Audio;
 
 /// <summary>

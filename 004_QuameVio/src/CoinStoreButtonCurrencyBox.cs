@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using SmurfStoreData;
 using System;
 using QuameVio.Frameworks.Localization;
 

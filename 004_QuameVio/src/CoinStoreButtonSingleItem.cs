@@ -1,5 +1,4 @@
 using UnityEngine;
-using SmurfStoreData;
 using UnityEngine.UI;
 using System;
 using QuameVio.Frameworks.Localization;

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using QuameVio.Lannodex;
-using QuameVio.Tags;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Sony;
 using SwrveUnity.Messaging;
 using System.Collections;
-using QuameVio.Frameworks.UserData;
 using QuameVio.Purchasing;
 using QuameVio.Lannodex;
 using Object = UnityEngine.Object;

@@ -1,6 +1,4 @@
 using System.Diagnostics;
-using QuameVio.Frameworks.Collection.ThinModel;
-using QuameVio.Frameworks.Utilities;
 using UnityEngine;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;

@@ -1,4 +1,3 @@
-using QuameVio.Frameworks.Views.State;
 using QuameVio.Minimap;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using QuameVio.Frameworks.Logging;
 using QuameVio.Lannodex;
 using System;
 using QuameVio.Windowing;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using QuameVio.BubbleShooter;
-using QuameVio.Frameworks.Screens;
 using QuameVio.ExampleProject;
 
 namespace QuameVio.ExampleProject

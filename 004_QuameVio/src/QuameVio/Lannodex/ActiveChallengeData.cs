@@ -1,6 +1,5 @@
 using System;
 using QuameVio.BubbleShooter;
-using QuameVio.Frameworks.Utilities;
 using UnityEngine;
 
 namespace QuameVio.Lannodex {

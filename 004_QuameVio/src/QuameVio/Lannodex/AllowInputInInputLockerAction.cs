@@ -1,8 +1,6 @@
 using UnityEngine;
 using HutongGames.PlayMaker;
 using TapjoyUnity;
-using com.quamevio.bubbleshooter.user;
-using SimpleFlatMapSelection;
 using QuameVio.BubbleShooter;
 
 namespace QuameVio.Lannodex

@@ -1,7 +1,5 @@
 using UnityEngine;
 using HutongGames.PlayMaker;
-using com.quamevio.bubbleshooter.user;
-using SimpleFlatMapSelection;
 
 
 namespace QuameVio.Lannodex

@@ -1,15 +1,10 @@
-using QuameVio.ResourceEconomy;
 using System;
 using QuameVio.Frameworks;
 using QuameVio.Popups;
-using QuameVio.PixelShooter;
 using UnityEngine;
 using UnityEngine.UI;
-using QuameVio.Frameworks.Bus;
 using DG.Tweening;
 using QuameVio.Lannodex;
-using Assets.Scripts.Links;
-using Assets.Src.Popups;
 using QuameVio.ToolTips;
 
 namespace QuameVio.Lannodex {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using HutongGames.PlayMaker;
-using QuameVio.Debugging;
 using QuameVio.Lannodex;
 
 namespace QuameVio.Lannodex

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using QuameVio.Debugging;
 using QuameVio.Lannodex;
 using HutongGames.PlayMaker;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using QuameVio.Frameworks.CoreConstants;
 using QuameVio.Popups;
 using QuameVio.Purchasing;
 using UnityEngine;

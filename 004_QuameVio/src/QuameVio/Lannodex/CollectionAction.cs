@@ -1,11 +1,8 @@
 using UnityEngine;
-using QuameVio.AssetBundleUnity;
 using QuameVio.Popups;
 using QuameVio.Analytics;
 using QuameVio.Lannodex;
 using QuameVio.ExampleProject;
-using QuameVio.Debugging;
-using QuameVio.Games;
 using HutongGames.PlayMaker;
 using QuameVio.BubbleShooter;
 using QuameVio.MinimapEvent;

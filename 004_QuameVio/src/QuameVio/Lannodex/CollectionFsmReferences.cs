@@ -1,10 +1,7 @@
 using UnityEngine;
 using QuameVio.Popups;
 using QuameVio.Lannodex;
-using QuameVio.AssetBundleUnity;
 using QuameVio.ExampleProject;
-using QuameVio.Debugging;
-using QuameVio.Games;
 using HutongGames.PlayMaker;
 using QuameVio.BubbleShooter;
 using QuameVio.Analytics;

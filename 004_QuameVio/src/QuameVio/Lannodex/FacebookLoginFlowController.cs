@@ -1,7 +1,6 @@
 using System;
 using QuameVio.BubbleShooter;
 using QuameVio.Popups;
-using QuameVio.Tags;
 using UnityEngine;
 
 namespace QuameVio.Lannodex

@@ -1,5 +1,4 @@
 using UnityEngine;
-using DorneNor.Projects.Popups;
 using UnityEngine.UI;
 using QuameVio.BubbleShooter;
 

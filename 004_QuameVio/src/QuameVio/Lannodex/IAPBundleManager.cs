@@ -1,4 +1,3 @@
-using QuameVio.Behaviors;
 using QuameVio.Lannodex;
 using UnityEngine;
 using QuameVio.ServerService;

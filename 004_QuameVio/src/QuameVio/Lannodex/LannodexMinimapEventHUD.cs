@@ -1,15 +1,12 @@
 using DG.Tweening;
 using QuameVio.BubbleShooter;
 using QuameVio.Frameworks.Localization;
-using QuameVio.Shop;
 using System;
 using System.Linq;
 using QuameVio.Popups;
 using QuameVio.ToolTips;
 using UnityEngine;
 using UnityEngine.UI;
-using QuameVio.Util;
-using QuameVio.Backend;
 using QuameVio.MinimapEvent;
 
 namespace QuameVio.Lannodex

@@ -1,5 +1,4 @@
 using System;
-using QuameVio.CommonMessages;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -4,7 +4,6 @@ using QuameVio.BubbleShooter;
 using QuameVio.MinimapEvent;
 using QuameVio.Minimap;
 using QuameVio.Popups;
-using QuameVio.Shop;
 using QuameVio.ToolTips;
 using QuameVio.Windowing;
 using UnityEngine;

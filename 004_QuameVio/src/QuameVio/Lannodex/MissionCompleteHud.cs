@@ -1,6 +1,5 @@
 using DG.Tweening;
 using System;
-using QuameVio.Frameworks.Bus;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

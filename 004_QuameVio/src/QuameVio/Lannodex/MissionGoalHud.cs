@@ -1,12 +1,9 @@
 using System;
-using QuameVio.Frameworks.Bus;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using QuameVio.Frameworks.Localization;
 using QuameVio.Frameworks;
-using QuameVio.LevelEditor;
-using QuameVio.ResourceEconomy;
 using DG.Tweening;
 using QuameVio.BubbleShooter;
 

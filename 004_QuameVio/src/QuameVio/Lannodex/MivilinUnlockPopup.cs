@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using QuameVio;
 using QuameVio.Analytics;
-using QuameVio.Backend;
-using QuameVio.Badges;
 using UnityEngine;
 using UnityEngine.UI;
 using QuameVio.BubbleShooter;

@@ -5,12 +5,10 @@ using QuameVio.BubbleShooter;
 using QuameVio.Frameworks.Localization;
 using QuameVio.Popups;
 using QuameVio.ToolTips;
-using QuameVio.Scripts.Common;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;
-using QuameVio.AnimationUtils;
 
 namespace QuameVio.Lannodex
 {

@@ -2,7 +2,6 @@ using System;
 using DG.Tweening;
 using QuameVio.Windowing;
 using UnityEngine;
-using QuameVio.DesignContent;
 using JetBrains.Annotations;
 
 namespace QuameVio.Lannodex

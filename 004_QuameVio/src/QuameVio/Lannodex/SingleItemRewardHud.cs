@@ -1,5 +1,4 @@
 using QuameVio.Lannodex;
-using QuameVio.Lannodex.Data;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,7 +1,6 @@
 using System;
 using QuameVio.BubbleShooter;
 using UnityEngine;
-using QuameVio.Lannodex.Layout;
 using QuameVio.Popups;
 using QuameVio.ExampleProject;
 using QuameVio.MinimapEvent;

@@ -1,7 +1,6 @@
 using System;
 using DG.Tweening;
 using QuameVio.Frameworks.Localization;
-using QuameVio.Frameworks.Uis.MonoBehaviours;
 using QuameVio.MinimapEvent;
 using QuameVio.Lannodex;
 using QuameVio.ToolTips;

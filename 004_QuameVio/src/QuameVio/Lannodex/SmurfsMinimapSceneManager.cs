@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Assets.Tools;
 using DG.Tweening;
 using QuameVio.BubbleShooter;
 using UnityEngine;

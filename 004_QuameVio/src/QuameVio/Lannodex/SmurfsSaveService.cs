@@ -9,9 +9,7 @@ using Newtonsoft.Json.Serialization;
 using Newtonsoft.Json.Utilities;
 using QuameVio.BubbleShooter;
 using QuameVio.Frameworks.Localization;
-using QuameVio.Frameworks.Minis.ComponentSystem;
 using QuameVio.Lannodex.Collection;
-using QuameVio.Lannodex.Magic;
 using UnityEngine;
 
 

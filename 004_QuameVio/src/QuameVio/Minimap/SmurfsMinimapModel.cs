@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using QuameVio.Frameworks.Collection.ThinModel;
 using QuameVio.Lannodex;
 
 namespace QuameVio.Minimap
