@@ -72,16 +72,7 @@ namespace UnityEngine
         public float speed { get; set; } = 1f;
 
         /// <summary>The engine's hash of a name: CRC-32 of its UTF-8 bytes.</summary>
-        public static int StringToHash(string name)
-        {
-            uint crc = 0xFFFFFFFF;
-            foreach (byte b in System.Text.Encoding.UTF8.GetBytes(name ?? ""))
-            {
-                crc ^= b;
-                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
-            }
-            return (int)~crc;
-        }
+        public static int StringToHash(string name) { return (int)ScreenCapture.Crc32(System.Text.Encoding.UTF8.GetBytes(name ?? "")); }
 
         T Get<T>(int id, T fallback)
         {

@@ -1,16 +1,77 @@
 // Stand-in for the Unity engine's rendering types (Renderer and its kinds, TextMesh, Material, Shader, Texture,
-// Texture2D, Sprite, Mesh, Camera, Screen, Canvas, CanvasGroup, QualitySettings, Handheld, Caching): they hold the
-// state the code sets and reads; nothing is drawn. Camera conversions use a fixed screen size and an orthographic
-// camera. Missing art is a blank placeholder. Not the engine: a plain host that lets the game's code run headless.
+// Texture2D, Sprite, Mesh, UIVertex, Camera, Screen, ScreenCapture, Canvas, CanvasGroup, QualitySettings, Handheld,
+// Caching): they hold the state the code sets and reads; nothing is drawn. Camera conversions use a fixed screen
+// size and an orthographic camera. Missing art is a blank placeholder. Not the engine: a plain host that lets the
+// game's code run headless.
 using System;
+using System.Buffers.Binary;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Text;
 
 namespace UnityEngine
 {
     public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
     public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
     public enum AndroidActivityIndicatorStyle { DontShow = -1, Large = 0, InversedLarge = 1, Small = 2, InversedSmall = 3 }
+
+    public struct UIVertex
+    {
+        public Vector3 position;
+        public Color32 color;
+    }
+
+    /// <summary>Nothing is drawn, so a screenshot is a blank (transparent) PNG of the screen's size.</summary>
+    public static class ScreenCapture
+    {
+        public static void CaptureScreenshot(string filename)
+        {
+            int w = Screen.width, h = Screen.height;
+            var raw = new MemoryStream();
+            using (var z = new ZLibStream(raw, CompressionLevel.Optimal, true))
+            {
+                var row = new byte[1 + w * 4];
+                for (int y = 0; y < h; y++) z.Write(row, 0, row.Length);
+            }
+            var png = new MemoryStream();
+            png.Write(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A }, 0, 8);
+            var header = new byte[13];
+            BinaryPrimitives.WriteInt32BigEndian(header, w);
+            BinaryPrimitives.WriteInt32BigEndian(header.AsSpan(4), h);
+            header[8] = 8;
+            header[9] = 6;
+            Chunk(png, "IHDR", header);
+            Chunk(png, "IDAT", raw.ToArray());
+            Chunk(png, "IEND", new byte[0]);
+            File.WriteAllBytes(filename, png.ToArray());
+        }
+
+        static void Chunk(Stream o, string type, byte[] data)
+        {
+            var typed = new byte[4 + data.Length];
+            Encoding.ASCII.GetBytes(type, 0, 4, typed, 0);
+            data.CopyTo(typed, 4);
+            var b = new byte[4];
+            BinaryPrimitives.WriteInt32BigEndian(b, data.Length);
+            o.Write(b, 0, 4);
+            o.Write(typed, 0, typed.Length);
+            BinaryPrimitives.WriteUInt32BigEndian(b, Crc32(typed));
+            o.Write(b, 0, 4);
+        }
+
+        internal static uint Crc32(byte[] data)
+        {
+            uint crc = 0xFFFFFFFF;
+            foreach (byte x in data)
+            {
+                crc ^= x;
+                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+            }
+            return ~crc;
+        }
+    }
 
     public class Renderer : Component
     {

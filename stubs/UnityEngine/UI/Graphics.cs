@@ -3,13 +3,20 @@
 // is drawn. Text best fit is estimated from the text's length and its rectangle. Not the engine: a plain host that
 // lets the game's code run headless.
 using System;
+using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
+    /// <summary>The vertices of a graphic's mesh, which mesh effects read and rewrite; nothing builds a mesh here.</summary>
     public class VertexHelper : IDisposable
     {
-        public void Clear() { }
+        readonly List<UIVertex> m_vertices = new List<UIVertex>();
+
+        public int currentVertCount { get { return m_vertices.Count; } }
+        public void Clear() { m_vertices.Clear(); }
+        public void PopulateUIVertex(ref UIVertex vertex, int i) { vertex = m_vertices[i]; }
+        public void SetUIVertex(UIVertex vertex, int i) { m_vertices[i] = vertex; }
         public void Dispose() { }
     }
 
