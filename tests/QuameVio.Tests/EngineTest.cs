@@ -1,5 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using QuameVio.ServerService;
 using UnityEngine;
 using Xunit;
 
@@ -10,13 +14,17 @@ namespace QuameVio.Tests
     /// <summary>Each test starts with a fresh engine stand-in and its own persistent data folder.</summary>
     public abstract class EngineTest : IDisposable
     {
+        static readonly string[] s_settings = { "UNITY_HOSTS", "UNITY_APP_IDENTIFIER", "UNITY_APP_VERSION", "UNITY_PLATFORM", "QUAMEVIO_CDN_FOLDER" };
+
         protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "quamevio-tests", Guid.NewGuid().ToString("N"));
 
         protected EngineTest()
         {
             Directory.CreateDirectory(DataPath);
+            foreach (var name in s_settings) Environment.SetEnvironmentVariable(name, null);
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
             PlayerLoop.Reset();
+            PlayerLoop.RealTime = false;
         }
 
         /// <summary>Starts the program as the start does: every [RuntimeInitializeOnLoadMethod] of the game.</summary>
@@ -25,9 +33,67 @@ namespace QuameVio.Tests
             PlayerLoop.RunRuntimeInitializeMethods(typeof(LogIt).Assembly);
         }
 
+        /// <summary>Sets Application.identifier to one the download manager has a CDN address for, taken from the
+        /// game's own switch (its string literals, tried in turn).</summary>
+        protected static void UseCdnIdentifier()
+        {
+            var getter = typeof(PriorityDownloadManager).GetProperty("serverUri", BindingFlags.NonPublic | BindingFlags.Instance).GetMethod;
+            var il = getter.GetMethodBody().GetILAsByteArray();
+            var probe = (PriorityDownloadManager)RuntimeHelpers.GetUninitializedObject(typeof(PriorityDownloadManager));
+            for (int i = 0; i + 4 < il.Length; i++)
+            {
+                if (il[i] != 0x72 || il[i + 4] != 0x70) continue; // ldstr with a user-string token
+                string literal = getter.Module.ResolveString(BitConverter.ToInt32(il, i + 1));
+                if (literal.Contains("://")) continue;
+                Environment.SetEnvironmentVariable("UNITY_APP_IDENTIFIER", literal);
+                if (getter.Invoke(probe, null) != null) return;
+            }
+            throw new InvalidOperationException("No identifier with a CDN address");
+        }
+
+        /// <summary>A content folder for the stand-in CDN holding the files given (name, then content; a byte[] or a
+        /// string), with the modification times given in seconds before now (default 1 hour).</summary>
+        protected string CdnFolder(params object[] nameThenContent)
+        {
+            string folder = Path.Combine(DataPath, "cdn");
+            Directory.CreateDirectory(folder);
+            for (int i = 0; i < nameThenContent.Length; i += 2)
+                WriteCdnFile((string)nameThenContent[i], nameThenContent[i + 1]);
+            Environment.SetEnvironmentVariable("QUAMEVIO_CDN_FOLDER", folder);
+            return folder;
+        }
+
+        protected void WriteCdnFile(string name, object content, int secondsAgo = 3600)
+        {
+            string path = Path.Combine(DataPath, "cdn", name);
+            if (content is byte[] bytes) File.WriteAllBytes(path, bytes); else File.WriteAllText(path, (string)content);
+            File.SetLastWriteTimeUtc(path, DateTime.UtcNow.AddSeconds(-secondsAgo));
+        }
+
+        /// <summary>The download manager as ServiceInitializer creates it, once its TOC has been read.</summary>
+        protected static DownloadManager StartDownloadManager()
+        {
+            DownloadManager.CreateInstance();
+            Assert.True(PlayerLoop.RunUntil(() => DownloadManager.Instance.isInitialized, 50), "the TOC was not read");
+            return DownloadManager.Instance;
+        }
+
+        /// <summary>Runs frames until the download queue is empty.</summary>
+        protected static void RunDownloads()
+        {
+            Assert.True(PlayerLoop.RunUntil(() => PriorityDownloadManager.Instance.DownloadCount == 0, 400), "downloads did not finish");
+        }
+
+        /// <summary>Clears a static field of the game, as a new run of the program starts without it.</summary>
+        protected static void ResetStatic(Type type, string field)
+        {
+            type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, null);
+        }
+
         public virtual void Dispose()
         {
             PlayerLoop.Reset();
+            foreach (var name in s_settings) Environment.SetEnvironmentVariable(name, null);
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", null);
             try { Directory.Delete(DataPath, true); } catch (IOException) { }
         }

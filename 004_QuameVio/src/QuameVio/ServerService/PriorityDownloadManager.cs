@@ -584,10 +584,12 @@ namespace QuameVio.ServerService
 
                     yield return webRequest.Send();
 
-                    if (webRequest.isError)
+                    if (webRequest.isError || webRequest.responseCode >= 400)
                     {
                         LastErrorMsg = webRequest.error;
                         downloadError = true;
+                        // What the failed request left is no copy of the file (it was deleted above)
+                        File.Delete(FileInfoDictionary[fileNameWithExt].LocalPath);
                     }
                 }
                 else
@@ -640,7 +642,8 @@ namespace QuameVio.ServerService
                     {
                         if (callback != null)
                         {
-                            var response = new CdnResult(fileNameWithExt, FileInfoDictionary[fileNameWithExt].LocalPath);
+                            // A copy already on the device is still handed out; with none, the download failed.
+                            var response = File.Exists(localFileInfo1.LocalPath) ? new CdnResult(fileNameWithExt, localFileInfo1.LocalPath) : new CdnResult(fileNameWithExt, null, string.IsNullOrEmpty(errorText) ? LastErrorMsg : errorText);
                             callback(response);
                         }
                     }
