@@ -42,7 +42,7 @@ namespace QuameVio.Tests
                 RunDownloads();
                 PlayerLoop.Quit();
                 PlayerLoop.Reset();
-                ResetStatic(typeof(PriorityDownloadManager), "Toc");
+                ResetStatic(typeof(PriorityDownloadManager), "Toc"); // as a new run of the program
 
                 string downloads = Path.Combine(DataPath, "Downloads");
                 File.WriteAllText(Path.Combine(downloads, "kept.txt"), "cached");

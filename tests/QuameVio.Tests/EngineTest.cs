@@ -25,6 +25,7 @@ namespace QuameVio.Tests
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
             PlayerLoop.Reset();
             PlayerLoop.RealTime = false;
+            ResetStatic(typeof(PriorityDownloadManager), "Toc");
         }
 
         /// <summary>Starts the program as the start does: every [RuntimeInitializeOnLoadMethod] of the game.</summary>
@@ -78,10 +79,37 @@ namespace QuameVio.Tests
             return DownloadManager.Instance;
         }
 
-        /// <summary>Runs frames until the download queue is empty.</summary>
+        /// <summary>Runs frames until the TOC is read and the download queue is empty.</summary>
         protected static void RunDownloads()
         {
+            Assert.True(PlayerLoop.RunUntil(() => PriorityDownloadManager.Instance.IsInitialized, 50), "the TOC was not read");
             Assert.True(PlayerLoop.RunUntil(() => PriorityDownloadManager.Instance.DownloadCount == 0, 400), "downloads did not finish");
+        }
+
+        /// <summary>Loads the remote settings as the first scene's SDK object does (SonyInitializer: GameConstants.Init,
+        /// then Swrve started with GameConstants.OnSwrveResourcesUpdated as its resources callback).</summary>
+        protected static void LoadConstants()
+        {
+            new GameObject("SDK").AddComponent<GameConstants>().Init();
+            SwrveComponent.Instance.Init(0, string.Empty, new SwrveUnity.SwrveConfig());
+            SwrveComponent.Instance.SDK.ResourcesUpdatedCallback += GameConstants.OnSwrveResourcesUpdated;
+            PlayerLoop.Frame();
+            Assert.True(GameConstants.ConstantsLoaded);
+        }
+
+        /// <summary>Serves new remote settings (resource id, then attribute and value pairs) as Swrve does on an
+        /// update: the shipped ones with these added or replaced, then the resources callback.</summary>
+        protected static void UpdateRemoteSettings(params (string id, string[] attributes)[] resources)
+        {
+            var manager = SwrveComponent.Instance.SDK.ResourceManager;
+            var all = manager.UserResources.ToDictionary(r => r.Key, r => r.Value.Attributes);
+            foreach (var (id, attributes) in resources)
+            {
+                all[id] = new System.Collections.Generic.Dictionary<string, string>();
+                for (int i = 0; i < attributes.Length; i += 2) all[id][attributes[i]] = attributes[i + 1];
+            }
+            manager.SetResources(all);
+            SwrveComponent.Instance.SDK.ResourcesUpdatedCallback();
         }
 
         /// <summary>Clears a static field of the game, as a new run of the program starts without it.</summary>

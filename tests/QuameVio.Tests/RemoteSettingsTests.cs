@@ -1,0 +1,81 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+namespace QuameVio.Tests
+{
+    public class RemoteSettingsTests : EngineTest
+    {
+        [Fact]
+        public void GameConstantsLoadFromTheSwrveResources()
+        {
+            int loads = 0;
+            Action counted = () => loads++;
+            GameConstants.ConstantsLoadedEvent += counted;
+            try
+            {
+                LoadConstants();
+            }
+            finally
+            {
+                GameConstants.ConstantsLoadedEvent -= counted;
+            }
+            Assert.Equal(1, loads);
+            Assert.Equal(5, GameConstants.GetInt("HEART_LIMIT"));
+            Assert.Equal("CONTROL", GameConstants.GetString("UNLIMITED_HEARTS_EVENT_GROUP"));
+            Assert.Equal(GameConstantsUtils.StubStoreItemData.Length, GameConstants.StoreItemDataInfos.Count);
+        }
+
+        [Fact]
+        public void GameConstantsReadServedStoreItemsUpToTheFirstGapAndGracePeriodsBySku()
+        {
+            LoadConstants();
+            UpdateRemoteSettings(
+                ("STORE_ITEM_COIN_PACK1", new[] { "skuSuffix", "coinpack1", "coinValue", "1000", "RainbowBubble", "2" }),
+                ("STORE_ITEM_COIN_PACK3", new[] { "skuSuffix", "coinpack3", "coinValue", "3000" }),
+                ("INTERSTITIAL_GRACE_PERIOD", new[] { "value", "2" }),
+                ("INTERSTITIAL_GRACE_PERIOD_COINPACK1", new[] { "value", "7" }));
+
+            var item = Assert.Single(GameConstants.StoreItemDataInfos);
+            Assert.Equal(StoreItemData.DataType.COIN_PACK, item.dataType);
+            Assert.Equal(1000, GameConstants.GetCoinQuantityForIap("coinpack1"));
+            Assert.Equal(2, GameConstants.GetInfoForIap("coinpack1").rainbowBubble);
+            Assert.Equal(0, GameConstants.GetCoinQuantityForIap("coinpack3"));
+            Assert.Equal(7, GameConstants.GetInterstitialGracePeriod("coinpack1"));
+            Assert.Equal(2, GameConstants.GetInterstitialGracePeriod("coinpack3"));
+        }
+
+        static string[] Sale(bool enabled, double startDays, double endDays, string sku)
+        {
+            var now = DateTimeOffset.UtcNow;
+            return new[] { "isEnabled", enabled ? "true" : "false", "startDate", now.AddDays(startDays).ToString("o"), "endDate", now.AddDays(endDays).ToString("o"),
+                "sku", sku, "coins", "500", "maxViewCount", "3", "maxPurchaseCount", "1", "RainbowBubble", "2" };
+        }
+
+        [Fact]
+        public void FlashSaleLoaderTakesTheFirstEnabledCurrentSaleAndCountsViewsPerSale()
+        {
+            IAMSaleManager.CreateInstance();
+            LoadConstants();
+            Assert.Null(IAMSaleManager.Instance.ActiveFlashSaleIAM);
+
+            PlayerPrefs.SetInt("FlashSaleIAMViewCount", 3);
+            UpdateRemoteSettings(
+                ("FLASH_SALE_IAM_1", Sale(true, -3, -1, "ended")),
+                ("FLASH_SALE_IAM_2", Sale(false, -1, 1, "disabled")),
+                ("FLASH_SALE_IAM_3", Sale(true, 1, 2, "coming")),
+                ("FLASH_SALE_IAM_4", Sale(true, -1, 1, "current")),
+                ("FLASH_SALE_IAM_5", Sale(true, -1, 1, "next")));
+
+            var sale = IAMSaleManager.Instance.ActiveFlashSaleIAM;
+            Assert.Equal("current", sale.sku);
+            Assert.Equal(2, sale.boosterRewards[BoosterType.RainbowBubble]);
+            Assert.True(sale.IsAllowedToBeShown());
+
+            PlayerPrefs.SetInt("FlashSaleIAMViewCount", 3);
+            Assert.False(sale.IsAllowedToBeShown());
+            SwrveComponent.Instance.SDK.ResourcesUpdatedCallback();
+            Assert.False(IAMSaleManager.Instance.ActiveFlashSaleIAM.IsAllowedToBeShown());
+        }
+    }
+}

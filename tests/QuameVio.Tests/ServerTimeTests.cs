@@ -1,0 +1,43 @@
+using System;
+using Servers;
+using UnityEngine;
+using Xunit;
+
+namespace QuameVio.Tests
+{
+    public class ServerTimeTests : EngineTest
+    {
+        public ServerTimeTests()
+        {
+            foreach (var field in new[] { "m_isServerTimeFetched", "<isFetchingServerTime>k__BackingField", "serverTime", "lastUpdatedServerTime" })
+                ResetStatic(typeof(ServerTime), field);
+        }
+
+        [Fact]
+        public void ServerTimeReadsTheDateHeaderAtStart()
+        {
+            using (StandInServers.Start())
+            {
+                StartProgram();
+                Assert.True(PlayerLoop.RunUntil(() => ServerTime.isServerTimeFetched, 10));
+                Assert.InRange((ServerTime.GetCurrentServerDateTime() - DateTime.UtcNow).TotalSeconds, -5, 5);
+            }
+        }
+
+        [Fact]
+        public void ServerTimeTriesAgainEveryFiveSecondsUntilATimeServerAnswers()
+        {
+            Environment.SetEnvironmentVariable("UNITY_HOSTS", "time.windows.com=127.0.0.1:9;time.google.com=127.0.0.1:9");
+            StartProgram();
+            PlayerLoop.RunUntil(() => false, 60);
+            Assert.False(ServerTime.isServerTimeFetched);
+
+            Environment.SetEnvironmentVariable("UNITY_HOSTS", null);
+            using (StandInServers.Start())
+            {
+                Assert.True(PlayerLoop.RunUntil(() => ServerTime.isServerTimeFetched, 5 * 60 + 5));
+                Assert.InRange((ServerTime.GetCurrentServerDateTime() - DateTime.UtcNow).TotalSeconds, -5, 5);
+            }
+        }
+    }
+}
