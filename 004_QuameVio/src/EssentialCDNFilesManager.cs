@@ -7,7 +7,7 @@ public class EssentialCDNFilesManager : MonoBehaviour
 	private static EssentialCDNFilesManager s_instance;
 	private static DownloadManager s_downloadManager;
 
-	private int m_totalFilesDownloaded;
+	private HashSet<string> m_filesDownloaded;
 
 	private List<string> m_requiredFiles;
 	private HashSet<string> m_filesToBeDownloaded;
@@ -35,9 +35,8 @@ public class EssentialCDNFilesManager : MonoBehaviour
 			{
 				return false;
 			}
-			// Counts successful downloads against the pending set. A file reported more than once
-			// is counted more than once, so the ratio can go above 1.
-			return s_instance.m_totalFilesDownloaded >= s_instance.m_filesToBeDownloaded.Count;
+			// Counts the pending files that have arrived, each once.
+			return s_instance.m_filesDownloaded.Count >= s_instance.m_filesToBeDownloaded.Count;
 		}
 	}
 
@@ -55,7 +54,7 @@ public class EssentialCDNFilesManager : MonoBehaviour
 			{
 				return 1.0f;
 			}
-			return (float)s_instance.m_totalFilesDownloaded / s_instance.m_filesToBeDownloaded.Count;
+			return (float)s_instance.m_filesDownloaded.Count / s_instance.m_filesToBeDownloaded.Count;
 		}
 	}
 
@@ -63,7 +62,7 @@ public class EssentialCDNFilesManager : MonoBehaviour
 	{
 		m_filesToBeDownloaded = new HashSet<string>();
 		s_downloadManager.DownloadResultEvent += HandleDownloadResult;
-		m_totalFilesDownloaded = 0;
+		m_filesDownloaded = new HashSet<string>();
 		m_requiredFiles = GetRequiredFiles();
 
 		if (m_requiredFiles.Count > 0)
@@ -89,9 +88,9 @@ public class EssentialCDNFilesManager : MonoBehaviour
 
 	private void HandleDownloadResult(string fileName, bool isSuccessful)
 	{
-		if (isSuccessful && m_requiredFiles.Contains(fileName))
+		if (isSuccessful && m_filesToBeDownloaded.Contains(fileName))
 		{
-			m_totalFilesDownloaded++;
+			m_filesDownloaded.Add(fileName);
 		}
 	}
 

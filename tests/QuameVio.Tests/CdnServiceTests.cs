@@ -1,0 +1,150 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using QuameVio.Lannodex;
+using QuameVio.ServerService;
+using Servers;
+using UnityEngine;
+using Xunit;
+
+namespace QuameVio.Tests
+{
+    /// <summary>The services that ServiceInitializer hands the download manager, each reading its CDN file.</summary>
+    public class CdnServiceTests : EngineTest
+    {
+        public CdnServiceTests()
+        {
+            UseCdnIdentifier();
+        }
+
+        [Fact]
+        public void UnlimitedHeartsScheduleTakesTheCohortsEventWhoseUtcWindowHoldsNow()
+        {
+            var now = DateTime.UtcNow;
+            Func<string, double, int, string> ev = (id, startHours, hours) =>
+                "{\"id\":\"" + id + "\",\"startDate\":\"" + now.AddHours(startHours).ToString("o") + "\",\"hourDuration\":" + hours + ",\"messageLocalizationId\":\"m\"}";
+            CdnFolder("UnlimitedHeartsEventDatabase.json", Encryption.Encrypt("[{\"cohort\":\"CONTROL\",\"events\":[" + ev("ended", -4, 3) + "," + ev("now", -1, 3) + "]},"
+                + "{\"cohort\":\"B\",\"events\":[" + ev("coming", 1, 3) + "," + ev("b-now", -1, 2) + "]}]"));
+            ResetStatic(typeof(UnlimitedHeartsEventManager), "s_unlimitedHeartsEventDatabase");
+            using (StandInServers.Start())
+            {
+                LoadConstants();
+                DownloadManager.CreateInstance();
+                UnlimitedHeartsEventManager.CreateInstance(DownloadManager.Instance);
+                Assert.Null(UnlimitedHeartsEventManager.GetCurrentEvent());
+                RunDownloads();
+
+                Assert.Equal("now", UnlimitedHeartsEventManager.GetCurrentEvent().id);
+                UpdateRemoteSettings(("UNLIMITED_HEARTS_EVENT_GROUP", new[] { "value", "B" }));
+                Assert.Equal("b-now", UnlimitedHeartsEventManager.GetCurrentEvent().id);
+                UpdateRemoteSettings(("UNLIMITED_HEARTS_EVENT_GROUP", new[] { "value", "C" }));
+                Assert.Null(UnlimitedHeartsEventManager.GetCurrentEvent());
+            }
+        }
+
+        [Fact]
+        public void NpcPriceTestGivesTheCohortsPriceElseTheControlPrice()
+        {
+            CdnFolder("NpcItemPriceTesting.csv", Encryption.Encrypt("NpcId,CONTROL,B\nNpc1,40,25\nNpc2,30,\n"));
+            using (StandInServers.Start())
+            {
+                LoadConstants();
+                DownloadManager.CreateInstance();
+                NpcItemPriceABTesting.CreateInstance(DownloadManager.Instance);
+                RunDownloads();
+
+                Assert.Equal(40, NpcItemPriceABTesting.Instance.GetNpcPrice("Npc1"));
+                UpdateRemoteSettings(("NPC_ITEM_PRICE_GROUP", new[] { "value", "B" }));
+                Assert.Equal(25, NpcItemPriceABTesting.Instance.GetNpcPrice("Npc1"));
+                Assert.Equal(30, NpcItemPriceABTesting.Instance.GetNpcPrice("Npc2"));
+                Assert.Null(NpcItemPriceABTesting.Instance.GetNpcPrice("Npc3"));
+            }
+        }
+
+        static byte[] Wav(int seconds)
+        {
+            var data = new byte[44 + 8000 * seconds];
+            System.Text.Encoding.ASCII.GetBytes("RIFF").CopyTo(data, 0);
+            System.Text.Encoding.ASCII.GetBytes("WAVEfmt ").CopyTo(data, 8);
+            BitConverter.GetBytes(16).CopyTo(data, 16);
+            BitConverter.GetBytes(8000).CopyTo(data, 28);
+            System.Text.Encoding.ASCII.GetBytes("data").CopyTo(data, 36);
+            BitConverter.GetBytes(8000 * seconds).CopyTo(data, 40);
+            return data;
+        }
+
+        [Fact]
+        public void ContentDownloadManagerFetchesAMusicFileAsAClipAndGivesNullForOneTheCdnLacks()
+        {
+            CdnFolder("theme.wav", Wav(2));
+            using (StandInServers.Start())
+            {
+                DownloadManager.CreateInstance();
+                ContentDownloadManager.CreateInstance(DownloadManager.Instance);
+                var clips = new Dictionary<string, AudioClip>();
+                ContentDownloadManager.GetAudioClip("theme.wav", clip => clips["theme"] = clip);
+                ContentDownloadManager.GetAudioClip("missing.wav", clip => clips["missing"] = clip);
+                Assert.True(PlayerLoop.RunUntil(() => clips.Count == 2, 200));
+
+                Assert.Equal(2f, clips["theme"].length);
+                Assert.Null(clips["missing"]);
+            }
+        }
+
+        static readonly string[] s_essentialFiles = { "cdn-decoration-thumbnails-2.3.Android", "cdn-collection-object-prefab-models-2.3.Android", "cdn-collection-bg-textures.Android" };
+
+        [Fact]
+        public void EssentialFilesAreDownloadedFirstAndCountedUntilAllAreIn()
+        {
+            CdnFolder("a.txt", "a", s_essentialFiles[0], "1", s_essentialFiles[1], "2", s_essentialFiles[2], "3");
+            using (StandInServers.Start())
+            {
+                DownloadManager.CreateInstance();
+                EssentialCDNFilesManager.CreateInstance(DownloadManager.Instance);
+                Assert.False(EssentialCDNFilesManager.AreAllFilesDownloaded);
+                Assert.Equal(0f, EssentialCDNFilesManager.DownloadRatio);
+
+                Assert.True(PlayerLoop.RunUntil(() => EssentialCDNFilesManager.AreAllFilesDownloaded, 100));
+                Assert.Equal(1f, EssentialCDNFilesManager.DownloadRatio);
+                Assert.False(DownloadManager.Instance.IsDownloaded("a.txt"));
+            }
+        }
+
+        [Fact]
+        public void EssentialFilesAreNotAllInWhileOneFailsHoweverOftenTheOthersAreFetched()
+        {
+            CdnFolder(s_essentialFiles[0], "1", s_essentialFiles[1], "2", s_essentialFiles[2], "3");
+            using (StandInServers.Start())
+            {
+                DownloadManager.CreateInstance();
+                EssentialCDNFilesManager.CreateInstance(DownloadManager.Instance);
+                Assert.True(PlayerLoop.RunUntil(() => DownloadManager.Instance.isInitialized, 50));
+                File.Delete(Path.Combine(DataPath, "cdn", s_essentialFiles[1]));
+                EssentialCDNFilesManager.RequestDownloadOutdatedFilesIfAny();
+                EssentialCDNFilesManager.RequestDownloadOutdatedFilesIfAny();
+
+                PlayerLoop.RunUntil(() => false, 100);
+                Assert.True(DownloadManager.Instance.IsDownloaded(s_essentialFiles[2]));
+                Assert.False(EssentialCDNFilesManager.AreAllFilesDownloaded);
+                Assert.Equal(2f / 3f, EssentialCDNFilesManager.DownloadRatio);
+            }
+        }
+
+        [Fact]
+        public void PredownloadAsksForTheMusicAndBackgroundBundlesOfThePlatform()
+        {
+            CdnFolder("musicbundle.Android", "m", "bgtextures-v2.Android.sd", "b", "other", "o");
+            using (StandInServers.Start())
+            {
+                DownloadManager.CreateInstance();
+                var asked = new List<string>();
+                DownloadManager.Instance.DownloadResultEvent += (file, ok) => asked.Add(file + ":" + ok);
+                PredownloadAssets.Initialize(DownloadManager.Instance);
+                RunDownloads();
+
+                asked.Sort(StringComparer.Ordinal);
+                Assert.Equal(new[] { "bgtextures-v2.Android.sd:True", "musicbundle.Android:True" }, asked);
+            }
+        }
+    }
+}
