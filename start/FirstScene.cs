@@ -14,8 +14,8 @@ namespace QuameVio.Start
         /// yet is skipped with a log line.</summary>
         static readonly string[][] s_objects =
         {
-            new[] { "SDK", "Sony.GarriVan", "Sony.GameConstants", "Sony.Advertising", "Sony.SonyUtility", "Sony.Deeplinks",
-                "Sony.IapVerification", "Sony.IAM", "Sony.LocalNotifications", "Sony.Analytics" },
+            new[] { "SDK", "Sony.GarriVan", "GameConstants", "Sony.Advertising", "Sony.SonyUtility", "Sony.Deeplinks",
+                "Sony.IapVerification", "Sony.IAM", "Sony.LocalNotifications", "Sony.Analytics", "Sony.AdService" },
             new[] { "SDK/TapjoyOfferwallManager", "TapjoyOfferwallManager" },
             new[] { "SDK", "Sony.SonyInitializer" }, // its Awake calls Init on the components above
             new[] { "SmurfsDynamoDB", "SmurfsDynamoDB" },

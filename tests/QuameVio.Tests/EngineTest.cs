@@ -14,7 +14,7 @@ namespace QuameVio.Tests
     /// <summary>Each test starts with a fresh engine stand-in and its own persistent data folder.</summary>
     public abstract class EngineTest : IDisposable
     {
-        static readonly string[] s_settings = { "UNITY_HOSTS", "UNITY_APP_IDENTIFIER", "UNITY_APP_VERSION", "UNITY_PLATFORM", "QUAMEVIO_CDN_FOLDER" };
+        static readonly string[] s_settings = { "UNITY_HOSTS", "UNITY_APP_IDENTIFIER", "UNITY_APP_VERSION", "UNITY_PLATFORM", "UNITY_DATA_PATH", "QUAMEVIO_CDN_FOLDER" };
 
         protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "quamevio-tests", Guid.NewGuid().ToString("N"));
 
@@ -69,6 +69,20 @@ namespace QuameVio.Tests
             string path = Path.Combine(DataPath, "cdn", name);
             if (content is byte[] bytes) File.WriteAllBytes(path, bytes); else File.WriteAllText(path, (string)content);
             File.SetLastWriteTimeUtc(path, DateTime.UtcNow.AddSeconds(-secondsAgo));
+        }
+
+        /// <summary>An Assets folder of the test's own (Application.dataPath) holding these Resources files (path under
+        /// Resources with its extension, then content).</summary>
+        protected void ResourcesFolder(params string[] pathThenContent)
+        {
+            string assets = Path.Combine(DataPath, "Assets");
+            for (int i = 0; i < pathThenContent.Length; i += 2)
+            {
+                string path = Path.Combine(assets, "Resources", pathThenContent[i]);
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllText(path, pathThenContent[i + 1]);
+            }
+            Environment.SetEnvironmentVariable("UNITY_DATA_PATH", assets);
         }
 
         /// <summary>The download manager as ServiceInitializer creates it, once its TOC has been read.</summary>

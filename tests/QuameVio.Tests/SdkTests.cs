@@ -1,0 +1,65 @@
+using System;
+using QuameVio.Start;
+using SELRONEX;
+using Servers;
+using Sony;
+using UnityEngine;
+using Xunit;
+
+namespace QuameVio.Tests
+{
+    /// <summary>The first scene's persistent objects, built as the start builds them.</summary>
+    public class SdkTests : EngineTest
+    {
+        [Fact]
+        public void IamRequestSendsTheTriggerAndDismissesWhenNoMessageShows()
+        {
+            FirstScene.Build();
+            GameObject.Find("SDK").GetComponent<IAM>().Init();
+            bool? shown = null;
+            IAM.Request("store_open", null, wasShown => shown = wasShown, "test");
+
+            Assert.Equal(IAMState.CHECKING, IAM.InAppMessageStatus);
+            Assert.Contains(SwrveComponent.Instance.SDK.Events, e => e.Key == "store_open");
+            Assert.True(PlayerLoop.RunUntil(() => shown.HasValue, 8));
+            Assert.False(shown.Value);
+            Assert.Equal(IAMState.IDLE, IAM.InAppMessageStatus);
+        }
+
+        [Fact]
+        public void PiiEventsWaitOnTheDeviceUntilTheEventStoreTakesThem()
+        {
+            Environment.SetEnvironmentVariable("UNITY_HOSTS", "events.example=127.0.0.1:9");
+            FirstScene.Build();
+            SELRONEX_PII.TrackSessionStart("player-1");
+            PlayerLoop.RunUntil(() => false, 6 * 60);
+            Assert.Contains("\"ev\":\"v1\"", PlayerPrefs.GetString("SELRONEX_PII_EVENT_STORE"));
+
+            PlayerLoop.Quit();
+            PlayerLoop.Reset();
+            Environment.SetEnvironmentVariable("UNITY_HOSTS", null);
+            using (StandInServers.Start())
+            {
+                FirstScene.Build();
+                Assert.True(PlayerLoop.RunUntil(() => PlayerPrefs.GetString("SELRONEX_PII_EVENT_STORE") == string.Empty, 10));
+            }
+        }
+
+        [Fact]
+        public void AdServiceStartsTheAdSdkAndEndsEachLoadThatGetsNoAd()
+        {
+            ResetStatic(typeof(MoPubAndroid), "<IsSdkInitialized>k__BackingField");
+            FirstScene.Build();
+            PlayerLoop.Frame();
+            var ads = GameObject.Find("SDK").GetComponent<AdService>();
+            Assert.True(ads.IsInitialized);
+
+            ads.RequestRewardedVideo(AdLocation.ANYREWARDED);
+            ads.RequestInterstitial();
+            Assert.True(ads.IsRewardedAdLoading && ads.IsInterstitialLoading);
+            PlayerLoop.Frame();
+            Assert.False(ads.IsRewardedAdLoading || ads.IsRewardedAdLoaded);
+            Assert.False(ads.IsInterstitialLoading || ads.IsInterstitialLoaded);
+        }
+    }
+}
