@@ -26,6 +26,7 @@ namespace QuameVio.Tests
             PlayerLoop.Reset();
             PlayerLoop.RealTime = false;
             ResetStatic(typeof(PriorityDownloadManager), "Toc");
+            ResetStatic(typeof(LogIt), "_settingsBackingField"); // read again from this test's Resources
         }
 
         /// <summary>Starts the program as the start does: every [RuntimeInitializeOnLoadMethod] of the game.</summary>

@@ -44,6 +44,11 @@ namespace QuameVio.BubbleShooter
                 {
                     Show();
                 }
+                // Turned off on screen before its intro began: it still plays its outro, so it hides.
+                else if (!m_shownOn && gameObject.activeSelf)
+                {
+                    m_shownOn = true;
+                }
                 if (animator)
                 {
                     animator.SetBool(isOnParameter, m_isOn);
