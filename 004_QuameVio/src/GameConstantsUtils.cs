@@ -625,9 +625,9 @@ public class GameConstantsUtils
     public static Dictionary<string, int> GetDecorationQuantityFromString(string data)
     {
         var decorations = new Dictionary<string, int>();
-        // Entries are split on commas with or without surrounding spaces. Empty entries, as from
-        // ",,", are removed.
-        var parsedData = data.Split(new [] { ",", ", ", " ,", " , " }, StringSplitOptions.RemoveEmptyEntries);
+        // Entries are split on commas with or without surrounding spaces (the longest separator
+        // first, since Split takes the first that matches). Empty entries, as from ",,", are removed.
+        var parsedData = data.Split(new [] { " , ", ", ", " ,", "," }, StringSplitOptions.RemoveEmptyEntries);
         if (parsedData != null)
         {
             foreach (var tokenData in parsedData)

@@ -45,6 +45,32 @@ namespace QuameVio.Tests
             Assert.Equal(2, GameConstants.GetInterstitialGracePeriod("coinpack3"));
         }
 
+        [Fact]
+        public void StoreItemsParseBoostersDecorationsAndCharactersIntoRewardsAndBoosterPricesComeFromTheConstants()
+        {
+            LoadConstants();
+            UpdateRemoteSettings(("STORE_ITEM_BUNDLE_PACK1", new[] { "skuSuffix", "bundle1", "rainbowbubble", "2", "StarShower", "0", "Nothing", "4",
+                "decorations", "deco_a(3), deco_b", "smurfIds", "npc_1" }));
+
+            var rewards = GameConstantsUtils.CreateBoosterToupleInStoreItemData(Assert.Single(GameConstants.StoreItemDataInfos));
+            Assert.Equal(new[] { "RainbowBubble 2 ", "NPCUnlock 1 deco_a", "NPCUnlock 1 deco_a", "NPCUnlock 1 deco_a", "NPCUnlock 1 deco_b", "NPCUnlock 1 npc_1" },
+                rewards.ConvertAll(r => r.booster + " " + r.GetRolledQuantity() + " " + r.NPCID));
+
+            var random = new BoosterTouple(BoosterType.SuperFill, true, 2, 3, null);
+            for (int i = 0; i < 20; i++)
+            {
+                random.Roll();
+                Assert.InRange(random.GetRolledQuantity(), 2, 3);
+            }
+
+            var boosters = ScriptableObject.CreateInstance<QuameVio.Lannodex.BoosterDatabase>();
+            UpdateRemoteSettings(("BOOSTERPRICE_STARSHOWER_SALE", new[] { "value", "60" }));
+            Assert.Equal(100, boosters.GetCoinCost(BoosterType.StarShower));
+            Assert.Equal(60, boosters.GetCoinCostSale(BoosterType.StarShower));
+            Assert.Equal(0, boosters.GetCoinCostSale(BoosterType.SuperFill));
+            Assert.Equal(int.MaxValue, boosters.GetCoinCost(BoosterType.Twinkle));
+        }
+
         static string[] Sale(bool enabled, double startDays, double endDays, string sku)
         {
             var now = DateTimeOffset.UtcNow;
