@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using QuameVio.Frameworks.Audio;
 using QuameVio.Lannodex;
 using QuameVio.ServerService;
 using Servers;
@@ -144,6 +145,33 @@ namespace QuameVio.Tests
 
                 asked.Sort(StringComparer.Ordinal);
                 Assert.Equal(new[] { "bgtextures-v2.Android.sd:True", "musicbundle.Android:True" }, asked);
+            }
+        }
+
+        [Fact]
+        public void MusicFromTheCdnPlaysWhenTheSceneStartsIfItIsOnTheDevice()
+        {
+            CdnFolder("theme.wav", Wav(3));
+            using (StandInServers.Start())
+            {
+                DownloadManager.CreateInstance();
+                ContentDownloadManager.CreateInstance(DownloadManager.Instance);
+                Action scene = () =>
+                {
+                    var player = new GameObject("Music");
+                    player.SetActive(false);
+                    JsonUtility.FromJsonOverwrite("{\"m_musicFilenameWithExtension\":\"theme.wav\"}", player.AddComponent<PlayMusicFromCdnOnStart>());
+                    player.SetActive(true);
+                };
+                scene();
+                RunDownloads();
+                Assert.Null(AudioManager.instance.GetActiveBackgroundMusic());
+
+                UnityEngine.SceneManagement.SceneManager.LoadScene("Collection");
+                PlayerLoop.Frame();
+                scene();
+                Assert.True(PlayerLoop.RunUntil(() => AudioManager.instance.GetActiveBackgroundMusic() != null, 10));
+                Assert.Equal(3f, AudioManager.instance.GetActiveBackgroundMusic().length);
             }
         }
     }

@@ -14,7 +14,7 @@ namespace QuameVio.Tests
     /// <summary>Each test starts with a fresh engine stand-in and its own persistent data folder.</summary>
     public abstract class EngineTest : IDisposable
     {
-        static readonly string[] s_settings = { "UNITY_HOSTS", "UNITY_APP_IDENTIFIER", "UNITY_APP_VERSION", "UNITY_PLATFORM", "UNITY_DATA_PATH", "QUAMEVIO_CDN_FOLDER" };
+        static readonly string[] s_settings = { "UNITY_HOSTS", "UNITY_APP_IDENTIFIER", "UNITY_APP_VERSION", "UNITY_PLATFORM", "UNITY_DATA_PATH", "UNITY_SCREEN", "QUAMEVIO_CDN_FOLDER" };
 
         protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "quamevio-tests", Guid.NewGuid().ToString("N"));
 

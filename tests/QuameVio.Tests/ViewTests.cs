@@ -1,4 +1,6 @@
+using System;
 using QuameVio.BubbleShooter;
+using QuameVio.UI;
 using QuameVio.Popups;
 using UnityEngine;
 using Xunit;
@@ -39,6 +41,33 @@ namespace QuameVio.Tests
             Assert.Null(service.activePopup);
             Assert.True(PlayerLoop.RunUntil(() => !info.gameObject.activeSelf, 10));
             Assert.True(info);
+        }
+
+        /// <summary>An object as a scene holds it: components added while inactive, their fields set, then woken.</summary>
+        static GameObject SceneObject(string name, params (Type type, string fields)[] components)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            foreach (var (type, fields) in components)
+                JsonUtility.FromJsonOverwrite(fields ?? "{}", go.AddComponent(type));
+            go.SetActive(true);
+            return go;
+        }
+
+        [Fact]
+        public void ScreenFittingTakesTheTallLayoutFromAHeightOfOnePointEightWidths()
+        {
+            foreach (var (screen, tall) in new[] { ("1080x1920", false), ("1000x1800", true) })
+            {
+                Environment.SetEnvironmentVariable("UNITY_SCREEN", screen);
+                var hud = SceneObject("Hud", (typeof(PositionByModel), "{\"m_originalLocalPosition\":{\"x\":1},\"m_newLocalPosition\":{\"x\":2}}"));
+                var camera = SceneObject("Camera", (typeof(Camera), null),
+                    (typeof(CameraViewportByModel), "{\"m_newViewPort\":{\"x\":0,\"y\":0.05,\"width\":1,\"height\":0.9}}")).GetComponent<Camera>();
+                PlayerLoop.Frame();
+
+                Assert.Equal(tall ? 2f : 1f, hud.transform.localPosition.x);
+                Assert.Equal(tall ? new Rect(0f, 0.05f, 1f, 0.9f) : new Rect(0f, 0f, 1f, 1f), camera.rect);
+            }
         }
     }
 }
