@@ -16,6 +16,8 @@ namespace QuameVio.Tests
     {
         static readonly string[] s_settings = { "UNITY_HOSTS", "UNITY_APP_IDENTIFIER", "UNITY_APP_VERSION", "UNITY_PLATFORM", "UNITY_DATA_PATH", "UNITY_SCREEN", "QUAMEVIO_CDN_FOLDER" };
 
+        readonly System.Globalization.CultureInfo m_culture = System.Globalization.CultureInfo.CurrentCulture;
+
         protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "quamevio-tests", Guid.NewGuid().ToString("N"));
 
         protected EngineTest()
@@ -127,6 +129,15 @@ namespace QuameVio.Tests
             SwrveComponent.Instance.SDK.ResourcesUpdatedCallback();
         }
 
+        /// <summary>Puts the device in the region of the culture (its country decides the GDPR rules), as the SDK start
+        /// reads it.</summary>
+        protected static void SetRegion(string culture)
+        {
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo(culture);
+            System.Globalization.CultureInfo.CurrentCulture.ClearCachedData();
+            GDPRCompliance.CheckIfInEU();
+        }
+
         /// <summary>Clears a static field of the game, as a new run of the program starts without it.</summary>
         protected static void ResetStatic(Type type, string field)
         {
@@ -136,6 +147,8 @@ namespace QuameVio.Tests
         public virtual void Dispose()
         {
             PlayerLoop.Reset();
+            SetRegion("en-US");
+            System.Globalization.CultureInfo.CurrentCulture = m_culture;
             foreach (var name in s_settings) Environment.SetEnvironmentVariable(name, null);
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", null);
             try { Directory.Delete(DataPath, true); } catch (IOException) { }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Globalization;
 using QuameVio.BubbleShooter;
 using QuameVio.Lannodex;
 using QuameVio.ServerService;
@@ -61,21 +60,10 @@ namespace QuameVio.Tests
             CoppaCompliance.SetAge(13);
             Assert.True(CoppaCompliance.ThirteenOrOver);
 
-            var culture = CultureInfo.CurrentCulture;
-            try
-            {
-                CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
-                GDPRCompliance.CheckIfInEU();
-                Assert.True(CoppaCompliance.IsMinor);
-                GDPRCompliance.SetAge(16);
-                Assert.False(CoppaCompliance.IsMinor);
-            }
-            finally
-            {
-                CultureInfo.CurrentCulture = new CultureInfo("en-US");
-                GDPRCompliance.CheckIfInEU();
-                CultureInfo.CurrentCulture = culture;
-            }
+            SetRegion("fr-FR");
+            Assert.True(CoppaCompliance.IsMinor);
+            GDPRCompliance.SetAge(16);
+            Assert.False(CoppaCompliance.IsMinor);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using QuameVio.BubbleShooter;
 using QuameVio.UI;
 using QuameVio.Popups;
@@ -68,6 +69,37 @@ namespace QuameVio.Tests
                 Assert.Equal(tall ? 2f : 1f, hud.transform.localPosition.x);
                 Assert.Equal(tall ? new Rect(0f, 0.05f, 1f, 0.9f) : new Rect(0f, 0f, 1f, 1f), camera.rect);
             }
+        }
+
+        [Fact]
+        public void LegalButtonsOpenTheCountrysPageInTheEuAndTheDefaultElsewhere()
+        {
+            var console = Console.Out;
+            var opened = new System.IO.StringWriter();
+            Console.SetOut(opened);
+            try
+            {
+                foreach (var country in new[] { "en-GB", "fr-FR", "nl-NL", "en-US" })
+                {
+                    SetRegion(country);
+                    var terms = SceneObject("Terms", (typeof(UnityEngine.UI.Button), null), (typeof(TermsOfUseButton), null));
+                    var privacy = new GameObject("Privacy");
+                    privacy.SetActive(false);
+                    privacy.AddComponent<UnityEngine.UI.Button>();
+                    typeof(PrivacyPolicyButton).GetField("m_buttonText", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                        .SetValue(privacy.AddComponent<PrivacyPolicyButton>(), privacy.AddComponent<UnityEngine.UI.Text>());
+                    privacy.SetActive(true);
+                    terms.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+                    privacy.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+                }
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            var urls = Array.FindAll(opened.ToString().Split('\n'), l => l.StartsWith("Application.OpenURL: ")).Select(l => l.Substring(21).Trim().Split('/')[2]);
+            Assert.Equal(new[] { "uk.filmstudio.example", "www.studio-uk.example", "fr.filmstudio.example", "www.studio-fr.example",
+                "uk.filmstudio.example", "www.studio-uk.example", "www.filmstudio.example", "www.studio.example" }, urls);
         }
     }
 }
