@@ -46,14 +46,14 @@ namespace QuameVio.Tests
         }
 
         [Fact]
-        public void StoreItemsParseBoostersDecorationsAndCharactersIntoRewardsAndBoosterPricesComeFromTheConstants()
+        public void StoreItemsParseBoostersAndDecorationsIntoRewardsAndBoosterPricesComeFromTheConstants()
         {
             LoadConstants();
             UpdateRemoteSettings(("STORE_ITEM_BUNDLE_PACK1", new[] { "skuSuffix", "bundle1", "rainbowbubble", "2", "StarShower", "0", "Nothing", "4",
-                "decorations", "deco_a(3), deco_b", "smurfIds", "npc_1" }));
+                "decorations", "deco_a(3), deco_b" }));
 
             var rewards = GameConstantsUtils.CreateBoosterToupleInStoreItemData(Assert.Single(GameConstants.StoreItemDataInfos));
-            Assert.Equal(new[] { "RainbowBubble 2 ", "NPCUnlock 1 deco_a", "NPCUnlock 1 deco_a", "NPCUnlock 1 deco_a", "NPCUnlock 1 deco_b", "NPCUnlock 1 npc_1" },
+            Assert.Equal(new[] { "RainbowBubble 2 ", "NPCUnlock 1 deco_a", "NPCUnlock 1 deco_a", "NPCUnlock 1 deco_a", "NPCUnlock 1 deco_b" },
                 rewards.ConvertAll(r => r.booster + " " + r.GetRolledQuantity() + " " + r.NPCID));
 
             var random = new BoosterTouple(BoosterType.SuperFill, true, 2, 3, null);

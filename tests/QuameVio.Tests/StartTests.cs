@@ -36,7 +36,7 @@ namespace QuameVio.Tests
             try
             {
                 LoadingScreen.LoadLevel("Collection");
-                LoadingScreen.LoadLevel("SmurfsGameplay");
+                LoadingScreen.LoadLevel("Gameplay");
                 Assert.True(LoadingScreen.isLoading);
                 Assert.True(PlayerLoop.RunUntil(() => !LoadingScreen.isLoading, 10));
             }

@@ -101,5 +101,21 @@ namespace QuameVio.Tests
             Assert.Equal(new[] { "uk.filmstudio.example", "www.studio-uk.example", "fr.filmstudio.example", "www.studio-fr.example",
                 "uk.filmstudio.example", "www.studio-uk.example", "www.filmstudio.example", "www.studio.example" }, urls);
         }
+
+        [Fact]
+        public void BuildGatesRemoveTheirObjectAndTheLevelEditorGateOnlyInTheLevelEditor()
+        {
+            var cheats = SceneObject("Cheats", (typeof(DestroyIfNotCheatBuild), null));
+            var editorOnly = SceneObject("NotInEditor", (typeof(DestroyIfLevelEditor), null));
+            PlayerLoop.Frame();
+            Assert.False(cheats);
+            Assert.True(editorOnly);
+
+            UnityEngine.SceneManagement.SceneManager.LoadScene("LevelEditor");
+            PlayerLoop.Frame();
+            editorOnly = SceneObject("NotInEditor", (typeof(DestroyIfLevelEditor), null));
+            PlayerLoop.Frame();
+            Assert.False(editorOnly);
+        }
     }
 }
