@@ -32,7 +32,7 @@ namespace QuameVio.Tests
         }
 
         [Fact]
-        public void DownloadCacheKeepsUpToDateCopiesReplacesOutdatedOnesAndDropsFilesOffTheToc()
+        public void DownloadCacheKeepsUpToDateCopiesReplacesOutdatedOnesMovesOldOnesAndDropsFilesOffTheToc()
         {
             UseCdnIdentifier();
             CdnFolder("kept.txt", "server", "changed.txt", "old", "dropped.txt", "x");
@@ -46,11 +46,15 @@ namespace QuameVio.Tests
 
                 string downloads = Path.Combine(DataPath, "Downloads");
                 File.WriteAllText(Path.Combine(downloads, "kept.txt"), "cached");
+                File.Delete(Path.Combine(downloads, "changed.txt"));
+                Directory.CreateDirectory(Application.temporaryCachePath);
+                File.WriteAllText(Path.Combine(Application.temporaryCachePath, "changed.txt"), "from the old folder");
                 WriteCdnFile("changed.txt", "new", 60);
                 File.Delete(Path.Combine(DataPath, "cdn", "dropped.txt"));
 
                 var manager = StartDownloadManager();
                 Assert.False(File.Exists(Path.Combine(downloads, "dropped.txt")));
+                Assert.False(File.Exists(Path.Combine(Application.temporaryCachePath, "changed.txt")));
                 Assert.False(manager.IsDownloadedAndUpToDate("changed.txt"));
                 RunDownloads();
                 Assert.Equal("new", File.ReadAllText(Path.Combine(downloads, "changed.txt")));
@@ -78,6 +82,37 @@ namespace QuameVio.Tests
                 Assert.Equal(new[] { "z.txt:True:False", "gone.txt:False:False" }, results.GetRange(0, 2));
                 Assert.Null(manager.GetDownloadedFilePath("gone.txt"));
             }
+        }
+
+        [Fact]
+        public void CdnRequestWaitsForTheLocalPathOrAnErrorOrItsTimeout()
+        {
+            UseCdnIdentifier();
+            CdnFolder("a.txt", "a", "gone.txt", "g");
+            using (StandInServers.Start())
+            {
+                StartDownloadManager();
+                File.Delete(Path.Combine(DataPath, "cdn", "gone.txt"));
+                var results = new Dictionary<string, CdnRequest>();
+                var runner = new GameObject("Loader").AddComponent<CoroutineRunner>();
+                System.Func<string, CdnRequest, System.Collections.IEnumerator> wait = (key, request) => Wait(results, key, request);
+                runner.StartCoroutine(wait("a", new CdnRequest("a.txt", Priority.High)));
+                runner.StartCoroutine(wait("gone", new CdnRequest("gone.txt", Priority.High)));
+                runner.StartCoroutine(wait("unknown", new CdnRequest("unknown.txt")));
+                runner.StartCoroutine(wait("slow", new CdnRequest("gone.txt", 0.05f)));
+                Assert.True(PlayerLoop.RunUntil(() => results.Count == 4, 200));
+
+                Assert.Equal(Path.GetFullPath(Path.Combine(DataPath, "Downloads", "a.txt")), Path.GetFullPath(results["a"].LocalPath));
+                Assert.NotNull(results["gone"].Error);
+                Assert.NotNull(results["unknown"].Error);
+                Assert.Equal("Timeout", results["slow"].Error);
+            }
+        }
+
+        static System.Collections.IEnumerator Wait(Dictionary<string, CdnRequest> results, string key, CdnRequest request)
+        {
+            yield return request;
+            results[key] = request;
         }
     }
 }
