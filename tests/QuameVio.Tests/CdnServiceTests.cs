@@ -174,5 +174,26 @@ namespace QuameVio.Tests
                 Assert.Equal(3f, AudioManager.instance.GetActiveBackgroundMusic().length);
             }
         }
+
+        [Fact]
+        public void IapBundleTableStartsFromTheBundledOneAndTakesTheCdnOnePerCohort()
+        {
+            ResourcesFolder("IAPBundleDatabase.json", "{\"m_cohortDataList\":[{\"cohort\":\"CONTROL\",\"iapbundles\":[{\"m_bundleId\":\"bundle1\",\"m_bundleReward\":{\"booster\":1,\"quantity\":1}}]}]}");
+            CdnFolder("IAPBundleDatabase.json", Encryption.Encrypt("[{\"cohort\":\"CONTROL\",\"bundles\":[{\"bundleId\":\"bundle1\",\"bundleReward\":{\"booster\":\"RainbowBubble\",\"quantity\":3}}]},"
+                + "{\"cohort\":\"B\",\"bundles\":[{\"bundleId\":\"bundle1\",\"bundleReward\":{\"booster\":\"SuperFill\",\"quantity\":2}}]}]"));
+            using (StandInServers.Start())
+            {
+                LoadConstants();
+                DownloadManager.CreateInstance();
+                IAPBundleManager.CreateInstance(DownloadManager.Instance);
+                Assert.Equal(1, IAPBundleManager.GetIapBundleData("bundle1").Value.BundleReward.quantity);
+                RunDownloads();
+
+                Assert.Equal(3, IAPBundleManager.GetIapBundleData("bundle1").Value.BundleReward.quantity);
+                UpdateRemoteSettings(("IAP_BUNDLE_DATA_GROUP", new[] { "value", "B" }));
+                Assert.Equal(BoosterType.SuperFill, IAPBundleManager.GetIapBundleData("bundle1").Value.BundleReward.booster);
+                Assert.Null(IAPBundleManager.GetIapBundleData("bundle2"));
+            }
+        }
     }
 }
