@@ -1,5 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using QuameVio.ServerService;
 using UnityEngine;
 using Xunit;
 
@@ -10,13 +14,21 @@ namespace QuameVio.Tests
     /// <summary>Each test starts with a fresh engine stand-in and its own persistent data folder.</summary>
     public abstract class EngineTest : IDisposable
     {
+        static readonly string[] s_settings = { "UNITY_HOSTS", "UNITY_APP_IDENTIFIER", "UNITY_APP_VERSION", "UNITY_PLATFORM", "UNITY_DATA_PATH", "UNITY_SCREEN", "QUAMEVIO_CDN_FOLDER" };
+
+        readonly System.Globalization.CultureInfo m_culture = System.Globalization.CultureInfo.CurrentCulture;
+
         protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "quamevio-tests", Guid.NewGuid().ToString("N"));
 
         protected EngineTest()
         {
             Directory.CreateDirectory(DataPath);
+            foreach (var name in s_settings) Environment.SetEnvironmentVariable(name, null);
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
             PlayerLoop.Reset();
+            PlayerLoop.RealTime = false;
+            ResetStatic(typeof(PriorityDownloadManager), "Toc");
+            ResetStatic(typeof(LogIt), "_settingsBackingField"); // read again from this test's Resources
         }
 
         /// <summary>Starts the program as the start does: every [RuntimeInitializeOnLoadMethod] of the game.</summary>
@@ -25,9 +37,119 @@ namespace QuameVio.Tests
             PlayerLoop.RunRuntimeInitializeMethods(typeof(LogIt).Assembly);
         }
 
+        /// <summary>Sets Application.identifier to one the download manager has a CDN address for, taken from the
+        /// game's own switch (its string literals, tried in turn).</summary>
+        protected static void UseCdnIdentifier()
+        {
+            var getter = typeof(PriorityDownloadManager).GetProperty("serverUri", BindingFlags.NonPublic | BindingFlags.Instance).GetMethod;
+            var il = getter.GetMethodBody().GetILAsByteArray();
+            var probe = (PriorityDownloadManager)RuntimeHelpers.GetUninitializedObject(typeof(PriorityDownloadManager));
+            for (int i = 0; i + 4 < il.Length; i++)
+            {
+                if (il[i] != 0x72 || il[i + 4] != 0x70) continue; // ldstr with a user-string token
+                string literal = getter.Module.ResolveString(BitConverter.ToInt32(il, i + 1));
+                if (literal.Contains("://")) continue;
+                Environment.SetEnvironmentVariable("UNITY_APP_IDENTIFIER", literal);
+                if (getter.Invoke(probe, null) != null) return;
+            }
+            throw new InvalidOperationException("No identifier with a CDN address");
+        }
+
+        /// <summary>A content folder for the stand-in CDN holding the files given (name, then content; a byte[] or a
+        /// string), with the modification times given in seconds before now (default 1 hour).</summary>
+        protected string CdnFolder(params object[] nameThenContent)
+        {
+            string folder = Path.Combine(DataPath, "cdn");
+            Directory.CreateDirectory(folder);
+            for (int i = 0; i < nameThenContent.Length; i += 2)
+                WriteCdnFile((string)nameThenContent[i], nameThenContent[i + 1]);
+            Environment.SetEnvironmentVariable("QUAMEVIO_CDN_FOLDER", folder);
+            return folder;
+        }
+
+        protected void WriteCdnFile(string name, object content, int secondsAgo = 3600)
+        {
+            string path = Path.Combine(DataPath, "cdn", name);
+            if (content is byte[] bytes) File.WriteAllBytes(path, bytes); else File.WriteAllText(path, (string)content);
+            File.SetLastWriteTimeUtc(path, DateTime.UtcNow.AddSeconds(-secondsAgo));
+        }
+
+        /// <summary>An Assets folder of the test's own (Application.dataPath) holding these Resources files (path under
+        /// Resources with its extension, then content).</summary>
+        protected void ResourcesFolder(params string[] pathThenContent)
+        {
+            string assets = Path.Combine(DataPath, "Assets");
+            for (int i = 0; i < pathThenContent.Length; i += 2)
+            {
+                string path = Path.Combine(assets, "Resources", pathThenContent[i]);
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllText(path, pathThenContent[i + 1]);
+            }
+            Environment.SetEnvironmentVariable("UNITY_DATA_PATH", assets);
+        }
+
+        /// <summary>The download manager as ServiceInitializer creates it, once its TOC has been read.</summary>
+        protected static DownloadManager StartDownloadManager()
+        {
+            DownloadManager.CreateInstance();
+            Assert.True(PlayerLoop.RunUntil(() => DownloadManager.Instance.isInitialized, 50), "the TOC was not read");
+            return DownloadManager.Instance;
+        }
+
+        /// <summary>Runs frames until the TOC is read and the download queue is empty.</summary>
+        protected static void RunDownloads()
+        {
+            Assert.True(PlayerLoop.RunUntil(() => PriorityDownloadManager.Instance.IsInitialized, 50), "the TOC was not read");
+            Assert.True(PlayerLoop.RunUntil(() => PriorityDownloadManager.Instance.DownloadCount == 0, 400), "downloads did not finish");
+        }
+
+        /// <summary>Loads the remote settings as the first scene's SDK object does (SonyInitializer: GameConstants.Init,
+        /// then Swrve started with GameConstants.OnSwrveResourcesUpdated as its resources callback).</summary>
+        protected static void LoadConstants()
+        {
+            new GameObject("SDK").AddComponent<GameConstants>().Init();
+            SwrveComponent.Instance.Init(0, string.Empty, new SwrveUnity.SwrveConfig());
+            SwrveComponent.Instance.SDK.ResourcesUpdatedCallback += GameConstants.OnSwrveResourcesUpdated;
+            PlayerLoop.Frame();
+            Assert.True(GameConstants.ConstantsLoaded);
+        }
+
+        /// <summary>Serves new remote settings (resource id, then attribute and value pairs) as Swrve does on an
+        /// update: the shipped ones with these added or replaced, then the resources callback.</summary>
+        protected static void UpdateRemoteSettings(params (string id, string[] attributes)[] resources)
+        {
+            var manager = SwrveComponent.Instance.SDK.ResourceManager;
+            var all = manager.UserResources.ToDictionary(r => r.Key, r => r.Value.Attributes);
+            foreach (var (id, attributes) in resources)
+            {
+                all[id] = new System.Collections.Generic.Dictionary<string, string>();
+                for (int i = 0; i < attributes.Length; i += 2) all[id][attributes[i]] = attributes[i + 1];
+            }
+            manager.SetResources(all);
+            SwrveComponent.Instance.SDK.ResourcesUpdatedCallback();
+        }
+
+        /// <summary>Puts the device in the region of the culture (its country decides the GDPR rules), as the SDK start
+        /// reads it.</summary>
+        protected static void SetRegion(string culture)
+        {
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo(culture);
+            System.Globalization.CultureInfo.CurrentCulture.ClearCachedData();
+            GDPRCompliance.CheckIfInEU();
+        }
+
+        /// <summary>Clears a static field of the game, as a new run of the program starts without it.</summary>
+        protected static void ResetStatic(Type type, string field)
+        {
+            type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, null);
+        }
+
         public virtual void Dispose()
         {
             PlayerLoop.Reset();
+            SetRegion("en-US");
+            System.Globalization.CultureInfo.CurrentCulture = m_culture;
+            foreach (var name in s_settings) Environment.SetEnvironmentVariable(name, null);
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", null);
             try { Directory.Delete(DataPath, true); } catch (IOException) { }
         }

@@ -1,0 +1,121 @@
+using System;
+using System.Linq;
+using QuameVio.BubbleShooter;
+using QuameVio.UI;
+using QuameVio.Popups;
+using UnityEngine;
+using Xunit;
+
+namespace QuameVio.Tests
+{
+    /// <summary>Services and components that show things: their state, since nothing is drawn.</summary>
+    public class ViewTests : EngineTest
+    {
+        [Fact]
+        public void PopupServiceBuildsEachPopupOnceOpensItInFrontAndClosesOrDestroysTheOthers()
+        {
+            ResourcesFolder(
+                "PopupSettings.json", "{\"m_popupConfigs\":[{\"Key\":\"Info\",\"ResourcePath\":\"Popups/Info\"},"
+                    + "{\"Key\":\"Tip\",\"ResourcePath\":\"Popups/Info\",\"DestroyOnHide\":true},{\"Key\":\"Broken\",\"ResourcePath\":\"Popups/None\"}]}",
+                "Popups/Info.json", "{\"components\":[{\"$type\":\"QuameVio.BubbleShooter.ClosePopup\"}]}");
+            NewPopupService.CreateInstance();
+            var service = NewPopupService.Instance;
+            var info = service.GetPopup<ClosePopup>("Info");
+            Assert.Same(info, service.GetPopup<ClosePopup>("Info"));
+            Assert.Null(service.GetPopup<ClosePopup>("Broken"));
+            Assert.Null(service.GetPopup<ClosePopup>("Unknown"));
+            Assert.False(info.gameObject.activeSelf);
+            Assert.Same(service.attachPoint, info.transform.parent);
+
+            var tip = service.GetPopup<ClosePopup>("Tip");
+            service.OpenAndGoToFrontOfQueue(tip);
+            service.OpenAndGoToFrontOfQueue(info);
+            Assert.Same(info, service.activePopup);
+            Assert.True(info.isOn && info.gameObject.activeSelf);
+
+            service.OpenAndCloseOthers(info);
+            Assert.False(tip.isOn);
+            Assert.True(PlayerLoop.RunUntil(() => !tip, 10));
+            Assert.NotSame(tip, service.GetPopup<ClosePopup>("Tip"));
+
+            service.CloseAllPopups();
+            Assert.Null(service.activePopup);
+            Assert.True(PlayerLoop.RunUntil(() => !info.gameObject.activeSelf, 10));
+            Assert.True(info);
+        }
+
+        /// <summary>An object as a scene holds it: components added while inactive, their fields set, then woken.</summary>
+        static GameObject SceneObject(string name, params (Type type, string fields)[] components)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            foreach (var (type, fields) in components)
+                JsonUtility.FromJsonOverwrite(fields ?? "{}", go.AddComponent(type));
+            go.SetActive(true);
+            return go;
+        }
+
+        [Fact]
+        public void ScreenFittingTakesTheTallLayoutFromAHeightOfOnePointEightWidths()
+        {
+            foreach (var (screen, tall) in new[] { ("1080x1920", false), ("1000x1800", true) })
+            {
+                Environment.SetEnvironmentVariable("UNITY_SCREEN", screen);
+                var hud = SceneObject("Hud", (typeof(PositionByModel), "{\"m_originalLocalPosition\":{\"x\":1},\"m_newLocalPosition\":{\"x\":2}}"));
+                var camera = SceneObject("Camera", (typeof(Camera), null),
+                    (typeof(CameraViewportByModel), "{\"m_newViewPort\":{\"x\":0,\"y\":0.05,\"width\":1,\"height\":0.9}}")).GetComponent<Camera>();
+                PlayerLoop.Frame();
+
+                Assert.Equal(tall ? 2f : 1f, hud.transform.localPosition.x);
+                Assert.Equal(tall ? new Rect(0f, 0.05f, 1f, 0.9f) : new Rect(0f, 0f, 1f, 1f), camera.rect);
+            }
+        }
+
+        [Fact]
+        public void LegalButtonsOpenTheCountrysPageInTheEuAndTheDefaultElsewhere()
+        {
+            var console = Console.Out;
+            var opened = new System.IO.StringWriter();
+            Console.SetOut(opened);
+            try
+            {
+                foreach (var country in new[] { "en-GB", "fr-FR", "nl-NL", "en-US" })
+                {
+                    SetRegion(country);
+                    var terms = SceneObject("Terms", (typeof(UnityEngine.UI.Button), null), (typeof(TermsOfUseButton), null));
+                    var privacy = new GameObject("Privacy");
+                    privacy.SetActive(false);
+                    privacy.AddComponent<UnityEngine.UI.Button>();
+                    typeof(PrivacyPolicyButton).GetField("m_buttonText", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                        .SetValue(privacy.AddComponent<PrivacyPolicyButton>(), privacy.AddComponent<UnityEngine.UI.Text>());
+                    privacy.SetActive(true);
+                    terms.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+                    privacy.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+                }
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            var urls = Array.FindAll(opened.ToString().Split('\n'), l => l.StartsWith("Application.OpenURL: ")).Select(l => l.Substring(21).Trim().Split('/')[2]);
+            Assert.Equal(new[] { "uk.filmstudio.example", "www.studio-uk.example", "fr.filmstudio.example", "www.studio-fr.example",
+                "uk.filmstudio.example", "www.studio-uk.example", "www.filmstudio.example", "www.studio.example" }, urls);
+        }
+
+        [Fact]
+        public void BuildGatesRemoveTheirObjectAndTheLevelEditorGateOnlyInTheLevelEditor()
+        {
+            var cheats = SceneObject("Cheats", (typeof(DestroyIfNotCheatBuild), null));
+            var editorOnly = SceneObject("NotInEditor", (typeof(DestroyIfLevelEditor), null));
+            PlayerLoop.Frame();
+            Assert.False(cheats);
+            Assert.True(editorOnly);
+
+            UnityEngine.SceneManagement.SceneManager.LoadScene("LevelEditor");
+            PlayerLoop.Frame();
+            editorOnly = SceneObject("NotInEditor", (typeof(DestroyIfLevelEditor), null));
+            PlayerLoop.Frame();
+            Assert.False(editorOnly);
+        }
+    }
+}
