@@ -2,8 +2,8 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// One mission: the NPC who gives it, the NPC it unlocks, and the localization id of its opening
-/// blurb.
+/// One mission: the NPC who gives it, the NPC it unlocks, the localization id of its opening
+/// blurb, and the items to collect (name and total).
 /// </summary>
 [Serializable]
 public class MissionInfo {
@@ -11,6 +11,7 @@ public class MissionInfo {
 	public string missionGiverSmurfId;
 	public string unlocksSmurfId;
 	public string missionStartBlurb;
+	public ItemGoal[] itemGoals;
 }
 
 [Serializable]
@@ -23,6 +24,7 @@ public class MissionItemInfo {
 /// <summary>
 /// Value type; copies are independent snapshots of goal progress.
 /// </summary>
+[Serializable]
 public struct ItemGoal : IEquatable<ItemGoal> {
 	public string itemName;
 	public int totalQuantity;

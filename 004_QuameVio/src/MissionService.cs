@@ -36,6 +36,8 @@ public class MissionService : MonoBehaviour
     private IconDatabase m_iconDatabase;
     [SerializeField]
     private SmurfDatabase s_npcDatabase;
+    [SerializeField]
+    private MissionDatabase m_missionDatabase;
     private static SmurfsSaveService saveService;
     private HashSet<int> missionLevels;
     private string m_cachedNpcReward;
@@ -355,6 +357,95 @@ public class MissionService : MonoBehaviour
             return false;
         }
         return true;
+    }
+
+    /// <summary>
+    /// The mission the save names as current; null when it names none the database holds.
+    /// </summary>
+    public MissionInfo GetCurrentMissionInfo()
+    {
+        string missionId = saveService.playerData.currentMissionId;
+        return string.IsNullOrEmpty(missionId) ? null : this.m_missionDatabase.GetMissionInfo(missionId);
+    }
+
+    /// <summary>
+    /// Makes the mission current and starts its item counts at zero; a mission accepted before
+    /// keeps its counts.
+    /// </summary>
+    public void AcceptMission(string missionId)
+    {
+        saveService.playerData.currentMissionId = missionId;
+        if (saveService.playerData.missionProgress.ContainsKey(missionId))
+        {
+            return;
+        }
+        var progress = new QuameVio.Lannodex.MissionProgress();
+        foreach (var goal in this.GetItemGoals(missionId))
+        {
+            progress.items.Add(new ItemProgress { stringId = goal.itemName, totalQuantity = goal.totalQuantity });
+        }
+        saveService.playerData.missionProgress[missionId] = progress;
+    }
+
+    /// <summary>
+    /// The mission's goals with the player's current count of each; zero counts before it is
+    /// accepted.
+    /// </summary>
+    public HashSet<ItemGoal> GetItemGoals(string missionId)
+    {
+        var goals = new HashSet<ItemGoal>();
+        MissionInfo info = this.m_missionDatabase.GetMissionInfo(missionId);
+        if (info == null || info.itemGoals == null)
+        {
+            return goals;
+        }
+        QuameVio.Lannodex.MissionProgress progress;
+        saveService.playerData.missionProgress.TryGetValue(missionId, out progress);
+        foreach (var itemGoal in info.itemGoals)
+        {
+            var goal = new ItemGoal(itemGoal);
+            goal.currentQuantity = progress == null ? 0 : progress.items.Where(x => x.stringId == goal.itemName).Sum(x => x.afterQuantity);
+            goals.Add(goal);
+        }
+        return goals;
+    }
+
+    /// <summary>
+    /// Sums the current mission's goals; counts above a goal do not make up for another goal.
+    /// </summary>
+    public void GetAllItemsProgress(out int playerNumber, out int goalNumber)
+    {
+        playerNumber = 0;
+        goalNumber = 0;
+        MissionInfo info = this.GetCurrentMissionInfo();
+        if (info == null)
+        {
+            return;
+        }
+        foreach (var goal in this.GetItemGoals(info.missionId))
+        {
+            playerNumber += Mathf.Min(goal.currentQuantity, goal.totalQuantity);
+            goalNumber += goal.totalQuantity;
+        }
+    }
+
+    public bool GetAllItemsAreCollected()
+    {
+        int playerNumber;
+        int goalNumber;
+        this.GetAllItemsProgress(out playerNumber, out goalNumber);
+        return goalNumber > 0 && playerNumber >= goalNumber;
+    }
+
+    /// <summary>
+    /// True when an item count of the current mission went up since the player last saw it.
+    /// </summary>
+    public bool GetItemsWereJustCollected()
+    {
+        QuameVio.Lannodex.MissionProgress progress;
+        string missionId = saveService.playerData.currentMissionId;
+        return !string.IsNullOrEmpty(missionId) && saveService.playerData.missionProgress.TryGetValue(missionId, out progress)
+            && progress.items.Any(x => x.afterQuantity > x.beforeQuantity);
     }
 
     public Sprite GetMissionRewardIcon()
