@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace QuameVio.BubbleShooter
 {
@@ -17,6 +18,10 @@ namespace QuameVio.BubbleShooter
 
         [SerializeField]
         protected string isOnParameter = "IsOn";
+
+        [SerializeField]
+        private Button m_popupOkButton;
+        private Action m_okPressed;
 
         private Animator m_animator;
         private CanvasGroup m_canvasGroup;
@@ -64,9 +69,9 @@ namespace QuameVio.BubbleShooter
             }
         }
 
-        public bool isTransitioningIn { get; private set; }
+        public bool isTransitioningIn { get; protected set; }
 
-        public bool isTransitioningOut { get; private set; }
+        public bool isTransitioningOut { get; protected set; }
 
         public bool gameObjectActive
         {
@@ -95,6 +100,29 @@ namespace QuameVio.BubbleShooter
             IntroEndEvent = null;
             OutroStartEvent = null;
             OutroEndEvent = null;
+        }
+
+        public bool HasOkButton()
+        {
+            return m_popupOkButton != null;
+        }
+
+        /// <summary>
+        /// The one handler the OK button calls; a new registration replaces the last.
+        /// </summary>
+        public void RegisterOkPressed(Action onOkPressed)
+        {
+            m_okPressed = onOkPressed;
+            if (m_popupOkButton)
+            {
+                m_popupOkButton.onClick.RemoveListener(OnOkPressed);
+                m_popupOkButton.onClick.AddListener(OnOkPressed);
+            }
+        }
+
+        private void OnOkPressed()
+        {
+            m_okPressed?.Invoke();
         }
 
         protected void Show()
@@ -149,26 +177,46 @@ namespace QuameVio.BubbleShooter
 
         protected virtual void OnIntroStart()
         {
-            IntroStartEvent?.Invoke(this);
+            DispatchIntroStartEvent();
         }
 
         protected virtual void OnIntroEnd()
         {
-            IntroEndEvent?.Invoke(this);
+            DispatchIntroEndEvent();
         }
 
         protected virtual void OnOutroStart()
         {
-            OutroStartEvent?.Invoke(this);
+            DispatchOutroStartEvent();
         }
 
         protected virtual void OnOutroEnd()
         {
-            OutroEndEvent?.Invoke(this);
+            DispatchOutroEndEvent();
             if (!isOn)
             {
                 Hide();
             }
+        }
+
+        protected void DispatchIntroStartEvent()
+        {
+            IntroStartEvent?.Invoke(this);
+        }
+
+        protected void DispatchIntroEndEvent()
+        {
+            IntroEndEvent?.Invoke(this);
+        }
+
+        protected void DispatchOutroStartEvent()
+        {
+            OutroStartEvent?.Invoke(this);
+        }
+
+        protected void DispatchOutroEndEvent()
+        {
+            OutroEndEvent?.Invoke(this);
         }
     }
 }
