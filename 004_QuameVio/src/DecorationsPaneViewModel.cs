@@ -100,7 +100,7 @@ public class DecorationsPaneViewModel : BaseViewModel, IDecorationsPaneViewModel
         // if their location is not.
         List<string> buyableDecorationIds = SmurfDb.GetBuyableDecorationIds(
             CollectionLocationDatabase.Instance.GetAllUnlockedLocationIds(
-                saveService.playerData));
+                saveService.playerData), saveService.playerData.highestLevelCompletedIndex + 2);
 
         List<DecorationData> allDecorationData = new List<DecorationData>(SmurfDb.GetAllDecorations());
 

@@ -872,7 +872,7 @@ namespace Sony
 					break;
 		
 				string npcId = rewardSequencePopup.npcRewards[i];
-				m_saveService.playerData.AddNpcToInventory(npcId, SmurfDatabase.Instance);
+				m_saveService.playerData.AddNpcToInventory(npcId, SmurfDatabase.Instance, false);
 			}
 
 			if (m_rewardingAnNpc)

@@ -57,7 +57,7 @@ namespace QuameVio.Lannodex {
 				m_heftysChallengeLeaderboardPopup.HomeButtonClickedEvent += HandleCollectButtonHeftysChallengeLeaderboard;
 				m_heftysChallengeLeaderboardPopup.CollectButtonClickedEvent -= HandleCollectButtonHeftysChallengeLeaderboard;
 				m_heftysChallengeLeaderboardPopup.CollectButtonClickedEvent += HandleCollectButtonHeftysChallengeLeaderboard;
-				m_heftysChallengeLeaderboardPopup.InitPopup(m_activeChallengeData, saveService.playerData.playerId);
+				m_heftysChallengeLeaderboardPopup.InitPopup(m_activeChallengeData, saveService.playerData.playerId, false);
 				NewPopupService.Instance.OpenAndCloseOthers(m_heftysChallengeLeaderboardPopup);
 			}
 		}

@@ -556,7 +556,7 @@ namespace QuameVio.Lannodex
 
                         if (booster.booster == BoosterType.NPCUnlock)
                         {
-                            SmurfsSaveService.Instance.playerData.AddNpcToInventory(booster.NPCID, m_npcDatabase);
+                            SmurfsSaveService.Instance.playerData.AddNpcToInventory(booster.NPCID, m_npcDatabase, false);
                         }
                         else
                         {
