@@ -27,6 +27,7 @@ public class FbService : BaseFacebookService
 	public static bool IosNativeLoginOverride;
 
 	public event Action LogoutEvent;
+	public event Action<string> SendHeartsFailedEvent;
 
 	public string FirstName { get; private set; }
 
@@ -62,7 +63,12 @@ public class FbService : BaseFacebookService
 	{
 		var recipients = friendIds.FindAll(CanSendLifeToFriend);
 		recipients.ForEach(id => PlayerPrefs.SetString(LastHeartSentKeyPrefix + id, DateTime.UtcNow.Ticks.ToString()));
-		SendItemToFriends("Here is a heart for you!", "life", recipients.ToArray(), "SentLife", "Send a heart", callback);
+		SendItemToFriends("Here is a heart for you!", "life", recipients.ToArray(), "SentLife", "Send a heart", result =>
+		{
+			if (!string.IsNullOrEmpty(result.Error))
+				SendHeartsFailedEvent?.Invoke(result.Error);
+			callback?.Invoke(result);
+		});
 	}
 
 	public void SendHeartsToAllFriends(FacebookDelegate<IAppRequestResult> callback)

@@ -18,6 +18,7 @@ namespace QuameVio.Frameworks
 		public event Action LoginSuccessEvent;
 		public event Action LoginCancelledEvent;
 		public event Action<string> LoginFailedEvent;
+		public event Action<string> ShareScoreFailedEvent;
 		public event Action FriendsListUpdated;
 
 		public BaseFacebookService()
@@ -103,7 +104,12 @@ namespace QuameVio.Frameworks
 
 		public void Feed(string toId = "", Uri link = null, string linkName = "", string linkCaption = "", string linkDescription = "", Uri picture = null, string mediaSource = "", FacebookDelegate<IShareResult> callback = null)
 		{
-			FB.FeedShare(toId, link, linkName, linkCaption, linkDescription, picture, mediaSource, callback);
+			FB.FeedShare(toId, link, linkName, linkCaption, linkDescription, picture, mediaSource, result =>
+			{
+				if (!string.IsNullOrEmpty(result.Error))
+					ShareScoreFailedEvent?.Invoke(result.Error);
+				callback?.Invoke(result);
+			});
 		}
 
 		/// <summary>

@@ -292,7 +292,7 @@ namespace QuameVio.Lannodex
             // the board placement put it.
             transform.localPosition = board.GetLocalPosition (originalPosition);
 
-            var targetLocalPosition = board.GetLocalPosition (targetPosition);
+            Vector3 targetLocalPosition = board.GetLocalPosition (targetPosition);
             targetLocalPosition.z = transform.position.z;
             transform.DOLocalMove(targetLocalPosition, m_liftSpeed).SetEase(m_floatCurve);
             AudioManager.instance.PlaySoundEffect(m_hoverAudioClip);

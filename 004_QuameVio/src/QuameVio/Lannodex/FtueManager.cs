@@ -480,8 +480,8 @@ namespace QuameVio.Lannodex
 
         private void OnBubbleShot(IBubble thrownBubble)
         {
-            if(thrownBubble.bubbleType == (int)SmurfsBubbleColor.BUBBLE_RAINBOW || thrownBubble.bubbleType == (int)SmurfsBubbleColor.BUBBLE_DYNAMITE ||
-                thrownBubble.bubbleType == (int)SmurfsBubbleColor.BUBBLE_MISSILE || thrownBubble.bubbleType == (int)SmurfsBubbleColor.BUBBLE_BOMB)
+            if(thrownBubble.bubbleType == BubbleType.SuperBubble || thrownBubble.bubbleType == BubbleType.BounceSuper ||
+                thrownBubble.bubbleType == BubbleType.NorthSuper || thrownBubble.bubbleType == BubbleType.VSplit)
             {
                 if(m_hasBlockedSuper)
                 {
@@ -491,8 +491,8 @@ namespace QuameVio.Lannodex
                 }
             }
 
-            if (thrownBubble.bubbleType == (int)SmurfsBubbleColor.BUBBLE_MOVE || thrownBubble.bubbleType == (int)SmurfsBubbleColor.BUBBLE_STARSHOWER ||
-                thrownBubble.bubbleType == (int)SmurfsBubbleColor.BUBBLE_SUPERFILL || thrownBubble.bubbleType == (int)SmurfsBubbleColor.BUBBLE_LASER)
+            if (thrownBubble.bubbleType == BubbleType.RainbowBubble || thrownBubble.bubbleType == BubbleType.VerticalZapBubble ||
+                thrownBubble.bubbleType == BubbleType.HorizontalZapBubble || thrownBubble.bubbleType == BubbleType.ColorClearBooster)
             {
                 hasShotBooster = true;
             }

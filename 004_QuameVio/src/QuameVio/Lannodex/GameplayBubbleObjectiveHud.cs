@@ -80,12 +80,14 @@ namespace QuameVio.Lannodex
 
 		private bool IsTrackedBubble(IBubble bubble)
 		{
-            if (bubble.bubbleType == (int)LannodexBubbleType.normalLannodex ||
-                bubble.bubbleType == (int)LannodexBubbleType.darkLannodex ||
-                bubble.bubbleType == (int)LannodexBubbleType.ribbonLannodex ||
-                bubble.bubbleType == (int)LannodexBubbleType.swirlLannodex ||
-                bubble.bubbleType == (int)LannodexBubbleType.goldLannodex ||
-                bubble.bubbleType == (int)LannodexBubbleType.swirlAvalanche)
+            // The regular bubbles SmurfsBubbleShooter.IsGameWon needs cleared.
+            if (bubble.bubbleType == BubbleType.NormalColored ||
+                bubble.bubbleType == BubbleType.EightColorBubble ||
+                bubble.bubbleType == BubbleType.HorizontalSwapBubble ||
+                bubble.bubbleType == BubbleType.DoubleHitBubble ||
+                bubble.bubbleType == BubbleType.FluffballBubble ||
+                bubble.bubbleType == BubbleType.FluffBubble ||
+                bubble.bubbleType == BubbleType.DuplicatorBubble)
 			{
 				return true;
 			}

@@ -156,11 +156,11 @@ namespace QuameVio.Lannodex
 
 			// Both mode flags are cleared on each map launch so values set elsewhere do not carry
 			// into a normal level.
-			BaseGameInitializer.SetLevelConfiguration("isInfinity", false);
-			BaseGameInitializer.SetLevelConfiguration("isMiniMapLevel", false);
+			BubbleShooter.BaseGameInitializer.SetLevelConfiguration("isInfinity", false);
+			BubbleShooter.BaseGameInitializer.SetLevelConfiguration("isMiniMapLevel", false);
 			
-			BaseGameInitializer.SetLevelConfiguration("levelIndex", levelIndex);
-			BaseGameInitializer.PlayLevel(gameplaySceneName);
+			BubbleShooter.BaseGameInitializer.SetLevelConfiguration("levelIndex", levelIndex);
+			BubbleShooter.BaseGameInitializer.PlayLevel(gameplaySceneName);
 		}
 		
 		public void GoToVillage()

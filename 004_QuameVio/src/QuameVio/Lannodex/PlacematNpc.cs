@@ -291,7 +291,7 @@ namespace QuameVio.Lannodex
             var canvas = m_animController.clickTarget.canvas;
             // The offset saved in OnBeginDrag keeps the grab point under the finger, so the
             // character does not jump to the pointer.
-            Vector2 viewportPosition = canvas.worldCamera.ScreenToViewportPoint(eventData.position) + m_viewportOffset;
+            Vector2 viewportPosition = (Vector2)canvas.worldCamera.ScreenToViewportPoint(eventData.position) + m_viewportOffset;
             Vector2 newCanvasPosition = ViewportToCanvas(viewportPosition, canvas);
 
             var scale = scalerParent.localScale;

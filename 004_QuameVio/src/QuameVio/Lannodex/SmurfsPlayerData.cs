@@ -226,6 +226,8 @@ namespace QuameVio.Lannodex
 		
 		public string CurrentCollectionLocationId = "villageLocation";
 		public List<string> UnlockedCollectionLocations = new List<string>();
+		// Characters on the placemat, as the collection's counter last counted them.
+		public int unlockedNpcCount;
 		
 		[Obsolete]
 		public List<string> pinnedQuestsPlayed = new List<string>();
