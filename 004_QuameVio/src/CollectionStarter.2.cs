@@ -19,11 +19,12 @@ public partial class CollectionStarter
 	}
 
 	/// <summary>
-	/// A mission counts as in progress once it has been accepted.
+	/// The current mission counts as in progress once it has been accepted.
 	/// </summary>
 	private bool GetMainMissionIsInProgress()
 	{
-		return !string.IsNullOrEmpty(SmurfsSaveService.Instance.playerData.currentMissionId);
+		MissionInfo missionInfo = missionService.GetCurrentMissionInfo();
+		return missionInfo != null && missionInfo.missionId == SmurfsSaveService.Instance.playerData.currentMissionId;
 	}
 
 	private bool GetItemsWereJustCollected()

@@ -360,17 +360,18 @@ public class MissionService : MonoBehaviour
     }
 
     /// <summary>
-    /// The mission the save names as current; null when it names none the database holds.
+    /// The first mission, in database order, whose character the player does not own yet; null
+    /// once every mission's character is owned.
     /// </summary>
     public MissionInfo GetCurrentMissionInfo()
     {
-        string missionId = saveService.playerData.currentMissionId;
-        return string.IsNullOrEmpty(missionId) ? null : this.m_missionDatabase.GetMissionInfo(missionId);
+        var ownedNpcs = this.GetOwnedNpcs();
+        return this.m_missionDatabase.FindMissionInfo(x => !ownedNpcs.Contains(x.unlocksSmurfId));
     }
 
     /// <summary>
-    /// Makes the mission current and starts its item counts at zero; a mission accepted before
-    /// keeps its counts.
+    /// Marks the mission accepted (the save's current mission id) and starts its item counts at
+    /// zero; a mission accepted before keeps its counts.
     /// </summary>
     public void AcceptMission(string missionId)
     {
@@ -443,8 +444,8 @@ public class MissionService : MonoBehaviour
     public bool GetItemsWereJustCollected()
     {
         QuameVio.Lannodex.MissionProgress progress;
-        string missionId = saveService.playerData.currentMissionId;
-        return !string.IsNullOrEmpty(missionId) && saveService.playerData.missionProgress.TryGetValue(missionId, out progress)
+        MissionInfo info = this.GetCurrentMissionInfo();
+        return info != null && saveService.playerData.missionProgress.TryGetValue(info.missionId, out progress)
             && progress.items.Any(x => x.afterQuantity > x.beforeQuantity);
     }
 

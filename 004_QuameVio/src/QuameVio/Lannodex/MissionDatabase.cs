@@ -18,5 +18,13 @@ namespace QuameVio.Lannodex
 		{
 			return m_missionInfos.Find(x => x.missionId == missionId);
 		}
+
+		/// <summary>
+		/// The first mission, in order, that matches; null for none.
+		/// </summary>
+		public MissionInfo FindMissionInfo(System.Predicate<MissionInfo> match)
+		{
+			return m_missionInfos.Find(match);
+		}
 	}
 }
