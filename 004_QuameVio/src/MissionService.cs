@@ -36,6 +36,8 @@ public class MissionService : MonoBehaviour
     private IconDatabase m_iconDatabase;
     [SerializeField]
     private SmurfDatabase s_npcDatabase;
+    [SerializeField]
+    private MissionDatabase m_missionDatabase;
     private static SmurfsSaveService saveService;
     private HashSet<int> missionLevels;
     private string m_cachedNpcReward;
@@ -355,6 +357,96 @@ public class MissionService : MonoBehaviour
             return false;
         }
         return true;
+    }
+
+    /// <summary>
+    /// The first mission, in database order, whose character the player does not own yet; null
+    /// once every mission's character is owned.
+    /// </summary>
+    public MissionInfo GetCurrentMissionInfo()
+    {
+        var ownedNpcs = this.GetOwnedNpcs();
+        return this.m_missionDatabase.FindMissionInfo(x => !ownedNpcs.Contains(x.unlocksSmurfId));
+    }
+
+    /// <summary>
+    /// Marks the mission accepted (the save's current mission id) and starts its item counts at
+    /// zero; a mission accepted before keeps its counts.
+    /// </summary>
+    public void AcceptMission(string missionId)
+    {
+        saveService.playerData.currentMissionId = missionId;
+        if (saveService.playerData.missionProgress.ContainsKey(missionId))
+        {
+            return;
+        }
+        var progress = new QuameVio.Lannodex.MissionProgress();
+        foreach (var goal in this.GetItemGoals(missionId))
+        {
+            progress.items.Add(new ItemProgress { stringId = goal.itemName, totalQuantity = goal.totalQuantity });
+        }
+        saveService.playerData.missionProgress[missionId] = progress;
+    }
+
+    /// <summary>
+    /// The mission's goals with the player's current count of each; zero counts before it is
+    /// accepted.
+    /// </summary>
+    public HashSet<ItemGoal> GetItemGoals(string missionId)
+    {
+        var goals = new HashSet<ItemGoal>();
+        MissionInfo info = this.m_missionDatabase.GetMissionInfo(missionId);
+        if (info == null || info.itemGoals == null)
+        {
+            return goals;
+        }
+        QuameVio.Lannodex.MissionProgress progress;
+        saveService.playerData.missionProgress.TryGetValue(missionId, out progress);
+        foreach (var itemGoal in info.itemGoals)
+        {
+            var goal = new ItemGoal(itemGoal);
+            goal.currentQuantity = progress == null ? 0 : progress.items.Where(x => x.stringId == goal.itemName).Sum(x => x.afterQuantity);
+            goals.Add(goal);
+        }
+        return goals;
+    }
+
+    /// <summary>
+    /// Sums the current mission's goals; counts above a goal do not make up for another goal.
+    /// </summary>
+    public void GetAllItemsProgress(out int playerNumber, out int goalNumber)
+    {
+        playerNumber = 0;
+        goalNumber = 0;
+        MissionInfo info = this.GetCurrentMissionInfo();
+        if (info == null)
+        {
+            return;
+        }
+        foreach (var goal in this.GetItemGoals(info.missionId))
+        {
+            playerNumber += Mathf.Min(goal.currentQuantity, goal.totalQuantity);
+            goalNumber += goal.totalQuantity;
+        }
+    }
+
+    public bool GetAllItemsAreCollected()
+    {
+        int playerNumber;
+        int goalNumber;
+        this.GetAllItemsProgress(out playerNumber, out goalNumber);
+        return goalNumber > 0 && playerNumber >= goalNumber;
+    }
+
+    /// <summary>
+    /// True when an item count of the current mission went up since the player last saw it.
+    /// </summary>
+    public bool GetItemsWereJustCollected()
+    {
+        QuameVio.Lannodex.MissionProgress progress;
+        MissionInfo info = this.GetCurrentMissionInfo();
+        return info != null && saveService.playerData.missionProgress.TryGetValue(info.missionId, out progress)
+            && progress.items.Any(x => x.afterQuantity > x.beforeQuantity);
     }
 
     public Sprite GetMissionRewardIcon()
