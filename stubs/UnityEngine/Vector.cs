@@ -4,7 +4,7 @@ using System;
 
 namespace UnityEngine
 {
-    [Serializable]
+    [Serializable, Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.Fields)] // as the engine's JSON converters: x and y only
     public struct Vector2 : IEquatable<Vector2>
     {
         public float x;
@@ -92,7 +92,7 @@ namespace UnityEngine
         public string ToString(string format) { return "(" + x.ToString(format) + ", " + y.ToString(format) + ")"; }
     }
 
-    [Serializable]
+    [Serializable, Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.Fields)]
     public struct Vector3 : IEquatable<Vector3>
     {
         public float x;
