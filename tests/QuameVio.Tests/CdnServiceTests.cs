@@ -27,7 +27,7 @@ namespace QuameVio.Tests
             CdnFolder("UnlimitedHeartsEventDatabase.json", Encryption.Encrypt("[{\"cohort\":\"CONTROL\",\"events\":[" + ev("ended", -4, 3) + "," + ev("now", -1, 3) + "]},"
                 + "{\"cohort\":\"B\",\"events\":[" + ev("coming", 1, 3) + "," + ev("b-now", -1, 2) + "]}]"));
             ResetStatic(typeof(UnlimitedHeartsEventManager), "s_unlimitedHeartsEventDatabase");
-            using (StandInServers.Start())
+            using (Servers())
             {
                 LoadConstants();
                 DownloadManager.CreateInstance();
@@ -47,7 +47,7 @@ namespace QuameVio.Tests
         public void NpcPriceTestGivesTheCohortsPriceElseTheControlPrice()
         {
             CdnFolder("NpcItemPriceTesting.csv", Encryption.Encrypt("NpcId,CONTROL,B\nNpc1,40,25\nNpc2,30,\n"));
-            using (StandInServers.Start())
+            using (Servers())
             {
                 LoadConstants();
                 DownloadManager.CreateInstance();
@@ -78,7 +78,7 @@ namespace QuameVio.Tests
         public void ContentDownloadManagerFetchesAMusicFileAsAClipAndGivesNullForOneTheCdnLacks()
         {
             CdnFolder("theme.wav", Wav(2));
-            using (StandInServers.Start())
+            using (Servers())
             {
                 DownloadManager.CreateInstance();
                 ContentDownloadManager.CreateInstance(DownloadManager.Instance);
@@ -98,7 +98,7 @@ namespace QuameVio.Tests
         public void EssentialFilesAreDownloadedFirstAndCountedUntilAllAreIn()
         {
             CdnFolder("a.txt", "a", s_essentialFiles[0], "1", s_essentialFiles[1], "2", s_essentialFiles[2], "3");
-            using (StandInServers.Start())
+            using (Servers())
             {
                 DownloadManager.CreateInstance();
                 EssentialCDNFilesManager.CreateInstance(DownloadManager.Instance);
@@ -115,7 +115,7 @@ namespace QuameVio.Tests
         public void EssentialFilesAreNotAllInWhileOneFailsHoweverOftenTheOthersAreFetched()
         {
             CdnFolder(s_essentialFiles[0], "1", s_essentialFiles[1], "2", s_essentialFiles[2], "3");
-            using (StandInServers.Start())
+            using (Servers())
             {
                 DownloadManager.CreateInstance();
                 EssentialCDNFilesManager.CreateInstance(DownloadManager.Instance);
@@ -135,7 +135,7 @@ namespace QuameVio.Tests
         public void PredownloadAsksForTheMusicAndBackgroundBundlesOfThePlatform()
         {
             CdnFolder("musicbundle.Android", "m", "bgtextures-v2.Android.sd", "b", "other", "o");
-            using (StandInServers.Start())
+            using (Servers())
             {
                 DownloadManager.CreateInstance();
                 var asked = new List<string>();
@@ -152,7 +152,7 @@ namespace QuameVio.Tests
         public void MusicFromTheCdnPlaysWhenTheSceneStartsIfItIsOnTheDevice()
         {
             CdnFolder("theme.wav", Wav(3));
-            using (StandInServers.Start())
+            using (Servers())
             {
                 DownloadManager.CreateInstance();
                 ContentDownloadManager.CreateInstance(DownloadManager.Instance);
@@ -181,7 +181,7 @@ namespace QuameVio.Tests
             ResourcesFolder("IAPBundleDatabase.json", "{\"m_cohortDataList\":[{\"cohort\":\"CONTROL\",\"iapbundles\":[{\"m_bundleId\":\"bundle1\",\"m_bundleReward\":{\"booster\":1,\"quantity\":1}}]}]}");
             CdnFolder("IAPBundleDatabase.json", Encryption.Encrypt("[{\"cohort\":\"CONTROL\",\"bundles\":[{\"bundleId\":\"bundle1\",\"bundleReward\":{\"booster\":\"RainbowBubble\",\"quantity\":3}}]},"
                 + "{\"cohort\":\"B\",\"bundles\":[{\"bundleId\":\"bundle1\",\"bundleReward\":{\"booster\":\"SuperFill\",\"quantity\":2}}]}]"));
-            using (StandInServers.Start())
+            using (Servers())
             {
                 LoadConstants();
                 DownloadManager.CreateInstance();

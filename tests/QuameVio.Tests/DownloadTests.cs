@@ -14,7 +14,7 @@ namespace QuameVio.Tests
         {
             UseCdnIdentifier();
             CdnFolder("a.txt", "alpha", "b.txt", "beta");
-            using (StandInServers.Start())
+            using (Servers())
             {
                 var downloads = StartDownloadManager();
                 Assert.Equal(new[] { "a.txt", "b.txt" }, new List<string>(downloads.GetManifest().Keys).ToArray());
@@ -36,7 +36,7 @@ namespace QuameVio.Tests
         {
             UseCdnIdentifier();
             CdnFolder("kept.txt", "server", "changed.txt", "old", "dropped.txt", "x");
-            using (StandInServers.Start())
+            using (Servers())
             {
                 StartDownloadManager();
                 RunDownloads();
@@ -68,7 +68,7 @@ namespace QuameVio.Tests
         {
             UseCdnIdentifier();
             CdnFolder("a.txt", "a", "b.txt", "b", "c.txt", "c", "gone.txt", "g", "z.txt", "z");
-            using (StandInServers.Start())
+            using (Servers())
             {
                 var manager = StartDownloadManager();
                 File.Delete(Path.Combine(DataPath, "cdn", "gone.txt"));
@@ -89,7 +89,7 @@ namespace QuameVio.Tests
         {
             UseCdnIdentifier();
             CdnFolder("a.txt", "a", "gone.txt", "g");
-            using (StandInServers.Start())
+            using (Servers())
             {
                 StartDownloadManager();
                 File.Delete(Path.Combine(DataPath, "cdn", "gone.txt"));

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using QuameVio.ServerService;
+using Servers;
 using UnityEngine;
 using Xunit;
 
@@ -20,15 +21,40 @@ namespace QuameVio.Tests
 
         protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "quamevio-tests", Guid.NewGuid().ToString("N"));
 
+        /// <summary>The static events and callbacks of the game and its stand-ins that a run starts without: a test
+        /// clears what earlier tests hooked to them, as a new run of the program would.</summary>
+        static readonly FieldInfo[] s_staticCallbacks = typeof(LogIt).Assembly.GetTypes()
+            .Where(t => !t.ContainsGenericParameters)
+            .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            .Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType) && !f.IsInitOnly && !f.IsLiteral && f.GetValue(null) == null)
+            .ToArray();
+
         protected EngineTest()
         {
+            foreach (var field in s_staticCallbacks) field.SetValue(null, null);
             Directory.CreateDirectory(DataPath);
             foreach (var name in s_settings) Environment.SetEnvironmentVariable(name, null);
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
+            Offline();
             PlayerLoop.Reset();
             PlayerLoop.RealTime = false;
             ResetStatic(typeof(PriorityDownloadManager), "Toc");
             ResetStatic(typeof(LogIt), "_settingsBackingField"); // read again from this test's Resources
+        }
+
+        /// <summary>Every host of the stand-in servers leads nowhere (a closed local port): no test reaches a real server.</summary>
+        protected static void Offline()
+        {
+            var servers = new StandInServers();
+            Environment.SetEnvironmentVariable("UNITY_HOSTS", string.Join(";", servers.All.SelectMany(s => s.Hosts).Select(h => h + "=127.0.0.1:9")));
+            servers.Dispose();
+        }
+
+        /// <summary>The stand-in servers, started as the start starts them.</summary>
+        protected static StandInServers Servers()
+        {
+            Environment.SetEnvironmentVariable("UNITY_HOSTS", null);
+            return StandInServers.Start();
         }
 
         /// <summary>Starts the program as the start does: every [RuntimeInitializeOnLoadMethod] of the game.</summary>
@@ -103,15 +129,15 @@ namespace QuameVio.Tests
             Assert.True(PlayerLoop.RunUntil(() => PriorityDownloadManager.Instance.DownloadCount == 0, 400), "downloads did not finish");
         }
 
-        /// <summary>Loads the remote settings as the first scene's SDK object does (SonyInitializer: GameConstants.Init,
-        /// then Swrve started with GameConstants.OnSwrveResourcesUpdated as its resources callback).</summary>
+        /// <summary>Loads the remote settings as the program does: the first scene's SDK object starts Swrve once the
+        /// player's age is known (set here as the title's age gate sets it), with GameConstants on its update callback.</summary>
         protected static void LoadConstants()
         {
-            new GameObject("SDK").AddComponent<GameConstants>().Init();
-            SwrveComponent.Instance.Init(0, string.Empty, new SwrveUnity.SwrveConfig());
-            SwrveComponent.Instance.SDK.ResourcesUpdatedCallback += GameConstants.OnSwrveResourcesUpdated;
-            PlayerLoop.Frame();
-            Assert.True(GameConstants.ConstantsLoaded);
+            bool loaded = false;
+            GameConstants.ConstantsLoadedEvent += () => loaded = true;
+            CoppaCompliance.SetAge(20);
+            QuameVio.Start.FirstScene.Build();
+            Assert.True(PlayerLoop.RunUntil(() => loaded, 10), "the remote settings did not load");
         }
 
         /// <summary>Serves new remote settings (resource id, then attribute and value pairs) as Swrve does on an

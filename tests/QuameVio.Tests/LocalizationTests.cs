@@ -23,7 +23,7 @@ namespace QuameVio.Tests
         {
             UseCdnIdentifier();
             CdnFolder("Localization.csv", "KEY,English,French\nPlay,Play now,\nTitle_New,Fresh,Frais\n");
-            using (StandInServers.Start())
+            using (Servers())
             {
                 StartOnDevice("en-US");
                 Assert.Equal("Play", Localization.GetText("Play"));

@@ -15,7 +15,6 @@ namespace QuameVio.Tests
         public void IamRequestSendsTheTriggerAndDismissesWhenNoMessageShows()
         {
             FirstScene.Build();
-            GameObject.Find("SDK").GetComponent<IAM>().Init();
             bool? shown = null;
             IAM.Request("store_open", null, wasShown => shown = wasShown, "test");
 
@@ -29,7 +28,6 @@ namespace QuameVio.Tests
         [Fact]
         public void PiiEventsWaitOnTheDeviceUntilTheEventStoreTakesThem()
         {
-            Environment.SetEnvironmentVariable("UNITY_HOSTS", "events.example=127.0.0.1:9");
             FirstScene.Build();
             SELRONEX_PII.TrackSessionStart("player-1");
             PlayerLoop.RunUntil(() => false, 6 * 60);
@@ -37,8 +35,7 @@ namespace QuameVio.Tests
 
             PlayerLoop.Quit();
             PlayerLoop.Reset();
-            Environment.SetEnvironmentVariable("UNITY_HOSTS", null);
-            using (StandInServers.Start())
+            using (Servers())
             {
                 FirstScene.Build();
                 Assert.True(PlayerLoop.RunUntil(() => PlayerPrefs.GetString("SELRONEX_PII_EVENT_STORE") == string.Empty, 10));

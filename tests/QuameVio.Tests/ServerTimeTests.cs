@@ -16,7 +16,7 @@ namespace QuameVio.Tests
         [Fact]
         public void ServerTimeReadsTheDateHeaderAtStart()
         {
-            using (StandInServers.Start())
+            using (Servers())
             {
                 StartProgram();
                 Assert.True(PlayerLoop.RunUntil(() => ServerTime.isServerTimeFetched, 10));
@@ -27,13 +27,11 @@ namespace QuameVio.Tests
         [Fact]
         public void ServerTimeTriesAgainEveryFiveSecondsUntilATimeServerAnswers()
         {
-            Environment.SetEnvironmentVariable("UNITY_HOSTS", "time.windows.com=127.0.0.1:9;time.google.com=127.0.0.1:9");
             StartProgram();
             PlayerLoop.RunUntil(() => false, 60);
             Assert.False(ServerTime.isServerTimeFetched);
 
-            Environment.SetEnvironmentVariable("UNITY_HOSTS", null);
-            using (StandInServers.Start())
+            using (Servers())
             {
                 Assert.True(PlayerLoop.RunUntil(() => ServerTime.isServerTimeFetched, 5 * 60 + 5));
                 Assert.InRange((ServerTime.GetCurrentServerDateTime() - DateTime.UtcNow).TotalSeconds, -5, 5);

@@ -71,7 +71,7 @@ namespace QuameVio.Tests
         {
             UseCdnIdentifier();
             CdnFolder("LevelTesting.csv", Encryption.Encrypt("Level,CONTROL,B\n12,30,24\n13,28,\n"));
-            using (StandInServers.Start())
+            using (Servers())
             {
                 LoadConstants();
                 DownloadManager.CreateInstance();
