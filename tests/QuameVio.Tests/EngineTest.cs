@@ -63,6 +63,19 @@ namespace QuameVio.Tests
             PlayerLoop.RunRuntimeInitializeMethods(typeof(LogIt).Assembly);
         }
 
+        /// <summary>Launches the program as the start does (the first scene's objects, every [RuntimeInitializeOnLoadMethod],
+        /// ServiceInitializer's services among them) for a player whose age the title's gate has set; returns once the
+        /// remote settings, the CDN's TOC and the server time are in.</summary>
+        protected static void Launch()
+        {
+            bool loaded = false;
+            GameConstants.ConstantsLoadedEvent += () => loaded = true;
+            CoppaCompliance.SetAge(20);
+            QuameVio.Start.FirstScene.BuildWhenLoaded();
+            StartProgram();
+            Assert.True(PlayerLoop.RunUntil(() => loaded && DownloadManager.Instance.isInitialized && ServerTime.isServerTimeFetched, 30), "the launch did not finish");
+        }
+
         /// <summary>Sets Application.identifier to one the download manager has a CDN address for, taken from the
         /// game's own switch (its string literals, tried in turn).</summary>
         protected static void UseCdnIdentifier()

@@ -501,8 +501,6 @@ namespace QuameVio.Lannodex
 							// the cohort that is used to load the active seasonal event is the same cohort as the seasonal data exists in live 
 							// for this event. 
 							ActiveSeasonalEvent active = new ActiveSeasonalEvent (seasonalData.ID, currentCohort);
-							// More than one unplayed event in its window can be started in a
-							// single pass, and the last one saved wins.
 							SetNewSeasonalEventData (active, true);
 
 							PlayerPrefs.SetString ("SeasonalEventGUID", System.Guid.NewGuid ().ToString ().Substring (0, 10));
@@ -511,6 +509,8 @@ namespace QuameVio.Lannodex
 							// The start time is written after the save, so it is only stored by
 							// the next save.
 							s_saveService.playerData.activeSeasonalEventPlayerStartTime = DateTime.UtcNow;
+							// One event at a time: later ones wait until this one is done.
+							return;
 						}
 					} // end if seasonal event not already played
 				}// end for

@@ -1,0 +1,98 @@
+using System;
+using QuameVio.Lannodex;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace QuameVio.Tests
+{
+    /// <summary>The timed events of a launched program, each picked by server time, cohort, level and app version.</summary>
+    public class EventTests : EngineTest
+    {
+        static readonly DateTime s_now = DateTime.UtcNow;
+
+        public EventTests()
+        {
+            UseCdnIdentifier();
+        }
+
+        static string Date(double hours) { return s_now.AddHours(hours).ToString("o"); }
+
+        static string Streak(string id, double startHours, int hours, int level = 1, string minVersion = "1.0.0")
+        {
+            return "{\"id\":\"" + id + "\",\"minVersion\":\"" + minVersion + "\",\"requiredLevel\":" + level + ",\"startDate\":\"" + Date(startHours) + "\",\"hourDuration\":" + hours
+                + ",\"streakLoseType\":1,\"firstStreakReward\":{\"booster\":\"StarShower\",\"quantity\":1},\"secondStreakReward\":{\"booster\":\"SuperFill\",\"quantity\":1},"
+                + "\"thirdStreakReward\":{\"booster\":\"CoinsSingle\",\"quantity\":100}}";
+        }
+
+        static void EnterCollection()
+        {
+            SceneManager.LoadScene("Collection");
+            PlayerLoop.Frame();
+        }
+
+        [Fact]
+        public void StreakEventIsTheCohortsCurrentOneForThePlayersLevelAndVersionAndStaysUntilCompleted()
+        {
+            CdnFolder("StreakEventsDatabase.json", Encryption.Encrypt("[{\"cohort\":\"CONTROL\",\"events\":[" + string.Join(",", Streak("high", -1, 48, level: 20),
+                Streak("newer", -1, 48, minVersion: "9.0.0"), Streak("ended", -50, 48), Streak("on", -1, 48)) + "]},{\"cohort\":\"B\",\"events\":[" + Streak("b-on", -2, 3) + "]}]"));
+            using (Servers())
+            {
+                Launch();
+                SmurfsSaveService.Instance.playerData.highestLevelCompletedIndex = 9;
+                RunDownloads();
+                Assert.Null(StreakEventsManager.GetActiveEvent());
+
+                EnterCollection();
+                Assert.Equal("on", StreakEventsManager.GetActiveEvent().Value.Id);
+                UpdateRemoteSettings(("STREAK_EVENTS_GROUP", new[] { "value", "B" }));
+                Assert.Equal("b-on", StreakEventsManager.GetActiveEvent().Value.Id);
+
+                SmurfsSaveService.Instance.playerData.currentStreakEventId = "ended";
+                Assert.Equal("ended", StreakEventsManager.GetActiveEvent().Value.Id);
+                StreakEventsManager.CompleteCurrentEvent();
+                Assert.Equal("b-on", StreakEventsManager.GetActiveEvent().Value.Id);
+            }
+        }
+
+        static string Season(string id, double startHours, double endHours, int level = 1, int amount = 10)
+        {
+            return "{\"ID\":\"" + id + "\",\"missionType\":0,\"requiredLevel\":" + level + ",\"amount\":" + amount + ",\"startDateTime\":\"" + Date(startHours)
+                + "\",\"endDateTime\":\"" + Date(endHours) + "\",\"filesToDownload\":[]}";
+        }
+
+        [Fact]
+        public void SeasonalEventStartsTheFirstUnplayedOneInItsWindowAndLevelKeepsItsCohortAndRewardsOnceComplete()
+        {
+            CdnFolder("SeasonalEventDatabase.json", Encryption.Encrypt("{\"cohorts\":[{\"name\":\"CONTROL\",\"seasonalEvents\":[" + string.Join(",",
+                Season("ended", -30, -1), Season("high", -1, 24, level: 40), Season("first", -2, 24), Season("second", -1, 24)) + "]},"
+                + "{\"name\":\"B\",\"seasonalEvents\":[" + Season("b-only", -1, 24) + "]}]}"));
+            using (Servers())
+            {
+                Launch();
+                var player = SmurfsSaveService.Instance.playerData;
+                player.highestLevelCompletedIndex = 9;
+                RunDownloads();
+                SeasonalEventManager.Init();
+
+                Assert.Equal("first", player.activeSeasonalEventId);
+                Assert.DoesNotContain("second", player.seasonalEventsPlayed);
+                Assert.True(SeasonalEventManager.seasonalEventInProgress);
+                Assert.False(SeasonalEventManager.ShouldRewardPlayerIfSeasonalEventComplete());
+
+                var state = SeasonalEventManager.GetCurrentSeasonalEventState();
+                state.progress = 10;
+                SeasonalEventManager.SetNewSeasonalEventData(state);
+                Assert.True(SeasonalEventManager.HasCompletedSeasonalEvent);
+                Assert.True(SeasonalEventManager.ShouldRewardPlayerIfSeasonalEventComplete());
+                SeasonalEventManager.ResetSeasonalEventData();
+                SeasonalEventManager.Init();
+                Assert.Equal("second", player.activeSeasonalEventId);
+
+                player.activeSeasonalEventId = "b-only";
+                Assert.Equal("b-only", SeasonalEventManager.GetCurrentSeasonalEventState().seasonalEventId);
+                Assert.Equal("b-only", ActiveSeasonalEvent.seasonalEventData.ID);
+            }
+        }
+    }
+}
