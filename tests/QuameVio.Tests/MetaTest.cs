@@ -1,0 +1,62 @@
+using System;
+using System.Reflection;
+using HutongGames.PlayMaker;
+using QuameVio.Lannodex;
+using UnityEngine;
+
+namespace QuameVio.Tests
+{
+    /// <summary>The collection scene's parts as the scene holds them: components with their serialized fields set
+    /// before they wake, and the "Collection" FSM whose states run the collection actions.</summary>
+    public abstract class MetaTest : EngineTest
+    {
+        const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+        static FieldInfo Field(Type type, string name)
+        {
+            for (var t = type; t != null; t = t.BaseType)
+            {
+                var f = t.GetField(name, Fields | BindingFlags.DeclaredOnly);
+                if (f != null) return f;
+            }
+            throw new MissingFieldException(type.Name, name);
+        }
+
+        /// <summary>Sets a field as the scene or the inspector sets it.</summary>
+        protected static void Set(object target, string field, object value) { Field(target.GetType(), field).SetValue(target, value); }
+
+        protected static T Get<T>(object target, string field) { return (T)Field(target.GetType(), field).GetValue(target); }
+
+        /// <summary>A scene object holding the component, its fields set (name, then value) before it wakes.</summary>
+        protected static T SceneObject<T>(string name, params object[] fieldThenValue) where T : Component
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            var component = go.AddComponent<T>();
+            for (int i = 0; i < fieldThenValue.Length; i += 2) Set(component, (string)fieldThenValue[i], fieldThenValue[i + 1]);
+            go.SetActive(true);
+            return component;
+        }
+
+        /// <summary>The "Collection" FSM with its scene references (field of CollectionFsmReferences, then value).</summary>
+        protected static PlayMakerFSM CollectionFsm(params object[] referenceThenValue)
+        {
+            var references = SceneObject<CollectionFsmReferences>("Collection", referenceThenValue);
+            return references.gameObject.AddComponent<PlayMakerFSM>();
+        }
+
+        /// <summary>Enters a state of the FSM made of these actions; returns the last event the FSM received.</summary>
+        protected static FsmEvent Enter(PlayMakerFSM fsm, params FsmStateAction[] actions)
+        {
+            fsm.Fsm.EnterState(actions);
+            return fsm.Fsm.LastEvent;
+        }
+
+        protected static SmurfsPlayerData Player { get { return SmurfsSaveService.Instance.playerData; } }
+
+        protected static Camera MainCamera()
+        {
+            return new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        }
+    }
+}
