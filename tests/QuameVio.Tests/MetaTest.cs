@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Reflection;
 using HutongGames.PlayMaker;
 using QuameVio.Lannodex;
@@ -10,6 +11,25 @@ namespace QuameVio.Tests
     /// before they wake, and the "Collection" FSM whose states run the collection actions.</summary>
     public abstract class MetaTest : EngineTest
     {
+        protected MetaTest()
+        {
+            ResetStatic(typeof(SmurfDatabase), "s_instance");
+        }
+
+        /// <summary>The game's Resources with these files (path under Resources with its extension, then content) added
+        /// or replaced, in an Assets folder of the test's own.</summary>
+        protected void GameResources(params string[] pathThenContent)
+        {
+            string shipped = Path.Combine(AppContext.BaseDirectory, "Assets");
+            foreach (var file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
+            {
+                string copy = Path.Combine(DataPath, "Assets", Path.GetRelativePath(shipped, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            ResourcesFolder(pathThenContent);
+        }
+
         const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
         static FieldInfo Field(Type type, string name)
