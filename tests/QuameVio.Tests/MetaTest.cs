@@ -30,6 +30,14 @@ namespace QuameVio.Tests
             ResourcesFolder(pathThenContent);
         }
 
+        /// <summary>The program started (ServiceInitializer's services and the other launch methods) with the remote
+        /// settings of the first scene's SDK object loaded.</summary>
+        protected static void StartGame()
+        {
+            StartProgram();
+            LoadConstants();
+        }
+
         const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
         static FieldInfo Field(Type type, string name)
@@ -73,6 +81,27 @@ namespace QuameVio.Tests
         }
 
         protected static SmurfsPlayerData Player { get { return SmurfsSaveService.Instance.playerData; } }
+
+        /// <summary>The placemat of the Collection scene (with its scroll view and NPC parent), the main camera beside it.</summary>
+        protected static PlacematViewModel Placemat()
+        {
+            MainCamera();
+            return SceneObject<PlacematViewModel>("Placemat", "m_scrollRect", SceneObject<UnityEngine.UI.ScrollRect>("Scroll"), "m_npcParentTransform",
+                new GameObject("Npcs").transform, "m_scaler", new GameObject("Scaler", typeof(RectTransform)).GetComponent<RectTransform>());
+        }
+
+        /// <summary>The placemat holding these NPCs of the player's record, filled by the FSM's PopulatePlacematAction.</summary>
+        protected static void Populate(PlayMakerFSM fsm, params NpcPlacematData[] npcs)
+        {
+            Player.placematPositions.npcs = npcs;
+            Player.placematPositions.TileSpacesHaveBeenAssigned = true;
+            Enter(fsm, new PopulatePlacematAction());
+        }
+
+        protected static NpcPlacematData Npc(string uniqueId, string npcId, int x, int y, string location = "villageLocation")
+        {
+            return new NpcPlacematData(uniqueId, npcId, location, new int2(x, y), false);
+        }
 
         protected static Camera MainCamera()
         {

@@ -17,24 +17,12 @@ namespace QuameVio.Tests
         public PlacematTests()
         {
             StartProgram();
-            MainCamera();
-            m_scroll = SceneObject<ScrollRect>("Scroll");
-            m_placemat = SceneObject<PlacematViewModel>("Placemat", "m_scrollRect", m_scroll, "m_npcParentTransform", new GameObject("Npcs").transform,
-                "m_scaler", new GameObject("Scaler", typeof(RectTransform)).GetComponent<RectTransform>());
+            m_placemat = Placemat();
+            m_scroll = Get<ScrollRect>(m_placemat, "m_scrollRect");
             m_fsm = CollectionFsm("m_placematGrid", m_placemat);
         }
 
-        static NpcPlacematData Npc(string uniqueId, string npcId, int x, int y, string location = "villageLocation")
-        {
-            return new NpcPlacematData(uniqueId, npcId, location, new int2(x, y), false);
-        }
-
-        void Populate(params NpcPlacematData[] npcs)
-        {
-            Player.placematPositions.npcs = npcs;
-            Player.placematPositions.TileSpacesHaveBeenAssigned = true;
-            Enter(m_fsm, new PopulatePlacematAction());
-        }
+        void Populate(params NpcPlacematData[] npcs) { Populate(m_fsm, npcs); }
 
         static NpcPlacematData Saved(string uniqueId) { return Player.placematPositions.npcs.Single(n => n.uniqueNpcId == uniqueId); }
 
