@@ -15,8 +15,12 @@ namespace QuameVio.Tests
     {
         public CollectionTests()
         {
-            GameResources("PopupSettings.json", "{\"m_popupConfigs\":[{\"Key\":\"SmurfberryHarvestSequencePopup\",\"ResourcePath\":\"Popups/Harvest\"}]}",
-                "Popups/Harvest.json", "{\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"SmurfberryHarvestSequencePopup\"}]}");
+            GameResources("PopupSettings.json", "{\"m_popupConfigs\":[{\"Key\":\"SmurfberryHarvestSequencePopup\",\"ResourcePath\":\"Popups/Harvest\"},"
+                    + "{\"Key\":\"RewardSequencePopup\",\"ResourcePath\":\"Popups/Reward\"}]}",
+                "Popups/Harvest.json", "{\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"SmurfberryHarvestSequencePopup\"}]}",
+                "Popups/Reward.json", "{\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"RewardSequencePopup\",\"m_intervalBetweenNewItemDuration\":0.1,"
+                    + "\"m_chestArtList\":[],\"m_backgroundColors\":[],\"m_debugPanel\":\"Popups/Panel\",\"m_useDebugToggle\":\"Popups/Toggle\"}]}",
+                "Popups/Panel.json", "{\"components\":[]}", "Popups/Toggle.json", "{\"components\":[{\"$type\":\"UnityEngine.UI.Toggle\"}]}");
             StartGame();
         }
 
@@ -83,6 +87,48 @@ namespace QuameVio.Tests
             Assert.InRange(DateTimeOffset.Now - Player.smurfBerriesLastCollectedTime, TimeSpan.Zero, TimeSpan.FromSeconds(5));
             Assert.True(Player.smurfberryFTUEShown);
             Assert.False(harvest.isOn);
+        }
+
+        [Fact]
+        public void RewardRevealShowsCoinsThenHeartsThenOtherBoostersOnceEachAndAChestWaitsForItsTap()
+        {
+            var popup = NewPopupService.Instance.GetPopup<RewardSequencePopup>("RewardSequencePopup");
+            var chest = new GameObject("Chest").AddComponent<Spine.Unity.SkeletonAnimator>();
+            chest.skeletonDataAsset = Spine.Unity.SkeletonDataAsset.CreateRuntimeInstance(new TextAsset("{\"bones\":[{\"name\":\"root\"}]}"), null, true);
+            chest.Initialize(true);
+            var boosters = ScriptableObject.CreateInstance<BoosterDatabase>();
+            boosters.boosters = new BoosterData[0];
+            Wire(popup, "m_chestSpineAnim", chest, "m_boosterDatabase", boosters, "m_iconDatabase", ScriptableObject.CreateInstance<IconDatabase>()); // as its prefab holds it
+            popup.chestType = ChestType.None;
+            popup.ClearRewards();
+            popup.SetBoosterReward(BoosterType.StarShower, 2);
+            popup.SetBoosterReward(BoosterType.UnlimitedHearts, 3);
+            popup.SetBoosterReward(BoosterType.CoinsSingle, 40);
+            popup.SetBoosterReward(BoosterType.StarShower, 5);
+            popup.SetBoosterReward(BoosterType.RainbowBubble, 0);
+            int done = 0;
+            popup.DoneEvent += () => done++;
+            var quantity = Get<Text>(popup, "m_itemQantityText");
+            var shown = new System.Collections.Generic.List<string>();
+            NewPopupService.Instance.OpenAndGoToFrontOfQueue(popup);
+            Assert.True(PlayerLoop.RunUntil(() =>
+            {
+                if (quantity.text != shown.LastOrDefault() && !string.IsNullOrEmpty(quantity.text)) shown.Add(quantity.text);
+                return done == 1;
+            }, 300));
+            Assert.Equal(new[] { "x40", "x3", "x5" }, shown);
+
+            NewPopupService.Instance.ClosePopup(popup);
+            PlayerLoop.RunUntil(() => false, 5);
+            popup.chestType = ChestType.Wood;
+            popup.ClearRewards();
+            popup.SetBoosterReward(BoosterType.SmurfberrySingle, 7);
+            NewPopupService.Instance.OpenAndGoToFrontOfQueue(popup);
+            PlayerLoop.RunUntil(() => false, 60);
+            Assert.Equal(1, done);
+            Get<Button>(popup, "m_openChestButton").onClick.Invoke();
+            Assert.True(PlayerLoop.RunUntil(() => done == 2, 300));
+            Assert.Equal("x7", quantity.text);
         }
     }
 }

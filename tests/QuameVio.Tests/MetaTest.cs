@@ -66,6 +66,44 @@ namespace QuameVio.Tests
             return component;
         }
 
+        /// <summary>Gives the component's serialized fields these values (name, then value), and every other unset one
+        /// an object of its own, as the prefab or scene holding the component does: engine objects (a GameObject, a
+        /// component of the engine on an object of its own, a clip), empty arrays and lists.</summary>
+        protected static T Wire<T>(T component, params object[] fieldThenValue) where T : Component
+        {
+            for (int i = 0; i < fieldThenValue.Length; i += 2) Set(component, (string)fieldThenValue[i], fieldThenValue[i + 1]);
+            for (var t = component.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+                foreach (var f in t.GetFields(Fields | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsInitOnly || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) || f.GetValue(component) != null) continue;
+                    var value = Make(f.FieldType, f.Name);
+                    if (value != null) f.SetValue(component, value);
+                }
+            return component;
+        }
+
+        static object Make(Type type, string name)
+        {
+            if (type == typeof(GameObject)) return new GameObject(name);
+            if (type == typeof(Transform) || type == typeof(RectTransform)) return new GameObject(name, typeof(RectTransform)).transform;
+            bool engine = (type.Namespace ?? "").StartsWith("UnityEngine") || (type.Namespace ?? "").StartsWith("Spine");
+            if (engine && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract) return new GameObject(name, typeof(RectTransform)).AddComponent(type);
+            if (engine && typeof(UnityEngine.Object).IsAssignableFrom(type) && !type.IsAbstract && type.GetConstructor(Type.EmptyTypes) != null) return Activator.CreateInstance(type);
+            if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>)) return Activator.CreateInstance(type);
+            return null;
+        }
+
+        /// <summary>A scene object holding the component, wired (see Wire) before it wakes.</summary>
+        protected static T Wired<T>(string name, params object[] fieldThenValue) where T : Component
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.SetActive(false);
+            var component = Wire(go.AddComponent<T>(), fieldThenValue);
+            go.SetActive(true);
+            return component;
+        }
+
         /// <summary>The "Collection" FSM with its scene references (field of CollectionFsmReferences, then value).</summary>
         protected static PlayMakerFSM CollectionFsm(params object[] referenceThenValue)
         {
