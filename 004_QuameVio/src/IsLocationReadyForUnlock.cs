@@ -14,7 +14,7 @@ public class IsLocationReadyForUnlock : CollectionAction
     {
         // highestLevelCompletedIndex is zero-based, so this is the 1-based number of the next
         // level to play.
-        var currentLevel = saveService.playerData.highestLevelCompletedIndex + 1;
+        var currentLevel = saveService.playerData.highestLevelCompletedIndex + 2;
         List<string> unlocked = saveService.playerData.UnlockedCollectionLocations;
         CollectionLocationData[] locations = CollectionLocationDatabase.Instance.GetAllLocations();
         int? nextRequiredLevel = null;

@@ -16,7 +16,9 @@ namespace QuameVio.Tests
         public CollectionTests()
         {
             GameResources("PopupSettings.json", "{\"m_popupConfigs\":[{\"Key\":\"SmurfberryHarvestSequencePopup\",\"ResourcePath\":\"Popups/Harvest\"},"
-                    + "{\"Key\":\"RewardSequencePopup\",\"ResourcePath\":\"Popups/Reward\"}]}",
+                    + "{\"Key\":\"RewardSequencePopup\",\"ResourcePath\":\"Popups/Reward\"},{\"Key\":\"NewLocationPopup\",\"ResourcePath\":\"Popups/NewLocation\"}]}",
+                "Popups/NewLocation.json", "{\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"NewLocationPopupView\",\"m_closeButtons\":[\"Popups/Close\"]}]}",
+                "Popups/Close.json", "{\"components\":[{\"$type\":\"UnityEngine.UI.Button\"}]}",
                 "Popups/Harvest.json", "{\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"SmurfberryHarvestSequencePopup\"}]}",
                 "Popups/Reward.json", "{\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"RewardSequencePopup\",\"m_intervalBetweenNewItemDuration\":0.1,"
                     + "\"m_chestArtList\":[],\"m_backgroundColors\":[],\"m_debugPanel\":\"Popups/Panel\",\"m_useDebugToggle\":\"Popups/Toggle\"}]}",
@@ -129,6 +131,40 @@ namespace QuameVio.Tests
             Get<Button>(popup, "m_openChestButton").onClick.Invoke();
             Assert.True(PlayerLoop.RunUntil(() => done == 2, 300));
             Assert.Equal("x7", quantity.text);
+        }
+
+        [Fact]
+        public void ALocationIsReadyOnceTheNextLevelReachesItAndClosingItsPopupUnlocksItMovesThereAndStartsItsSale()
+        {
+            var fsm = CollectionFsm("m_collectionPanesController", Wired<CollectionPanesController>("Panes"));
+            var controller = new GameObject("CollectionController");
+            controller.SetActive(false); // only its FSM reference is used here
+            Set(controller.AddComponent<CollectionController>(), "m_collectionFSM", fsm);
+            Set(fsm.GetComponent<CollectionFsmReferences>(), "m_collectionController", controller.GetComponent<CollectionController>());
+            HutongGames.PlayMaker.FsmEvent yes = new HutongGames.PlayMaker.FsmEvent("yes"), no = new HutongGames.PlayMaker.FsmEvent("no");
+
+            Player.highestLevelCompletedIndex = 17;
+            Assert.Same(no, Enter(fsm, new IsLocationReadyForUnlock { yesEvent = yes, noEvent = no }));
+            Assert.Equal("FINISHED", Enter(fsm, new UnlockLocationAction()).Name);
+
+            Player.highestLevelCompletedIndex = 18;
+            Assert.Same(yes, Enter(fsm, new IsLocationReadyForUnlock { yesEvent = yes, noEvent = no }));
+            var unlock = new UnlockLocationAction();
+            Enter(fsm, unlock);
+            var popup = NewPopupService.Instance.GetPopup<NewLocationPopupView>("NewLocationPopup");
+            Assert.True(popup.isOn);
+            Assert.False(unlock.Finished);
+            Assert.DoesNotContain("forestLocation", Player.UnlockedCollectionLocations);
+
+            PlayerLoop.RunUntil(() => false, 5);
+            Get<Button[]>(popup, "m_closeButtons")[0].onClick.Invoke();
+            Assert.True(unlock.Finished);
+            Assert.Contains("forestLocation", Player.UnlockedCollectionLocations);
+            Assert.Equal("forestLocation", Player.CurrentCollectionLocationId);
+            Assert.Equal("forestLocation", Player.NewLocationIdForSale);
+            Assert.InRange(new DateTime(Player.NewLocationSaleEndTime) - ServerTime.GetCurrentServerDateTime(), TimeSpan.FromHours(47.9), TimeSpan.FromHours(48));
+            Assert.Equal("FINISHED", fsm.Fsm.LastEvent.Name);
+            Assert.Same(no, Enter(fsm, new IsLocationReadyForUnlock { yesEvent = yes, noEvent = no }));
         }
     }
 }

@@ -16,6 +16,13 @@ namespace QuameVio.Tests
             ResetStatic(typeof(SmurfDatabase), "s_instance");
         }
 
+        /// <summary>A time fetch this test left running ends with the test, as it would with the run.</summary>
+        public override void Dispose()
+        {
+            base.Dispose();
+            ResetStatic(typeof(ServerTime), "<isFetchingServerTime>k__BackingField");
+        }
+
         /// <summary>The game's Resources with these files (path under Resources with its extension, then content) added
         /// or replaced, in an Assets folder of the test's own.</summary>
         protected void GameResources(params string[] pathThenContent)
