@@ -4,7 +4,10 @@
 // --frames N / --seconds S (or QUAMEVIO_FRAMES / QUAMEVIO_SECONDS), and stops the servers.
 using System;
 using System.Globalization;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
+using QuameVio.Lannodex;
 using Servers;
 using UnityEngine;
 
@@ -16,6 +19,10 @@ namespace QuameVio.Start
         {
             int frames = ReadInt(args, "--frames", "QUAMEVIO_FRAMES");
             float seconds = ReadInt(args, "--seconds", "QUAMEVIO_SECONDS");
+            // The game's own identifier, the one the download manager has a CDN address for.
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("UNITY_APP_IDENTIFIER")))
+                Environment.SetEnvironmentVariable("UNITY_APP_IDENTIFIER", (string)typeof(SmurfsPurchaseServiceInitializer)
+                    .GetFields(BindingFlags.NonPublic | BindingFlags.Static).First(f => f.Name.EndsWith("QuameVioBundleId")).GetValue(null));
             using (StandInServers.Start())
             using (var cancel = new CancellationTokenSource())
             {
@@ -25,6 +32,8 @@ namespace QuameVio.Start
                     cancel.Cancel();
                 };
                 PlayerLoop.RealTime = true;
+                int age = ReadInt(args, "--age", "QUAMEVIO_AGE");
+                if (age > 0) AnswerAgeGate(age);
                 FirstScene.BuildWhenLoaded();
                 PlayerLoop.RunRuntimeInitializeMethods(typeof(Program).Assembly);
                 int ran = PlayerLoop.Run(frames, seconds, cancel.Token);
@@ -32,6 +41,14 @@ namespace QuameVio.Start
                 Debug.Log("Stopped after " + ran + " frames.");
             }
             return 0;
+        }
+
+        /// <summary>The player's answer at the title scene's age gate (not built), recorded as that scene records it.</summary>
+        static void AnswerAgeGate(int age)
+        {
+            CoppaCompliance.SetAge(age);
+            GDPRCompliance.CheckIfInEU();
+            if (GDPRCompliance.IsInEU) GDPRCompliance.SetAge(age);
         }
 
         static int ReadInt(string[] args, string option, string variable)

@@ -93,8 +93,10 @@ namespace UnityEngine.SceneManagement
             var old = GetActiveScene();
             if (mode == LoadSceneMode.Single)
             {
+                // Objects made before the first scene (BeforeSceneLoad) are in that scene, as in the engine.
                 foreach (var go in GameObject.s_all.ToArray())
-                    if (go && go.transform.parent == null && !go.m_dontDestroyOnLoad) go.DestroyNow();
+                    if (old.name.Length == 0) go.m_sceneName = name;
+                    else if (go && go.transform.parent == null && !go.m_dontDestroyOnLoad) go.DestroyNow();
                 if (old.IsValid() && old.name.Length > 0) sceneUnloaded?.Invoke(old);
                 s_active = name;
                 PlayerLoop.s_levelLoadTime = PlayerLoop.s_time;
