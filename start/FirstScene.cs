@@ -10,12 +10,14 @@ namespace QuameVio.Start
 {
     public static class FirstScene
     {
-        /// <summary>Each line: the object (a child after '/'), then its components' classes. A class not in the build
-        /// yet is skipped with a log line.</summary>
+        /// <summary>Each line: the object (a child after '/'), then its components' classes, each with the serialized
+        /// fields the scene sets (JSON, after a space; an engine object by its Resources path). A class not in the
+        /// build yet is skipped with a log line.</summary>
         static readonly string[][] s_objects =
         {
-            new[] { "SDK", "Sony.GarriVan", "GameConstants", "Sony.Advertising", "Sony.SonyUtility", "Sony.Deeplinks",
-                "Sony.IapVerification", "Sony.IAM", "Sony.LocalNotifications", "Sony.Analytics", "Sony.AdService" },
+            new[] { "SDK", "Sony.GarriVan {\"logLevel\":1}", "GameConstants", "Sony.Advertising", "Sony.SonyUtility", "Sony.Deeplinks",
+                "Sony.IapVerification", "Sony.IAM", "Sony.LocalNotifications", "Sony.Analytics {\"m_smurfDatabase\":\"NpcDatabase\"}",
+                "Sony.AdService" },
             new[] { "SDK/TapjoyOfferwallManager", "TapjoyOfferwallManager" },
             new[] { "SDK", "Sony.SonyInitializer" }, // its Awake calls Init on the components above
             new[] { "SmurfsDynamoDB", "SmurfsDynamoDB" },
@@ -50,11 +52,12 @@ namespace QuameVio.Start
                     if (slash < 0) go.SetActive(false);
                     else go.transform.SetParent(made[line[0].Substring(0, slash)].transform, false);
                 }
-                foreach (string name in line.Skip(1))
+                foreach (string entry in line.Skip(1))
                 {
+                    string name = entry.Split(' ')[0];
                     var type = Type.GetType(name);
                     if (type == null) Debug.Log("First scene: " + name + " is not in the build yet; " + go.name + " goes without it.");
-                    else go.AddComponent(type);
+                    else JsonUtility.FromJsonOverwrite(entry.Substring(name.Length), go.AddComponent(type));
                 }
             }
             foreach (var root in made.Values.Where(g => g.transform.parent == null))

@@ -36,6 +36,8 @@ namespace QuameVio.Start
                 if (age > 0) AnswerAgeGate(age);
                 FirstScene.BuildWhenLoaded();
                 PlayerLoop.RunRuntimeInitializeMethods(typeof(Program).Assembly);
+                // The title scene's Start (its view is not built) begins the cloud sync of the player record.
+                SmurfsSaveService.Instance.SyncPlayerData();
                 int ran = PlayerLoop.Run(frames, seconds, cancel.Token);
                 PlayerLoop.Quit();
                 Debug.Log("Stopped after " + ran + " frames.");
