@@ -26,7 +26,6 @@ namespace QuameVio.Tests
                 "{\"id\":\"" + id + "\",\"startDate\":\"" + now.AddHours(startHours).ToString("o") + "\",\"hourDuration\":" + hours + ",\"messageLocalizationId\":\"m\"}";
             CdnFolder("UnlimitedHeartsEventDatabase.json", Encryption.Encrypt("[{\"cohort\":\"CONTROL\",\"events\":[" + ev("ended", -4, 3) + "," + ev("now", -1, 3) + "]},"
                 + "{\"cohort\":\"B\",\"events\":[" + ev("coming", 1, 3) + "," + ev("b-now", -1, 2) + "]}]"));
-            ResetStatic(typeof(UnlimitedHeartsEventManager), "s_unlimitedHeartsEventDatabase");
             using (Servers())
             {
                 LoadConstants();

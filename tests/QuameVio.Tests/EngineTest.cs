@@ -21,25 +21,39 @@ namespace QuameVio.Tests
 
         protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "quamevio-tests", Guid.NewGuid().ToString("N"));
 
-        /// <summary>The static events and callbacks of the game and its stand-ins that a run starts without: a test
-        /// clears what earlier tests hooked to them, as a new run of the program would.</summary>
-        static readonly FieldInfo[] s_staticCallbacks = typeof(LogIt).Assembly.GetTypes()
-            .Where(t => !t.ContainsGenericParameters)
-            .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            .Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType) && !f.IsInitOnly && !f.IsLiteral && f.GetValue(null) == null)
-            .ToArray();
+        /// <summary>The static state of the game and its stand-ins as a run starts: each field that starts as null or as a
+        /// value, with that value. A test puts them back, as a new run of the program would start.</summary>
+        static readonly (FieldInfo field, object value)[] s_startState = StartState();
+
+        static (FieldInfo, object)[] StartState()
+        {
+            var state = new System.Collections.Generic.List<(FieldInfo, object)>();
+            Type[] types;
+            try { types = typeof(LogIt).Assembly.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+            foreach (var type in types.Where(t => !t.ContainsGenericParameters && t.Namespace != "QuameVio.Tests"))
+                foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsInitOnly || f.IsLiteral) continue;
+                    try
+                    {
+                        object value = f.GetValue(null);
+                        if (value == null || f.FieldType.IsValueType) state.Add((f, value));
+                    }
+                    catch (Exception) { }
+                }
+            return state.ToArray();
+        }
 
         protected EngineTest()
         {
-            foreach (var field in s_staticCallbacks) field.SetValue(null, null);
+            foreach (var (field, value) in s_startState) field.SetValue(null, value);
             Directory.CreateDirectory(DataPath);
             foreach (var name in s_settings) Environment.SetEnvironmentVariable(name, null);
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
             Offline();
             PlayerLoop.Reset();
             PlayerLoop.RealTime = false;
-            ResetStatic(typeof(PriorityDownloadManager), "Toc");
-            ResetStatic(typeof(LogIt), "_settingsBackingField"); // read again from this test's Resources
         }
 
         /// <summary>Every host of the stand-in servers leads nowhere (a closed local port): no test reaches a real server.</summary>

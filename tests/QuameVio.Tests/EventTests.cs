@@ -94,5 +94,47 @@ namespace QuameVio.Tests
                 Assert.Equal("b-only", ActiveSeasonalEvent.seasonalEventData.ID);
             }
         }
+
+        static string Challenge(string id, double startHours, double endHours)
+        {
+            return "{\"ID\":\"" + id + "\",\"missionType\":0,\"MinVersion\":\"1.0.0\",\"numberOfPlayersToGetCrown\":100,\"startDateTime\":\"" + s_now.AddHours(startHours).ToString("MM-dd-yyyy HH:mm:ss")
+                + "\",\"endDateTime\":\"" + s_now.AddHours(endHours).ToString("MM-dd-yyyy HH:mm:ss") + "\",\"rewards\":[{\"from\":1,\"to\":10,\"amount\":3},{\"from\":11,\"to\":100,\"amount\":1}]}";
+        }
+
+        [Fact]
+        public void ChallengeOpensAfterTheLastLevelPostsTheScoreAndCountsCrownsByRank()
+        {
+            CdnFolder("ChallengeList.json", "{\"data\":[" + string.Join(",", Challenge("past", -48, -24), Challenge("current", -24, 24), Challenge("next", 24, 48)) + "]}");
+            using (Servers())
+            {
+                Launch();
+                bool synced = false;
+                SmurfsSaveService.Instance.SyncPlayerData(ok => synced = ok); // as the title screen does
+                var player = SmurfsSaveService.Instance.playerData;
+                player.highestLevelCompletedIndex = MaxPlayableLevel.MaxLevelNumber - 3;
+                RunDownloads();
+                Assert.True(PlayerLoop.RunUntil(() => synced, 20));
+                player = SmurfsSaveService.Instance.playerData;
+                ChallengeManager.CheckWhichChallengeIsActive();
+                Assert.True(string.IsNullOrEmpty(player.activeChallengeId));
+
+                player.highestLevelCompletedIndex = MaxPlayableLevel.MaxLevelNumber - 1;
+                ChallengeManager.CheckWhichChallengeIsActive();
+                Assert.Equal("current", player.activeChallengeId);
+                Assert.True(ChallengeManager.challengeIsInProgress);
+
+                var state = ChallengeManager.GetCurrentChallengeState();
+                state.progress = 40;
+                ChallengeManager.SaveChallengeProgress(state);
+                PlayerLoop.RunUntil(() => false, 5);
+                int rank = 0;
+                SmurfsDynamoDB.Instance.GetChallengeRankForPlayer("current", player.playerId, (ok, data) => rank = data.playerRank); // as the end popup asks
+                Assert.True(PlayerLoop.RunUntil(() => rank == 1, 10));
+                Assert.Equal(3, ChallengeManager.GetNumberOfCrownsBasedOnRank(rank));
+                Assert.Equal(1, ChallengeManager.GetNumberOfCrownsBasedOnRank(50));
+                Assert.Equal(0, ChallengeManager.GetNumberOfCrownsBasedOnRank(101));
+                Assert.False(ChallengeManager.ShouldRewardPlayerIfChallengeComplete());
+            }
+        }
     }
 }

@@ -8,10 +8,6 @@ namespace QuameVio.Tests
 {
     public class SaveTests : EngineTest
     {
-        public SaveTests()
-        {
-            ResetStatic(typeof(SmurfsSaveService), "<cloudSyncSuccessful>k__BackingField");
-        }
 
         /// <summary>A run of the program as far as the save service: the first scene's objects (the player-data
         /// client among them) and the service as ServiceInitializer creates it.</summary>

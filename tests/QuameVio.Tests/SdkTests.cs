@@ -45,7 +45,6 @@ namespace QuameVio.Tests
         [Fact]
         public void AdServiceStartsTheAdSdkAndEndsEachLoadThatGetsNoAd()
         {
-            ResetStatic(typeof(MoPubAndroid), "<IsSdkInitialized>k__BackingField");
             FirstScene.Build();
             PlayerLoop.Frame();
             var ads = GameObject.Find("SDK").GetComponent<AdService>();

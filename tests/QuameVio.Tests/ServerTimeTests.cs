@@ -7,12 +7,6 @@ namespace QuameVio.Tests
 {
     public class ServerTimeTests : EngineTest
     {
-        public ServerTimeTests()
-        {
-            foreach (var field in new[] { "m_isServerTimeFetched", "<isFetchingServerTime>k__BackingField", "serverTime", "lastUpdatedServerTime" })
-                ResetStatic(typeof(ServerTime), field);
-        }
-
         [Fact]
         public void ServerTimeReadsTheDateHeaderAtStart()
         {
