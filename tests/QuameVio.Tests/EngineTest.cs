@@ -127,16 +127,22 @@ namespace QuameVio.Tests
             File.SetLastWriteTimeUtc(path, DateTime.UtcNow.AddSeconds(-secondsAgo));
         }
 
-        /// <summary>An Assets folder of the test's own (Application.dataPath) holding these Resources files (path under
-        /// Resources with its extension, then content).</summary>
-        protected void ResourcesFolder(params string[] pathThenContent)
+        /// <summary>An Assets folder of the test's own (Application.dataPath): the shipped one with these Resources files
+        /// added or replaced (path under Resources with its extension, then content: a byte[] or a string).</summary>
+        protected void ResourcesFolder(params object[] pathThenContent)
         {
-            string assets = Path.Combine(DataPath, "Assets");
+            string assets = Path.Combine(DataPath, "Assets"), shipped = Path.Combine(AppContext.BaseDirectory, "Assets");
+            foreach (var file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
+            {
+                string copy = Path.Combine(assets, Path.GetRelativePath(shipped, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                if (!File.Exists(copy)) File.Copy(file, copy);
+            }
             for (int i = 0; i < pathThenContent.Length; i += 2)
             {
-                string path = Path.Combine(assets, "Resources", pathThenContent[i]);
+                string path = Path.Combine(assets, "Resources", (string)pathThenContent[i]);
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
-                File.WriteAllText(path, pathThenContent[i + 1]);
+                if (pathThenContent[i + 1] is byte[] bytes) File.WriteAllBytes(path, bytes); else File.WriteAllText(path, (string)pathThenContent[i + 1]);
             }
             Environment.SetEnvironmentVariable("UNITY_DATA_PATH", assets);
         }
