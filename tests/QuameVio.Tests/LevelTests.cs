@@ -25,7 +25,7 @@ namespace QuameVio.Tests
         public void LevelDatabaseTakesTheCdnLevelOfTheGroupFirstThenTheBundledOneEncryptedZippedOrPlain()
         {
             UseCdnIdentifier();
-            CdnFolder("level_12_1.0.bytes", Packed(31), "level_12B_1.0.bytes", Packed(41));
+            CdnFolder("level_12A_1.0.bytes", Packed(31), "level_12B_1.0.bytes", Packed(41));
             ResourcesFolder("LannodexLevelData/level_12.bytes", StringCompression.Zip(Json(12)), "LannodexLevelData/level_13.bytes", StringCompression.Zip(Json(13)),
                 "LannodexLevelData/level_14.txt", Json(14), "LannodexLevelData/level_15.txt", Encryption.Encrypt(Json(15)),
                 "LannodexLevelData/level_16.bytes", Packed(16), "LannodexLevelData/level_17.bytes", new byte[] { 1, 2, 3, 4, 5 });
