@@ -57,5 +57,42 @@ namespace QuameVio.Tests
             Assert.False(ads.IsRewardedAdLoading || ads.IsRewardedAdLoaded);
             Assert.False(ads.IsInterstitialLoading || ads.IsInterstitialLoaded);
         }
+
+        [Fact]
+        public void SdkStartWaitsForTheAgeGateThenStartsAnalyticsWithTheHashedIdOfAFreshInstallOrTheDeviceIdOfAnUpdate()
+        {
+            FirstScene.Build();
+            PlayerLoop.RunUntil(() => false, 10);
+            Assert.False(GameConstants.ConstantsLoaded);
+            Assert.Null(SwrveComponent.Instance.SDK.UserId);
+
+            CoppaCompliance.SetAge(10);
+            Assert.True(PlayerLoop.RunUntil(() => GameConstants.ConstantsLoaded, 10));
+            Assert.Equal(QuameVio.Lannodex.SmurfsSaveService.GetHashedDeviceId(), SwrveComponent.Instance.SDK.UserId);
+            Assert.Equal(2, PlayerPrefs.GetString("SELRONEX_PII_EVENT_STORE").Split("|?", System.StringSplitOptions.RemoveEmptyEntries).Length); // session start, age
+
+            PlayerLoop.Quit();
+            PlayerLoop.Reset();
+            PlayerPrefs.DeleteAll();
+            PlayerPrefs.SetString("LatestPlayedVersion", "0.9");
+            CoppaCompliance.SetAge(30);
+            FirstScene.Build();
+            Assert.True(PlayerLoop.RunUntil(() => SwrveComponent.Instance.SDK.UserId != null, 10));
+            Assert.Equal(SystemInfo.deviceUniqueIdentifier, SwrveComponent.Instance.SDK.UserId);
+        }
+
+        [Fact]
+        public void DeeplinkGrantsCoinsAndReadsTheRewardsOfAMessage()
+        {
+            LoadConstants();
+            QuameVio.Lannodex.SmurfsSaveService.CreateInstance();
+            Deeplinks.Process("grantCoins-250");
+            Deeplinks.Process("grantCoins-many");
+            Assert.Equal(250, QuameVio.Lannodex.SmurfInventory.coinCount);
+
+            var rewards = Deeplinks.ParseMessageRewards("{\"coins\":100,\"rainbowBubble\":2,\"npcUnlock\":\"npc_a, npc_b\"}").boosters;
+            Assert.Equal(new[] { "CoinsSingle 100 ", "RainbowBubble 2 ", "NPCUnlock 0 npc_a", "NPCUnlock 0 npc_b" },
+                rewards.ConvertAll(b => b.booster + " " + b.quantity + " " + b.NPCID));
+        }
     }
 }
