@@ -136,5 +136,45 @@ namespace QuameVio.Tests
                 Assert.False(ChallengeManager.ShouldRewardPlayerIfChallengeComplete());
             }
         }
+
+        static string Minimap(string id, double startHours, double endHours, int level, params string[] levels)
+        {
+            return "{\"ID\":\"" + id + "\",\"minVersion\":\"1.0.0\",\"requiredLevel\":" + level + ",\"startDateTime\":\"" + Date(startHours) + "\",\"endDateTime\":\"" + Date(endHours)
+                + "\",\"levelsFileList\":[\"" + string.Join("\",\"", levels) + "\"],\"rewardPool\":[\"npc_unknown\",\"npc_painter\",\"npc_farmer\"],\"hoursBeforeComingSoon\":0}";
+        }
+
+        [Fact]
+        public void MinimapEventStartsTheFirstUnplayedCurrentOneForThePlayersLevelOpensItsLevelsInOrderAndRewardsAnUnownedCharacter()
+        {
+            CdnFolder("MinimapEventDatabase.json", Encryption.Encrypt("[{\"name\":\"CONTROL\",\"minimapEvents\":[" + string.Join(",",
+                Minimap("played", -2, 20, 1, "mm_a.bytes"), Minimap("current", -1, 20, 5, "mm_a.bytes", "mm_b.bytes"), Minimap("next", -1, 30, 1, "mm_a.bytes")) + "]}]"),
+                "mm_a.bytes", "a", "mm_b.bytes", "b");
+            using (Servers())
+            {
+                Launch();
+                var player = SmurfsSaveService.Instance.playerData;
+                player.minimapEventsPlayed.Add("played");
+                player.highestLevelCompletedIndex = 2;
+                RunDownloads();
+                var events = QuameVio.MinimapEvent.MinimapEventManager.Instance;
+                Assert.Null(events.GetActiveOrUpcomingEvent());
+
+                player.highestLevelCompletedIndex = 9;
+                Assert.Equal("current", events.GetActiveOrUpcomingEvent().ID);
+                Assert.Equal("current", player.activeMinimapEventId);
+                Assert.True(events.IsUserAllowedToPlayLevel(1));
+                Assert.False(events.IsUserAllowedToPlayLevel(2));
+                events.RecordLevelWin(1);
+                events.RecordLevelLoss();
+                Assert.True(events.IsUserAllowedToPlayLevel(2));
+                Assert.False(events.ShouldRewardUserForTheCurrentEvent());
+                events.RecordLevelWin(2);
+                Assert.True(events.ShouldRewardUserForTheCurrentEvent());
+                Assert.Equal("npc_painter", events.GetNpcReward(events.GetActiveOrUpcomingEvent()));
+
+                events.CompleteCurrentEvent();
+                Assert.Equal("next", events.GetActiveOrUpcomingEvent().ID);
+            }
+        }
     }
 }
