@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using FullInspector;
 using QuameVio.BubbleShooter;
 using QuameVio.Lannodex;
@@ -47,6 +48,22 @@ namespace QuameVio.Tests
                 UpdateRemoteSettings(("LEVEL_STRUCTURE_GROUP", new[] { "value", "B" }));
                 Assert.Equal(41, LevelDatabase.GetLevelData(12).bubbleCount);
             }
+        }
+
+        [Fact]
+        public void EndlessModeFollowsTheDifficultyCycleWithoutRepeatsUntilADifficultyIsUsedUpAndReplaysASavedLevel()
+        {
+            var played = new Dictionary<InfinityLevelDifficulty, List<int>> {
+                [InfinityLevelDifficulty.Easy] = new List<int>(), [InfinityLevelDifficulty.Medium] = new List<int>(), [InfinityLevelDifficulty.Hard] = new List<int>() };
+            var easy = new[] { InfinityModeLevelDatabase.GetInfinityLevel(0, ref played).rowCount, InfinityModeLevelDatabase.GetInfinityLevel(1, ref played).rowCount };
+            Assert.Equal(new[] { 5, 6 }, easy.OrderBy(r => r));
+            Assert.Contains(InfinityModeLevelDatabase.GetInfinityLevel(20, ref played).rowCount, easy);
+            Assert.Single(played[InfinityLevelDifficulty.Easy]);
+
+            Assert.InRange(InfinityModeLevelDatabase.GetInfinityLevel(2, ref played).rowCount, 7, 8);
+            Assert.Equal(9, InfinityModeLevelDatabase.GetInfinityLevel(4, ref played).rowCount);
+            Assert.Equal("Hard,1", InfinityModeLevelDatabase.loadedInfinityLevelInfo);
+            Assert.Equal(8, InfinityModeLevelDatabase.GetInfinityLevel(0, ref played, "Medium,2").rowCount);
         }
     }
 }
