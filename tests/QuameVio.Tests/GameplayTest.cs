@@ -1,0 +1,238 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using QuameVio.BubbleShooter;
+using QuameVio.Lannodex;
+using UnityEngine;
+
+namespace QuameVio.Tests
+{
+    /// <summary>The gameplay scene's objects as its prefabs hold them (the scene files are not in the source): a
+    /// shooter whose launcher prefab carries the queue and the firework launcher, a board, a bubble database. A test
+    /// builds the shooter as the game does (instantiate, give it a board, Init, Load) from a level made in code.</summary>
+    public abstract class GameplayTest : EngineTest
+    {
+        /// <summary>Holds the prefabs: inactive, so they never wake; their copies do.</summary>
+        protected readonly Transform Prefabs;
+        protected readonly BubbleDatabase Database = ScriptableObject.CreateInstance<BubbleDatabase>();
+        protected readonly BoosterDatabase Boosters = ScriptableObject.CreateInstance<BoosterDatabase>();
+        readonly List<BubbleDatabase.BubbleTypePrefabPair> m_types = new List<BubbleDatabase.BubbleTypePrefabPair>();
+        protected SmurfsBubbleShooter Shooter;
+
+        protected GameplayTest()
+        {
+            ResetStatic(typeof(BaseGameInitializer), "s_levelConfiguration");
+            Prefabs = new GameObject("Prefabs").transform;
+            Prefabs.gameObject.SetActive(false);
+            Set(Database, "m_bubblePrefabs", m_types.ToArray());
+            Boosters.boosters = new BoosterData[0];
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            Input.SetTouches();
+        }
+
+        public override void Dispose()
+        {
+            Input.SetTouches();
+            base.Dispose();
+        }
+
+        protected SmurfBoard Board { get { return (SmurfBoard)Shooter.Board; } }
+
+        protected BubbleQueue Queue { get { return Shooter.BubbleQueue; } }
+
+        /// <summary>Sets a serialized (private) field of the game's object.</summary>
+        protected static T Set<T>(T target, string field, object value)
+        {
+            FieldInfo f = null;
+            for (var t = target.GetType(); f == null && t != null; t = t.BaseType)
+                f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            f.SetValue(target, value);
+            return target;
+        }
+
+        protected static object Get(object target, string member)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(member, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (f != null) return f.GetValue(target);
+                var p = t.GetProperty(member, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (p != null) return p.GetValue(target);
+            }
+            throw new MissingMemberException(target.GetType().Name, member);
+        }
+
+        /// <summary>Runs a private method of the game's object, as the event or button it is bound to would.</summary>
+        protected static object Call(object target, string method, params object[] args)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var m = t.GetMethod(method, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (m != null) return m.Invoke(m.IsStatic ? null : target, args);
+            }
+            throw new MissingMethodException(target.GetType().Name, method);
+        }
+
+        /// <summary>An object of the prefabs with these components.</summary>
+        protected GameObject Prefab(string name, params Type[] components)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(Prefabs, false);
+            foreach (var c in components) go.AddComponent(c);
+            return go;
+        }
+
+        /// <summary>A bubble prefab of the database: the bubble's class and a collider of a cell's size.</summary>
+        protected GameObject BubblePrefab<T>(int bubbleType) where T : BaseBubble
+        {
+            var prefab = Prefab(typeof(T).Name, typeof(T), typeof(CircleCollider2D));
+            m_types.Add(new BubbleDatabase.BubbleTypePrefabPair { bubbleType = bubbleType, prefab = prefab });
+            Set(Database, "m_bubblePrefabs", m_types.ToArray());
+            Set(Database, "m_prefabsByType", null);
+            return prefab;
+        }
+
+        /// <summary>The shooter prefab: launcher with queue (two spawn points under the board) and firework launcher,
+        /// super manager, bubble and booster databases.</summary>
+        protected GameObject ShooterPrefab()
+        {
+            if (Database.GetBubblePrefab(BubbleType.NormalColored) == null) BubblePrefab<ColoredBubble>(BubbleType.NormalColored);
+            var launcher = Prefab("Launcher", typeof(BubbleLauncher), typeof(BubbleQueue), typeof(BubbleFireworkLauncher));
+            launcher.transform.position = new Vector3(5.5f, -14f, 0f);
+            var aim = new GameObject("AimLine");
+            aim.transform.SetParent(launcher.transform, false);
+            Set(launcher.GetComponent<BubbleLauncher>(), "aimLine", aim.AddComponent<AimLine>());
+            var points = new[] { new Vector3(5.5f, -14f, 0f), new Vector3(4f, -14.5f, 0f) }.Select(p =>
+            {
+                var point = new GameObject("SpawnPoint").transform;
+                point.SetParent(launcher.transform, false);
+                point.position = p;
+                return point;
+            }).ToArray();
+            var queue = launcher.GetComponent<BubbleQueue>();
+            Set(queue, "m_bubbleDatabase", Database);
+            Set(queue, "m_spawnPoints", points);
+            Set(queue, "m_bubbleFireworkSpawnPoint", points[0]);
+
+            var shooter = Prefab("BubbleShooter", typeof(SmurfsBubbleShooter), typeof(SuperManager));
+            var smurfs = shooter.GetComponent<SmurfsBubbleShooter>();
+            Set(smurfs, "m_bubbleDatabase", Database);
+            Set(smurfs, "m_bubbleLauncherPrefab", launcher.GetComponent<BubbleLauncher>());
+            Set(smurfs, "m_superManager", shooter.GetComponent<SuperManager>());
+            Set(smurfs, "m_boosterDatabase", Boosters);
+            return shooter;
+        }
+
+        /// <summary>The board prefab: an 11-column smurf board with its ceiling.</summary>
+        protected GameObject BoardPrefab()
+        {
+            var board = Prefab("Board", typeof(SmurfBoard));
+            var ceiling = new GameObject("Ceiling");
+            ceiling.transform.SetParent(board.transform, false);
+            ceiling.AddComponent<SpriteRenderer>().material = new Material((Shader)null);
+            var smurfBoard = board.GetComponent<SmurfBoard>();
+            Set(smurfBoard, "m_ceiling", ceiling.transform);
+            var smurfs = typeof(SmurfBoard).GetField("m_smurfs", BindingFlags.Instance | BindingFlags.NonPublic);
+            smurfs.SetValue(smurfBoard, Array.CreateInstance(smurfs.FieldType.GetElementType(), 0));
+            return board;
+        }
+
+        /// <summary>A level made in code: rows of colours written as letters (r, y, g, b, p, t; '.' for none; odd
+        /// rows are one cell shorter), a bubble count, all six colours weighted alike.</summary>
+        protected static SmurfsLevelData Level(short bubbleCount, params string[] rows)
+        {
+            var level = new SmurfsLevelData { bubbleCount = bubbleCount, rowCount = rows.Length, GameMode = "PopBubbles" };
+            level.bubbles = new List<BubbleTypeBubbleDataPair>();
+            for (int row = 0; row < rows.Length; row++)
+                for (int col = 0; col < rows[row].Length; col++)
+                    if (rows[row][col] != '.')
+                        level.bubbles.Add(Colored(col, row, Color(rows[row][col])));
+            return level;
+        }
+
+        protected static BubbleTypeBubbleDataPair Colored(int col, int row, BubbleColorMask color, int type = BubbleType.NormalColored)
+        {
+            return Bubble(type, col, row, ("colorMask", color.ToString()));
+        }
+
+        protected static BubbleTypeBubbleDataPair Bubble(int type, int col, int row, params (string key, object value)[] data)
+        {
+            var d = new Dictionary<string, object> { { "col", (long)col }, { "row", (long)row } };
+            foreach (var (key, value) in data) d[key] = value;
+            return new BubbleTypeBubbleDataPair { bubbleType = type, bubbleData = d };
+        }
+
+        protected static BubbleColorMask Color(char letter)
+        {
+            int i = "rygbpt".IndexOf(letter);
+            return i < 0 ? BubbleColorMask.colorless : (BubbleColorMask)(1 << i);
+        }
+
+        /// <summary>The shooter as the game makes it for a level (SmurfsActualGame.InitializeBubbleShooter): an
+        /// instance of the prefab given a board of its own, initialised, then loaded with the level.</summary>
+        protected SmurfsBubbleShooter Play(ILevelData level, int levelIndex = 20)
+        {
+            Shooter = UnityEngine.Object.Instantiate(ShooterPrefab()).GetComponent<SmurfsBubbleShooter>();
+            Shooter.Board = UnityEngine.Object.Instantiate(BoardPrefab()).GetComponent<SmurfBoard>();
+            Shooter.Init();
+            Shooter.Load(level, levelIndex, false);
+            return Shooter;
+        }
+
+        /// <summary>The bubble at a cell of the board's first layer.</summary>
+        protected IBubble At(int col, int row)
+        {
+            return Board.GetCell(col, row, 0);
+        }
+
+        /// <summary>The board as rows of colour letters (as Level takes them), '.' for an empty cell.</summary>
+        protected string[] Rows()
+        {
+            var rows = new List<string>();
+            for (int row = 0; row <= Board.lastOccupiedRow; row++)
+                rows.Add(new string(Enumerable.Range(0, row % 2 == 0 ? Board.colCount : Board.colCount - 1).Select(col =>
+                {
+                    var b = At(col, row);
+                    return b == null ? '.' : b.bubbleColorMask == BubbleColorMask.colorless ? '?' : "rygbpt"[(int)Math.Log2((int)b.bubbleColorMask)];
+                }).ToArray()).TrimEnd('.'));
+            return rows.ToArray();
+        }
+
+        /// <summary>A bubble of the type and colour from the pool, as the queue makes one.</summary>
+        protected IBubble NewBubble(BubbleColorMask color, int type = BubbleType.NormalColored)
+        {
+            var bubble = PoolManager.GetInstance(Database.GetBubblePrefab(type)).GetComponent<IBubble>();
+            bubble.board = Board;
+            bubble.bubbleType = type;
+            bubble.bubbleColorMask = color;
+            return bubble;
+        }
+
+        /// <summary>Lands the bubble at the cell, as the launcher reports the end of a shot.</summary>
+        protected IBubble Land(IBubble bubble, int col, int row)
+        {
+            bubble.gameObject.transform.position = Board.GetWorldPosition(VectorHex.FromColumnRowCoordinates(col, row));
+            Call(Shooter, "OnBubbleLauncherFinishedThrow", bubble, null);
+            return bubble;
+        }
+
+        protected IBubble Land(BubbleColorMask color, int col, int row)
+        {
+            return Land(NewBubble(color), col, row);
+        }
+
+        /// <summary>Runs frames for this much game time.</summary>
+        protected static void RunFor(float seconds)
+        {
+            float end = Time.time + seconds;
+            while (Time.time < end) PlayerLoop.Frame();
+        }
+
+        /// <summary>Runs frames until no bubble of the board waits to pop or is still falling.</summary>
+        protected void Settle()
+        {
+            Xunit.Assert.True(PlayerLoop.RunUntil(() => !Board.cells.Any(b => b.isScheduledToPop) && !Shooter.BubblesAreDropping, 600));
+        }
+    }
+}
