@@ -13,8 +13,22 @@ namespace QuameVio.Tests
     /// builds the shooter as the game does (instantiate, give it a board, Init, Load) from a level made in code.</summary>
     public abstract class GameplayTest : EngineTest
     {
-        /// <summary>Holds the prefabs: inactive, so they never wake; their copies do.</summary>
-        protected readonly Transform Prefabs;
+        Transform m_prefabs;
+
+        /// <summary>Holds the prefabs: inactive, so they never wake (their copies do), and kept across scene loads.</summary>
+        protected Transform Prefabs
+        {
+            get
+            {
+                if (!m_prefabs)
+                {
+                    m_prefabs = new GameObject("Prefabs").transform;
+                    m_prefabs.gameObject.SetActive(false);
+                    UnityEngine.Object.DontDestroyOnLoad(m_prefabs.gameObject);
+                }
+                return m_prefabs;
+            }
+        }
         protected readonly BubbleDatabase Database = ScriptableObject.CreateInstance<BubbleDatabase>();
         protected readonly BoosterDatabase Boosters = ScriptableObject.CreateInstance<BoosterDatabase>();
         readonly List<BubbleDatabase.BubbleTypePrefabPair> m_types = new List<BubbleDatabase.BubbleTypePrefabPair>();
@@ -23,16 +37,25 @@ namespace QuameVio.Tests
         protected GameplayTest()
         {
             ResetStatic(typeof(BaseGameInitializer), "s_levelConfiguration");
-            Prefabs = new GameObject("Prefabs").transform;
-            Prefabs.gameObject.SetActive(false);
             Set(Database, "m_bubblePrefabs", m_types.ToArray());
             Boosters.boosters = new BoosterData[0];
-            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             Input.SetTouches();
+            InputLocker.Reset();
+        }
+
+        Servers.StandInServers m_servers;
+
+        /// <summary>The program launched over the stand-in servers (kept until the test ends).</summary>
+        protected void Launched()
+        {
+            UseCdnIdentifier();
+            m_servers = Servers();
+            Launch();
         }
 
         public override void Dispose()
         {
+            m_servers?.Dispose();
             Input.SetTouches();
             base.Dispose();
         }
@@ -133,8 +156,11 @@ namespace QuameVio.Tests
             ceiling.AddComponent<SpriteRenderer>().material = new Material((Shader)null);
             var smurfBoard = board.GetComponent<SmurfBoard>();
             Set(smurfBoard, "m_ceiling", ceiling.transform);
-            var smurfs = typeof(SmurfBoard).GetField("m_smurfs", BindingFlags.Instance | BindingFlags.NonPublic);
-            smurfs.SetValue(smurfBoard, Array.CreateInstance(smurfs.FieldType.GetElementType(), 0));
+            var animParent = new GameObject("SmurfAnim");
+            animParent.transform.SetParent(board.transform, false);
+            Set(smurfBoard, "m_smurfAnimParent", animParent.transform);
+            JsonUtility.FromJsonOverwrite("{\"m_smurfs\":[{\"superType\":\"Bomb\",\"animResourcePath\":\"SuperAnims/Hefty\","
+                + "\"sfxWin\":{\"locationClips\":[{}]},\"sfxSuper\":{\"locationClips\":[{}]}}]}", smurfBoard);
             return board;
         }
 
@@ -142,7 +168,10 @@ namespace QuameVio.Tests
         /// rows are one cell shorter), a bubble count, all six colours weighted alike.</summary>
         protected static SmurfsLevelData Level(short bubbleCount, params string[] rows)
         {
-            var level = new SmurfsLevelData { bubbleCount = bubbleCount, rowCount = rows.Length, GameMode = "PopBubbles" };
+            var level = new SmurfsLevelData { bubbleCount = bubbleCount, rowCount = rows.Length, GameMode = "PopBubbles", targetWinRate = 50 };
+            level.SmurfsData.SuperType = "Bomb";
+            level.SmurfsData.SuperColor = "red";
+            level.SmurfsData.SuperBubblesRequired = 10;
             level.bubbles = new List<BubbleTypeBubbleDataPair>();
             for (int row = 0; row < rows.Length; row++)
                 for (int col = 0; col < rows[row].Length; col++)
@@ -173,6 +202,7 @@ namespace QuameVio.Tests
         /// instance of the prefab given a board of its own, initialised, then loaded with the level.</summary>
         protected SmurfsBubbleShooter Play(ILevelData level, int levelIndex = 20)
         {
+            if (UnityEngine.EventSystems.EventSystem.current == null) new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             Shooter = UnityEngine.Object.Instantiate(ShooterPrefab()).GetComponent<SmurfsBubbleShooter>();
             Shooter.Board = UnityEngine.Object.Instantiate(BoardPrefab()).GetComponent<SmurfBoard>();
             Shooter.Init();
@@ -220,6 +250,42 @@ namespace QuameVio.Tests
         protected IBubble Land(BubbleColorMask color, int col, int row)
         {
             return Land(NewBubble(color), col, row);
+        }
+
+        /// <summary>The shipped Resources with these files added (path under Resources, then content).</summary>
+        protected void GameResources(params string[] pathThenContent)
+        {
+            string from = System.IO.Path.Combine(AppContext.BaseDirectory, "Assets"), to = System.IO.Path.Combine(DataPath, "Assets");
+            foreach (var file in System.IO.Directory.GetFiles(from, "*", System.IO.SearchOption.AllDirectories))
+            {
+                string target = System.IO.Path.Combine(to, System.IO.Path.GetRelativePath(from, file));
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(target));
+                System.IO.File.Copy(file, target);
+            }
+            ResourcesFolder(pathThenContent);
+        }
+
+        /// <summary>The super character's stand-in animation the board loads for a level of the Bomb super.</summary>
+        protected const string SuperAnimation = "SuperAnims/Hefty.json";
+        protected const string StubAnimation = "{\"components\":[{\"$type\":\"QuameVio.Lannodex.StubImageNpcAnimationController\"}]}";
+
+        /// <summary>Waits for the shooter to take a shot, aims at the world point with a finger and lets go, as a
+        /// player shoots.</summary>
+        protected void Shoot(Vector2 target)
+        {
+            Xunit.Assert.True(PlayerLoop.RunUntil(() => Shooter.InputEnabled && !Queue.isAnimating, 300), "no shot taken");
+            var touch = new Touch { fingerId = 0, position = target, phase = TouchPhase.Moved };
+            Input.SetTouches(touch);
+            PlayerLoop.Frame();
+            touch.phase = TouchPhase.Ended;
+            Input.SetTouches(touch);
+            PlayerLoop.Frame();
+            Input.SetTouches();
+        }
+
+        protected Vector2 CellPosition(int col, int row)
+        {
+            return Board.GetWorldPosition(VectorHex.FromColumnRowCoordinates(col, row));
         }
 
         /// <summary>Runs frames for this much game time.</summary>

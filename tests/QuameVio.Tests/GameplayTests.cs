@@ -70,5 +70,50 @@ namespace QuameVio.Tests
             Assert.True(PlayerLoop.RunUntil(() => ended, 10));
             Assert.Equal(new[] { "", "", "rr", ".b" }, Rows());
         }
+
+        [Fact]
+        public void TurnsGoOnUntilTheBoardIsClearOrTheShotsRunOutAndASecondChanceGivesTheConfiguredShots()
+        {
+            GameResources(SuperAnimation, StubAnimation);
+            Launched();
+            var level = Level(1, "rr");
+            level.startingBubbles[0] = red;
+            Play(level);
+            var over = new System.Collections.Generic.List<bool>();
+            Shooter.GameOverEvent += over.Add;
+            Shooter.StartGame();
+            Assert.True(PlayerLoop.RunUntil(() => Shooter.InputEnabled, 300));
+            Assert.Equal((1, 1, red), (Shooter.TurnCount, Queue.bubbles.Length, Queue.activeBubble.bubbleColorMask));
+
+            Shooter.Pause();
+            Assert.False(Shooter.BubbleLauncher.shootingEnabled);
+            Shooter.Resume();
+            Assert.True(Shooter.BubbleLauncher.shootingEnabled);
+            Shoot(CellPosition(1, 0));
+            Assert.True(PlayerLoop.RunUntil(() => over.Count > 0, 300));
+            Assert.Equal(new[] { true }, over);
+            Assert.True(Shooter.GameIsOver);
+            Assert.Empty(Board.cells);
+
+            UpdateRemoteSettings(("SECOND_CHANCE_BUBBLES_GIVEN", new[] { "value", "3" }));
+            level = Level(2, "rr");
+            level.startingBubbles[0] = level.startingBubbles[1] = yellow;
+            Play(level);
+            over.Clear();
+            Shooter.GameOverEvent += over.Add;
+            Shooter.StartGame();
+            Shoot(CellPosition(0, 0));
+            Shoot(CellPosition(0, 0));
+            Assert.True(PlayerLoop.RunUntil(() => over.Count > 0, 300));
+            Assert.Equal(new[] { false }, over);
+            Assert.Equal((2, 0, 4), (Shooter.TurnCount, Queue.bubbleCount, Board.cells.Length));
+            Shooter.Pause();
+            Shooter.Resume();
+            Assert.False(Shooter.InputEnabled);
+
+            Shooter.SecondChance();
+            Assert.True(PlayerLoop.RunUntil(() => Shooter.InputEnabled, 300));
+            Assert.Equal((3, 3, 2, false), (Shooter.TurnCount, Queue.bubbleCount, Queue.bubbles.Length, Shooter.GameIsOver));
+        }
     }
 }

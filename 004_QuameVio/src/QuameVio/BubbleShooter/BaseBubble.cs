@@ -513,6 +513,9 @@ namespace QuameVio.BubbleShooter
 			isDropped = false;
 			isScheduledToPop = false;
 			isOnBoard = false;
+			// A bubble back from the pool leaves the board's physics layer, or the launcher's cast
+			// would hit the bubble it shoots.
+			gameObject.layer = prefab != null ? prefab.layer : 0;
 			m_wasPoppedBy = PopCondition.Unknown;
 			m_lockCount = 0;
 			col = -1;
