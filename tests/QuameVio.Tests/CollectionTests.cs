@@ -1,0 +1,134 @@
+using System;
+using System.Linq;
+using QuameVio.BubbleShooter;
+using QuameVio.Lannodex;
+using QuameVio.Popups;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace QuameVio.Tests
+{
+    /// <summary>The Collection scene's free coins and berries, with the shipped remote settings (5 coins a coin NPC a
+    /// time slot, at most 3 bags, a bush berry reward of 1 to 4 every 60 minutes).</summary>
+    public class CollectionTests : MetaTest
+    {
+        public CollectionTests()
+        {
+            GameResources("PopupSettings.json", "{\"m_popupConfigs\":[{\"Key\":\"SmurfberryHarvestSequencePopup\",\"ResourcePath\":\"Popups/Harvest\"},"
+                    + "{\"Key\":\"RewardSequencePopup\",\"ResourcePath\":\"Popups/Reward\"}]}",
+                "Popups/Harvest.json", "{\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"SmurfberryHarvestSequencePopup\"}]}",
+                "Popups/Reward.json", "{\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"RewardSequencePopup\",\"m_intervalBetweenNewItemDuration\":0.1,"
+                    + "\"m_chestArtList\":[],\"m_backgroundColors\":[],\"m_debugPanel\":\"Popups/Panel\",\"m_useDebugToggle\":\"Popups/Toggle\"}]}",
+                "Popups/Panel.json", "{\"components\":[]}", "Popups/Toggle.json", "{\"components\":[{\"$type\":\"UnityEngine.UI.Toggle\"}]}");
+            StartGame();
+        }
+
+        static DateTimeOffset? NextCoinSlot(CoinBagController bags) { return bags.GetNextCoinsSpawnTime(); }
+
+        [Fact]
+        public void CoinBagsComeOncePerTimeSlotOnTheLocationsCoinNpcsSplitUpToTheBagLimit()
+        {
+            var placemat = Placemat();
+            var fsm = CollectionFsm("m_placematGrid", placemat);
+            Populate(fsm, Npc("npc_baker", "npc_baker", 0, 0), Npc("npc_painter", "npc_painter", 4, 0), Npc("npc_poet", "npc_poet", 8, 0),
+                Npc("npc_farmer", "npc_farmer", 0, 0, "INVENTORY"), Npc("deco", "deco_mushroom", 12, 0));
+            var bags = SceneObject<CoinBagController>("CoinBags", "m_mivilinDatabase", SmurfDatabase.Instance, "m_placematViewModel", placemat);
+            UpdateRemoteSettings(("MAX_COINS_PER_BAG", new[] { "value", "6" }));
+
+            Enter(fsm, new CoinMineAction());
+            Assert.DoesNotContain(Player.placematPositions.npcs, n => n.HasCoinBag);
+            var slotEnd = NextCoinSlot(bags).Value;
+            Assert.InRange(slotEnd - DateTimeOffset.Now, TimeSpan.Zero, TimeSpan.FromHours(8));
+            Assert.Contains(slotEnd.TimeOfDay, new[] { TimeSpan.FromHours(8), TimeSpan.FromHours(16), new TimeSpan(23, 59, 59) });
+            Enter(fsm, new CoinMineAction());
+            Assert.DoesNotContain(Player.placematPositions.npcs, n => n.HasCoinBag);
+
+            QuameVio.SecurePlayerPrefs.SetString("NextCoinSpawnKey", DateTimeOffset.Now.AddMinutes(-1).ToString());
+            Enter(fsm, new CoinMineAction());
+            var withBags = Player.placematPositions.npcs.Where(n => n.HasCoinBag).ToList();
+            Assert.Equal(new[] { "npc_baker", "npc_painter", "npc_poet" }, withBags.Select(n => n.npcId).OrderBy(n => n));
+            Assert.All(withBags, n => Assert.Equal(6, n.CoinsInBag));
+            Assert.All(withBags, n => Assert.NotNull(placemat.GetUniqueNpc(n.uniqueNpcId).RequestSpawnCoinBagAsync));
+            Assert.Null(placemat.GetUniqueNpc("deco").RequestSpawnCoinBagAsync);
+
+            QuameVio.SecurePlayerPrefs.SetString("NextCoinSpawnKey", DateTimeOffset.Now.AddMinutes(-1).ToString());
+            Enter(fsm, new CoinMineAction());
+            Assert.Equal(18, Player.placematPositions.npcs.Sum(n => n.CoinsInBag));
+        }
+
+        [Fact]
+        public void TheBerryBushShowsOnceItsTimeHasComeAndAHarvestGivesBerriesAndStartsTheTimerAgain()
+        {
+            Player.highestLevelCompletedIndex = 0;
+            Player.smurfBerriesLastCollectedTime = DateTimeOffset.Now.AddMinutes(-30);
+            var bushButton = SceneObject<Button>("Bush");
+            var bush = SceneObject<CollectSmurfBerries>("BushHud", "m_smurfBerriesButton", bushButton, "m_scrim", new GameObject("Scrim"));
+            PlayerLoop.RunUntil(() => false, 3);
+            Assert.False(bush.gameObject.activeSelf);
+
+            Player.smurfBerriesLastCollectedTime = DateTimeOffset.Now.AddMinutes(-61);
+            Assert.True(PlayerLoop.RunUntil(() => bush.gameObject.activeSelf, 20));
+
+            var harvest = NewPopupService.Instance.GetPopup<SmurfberryHarvestSequencePopup>("SmurfberryHarvestSequencePopup"); // as its prefab holds it
+            var harvestButton = new GameObject("Harvest").AddComponent<Button>();
+            var clip = new AnimationClip();
+            Set(clip, "m_length", 0.5f);
+            Set(harvest, "m_harvestButton", harvestButton);
+            Set(harvest, "m_berryBustAnimator", new GameObject("Bush").AddComponent<Animator>());
+            Set(harvest, "m_berryPickAnimation", clip);
+            Set(harvest, "m_handContainer", new GameObject("Hand"));
+
+            bushButton.onClick.Invoke();
+            Assert.True(PlayerLoop.RunUntil(() => harvestButton.enabled, 10));
+            harvestButton.onClick.Invoke();
+            Assert.True(PlayerLoop.RunUntil(() => !bush.gameObject.activeSelf, 60));
+            Assert.InRange(Player.GetSmurfBerries(), 1, 4);
+            Assert.InRange(DateTimeOffset.Now - Player.smurfBerriesLastCollectedTime, TimeSpan.Zero, TimeSpan.FromSeconds(5));
+            Assert.True(Player.smurfberryFTUEShown);
+            Assert.False(harvest.isOn);
+        }
+
+        [Fact]
+        public void RewardRevealShowsCoinsThenHeartsThenOtherBoostersOnceEachAndAChestWaitsForItsTap()
+        {
+            var popup = NewPopupService.Instance.GetPopup<RewardSequencePopup>("RewardSequencePopup");
+            var chest = new GameObject("Chest").AddComponent<Spine.Unity.SkeletonAnimator>();
+            chest.skeletonDataAsset = Spine.Unity.SkeletonDataAsset.CreateRuntimeInstance(new TextAsset("{\"bones\":[{\"name\":\"root\"}]}"), null, true);
+            chest.Initialize(true);
+            var boosters = ScriptableObject.CreateInstance<BoosterDatabase>();
+            boosters.boosters = new BoosterData[0];
+            Wire(popup, "m_chestSpineAnim", chest, "m_boosterDatabase", boosters, "m_iconDatabase", ScriptableObject.CreateInstance<IconDatabase>()); // as its prefab holds it
+            popup.chestType = ChestType.None;
+            popup.ClearRewards();
+            popup.SetBoosterReward(BoosterType.StarShower, 2);
+            popup.SetBoosterReward(BoosterType.UnlimitedHearts, 3);
+            popup.SetBoosterReward(BoosterType.CoinsSingle, 40);
+            popup.SetBoosterReward(BoosterType.StarShower, 5);
+            popup.SetBoosterReward(BoosterType.RainbowBubble, 0);
+            int done = 0;
+            popup.DoneEvent += () => done++;
+            var quantity = Get<Text>(popup, "m_itemQantityText");
+            var shown = new System.Collections.Generic.List<string>();
+            NewPopupService.Instance.OpenAndGoToFrontOfQueue(popup);
+            Assert.True(PlayerLoop.RunUntil(() =>
+            {
+                if (quantity.text != shown.LastOrDefault() && !string.IsNullOrEmpty(quantity.text)) shown.Add(quantity.text);
+                return done == 1;
+            }, 300));
+            Assert.Equal(new[] { "x40", "x3", "x5" }, shown);
+
+            NewPopupService.Instance.ClosePopup(popup);
+            PlayerLoop.RunUntil(() => false, 5);
+            popup.chestType = ChestType.Wood;
+            popup.ClearRewards();
+            popup.SetBoosterReward(BoosterType.SmurfberrySingle, 7);
+            NewPopupService.Instance.OpenAndGoToFrontOfQueue(popup);
+            PlayerLoop.RunUntil(() => false, 60);
+            Assert.Equal(1, done);
+            Get<Button>(popup, "m_openChestButton").onClick.Invoke();
+            Assert.True(PlayerLoop.RunUntil(() => done == 2, 300));
+            Assert.Equal("x7", quantity.text);
+        }
+    }
+}
