@@ -1,58 +1,13 @@
 using System;
-<<<<<<< HEAD
-using System.Linq;
-using QuameVio.Lannodex;
-=======
 using System.Collections.Generic;
 using System.Linq;
 using QuameVio.Lannodex;
 using QuameVio.ServerService;
->>>>>>> tests-meta
 using UnityEngine;
 using Xunit;
 
 namespace QuameVio.Tests
 {
-<<<<<<< HEAD
-    public class QuestTests : EngineTest
-    {
-        static string Quest(string id, int type, int level = 1)
-        {
-            return "{\"id\":\"" + id + "\",\"questType\":" + type + ",\"goalAmount\":10,\"requiredLevel\":" + level + ",\"rewardType\":1}";
-        }
-
-        [Fact]
-        public void DailyQuestsOpenAtTheirLevelThreeOfDifferentTypesThenOneMorePerCooldown()
-        {
-            UseCdnIdentifier();
-            CdnFolder("QuestDatabaseV2.json", Encryption.Encrypt("{\"m_cohorts\":[{\"cohort\":\"CONTROL\",\"quests\":[" + string.Join(",",
-                Quest("red1", 4), Quest("red2", 4), Quest("blue", 5), Quest("super", 1), Quest("late", 2, level: 40)) + "]}]}"));
-            using (Servers())
-            {
-                Launch();
-                var player = SmurfsSaveService.Instance.playerData;
-                player.highestLevelCompletedIndex = 4;
-                QuestManager.Initialize(SmurfsSaveService.Instance); // as the title screen does
-                RunDownloads();
-                PlayerLoop.Frame();
-                Assert.Empty(QuestManager.GetActiveQuests());
-
-                player.highestLevelCompletedIndex = 9;
-                PlayerLoop.Frame();
-                var quests = QuestManager.GetActiveQuests();
-                Assert.Equal(3, quests.Count);
-                Assert.Equal(3, quests.Select(q => q.questData.questType).Distinct().Count());
-                Assert.DoesNotContain(quests, q => q.questData.id == "late");
-
-                QuestManager.CompleteQuest(quests[0]);
-                PlayerLoop.Frame();
-                Assert.Equal(2, QuestManager.GetActiveQuests().Count);
-                player.lastQuestRefreshTime = DateTimeOffset.UtcNow.AddHours(-25);
-                PlayerLoop.Frame();
-                Assert.Equal(3, QuestManager.GetActiveQuests().Count);
-                Assert.Equal(3, QuestManager.GetActiveQuests().Select(q => q.questData.questType).Distinct().Count());
-            }
-=======
     /// <summary>Daily quests (QuestManager, started by the title screen; the shipped settings unlock them at level 10
     /// with a 24 hour cooldown) and pinned quests, over the remote settings and the save service.</summary>
     public class QuestTests : MetaTest
@@ -192,7 +147,6 @@ namespace QuameVio.Tests
             PinnedQuestsManager.CompleteCurrentQuest();
             Assert.Equal("b", PinnedQuestsManager.GetActiveEvent().Value.Id);
             Assert.Equal(new[] { "reach", "place" }, Player.pinnedQuestsPlayed);
->>>>>>> tests-meta
         }
     }
 }
