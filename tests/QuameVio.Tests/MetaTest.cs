@@ -14,6 +14,7 @@ namespace QuameVio.Tests
         protected MetaTest()
         {
             ResetStatic(typeof(SmurfDatabase), "s_instance");
+            UnityEngine.Purchasing.UnityPurchasing.PurchasesPay = false; // a run starts unpaid
         }
 
         /// <summary>A time fetch this test left running ends with the test, as it would with the run.</summary>

@@ -332,7 +332,7 @@ namespace QuameVio.Lannodex
             if (storeItemData.saleCoinValue > 0)
                 coinValue = storeItemData.saleCoinValue;
 
-            if (SmurfInventory.coinCount > coinValue)
+            if (SmurfInventory.coinCount >= coinValue)
             {
                 if (CoinConversionSuccessful != null)
                     CoinConversionSuccessful(storeItemData);

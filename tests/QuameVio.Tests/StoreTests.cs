@@ -1,0 +1,156 @@
+using System;
+using System.Linq;
+using QuameVio.BubbleShooter;
+using QuameVio.Lannodex;
+using QuameVio.Popups;
+using QuameVio.Purchasing;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.UI;
+using Xunit;
+
+namespace QuameVio.Tests
+{
+    /// <summary>The coin store and the low-stock booster purchase of the Collection HUD, over a launched program
+    /// whose billing sells the CDN's SKUs (unpaid unless the test pays, the receipt server refusing).</summary>
+    public class StoreTests : MetaTest
+    {
+        static readonly string s_sku = string.Format(CoinStorePopupV2.SKU_FORMAT, "coinpack1");
+        readonly Servers.StandInServers m_servers;
+
+        public StoreTests()
+        {
+            UseCdnIdentifier();
+            CdnFolder("IAPSKUs.json", Encryption.Encrypt("{\"data\":[{\"sku\":\"" + s_sku + "\"}]}"));
+            string[] popups = { "CoinStoreV2Popup", "QuameVio.Lannodex.CoinStorePopupV2", "PurchaseCompletePopup", "PurchaseCompletePopup", "PurchaseFailPopup", "QuameVio.Lannodex.ExtraClosePopup",
+                "BuyBoosterPopup", "QuameVio.Lannodex.BuyBoosterPopup", "PurchaseSuccessPopup", "QuameVio.Lannodex.PurchaseSuccessPopup" };
+            var files = new System.Collections.Generic.List<string> { "PopupSettings.json",
+                "{\"m_popupConfigs\":[" + string.Join(",", popups.Where((p, i) => i % 2 == 0).Select(key => "{\"Key\":\"" + key + "\",\"ResourcePath\":\"Popups/" + key + "\"}")) + "]}" };
+            for (int i = 0; i < popups.Length; i += 2)
+                files.AddRange(new[] { "Popups/" + popups[i] + ".json", "{\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"" + popups[i + 1] + "\"}]}" });
+            GameResources(files.ToArray());
+            m_servers = Servers();
+            Launch();
+            Assert.True(PlayerLoop.RunUntil(() => PurchaseService.Instance.PurchaseEnabled(), 20), "billing did not start");
+            UpdateRemoteSettings(("STORE_ITEM_COIN_PACK1", new[] { "skuSuffix", "coinpack1", "coinValue", "1000" }),
+                ("STORE_ITEM_COIN_CONVERSION1", new[] { "coinValue", "200", "smurfberryValue", "30" }));
+            WirePopups();
+        }
+
+        public override void Dispose()
+        {
+            m_servers.Dispose();
+            base.Dispose();
+        }
+
+        static T Popup<T>(string key) where T : Component, IPopup { return NewPopupService.Instance.GetPopup<T>(key); }
+
+        /// <summary>The popups' parts, as their prefabs hold them.</summary>
+        static void WirePopups()
+        {
+            var store = Popup<CoinStorePopupV2>("CoinStoreV2Popup");
+            Wire(store, "m_shortView", Wired<CoinStorePopupShortView>("Short", "m_owner", store), "m_longView", Wired<CoinStorePopupLongView>("Long", "m_owner", store),
+                "m_coinHud", CountHud(), "m_berryHud", CountHud());
+            Wire(Popup<PurchaseCompletePopup>("PurchaseCompletePopup"), "m_singleItemController", Wired<CoinStoreCurrencyImage>("Currency"),
+                "m_layoutGroups", new[] { new GameObject("Single"), new GameObject("One"), new GameObject("Both") });
+            Wire(Popup<ExtraClosePopup>("PurchaseFailPopup"), "m_closeButtons", new[] { new GameObject("Close").AddComponent<Button>() });
+            var boosters = ScriptableObject.CreateInstance<BoosterDatabase>();
+            boosters.boosters = new BoosterData[0];
+            Wire(Popup<BuyBoosterPopup>("BuyBoosterPopup"), "m_boosterDatabase", boosters, "m_iconDatabase", ScriptableObject.CreateInstance<IconDatabase>());
+            Wire(Popup<PurchaseSuccessPopup>("PurchaseSuccessPopup"));
+        }
+
+        static CoinCountHud CountHud()
+        {
+            var hud = Wired<CoinCountHud>("Count");
+            Set(hud, "m_countText", hud.GetComponent<UITextInteger>() ?? hud.gameObject.AddComponent<UITextInteger>());
+            return hud;
+        }
+
+        static StoreItemData Item(string id) { return GameConstants.StoreItemDataInfos.Single(i => i.id == id); }
+
+        /// <summary>A store button of the item, clicked: the popup's handler as the button calls it.</summary>
+        static void Click(string id, string sku = null)
+        {
+            var button = Wired<CoinStoreButton>(id);
+            if (sku != null) button.SKU = sku;
+            button.SetData(Item(id));
+            Popup<CoinStorePopupV2>("CoinStoreV2Popup").HandleCoinStoreButtonClick(button);
+        }
+
+        static void Press(Component popup, string buttonField) { Get<Button>(popup, buttonField).onClick.Invoke(); }
+
+        static CoinStoreFlowController OpenStore()
+        {
+            var flow = new CoinStoreFlowController();
+            flow.StartFlow(ScriptableObject.CreateInstance<IconDatabase>());
+            Assert.True(Popup<CoinStorePopupV2>("CoinStoreV2Popup").isOn);
+            PlayerLoop.RunUntil(() => false, 3);
+            return flow;
+        }
+
+        [Fact]
+        public void ACoinPackBoughtInTheStoreFailsUnpaidAndWhenPaidStillFailsOnTheRefusedReceiptGrantingNothing()
+        {
+            int coins = Player.GetCoins();
+            foreach (bool pay in new[] { false, true })
+            {
+                UnityPurchasing.PurchasesPay = pay;
+                OpenStore();
+                Click("STORE_ITEM_COIN_PACK1", s_sku);
+                var failed = Popup<ExtraClosePopup>("PurchaseFailPopup");
+                Assert.True(PlayerLoop.RunUntil(() => failed.isOn, 30), "no failure shown");
+                Assert.False(Popup<CoinStorePopupV2>("CoinStoreV2Popup").isOn);
+                Assert.Equal(coins, Player.GetCoins());
+                Assert.Empty(Player.iapPurchaseHistory);
+                Get<Button[]>(failed, "m_closeButtons")[0].onClick.Invoke();
+                PlayerLoop.RunUntil(() => false, 10);
+            }
+            UnityPurchasing.PurchasesPay = false;
+        }
+
+        [Fact]
+        public void CoinsBuyBerriesInTheStoreWithEnoughCoinsAndTheTradeIsMadeWhenItsPopupCloses()
+        {
+            SmurfInventory.AddCoins(150, CoinEffector.OTHER);
+            OpenStore();
+            Click("STORE_ITEM_COIN_CONVERSION1");
+            var complete = Popup<PurchaseCompletePopup>("PurchaseCompletePopup");
+            Assert.False(complete.isOn);
+
+            SmurfInventory.AddCoins(50, CoinEffector.OTHER);
+            Click("STORE_ITEM_COIN_CONVERSION1");
+            Assert.True(complete.isOn);
+            Assert.Equal(200, Player.GetCoins());
+            PlayerLoop.RunUntil(() => false, 5);
+            Press(complete, "m_extraCloseButton");
+            Assert.Equal((0, 30), (Player.GetCoins(), Player.GetSmurfBerries()));
+        }
+
+        [Fact]
+        public void ALowStockBoosterIsBoughtWithCoinsOrTheStoreOpensWhenCoinsAreShort()
+        {
+            SmurfInventory.AddCoins(100, CoinEffector.OTHER);
+            var buy = Popup<BuyBoosterPopup>("BuyBoosterPopup");
+            new LowItemPurchaseFlow(ScriptableObject.CreateInstance<IconDatabase>(), SmurfsSaveService.Instance, NewPopupService.Instance, null)
+                .StartBoosterFlow(BoosterType.RainbowBubble, 3, 90);
+            Assert.True(buy.isOn && LowItemPurchaseFlow.BlockEvent);
+            PlayerLoop.RunUntil(() => false, 5);
+            Press(buy, "confirmButton");
+            Assert.Equal(10, Player.GetCoins());
+            Assert.Equal(3, Player.boosterInventory.GetQuantity(BoosterType.RainbowBubble));
+            var granted = Popup<PurchaseSuccessPopup>("PurchaseSuccessPopup");
+            Assert.True(granted.isOn);
+            PlayerLoop.RunUntil(() => false, 5);
+            Press(granted, "m_extraCloseButton");
+            Assert.False(LowItemPurchaseFlow.BlockEvent);
+
+            new LowItemPurchaseFlow(ScriptableObject.CreateInstance<IconDatabase>(), SmurfsSaveService.Instance, NewPopupService.Instance, null)
+                .StartBoosterFlow(BoosterType.RainbowBubble, 3, 90);
+            PlayerLoop.RunUntil(() => false, 5);
+            Press(buy, "confirmButton");
+            Assert.Equal(10, Player.GetCoins());
+            Assert.True(Popup<CoinStorePopupV2>("CoinStoreV2Popup").isOn);
+        }
+    }
+}
