@@ -112,6 +112,14 @@ namespace QuameVio.Tests
             return component;
         }
 
+        /// <summary>An asset (a ScriptableObject) of these serialized fields.</summary>
+        protected static T Asset<T>(string json) where T : ScriptableObject
+        {
+            var asset = ScriptableObject.CreateInstance<T>();
+            JsonUtility.FromJsonOverwrite(json, asset);
+            return asset;
+        }
+
         /// <summary>The "Collection" FSM with its scene references (field of CollectionFsmReferences, then value).</summary>
         protected static PlayMakerFSM CollectionFsm(params object[] referenceThenValue)
         {

@@ -27,7 +27,7 @@ namespace QuameVio.Tests
             var files = new System.Collections.Generic.List<string> { "PopupSettings.json",
                 "{\"m_popupConfigs\":[" + string.Join(",", popups.Where((p, i) => i % 2 == 0).Select(key => "{\"Key\":\"" + key + "\",\"ResourcePath\":\"Popups/" + key + "\"}")) + "]}" };
             for (int i = 0; i < popups.Length; i += 2)
-                files.AddRange(new[] { "Popups/" + popups[i] + ".json", "{\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"" + popups[i + 1] + "\"}]}" });
+                files.AddRange(new[] { "Popups/" + popups[i] + ".json", "{\"active\":false,\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"" + popups[i + 1] + "\"}]}" });
             GameResources(files.ToArray());
             m_servers = Servers();
             Launch();
@@ -151,6 +151,57 @@ namespace QuameVio.Tests
             Press(buy, "confirmButton");
             Assert.Equal(10, Player.GetCoins());
             Assert.True(Popup<CoinStorePopupV2>("CoinStoreV2Popup").isOn);
+        }
+
+        static string[] Lto(int slot, double startDays, double endDays, string smurfs = "", string saleId = "*")
+        {
+            return new[] { "dataType", "LTO_BUNDLE", "skuSuffix", "bundle" + slot, "ltoSlot", slot.ToString(), "smurfIds", smurfs, "smurfIdBackups", smurfs, "saleId", saleId,
+                "limitedTimeOfferStartTime", DateTimeOffset.UtcNow.AddDays(startDays).ToString("o"), "limitedTimeOfferEndTime", DateTimeOffset.UtcNow.AddDays(endDays).ToString("o") };
+        }
+
+        [Fact]
+        public void LimitedOffersShowTheCurrentUnboughtOnesWhoseCharacterIsNotOwnedEachInItsSlotAndOpenTheStoreAtTheirBundle()
+        {
+            PlayerPrefs.SetString("LTO_BUNDLE/STORE_ITEM_BUNDLE_PACK5", "bought");
+            UpdateRemoteSettings(("STORE_ITEM_BUNDLE_PACK1", Lto(2, -1, 1)), ("STORE_ITEM_BUNDLE_PACK2", Lto(1, -1, 1, smurfs: "npc_baker")),
+                ("STORE_ITEM_BUNDLE_PACK3", Lto(1, -3, -1)), ("STORE_ITEM_BUNDLE_PACK4", Lto(1, -1, 1, smurfs: "PapaSmurf")),
+                ("STORE_ITEM_BUNDLE_PACK5", Lto(1, -1, 1, saleId: "bought")), ("STORE_ITEM_BUNDLE_PACK6", Lto(2, 1, 2)));
+            GameObject[] art = { new GameObject("Art1"), new GameObject("Art2"), new GameObject("Art3") };
+            Text[] timers = { Wired<Text>("T1"), Wired<Text>("T2"), Wired<Text>("T3") };
+            var button = Wired<LTOSaleButton>("LtoSale", "m_artObject", art, "m_timerLabel", timers, "m_smurfIconDatabase", Asset<SmurfThumbnailIconDatabase>("{\"m_entries\":[]}"),
+                "m_smurfArt", new[] { Wired<Image>("S1"), Wired<Image>("S2"), Wired<Image>("S3") }, "m_defaultArt", new[] { new GameObject("D1"), new GameObject("D2"), new GameObject("D3") },
+                "m_decorationArt", new[] { Wired<Image>("C1"), Wired<Image>("C2"), Wired<Image>("C3") });
+            PlayerLoop.RunUntil(() => false, 3);
+
+            Assert.Equal(new[] { true, true, false }, art.Select(a => a.activeSelf));
+            Assert.True(Get<Image[]>(button, "m_smurfArt")[0].gameObject.activeSelf);
+            Assert.True(Get<GameObject[]>(button, "m_defaultArt")[1].activeSelf);
+            Assert.Matches(@"^(23|24):\d\d:\d\d$", timers[0].text);
+
+            button.ShowLtoSale(0);
+            var store = Popup<CoinStorePopupV2>("CoinStoreV2Popup");
+            Assert.True(store.isOn);
+            Assert.Equal("STORE_ITEM_BUNDLE_PACK2", store.ShowBundleId);
+        }
+
+        [Fact]
+        public void TheSaleButtonShowsTheFlashSaleToAPlayerPastTheFirstLevelAndOpensItsPopup()
+        {
+            var now = DateTimeOffset.UtcNow;
+            UpdateRemoteSettings(("FLASH_SALE_IAM_1", new[] { "isEnabled", "true", "startDate", now.AddDays(-1).ToString("o"), "endDate", now.AddDays(1).ToString("o"),
+                "sku", "coinpack1", "coins", "500", "maxViewCount", "3", "maxPurchaseCount", "1", "discountKey", "Sale50" }));
+            var art = new GameObject("Art");
+            var sale = Wired<IamSaleButton>("Sale", "m_artObject", art);
+            Player.highestLevelCompletedIndex = -1;
+            sale.Initialize();
+            Assert.Equal((IamSaleButton.Status.HIDDEN, false), (IamSaleButton.BtnStatus, art.activeSelf));
+
+            Player.highestLevelCompletedIndex = 3;
+            sale.Initialize();
+            Assert.Equal((IamSaleButton.Status.SHOWN, true), (IamSaleButton.BtnStatus, art.activeSelf));
+            CoppaCompliance.SetAge(10);
+            sale.Initialize();
+            Assert.Equal((IamSaleButton.Status.HIDDEN, false), (IamSaleButton.BtnStatus, art.activeSelf));
         }
     }
 }
