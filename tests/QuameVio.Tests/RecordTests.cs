@@ -1,0 +1,77 @@
+using System;
+using System.Linq;
+using QuameVio.Lannodex;
+using UnityEngine;
+using Xunit;
+
+namespace QuameVio.Tests
+{
+    /// <summary>The player record as the save service loads it from the device.</summary>
+    public class RecordTests : MetaTest
+    {
+        static SmurfsPlayerData Load()
+        {
+            SmurfsSaveService.CreateInstance();
+            return SmurfsSaveService.Instance.playerData;
+        }
+
+        static SmurfsPlayerData Reload()
+        {
+            SmurfsSaveService.Instance.Save();
+            PlayerLoop.Reset();
+            return Load();
+        }
+
+        [Fact]
+        public void AnOldRecordsCoinsAreTurnedIntoBerriesByTierOnceAndItsLevelsLocationsAreAdded()
+        {
+            var player = Load();
+            player.AddCoins(50000);
+            player.smurfberryCoinConverted = false;
+            player.highestLevelCompletedIndex = 18;
+            player.UnlockedCollectionLocations = new System.Collections.Generic.List<string> { "oldLocation" };
+
+            player = Reload();
+            Assert.Equal((50000, 35000), (player.GetCoins(), player.GetSmurfBerries()));
+            Assert.True(player.smurfberryCoinConverted);
+            Assert.Equal(new[] { "forestLocation", "oldLocation", "villageLocation" }, player.UnlockedCollectionLocations.OrderBy(l => l));
+
+            player = Reload();
+            Assert.Equal(35000, player.GetSmurfBerries());
+        }
+
+        [Fact]
+        public void ACharacterJoinsTheInventoryOnceAndEachDecorationAsANewOne()
+        {
+            var player = Load();
+            var npcs = SmurfDatabase.Instance;
+            player.AddNpcToInventory("npc_baker", npcs, true);
+            player.AddNpcToInventory("npc_baker", npcs, false);
+            player.AddNpcToInventory("deco_well", npcs, false);
+            player.AddNpcToInventory("deco_well", npcs, false);
+            player.AddNpcToInventory("unknown", npcs, false);
+
+            var added = player.placematPositions.npcs.Skip(1).ToList();
+            Assert.Equal(new[] { "npc_baker", "deco_well", "deco_well" }, added.Select(n => n.npcId));
+            Assert.All(added, n => Assert.Equal("INVENTORY", n.location));
+            Assert.True(added[0].wasPurchased);
+            Assert.Equal("npc_baker", added[0].uniqueNpcId);
+            Assert.Equal(3, added.Select(n => n.uniqueNpcId).Distinct().Count());
+            Assert.Contains("deco_well", player.unlockedNPCs);
+        }
+
+        [Fact]
+        public void TheDailyGiftStartsAtDayZeroGoesOnTheNextDayAndStartsAgainAfterAMissedOne()
+        {
+            var player = Load();
+            Assert.Equal(0, player.GetDailyGiftDay());
+            player.dailyGiftStreak = 3;
+            player.dailyGiftLastTimeAwarded = DateTimeOffset.Now;
+            Assert.Null(player.GetDailyGiftDay());
+            player.dailyGiftLastTimeAwarded = DateTimeOffset.Now.AddDays(-1);
+            Assert.Equal(4, player.GetDailyGiftDay());
+            player.dailyGiftLastTimeAwarded = DateTimeOffset.Now.AddDays(-2);
+            Assert.Equal(0, player.GetDailyGiftDay());
+        }
+    }
+}
