@@ -42,6 +42,7 @@ public class IamSaleButton : MonoBehaviour {
         // Art starts hidden so nothing is visible before Setup has checked that the sale is
         // available.
         m_artObject.SetActive(false);
+        Initialize();
     }
 
     public void Initialize() {
