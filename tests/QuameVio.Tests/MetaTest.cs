@@ -75,8 +75,8 @@ namespace QuameVio.Tests
         }
 
         /// <summary>Gives the component's serialized fields these values (name, then value), and every other unset one
-        /// an object of its own, as the prefab or scene holding the component does: engine objects (a GameObject, a
-        /// component of the engine on an object of its own, a clip), empty arrays and lists.</summary>
+        /// an object of its own, as the prefab or scene holding the component does: engine objects (a child object, a
+        /// component of the engine on a child of its own, a clip), empty arrays and lists.</summary>
         protected static T Wire<T>(T component, params object[] fieldThenValue) where T : Component
         {
             for (int i = 0; i < fieldThenValue.Length; i += 2) Set(component, (string)fieldThenValue[i], fieldThenValue[i + 1]);
@@ -84,18 +84,21 @@ namespace QuameVio.Tests
                 foreach (var f in t.GetFields(Fields | BindingFlags.DeclaredOnly))
                 {
                     if (f.IsInitOnly || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) || f.GetValue(component) != null) continue;
-                    var value = Make(f.FieldType, f.Name);
+                    var value = Make(f.FieldType, f.Name, component.transform);
                     if (value != null) f.SetValue(component, value);
                 }
             return component;
         }
 
-        static object Make(Type type, string name)
+        static object Make(Type type, string name, Transform parent)
         {
-            if (type == typeof(GameObject)) return new GameObject(name);
-            if (type == typeof(Transform) || type == typeof(RectTransform)) return new GameObject(name, typeof(RectTransform)).transform;
             bool engine = (type.Namespace ?? "").StartsWith("UnityEngine") || (type.Namespace ?? "").StartsWith("Spine");
-            if (engine && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract) return new GameObject(name, typeof(RectTransform)).AddComponent(type);
+            if (type == typeof(GameObject) || (engine && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract))
+            {
+                var part = new GameObject(name, typeof(RectTransform));
+                part.transform.SetParent(parent, false);
+                return type == typeof(GameObject) ? part : type == typeof(Transform) || type == typeof(RectTransform) ? part.transform : (object)part.AddComponent(type);
+            }
             if (engine && typeof(UnityEngine.Object).IsAssignableFrom(type) && !type.IsAbstract && type.GetConstructor(Type.EmptyTypes) != null) return Activator.CreateInstance(type);
             if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>)) return Activator.CreateInstance(type);

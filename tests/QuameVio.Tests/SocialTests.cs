@@ -21,7 +21,9 @@ namespace QuameVio.Tests
             GameResources("PopupSettings.json", "{\"m_popupConfigs\":[{\"Key\":\"FacebookConnectPopup\",\"ResourcePath\":\"Popups/Connect\"}]}",
                 "Popups/Connect.json", "{\"active\":false,\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"QuameVio.BubbleShooter.ConfirmCancelPopup\"}]}");
             UseCdnIdentifier();
-            CdnFolder();
+            var now = DateTime.UtcNow;
+            CdnFolder("ChallengeList.json", "{\"data\":[{\"ID\":\"current\",\"missionType\":0,\"MinVersion\":\"1.0.0\",\"numberOfPlayersToGetCrown\":100,\"startDateTime\":\""
+                + now.AddDays(-1).ToString("MM-dd-yyyy HH:mm:ss") + "\",\"endDateTime\":\"" + now.AddDays(1).ToString("MM-dd-yyyy HH:mm:ss") + "\",\"rewards\":[]}]}");
             m_servers = Servers();
             Launch();
             FbService.instance.InitService(); // as the title's Facebook button does
@@ -75,6 +77,49 @@ namespace QuameVio.Tests
             Assert.True(PlayerLoop.RunUntil(() => button.interactable, 30));
             Assert.True(badge.gameObject.activeSelf);
             Assert.True(string.IsNullOrEmpty(Player.facebookId));
+        }
+
+        [Fact]
+        public void TheMailOfAPlayerWhoseLoginWasRefusedIsEmptyAndAnswersAtOnce()
+        {
+            var inbox = new Inbox(FbService.instance); // as the HUD makes it
+            bool fetched = false;
+            inbox.FetchMessages(() => fetched = true);
+            Assert.True(fetched);
+            Assert.Equal(0, inbox.messageCount);
+            Assert.Empty(inbox.GetUnreadMessages());
+        }
+
+        [Fact]
+        public void TheChallengeLeaderboardShowsTheTopHundredOfTheCheatsPlayersAndThePlayersOwnRankBelow()
+        {
+            bool synced = false;
+            SmurfsSaveService.Instance.SyncPlayerData(ok => synced = ok); // as the title screen does
+            RunDownloads();
+            Assert.True(PlayerLoop.RunUntil(() => synced, 20));
+            Player.highestLevelCompletedIndex = MaxPlayableLevel.MaxLevelNumber - 1;
+            ChallengeManager.CheckWhichChallengeIsActive();
+            var challenge = ChallengeManager.GetCurrentChallengeState();
+            challenge.progress = 40;
+            ChallengeManager.SaveChallengeProgress(challenge);
+
+            new GameObject("Cheats").AddComponent<AddPlayersInChallengeCheat>().AddPlayers();
+            PlayerLoop.RunUntil(() => false, 260);
+
+            var item = Wired<HeftysLeaderboardItem>("Row");
+            item.gameObject.SetActive(false);
+            var board = Wired<HeftysChallengeLeaderboard>("Leaderboard", "m_itemPrefab", item);
+            var popup = Wired<HeftysChallengeLeaderboardPopup>("ChallengeLeaderboard", "m_heftysLeaderboard", board);
+            popup.InitPopup(challenge, Player.playerId, false);
+            NewPopupService.Instance.OpenAndGoToFrontOfQueue(popup);
+            var play = Get<Button>(popup, "m_playButton");
+            Assert.True(PlayerLoop.RunUntil(() => play.interactable, 30));
+
+            var rows = Get<Transform>(board, "m_content").Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.GetComponent<HeftysLeaderboardItem>()).ToList();
+            Assert.Equal(101, rows.Count);
+            Assert.Equal("1", Get<Text>(rows[0], "m_playerRank").text);
+            Assert.Equal("204", Get<Text>(rows[100], "m_playerRank").text);
+            Assert.Equal("40", Get<Text>(rows[100], "m_playerScore").text);
         }
     }
 }
