@@ -14,6 +14,9 @@ namespace UnityEngine
 {
     public static class JsonUtility
     {
+        /// <summary>The prefab being read from Resources, whose parts its fields may name with "./path".</summary>
+        [ThreadStatic] internal static Transform s_prefabRoot;
+
         static readonly JsonSerializerSettings s_settings = new JsonSerializerSettings
         {
             ContractResolver = new EngineContractResolver(),
@@ -117,7 +120,15 @@ namespace UnityEngine
 
             public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
             {
-                if (reader.TokenType == JsonToken.String) return Resources.Load((string)reader.Value, objectType);
+                if (reader.TokenType == JsonToken.String)
+                {
+                    string path = (string)reader.Value;
+                    if (s_prefabRoot == null || !(path == "." || path.StartsWith("./", StringComparison.Ordinal)))
+                        return Resources.Load(path, objectType);
+                    var t = path.Length > 2 ? s_prefabRoot.Find(path.Substring(2)) : s_prefabRoot;
+                    if (t == null) return null;
+                    return objectType == typeof(GameObject) ? t.gameObject : objectType == typeof(Transform) ? t : (object)t.GetComponent(objectType);
+                }
                 serializer.Deserialize(reader);
                 return existingValue;
             }

@@ -1,8 +1,9 @@
 // Stand-in for the Unity engine's Resources: reads the files under every Assets/**/Resources/ folder. A PNG or JPEG
 // loads as a Texture2D (or Sprite) of its size, a sound file as an AudioClip, another text or binary file as a
 // TextAsset; a ScriptableObject or a prefab is a .json file of serialized fields (read as JsonUtility reads them; a
-// prefab file lists "components" with their "$type" and "children"); a name with no file gives null, as the engine
-// does. Not the engine: a plain host that lets the game's code run headless.
+// prefab file lists "components" with their "$type" and "children", and a field may name another part of the same
+// prefab as "./path"); a name with no file gives null, as the engine does. Not the engine: a plain host that lets the
+// game's code run headless.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -181,7 +182,23 @@ namespace UnityEngine
             return go;
         }
 
+        /// <summary>Builds the objects and components first, then fills the fields, so that a field may name another
+        /// part of the same prefab ("./" the root, "./Child/Grandchild" below it).</summary>
         static GameObject BuildPrefab(JObject node, Transform parent)
+        {
+            var fields = new List<KeyValuePair<Component, JObject>>();
+            var root = BuildTree(node, parent, fields);
+            var outer = JsonUtility.s_prefabRoot;
+            JsonUtility.s_prefabRoot = root.transform;
+            try
+            {
+                foreach (var pair in fields) JsonUtility.FromJsonOverwrite(pair.Value.ToString(), pair.Key);
+            }
+            finally { JsonUtility.s_prefabRoot = outer; }
+            return root;
+        }
+
+        static GameObject BuildTree(JObject node, Transform parent, List<KeyValuePair<Component, JObject>> fields)
         {
             var go = NewPrefabObject((string)node["name"] ?? "Prefab");
             if (node["active"] != null) go.m_activeSelf = (bool)node["active"];
@@ -191,11 +208,10 @@ namespace UnityEngine
                 {
                     var type = JsonUtility.FindType((string)c["$type"]);
                     if (type == null) { Debug.LogError("Prefab component type not found: " + c["$type"]); continue; }
-                    var component = go.AddComponent(type);
-                    JsonUtility.FromJsonOverwrite(c.ToString(), component);
+                    fields.Add(new KeyValuePair<Component, JObject>(go.AddComponent(type), c));
                 }
             if (node["children"] is JArray children)
-                foreach (JObject child in children) BuildPrefab(child, go.transform);
+                foreach (JObject child in children) BuildTree(child, go.transform, fields);
             return go;
         }
     }

@@ -44,6 +44,26 @@ namespace QuameVio.Tests
             Assert.True(info);
         }
 
+        [Fact]
+        public void ToolTipComesFromTheServicePrefabDriftsUpAndFadesOverItsLifetimeAndIsCleanedAfter()
+        {
+            QuameVio.ToolTips.ToolTipService.CreateInstance();
+            var service = QuameVio.ToolTips.ToolTipService.instance;
+            var tip = service.GetToolTip<QuameVio.ToolTips.ToolTipText>("MaxSmurfText");
+            Assert.Same(tip, service.GetToolTip<QuameVio.ToolTips.ToolTipText>("MaxSmurfText"));
+            Assert.Same(service.TargetCanvas.transform, tip.transform.parent);
+
+            service.OpenAt(tip, new Vector2(10f, 20f));
+            var group = tip.GetComponent<CanvasGroup>();
+            Assert.True(PlayerLoop.RunUntil(() => Time.time > tip.lastUse + 0.1f, 200));
+            Assert.Equal(0f, group.alpha);
+            Assert.InRange(tip.transform.position.y, 78f, 82f);
+
+            service.CleanToolTips();
+            PlayerLoop.Frame();
+            Assert.False(tip);
+        }
+
         /// <summary>An object as a scene holds it: components added while inactive, their fields set, then woken.</summary>
         static GameObject SceneObject(string name, params (Type type, string fields)[] components)
         {
