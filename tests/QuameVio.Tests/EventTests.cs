@@ -73,7 +73,6 @@ namespace QuameVio.Tests
                 var player = SmurfsSaveService.Instance.playerData;
                 player.highestLevelCompletedIndex = 9;
                 RunDownloads();
-                SeasonalEventManager.Init();
 
                 Assert.Equal("first", player.activeSeasonalEventId);
                 Assert.DoesNotContain("second", player.seasonalEventsPlayed);

@@ -231,6 +231,7 @@ namespace QuameVio.Lannodex
                 m_seasonalEventDatabase = ScriptableObject.CreateInstance<SeasonalEventDatabase>();
                 string seasonalEventDatabaseJson = s_downloadManager.GetDownloadedFilePath(jsonFileName);
                 m_seasonalEventDatabase.LoadFromJson(seasonalEventDatabaseJson);
+                Init();
             }
         }
 
