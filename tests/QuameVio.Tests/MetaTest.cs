@@ -59,9 +59,9 @@ namespace QuameVio.Tests
         }
 
         /// <summary>Sets a field as the scene or the inspector sets it.</summary>
-        protected static void Set(object target, string field, object value) { Field(target.GetType(), field).SetValue(target, value); }
+        internal static void Set(object target, string field, object value) { Field(target.GetType(), field).SetValue(target, value); }
 
-        protected static T Get<T>(object target, string field) { return (T)Field(target.GetType(), field).GetValue(target); }
+        internal static T Get<T>(object target, string field) { return (T)Field(target.GetType(), field).GetValue(target); }
 
         /// <summary>A scene object holding the component, its fields set (name, then value) before it wakes.</summary>
         protected static T SceneObject<T>(string name, params object[] fieldThenValue) where T : Component
@@ -77,7 +77,7 @@ namespace QuameVio.Tests
         /// <summary>Gives the component's serialized fields these values (name, then value), and every other unset one
         /// an object of its own, as the prefab or scene holding the component does: engine objects (a child object, a
         /// component of the engine on a child of its own, a clip), empty arrays and lists.</summary>
-        protected static T Wire<T>(T component, params object[] fieldThenValue) where T : Component
+        internal static T Wire<T>(T component, params object[] fieldThenValue) where T : Component
         {
             for (int i = 0; i < fieldThenValue.Length; i += 2) Set(component, (string)fieldThenValue[i], fieldThenValue[i + 1]);
             for (var t = component.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
@@ -106,7 +106,7 @@ namespace QuameVio.Tests
         }
 
         /// <summary>A scene object holding the component, wired (see Wire) before it wakes.</summary>
-        protected static T Wired<T>(string name, params object[] fieldThenValue) where T : Component
+        internal static T Wired<T>(string name, params object[] fieldThenValue) where T : Component
         {
             var go = new GameObject(name, typeof(RectTransform));
             go.SetActive(false);
