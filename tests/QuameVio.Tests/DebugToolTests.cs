@@ -54,5 +54,33 @@ namespace QuameVio.Tests
             SmurfsSaveService.CreateInstance();
             Assert.True(Player.isTester);
         }
+
+        [Fact]
+        public void TheEventsEditorReadsTheTocOfItsEnvironmentAndFetchesAFileItLists()
+        {
+            CdnFolder("MinimapEventDatabase.json", "{\"events\":[]}");
+            using (var servers = Servers())
+            {
+                var cdn = servers.All.OfType<Servers.ContentCdn>().Single();
+                Environment.SetEnvironmentVariable("UNITY_HOSTS", Environment.GetEnvironmentVariable("UNITY_HOSTS") + ";cdn.content-host.example=127.0.0.1:" + cdn.Port); // the editor's CDN
+                QuameVio.Popups.NewPopupService.CreateInstance();
+                int tocs = 0;
+                var tool = SceneObject<QuameVio.Lannodex.EventsEditor.CDNEventsEditorTool>("EventsEditor");
+                tool.TOCDownloaded += () => tocs++;
+                string text = null;
+                tool.GetTextFromFile("MinimapEventDatabase.json", (ok, t) => text = ok + " " + t);
+                Assert.Equal("False TOC elements are absent.", text);
+                Assert.True(PlayerLoop.RunUntil(() => tocs == 1, 20));
+                Assert.Equal("Sandbox", PlayerPrefs.GetString("CurrentCdnEnvironmentForEventsEditor"));
+
+                tool.GetTextFromFile("MinimapEventDatabase.json", (ok, t) => text = ok + " " + t);
+                Assert.True(PlayerLoop.RunUntil(() => text == "True {\"events\":[]}", 20));
+
+                tool.CurrentCdnEnvironment = QuameVio.Lannodex.EventsEditor.CDNEventsEditorTool.CDNEnvironment.Production;
+                Assert.True(PlayerLoop.RunUntil(() => tocs == 2, 20));
+                Assert.Equal("Production", PlayerPrefs.GetString("CurrentCdnEnvironmentForEventsEditor"));
+                Assert.False(QuameVio.Popups.NewPopupService.Instance.LoadingIndicatorVisible);
+            }
+        }
     }
 }
