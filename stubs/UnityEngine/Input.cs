@@ -41,10 +41,11 @@ namespace UnityEngine
         public static bool multiTouchEnabled { get; set; } = true;
         public static Vector3 mousePosition { get; private set; }
 
-        /// <summary>Presses or releases a key (or mouse button, KeyCode.Mouse0..2) from this frame on, for tests.</summary>
+        /// <summary>Presses or releases a key (or mouse button, KeyCode.Mouse0..2) from this frame on (between frames, the
+        /// next), for tests.</summary>
         public static void SetKey(KeyCode key, bool held)
         {
-            if (GetKey(key) != held) s_keys[key] = (held, Time.frameCount);
+            if (GetKey(key) != held) s_keys[key] = (held, Time.frameCount + (PlayerLoop.CurrentPhase == PlayerLoop.Phase.Idle ? 1 : 0));
         }
 
         public static void SetMouseButton(int button, bool held) { SetKey(KeyCode.Mouse0 + button, held); }

@@ -16,7 +16,11 @@ namespace QuameVio.Tests
         public CollectionTests()
         {
             GameResources("PopupSettings.json", "{\"m_popupConfigs\":[{\"Key\":\"SmurfberryHarvestSequencePopup\",\"ResourcePath\":\"Popups/Harvest\"},"
-                    + "{\"Key\":\"RewardSequencePopup\",\"ResourcePath\":\"Popups/Reward\"},{\"Key\":\"NewLocationPopup\",\"ResourcePath\":\"Popups/NewLocation\"}]}",
+                    + "{\"Key\":\"RewardSequencePopup\",\"ResourcePath\":\"Popups/Reward\"},{\"Key\":\"NewLocationPopup\",\"ResourcePath\":\"Popups/NewLocation\"},"
+                    + "{\"Key\":\"CinematicPopup\",\"ResourcePath\":\"Popups/Cinematic\"}]}",
+                "Popups/Cinematic.json", "{\"active\":false,\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"QuameVio.Lannodex.CinematicPopup\"}]}",
+                "Localization.csv", System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "Assets", "Resources", "Localization.csv")).TrimEnd()
+                    + "\nCinema_Move,Drag {0} around!,,,,,,,\nCinema_Done,Well done.,,,,,,,\nNpc_Baker,Baker,,,,,,,\nNpc_Painter,Painter,,,,,,,\n",
                 "Popups/NewLocation.json", "{\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"NewLocationPopupView\",\"m_closeButtons\":[\"Popups/Close\"]}]}",
                 "Popups/Close.json", "{\"components\":[{\"$type\":\"UnityEngine.UI.Button\"}]}",
                 "Popups/Harvest.json", "{\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"SmurfberryHarvestSequencePopup\"}]}",
@@ -165,6 +169,38 @@ namespace QuameVio.Tests
             Assert.InRange(new DateTime(Player.NewLocationSaleEndTime) - ServerTime.GetCurrentServerDateTime(), TimeSpan.FromHours(47.9), TimeSpan.FromHours(48));
             Assert.Equal("FINISHED", fsm.Fsm.LastEvent.Name);
             Assert.Same(no, Enter(fsm, new IsLocationReadyForUnlock { yesEvent = yes, noEvent = no }));
+        }
+
+        [Fact]
+        public void TheFirstCollectionVisitPlaysItsCinematicOnceLineByLineOnEachTapWithTheSpeakersName()
+        {
+            var cinematics = Asset<CinematicDatabase>("{\"cinematicData\":[{\"cinematicId\":\"PapaMivilinFTUE_MoveMivilin\",\"dialogueLines\":["
+                + "{\"npcId\":\"npc_baker\",\"dialogue\":\"Cinema_Move\",\"data\":[\"Mivilin\"],\"portraitSide\":0},{\"npcId\":\"npc_painter\",\"dialogue\":\"Cinema_Done\",\"portraitSide\":1}]}]}");
+            var popup = Wire(NewPopupService.Instance.GetPopup<CinematicPopup>("CinematicPopup"), "m_smurfDb", SmurfDatabase.Instance,
+                "m_thumbnailDatabase", Asset<SmurfThumbnailIconDatabase>("{\"m_entries\":[]}")); // as its prefab holds it
+            var fsm = CollectionFsm("m_cinematicDatabase", cinematics);
+            Player.highestLevelCompletedIndex = 0;
+            var ftue = new MivilinMoveFTUEAction();
+            Enter(fsm, ftue);
+            PlayerLoop.RunUntil(() => false, 5);
+            Assert.Equal(("Drag Mivilin around!", "Baker"), (Get<Text>(popup, "m_leftDialogueText").text, Get<Text>(popup, "m_leftCharacterNameText").text));
+            Assert.Equal("", Get<Text>(popup, "m_rightDialogueText").text ?? "");
+
+            Input.SetKey(KeyCode.Mouse0, true);
+            PlayerLoop.RunUntil(() => false, 2);
+            Input.SetKey(KeyCode.Mouse0, false);
+            Assert.Equal(("Well done.", "Painter"), (Get<Text>(popup, "m_rightDialogueText").text, Get<Text>(popup, "m_rightCharacterNameText").text));
+            Assert.False(ftue.Finished);
+            PlayerLoop.Frame();
+            Input.SetKey(KeyCode.Mouse0, true);
+            Assert.True(PlayerLoop.RunUntil(() => ftue.Finished, 5));
+            Input.SetKey(KeyCode.Mouse0, false);
+            Assert.False(popup.isOn);
+            Assert.Contains(MivilinMoveFTUEAction.MIVILIN_MOVE_FTUE_KEY, Player.completedFtues);
+
+            var again = new MivilinMoveFTUEAction();
+            Enter(fsm, again);
+            Assert.True(again.Finished);
         }
     }
 }
