@@ -202,5 +202,21 @@ namespace QuameVio.Tests
             Enter(fsm, again);
             Assert.True(again.Finished);
         }
+
+        [Fact]
+        public void ANewPlayerIsToldApartAndGetsTheStarterCoinsAndBerriesOnce()
+        {
+            var coinShopFtue = Wired<CoinShopFtueManager>("CoinShopFtue");
+            var fsm = CollectionFsm("m_coinShopFtueManager", coinShopFtue);
+            Enter(fsm, new CheckIfNewPlayerAction());
+            Assert.True(coinShopFtue.isNewPlayer);
+            Enter(fsm, new AddNewPlayerCoinsMaybeAction());
+            Assert.Equal((500, 10), (Player.GetCoins(), Player.GetSmurfBerries()));
+
+            Enter(fsm, new AddNewPlayerCoinsMaybeAction());
+            Assert.Equal((500, 10), (Player.GetCoins(), Player.GetSmurfBerries()));
+            Enter(fsm, new CheckIfNewPlayerAction());
+            Assert.False(coinShopFtue.isNewPlayer);
+        }
     }
 }
