@@ -1,5 +1,7 @@
 using System;
+using QuameVio.BubbleShooter;
 using QuameVio.Lannodex;
+using QuameVio.Popups;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -38,6 +40,54 @@ namespace QuameVio.Tests
 
                 hud.Init(null);
                 Assert.False(hud.gameObject.activeSelf);
+            }
+        }
+
+        [Fact]
+        public void PayingToWinASeasonalEventCostsLessTheFurtherItGotAndNeedsTheCoins()
+        {
+            UseCdnIdentifier();
+            var now = DateTime.UtcNow;
+            CdnFolder("SeasonalEventDatabase.json", Encryption.Encrypt("{\"cohorts\":[{\"name\":\"CONTROL\",\"seasonalEvents\":[{\"ID\":\"season\",\"missionType\":0,"
+                + "\"requiredLevel\":1,\"amount\":10,\"basePayToWinCost\":200,\"startDateTime\":\"" + now.AddHours(-1).ToString("o") + "\",\"endDateTime\":\""
+                + now.AddHours(24).ToString("o") + "\",\"filesToDownload\":[]}]}]}"));
+            GameResources("PopupSettings.json", "{\"m_popupConfigs\":[{\"Key\":\"SeasonalEventPayToWinPopup\",\"ResourcePath\":\"Popups/PayToWin\"}]}",
+                "Popups/PayToWin.json", "{\"active\":false,\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"SeasonalEventPayToWinPopup\"}]}");
+            using (Servers())
+            {
+                Launch();
+                Player.highestLevelCompletedIndex = 9;
+                RunDownloads();
+                SeasonalEventManager.Init();
+                var state = SeasonalEventManager.GetCurrentSeasonalEventState();
+                state.progress = 4;
+                state.playerHasSeen = true;
+                SeasonalEventManager.SetNewSeasonalEventData(state);
+
+                var payToWin = Wire(NewPopupService.Instance.GetPopup<SeasonalEventPayToWinPopup>("SeasonalEventPayToWinPopup"), "m_progressMeter", Wired<ImageFillMeter>("Meter"),
+                    "m_iconDatabase", ScriptableObject.CreateInstance<IconDatabase>()); // as its prefab holds it
+                var hud = Wired<SeasonalEventHUD>("SeasonalEventHud", "m_progressMeter", Wired<ImageFillMeter>("Meter"), "m_timerTextGrade", Wired<GradientColor>("Grade"));
+                PlayerLoop.Frame();
+                SeasonalEventHUD.Initialize();
+                Assert.True(Get<Transform>(hud, "m_visualElements").gameObject.activeSelf);
+                Assert.Equal(0.4f, Get<ImageFillMeter>(hud, "m_progressMeter").fillAmount, 3);
+
+                SmurfInventory.AddCoins(150, CoinEffector.OTHER);
+                hud.PopPayToWinPopup();
+                Assert.True(payToWin.isOn);
+                Assert.Equal("160", Get<Text>(payToWin, "m_buttonAmountText").text);
+                PlayerLoop.RunUntil(() => false, 3);
+                Get<Button>(payToWin, "m_PayToWinButton").onClick.Invoke();
+                Assert.Equal(150, Player.GetCoins());
+                Assert.Equal(4, SeasonalEventManager.GetCurrentSeasonalEventState().progress);
+                Assert.Contains(SwrveComponent.Instance.SDK.Events, e => e.Key == "iam.shop.noCoinsPopup");
+
+                SmurfInventory.AddCoins(10, CoinEffector.OTHER);
+                Get<Button>(payToWin, "m_PayToWinButton").onClick.Invoke();
+                Assert.Equal(0, Player.GetCoins());
+                var paid = SeasonalEventManager.GetCurrentSeasonalEventState();
+                Assert.Equal((10, true), (paid.progress, paid.paidToWin));
+                Assert.False(payToWin.isOn);
             }
         }
     }
