@@ -247,6 +247,14 @@ namespace QuameVio.Tests
             return bubble;
         }
 
+        /// <summary>Lands the bubble where its flight ended, a world point.</summary>
+        protected IBubble LandAt(IBubble bubble, Vector2 point)
+        {
+            bubble.gameObject.transform.position = point;
+            Call(Shooter, "OnBubbleLauncherFinishedThrow", bubble, null);
+            return bubble;
+        }
+
         protected IBubble Land(BubbleColorMask color, int col, int row)
         {
             return Land(NewBubble(color), col, row);
@@ -286,6 +294,27 @@ namespace QuameVio.Tests
         protected Vector2 CellPosition(int col, int row)
         {
             return Board.GetWorldPosition(VectorHex.FromColumnRowCoordinates(col, row));
+        }
+
+        /// <summary>The side walls of the gameplay scene (layer 11) along the board's edges, and water (layer 12) above
+        /// it.</summary>
+        protected void Walls()
+        {
+            foreach (var (x, y, w, h, layer) in new[] { (-0.5f, -10f, 1f, 40f, 11), (11.5f, -10f, 1f, 40f, 11), (5.5f, 3f, 13f, 1f, 12) })
+            {
+                var wall = new GameObject(layer == 11 ? "Wall" : "Water") { layer = layer };
+                wall.transform.position = new Vector3(x, y, 0f);
+                wall.AddComponent<BoxCollider2D>().size = new Vector2(w, h);
+            }
+        }
+
+        /// <summary>Fills the queue and lets the player shoot, as the game's turn does.</summary>
+        protected void ReadyToShoot(int shots)
+        {
+            Queue.bubbleCount = shots;
+            while (Queue.bubbles.Length < Queue.size && Queue.bubbles.Length < shots && Queue.GenerateNextBubble()) { }
+            Queue.Reposition();
+            Shooter.InputEnabled = true;
         }
 
         /// <summary>Runs frames for this much game time.</summary>

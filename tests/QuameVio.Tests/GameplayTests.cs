@@ -115,5 +115,69 @@ namespace QuameVio.Tests
             Assert.True(PlayerLoop.RunUntil(() => Shooter.InputEnabled, 300));
             Assert.Equal((3, 3, 2, false), (Shooter.TurnCount, Queue.bubbleCount, Queue.bubbles.Length, Shooter.GameIsOver));
         }
+
+        [Fact]
+        public void AimBouncesOffTheSideWallsToStopACellShortOfTheBubbleItMeetsAndTheShotFliesThatPathToTheCellThere()
+        {
+            var level = Level(3, "rrrrrrrrrrr");
+            level.startingBubbles[0] = blue;
+            Play(level);
+            Walls();
+            var launcher = Shooter.BubbleLauncher;
+            Vector2 origin = Queue.GetPositionOfSpawnPoint(0), target = CellPosition(7, 0);
+            var mirrored = new Vector2(2 * 10.5f - target.x, target.y);
+
+            Assert.False(launcher.GetTrajectory(origin, new Vector2(1f, 0.45f), false, out var path));
+            Assert.False(launcher.GetTrajectory(origin, new Vector2(-1f, -3f), false, out path));
+            Assert.True(launcher.GetTrajectory(origin, mirrored - origin, false, out path));
+            var way = (mirrored - origin).normalized;
+            Assert.Equal(new[] { origin, origin + way * (5f / way.x), target - new Vector2(-way.x, way.y) }.Select(Round), path.WayPoints.Select(Round));
+            Assert.Same(At(7, 0), path.HitBubble);
+            Assert.True(launcher.GetTrajectory(origin, mirrored - origin, true, out path));
+            Assert.Null(path.HitBubble);
+            Assert.True(path.WayPoints.Last().y > 1f, "a shot that does not land passes the bubbles up to the water");
+
+            IBubble thrown = null;
+            launcher.BubbleThrownEvent += b => thrown = b;
+            ReadyToShoot(3);
+            Shoot(mirrored);
+            Assert.True(PlayerLoop.RunUntil(() => thrown != null && thrown.isOnBoard, 120));
+            Assert.Equal((7, 1, 2), (thrown.col, thrown.row, Queue.bubbleCount));
+        }
+
+        [Fact]
+        public void ALandingBubbleSnapsToTheNearestFreeCellPopsTheBubbleInAFullCornerJigglesTwoRingsThroughOccupiedCellsAndWakesTheLandedHandlers()
+        {
+            BubblePrefab<CoverBubble>(BubbleType.CoverBubble);
+            var level = Level(20, "rgbypr", ".......g");
+            level.bubbles.Add(Bubble(BubbleType.CoverBubble, 5, 0));
+            Play(level);
+            var cover = Board.GetCell(5, 0, 1);
+
+            var yellowShot = LandAt(NewBubble(yellow), CellPosition(0, 0) + new Vector2(0.1f, -0.3f));
+            Assert.Equal((0, 1), (yellowShot.col, yellowShot.row));
+            var red = At(0, 0);
+            var blueShot = LandAt(NewBubble(blue), CellPosition(0, 0));
+            Assert.True(red.isPopped);
+            Assert.Same(blueShot, At(0, 0));
+
+            var inner = At(4, 0).gameObject.transform;
+            var outer = At(7, 1).gameObject.transform;
+            Land(purple, 5, 1);
+            Assert.True(Shooter.CurrentlyJiggling);
+            Assert.NotEqual(CellPosition(4, 0), (Vector2)inner.position);
+            Assert.Equal(CellPosition(7, 1), (Vector2)outer.position);
+            Assert.True(cover.isScheduledToPop);
+            Assert.True(PlayerLoop.RunUntil(() => !Shooter.CurrentlyJiggling, 300));
+            Assert.Equal(CellPosition(4, 0), (Vector2)inner.position);
+            Assert.True(cover.isPopped);
+            Settle();
+            Assert.Equal(new[] { "bgbypr", "y....p.g" }, Rows());
+        }
+
+        static (float, float) Round(Vector2 v)
+        {
+            return ((float)System.Math.Round(v.x, 3), (float)System.Math.Round(v.y, 3));
+        }
     }
 }
