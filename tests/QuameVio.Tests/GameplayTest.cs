@@ -37,6 +37,7 @@ namespace QuameVio.Tests
         protected GameplayTest()
         {
             ResetStatic(typeof(BaseGameInitializer), "s_levelConfiguration");
+            ResetStatic(typeof(ABTesting), "m_instance");
             Set(Database, "m_bubblePrefabs", m_types.ToArray());
             Boosters.boosters = new BoosterData[0];
             Input.SetTouches();
@@ -200,13 +201,13 @@ namespace QuameVio.Tests
 
         /// <summary>The shooter as the game makes it for a level (SmurfsActualGame.InitializeBubbleShooter): an
         /// instance of the prefab given a board of its own, initialised, then loaded with the level.</summary>
-        protected SmurfsBubbleShooter Play(ILevelData level, int levelIndex = 20)
+        protected SmurfsBubbleShooter Play(ILevelData level, int levelIndex = 20, bool testing = false)
         {
             if (UnityEngine.EventSystems.EventSystem.current == null) new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             Shooter = UnityEngine.Object.Instantiate(ShooterPrefab()).GetComponent<SmurfsBubbleShooter>();
             Shooter.Board = UnityEngine.Object.Instantiate(BoardPrefab()).GetComponent<SmurfBoard>();
             Shooter.Init();
-            Shooter.Load(level, levelIndex, false);
+            Shooter.Load(level, levelIndex, testing);
             return Shooter;
         }
 

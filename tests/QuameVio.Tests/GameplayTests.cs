@@ -175,6 +175,39 @@ namespace QuameVio.Tests
             Assert.Equal(new[] { "bgbypr", "y....p.g" }, Rows());
         }
 
+        [Fact]
+        public void LoadGivesTheQueueTheLevelsStartingColoursThenWeightedOnesOnTheBoardTheCohortsShotCountAndRandomColoursByRandomizer()
+        {
+            CdnFolder("LevelTesting.csv", Encryption.Encrypt("Level,CONTROL\n21,7\n"));
+            Launched();
+            new GameObject("ABTestingCheck").AddComponent<ABTestingCheck>();
+            RunDownloads();
+            var level = Level(20, "", "", "rrgg", ".bb");
+            level.startingBubbles[0] = level.startingBubbles[1] = yellow;
+            level.colorWeights = new[] { new ColorWeightPair(red, 0), new ColorWeightPair(green, 1), new ColorWeightPair(yellow, 9), new ColorWeightPair(purple, 0) };
+            level.colorRandomizers = new[] { new ColorRandomizer(RandomType.r1, RandomMethod.once, 0, 0, 0, 0, 1, 1), new ColorRandomizer(RandomType.r2, RandomMethod.each, 0, 0, 0, 0, 0, 1) };
+            foreach (var (col, type, complement) in new[] { (4, "r1", false), (5, "r1", false), (6, "r1", true), (7, "r2", false) })
+                level.bubbles.Add(Bubble(BubbleType.NormalColored, col, 2, ("isRandomizable", true), ("randomType", type), ("isRandomComplement", complement), ("randomComplementMethod", complement ? "notOnce" : "undefined")));
+
+            Play(level, 20);
+            Assert.Equal((7, 24, 2), (Queue.bubbleCount, Board.rowCount, Shooter.FirstRowIndex));
+            Assert.Equal(Board.GetLocalPosition(VectorHex.FromColumnRowCoordinates(0, 2)).y, Board.ceiling.localPosition.y);
+            var drawn = new[] { At(4, 2), At(5, 2), At(6, 2), At(7, 2) }.Select(b => b.bubbleColorMask).ToArray();
+            Assert.Contains(drawn[0], new[] { purple, teal });
+            Assert.Equal(drawn[0], drawn[1]);
+            Assert.Equal(purple | teal, drawn[0] | drawn[2]);
+            Assert.Equal(teal, drawn[3]);
+            Shooter.StartGame();
+            Assert.True(PlayerLoop.RunUntil(() => Shooter.InputEnabled, 300));
+            var shots = Enumerable.Range(0, 7).Select(i => Queue.Dequeue().bubbleColorMask).ToArray();
+            Assert.Equal(new[] { yellow, yellow, green, green, green, green, green }, shots);
+            Assert.Null(Queue.activeBubble);
+
+            Assert.Equal(20, Play(level, 20, testing: true).BubbleQueue.bubbleCount);
+            BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.isInfinityMode, true);
+            Assert.Equal(20, Play(level, 20).BubbleQueue.bubbleCount);
+        }
+
         static (float, float) Round(Vector2 v)
         {
             return ((float)System.Math.Round(v.x, 3), (float)System.Math.Round(v.y, 3));
