@@ -208,6 +208,47 @@ namespace QuameVio.Tests
             Assert.Equal(20, Play(level, 20).BubbleQueue.bubbleCount);
         }
 
+        [Fact]
+        public void PopsAndDropsOfSingleColoursCountForTheQuestsAtTheLevelsEndTenInATurnLaunchFireworksAndObstaclesLeftDoNotHoldTheWin()
+        {
+            GameResources(SuperAnimation, StubAnimation);
+            Launched();
+            var quests = new System.Collections.Generic.List<(EQuestCategory, int)>();
+            QuestEventBus.EventPublished += (id, amount, param) => quests.Add(((EQuestCategory)id, amount));
+            var level = Level(2, "bbbbbbbbbbb", "rr", "y");
+            level.startingBubbles[0] = red;
+            level.startingBubbles[1] = blue;
+            Play(level);
+            Set(Shooter, "m_fireworksVFX", Prefab("Fireworks"));
+            int fireworks = 0;
+            Shooter.BonusFireworksStartedEvent += () => fireworks++;
+            int nonThrown = -1;
+            Shooter.TurnEndEvent += () => nonThrown = Shooter.nonThrownBubblesPoppedThisTurn;
+            Shooter.StartGame();
+
+            Shoot(CellPosition(1, 1));
+            Assert.True(PlayerLoop.RunUntil(() => Shooter.TurnCount == 2, 300));
+            Assert.Equal((4, 3, 0), (Shooter.bubblesPoppedThisLevel, nonThrown, fireworks));
+            Assert.Equal(new[] { "bbbbbbbbbbb" }, Rows());
+            Shoot(CellPosition(5, 0));
+            Assert.True(PlayerLoop.RunUntil(() => Shooter.GameIsOver, 300));
+            Assert.Equal(1, fireworks);
+            Assert.Equal(new[] { (EQuestCategory.BubblesRemoved, 16), (EQuestCategory.RedBubblePopped, 3), (EQuestCategory.BlueBubblePopped, 12), (EQuestCategory.CompletedLevels, 1) },
+                quests.Where(q => q.Item1 != EQuestCategory.FuzzlesObtained));
+
+            BubblePrefab<WoodBubble>(200);
+            BubblePrefab<ColoredBubble>(BubbleType.EightColorBubble);
+            level = Level(2, "rr");
+            level.bubbles.Add(Bubble(200, 2, 0));
+            Play(level);
+            Assert.False(Shooter.IsGameWon());
+            Land(red, 0, 1);
+            Settle();
+            Assert.True(Shooter.IsGameWon());
+            Board.SetCell(3, 0, NewBubble(yellow, BubbleType.EightColorBubble));
+            Assert.False(Shooter.IsGameWon());
+        }
+
         static (float, float) Round(Vector2 v)
         {
             return ((float)System.Math.Round(v.x, 3), (float)System.Math.Round(v.y, 3));
