@@ -249,6 +249,50 @@ namespace QuameVio.Tests
             Assert.False(Shooter.IsGameWon());
         }
 
+        [Fact]
+        public void ABoosterGoesToTheFrontOfTheQueueWithAShotMoreAndBackBlocksTheSuperWhileLoadedAndAColourClearClearsTheColourItHits()
+        {
+            BubblePrefab<HorizontalZapBubble>(BubbleType.HorizontalZapBubble);
+            BubblePrefab<BombBubble>(BubbleType.SuperBubble);
+            Set(BubblePrefab<ColorClearBoosterBubble>(BubbleType.ColorClearBooster).GetComponent<ColorClearBoosterBubble>(), "popEffectPrefabPairs", new ColorGameObjectPair[0]);
+            var level = Level(3, "rrggbbgg", "..........", ".g");
+            level.startingBubbles[0] = level.startingBubbles[1] = yellow;
+            Play(level);
+            Walls();
+            ReadyToShoot(3);
+
+            Shooter.ActivateHorizontalZap();
+            Assert.Equal((4, BubbleType.HorizontalZapBubble, 3), (Queue.bubbleCount, Queue.activeBubble.bubbleType, Queue.bubbles.Length));
+            Assert.True(Shooter.IsBoosterActive(BoosterType.HorizontalZap));
+            Shooter.super.Fill();
+            Shooter.ActivateSuper();
+            Assert.Equal((4, BubbleType.HorizontalZapBubble), (Queue.bubbleCount, Queue.activeBubble.bubbleType));
+            Shooter.DeactivateHorizontalZap();
+            Assert.Equal((3, yellow, 2), (Queue.bubbleCount, Queue.activeBubble.bubbleColorMask, Queue.bubbles.Length));
+            Assert.False(Shooter.IsAnyBoosterActive());
+            Shooter.ActivateSuper();
+            Assert.Equal((4, BubbleType.SuperBubble, 0f), (Queue.bubbleCount, Queue.activeBubble.bubbleType, Shooter.super.fillValue));
+            Shooter.ActivateSuper();
+            Assert.Equal(4, Queue.bubbleCount);
+
+            Play(level);
+            Walls();
+            ReadyToShoot(3);
+            Shooter.ActivateColorClearBoosterBubble();
+            Assert.All(Board.cells, b => Assert.Equal(20, b.gameObject.layer));
+            Shooter.DeactivateColorClearBoosterBubble();
+            Assert.All(Board.cells, b => Assert.Equal(8, b.gameObject.layer));
+            Shooter.ActivateColorClearBoosterBubble();
+            IBubble thrown = null;
+            Shooter.BubbleLauncher.BubbleThrownEvent += b => thrown = b;
+            Shoot(CellPosition(2, 0));
+            Assert.True(PlayerLoop.RunUntil(() => thrown != null && (thrown.isOnBoard || thrown.isPopped), 120));
+            Assert.All(Board.cells, b => Assert.Equal(8, b.gameObject.layer));
+            Assert.Equal((2, 0, 2), (thrown.col, thrown.row, thrown.layer));
+            Settle();
+            Assert.Equal(new[] { "rr..bb" }, Rows());
+        }
+
         static (float, float) Round(Vector2 v)
         {
             return ((float)System.Math.Round(v.x, 3), (float)System.Math.Round(v.y, 3));
