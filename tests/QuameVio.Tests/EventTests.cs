@@ -94,5 +94,87 @@ namespace QuameVio.Tests
                 Assert.Equal("b-only", ActiveSeasonalEvent.seasonalEventData.ID);
             }
         }
+
+        static string Challenge(string id, double startHours, double endHours)
+        {
+            return "{\"ID\":\"" + id + "\",\"missionType\":0,\"MinVersion\":\"1.0.0\",\"numberOfPlayersToGetCrown\":100,\"startDateTime\":\"" + s_now.AddHours(startHours).ToString("MM-dd-yyyy HH:mm:ss")
+                + "\",\"endDateTime\":\"" + s_now.AddHours(endHours).ToString("MM-dd-yyyy HH:mm:ss") + "\",\"rewards\":[{\"from\":1,\"to\":10,\"amount\":3},{\"from\":11,\"to\":100,\"amount\":1}]}";
+        }
+
+        [Fact]
+        public void ChallengeOpensAfterTheLastLevelPostsTheScoreAndCountsCrownsByRank()
+        {
+            CdnFolder("ChallengeList.json", "{\"data\":[" + string.Join(",", Challenge("past", -48, -24), Challenge("current", -24, 24), Challenge("next", 24, 48)) + "]}");
+            using (Servers())
+            {
+                Launch();
+                bool synced = false;
+                SmurfsSaveService.Instance.SyncPlayerData(ok => synced = ok); // as the title screen does
+                var player = SmurfsSaveService.Instance.playerData;
+                player.highestLevelCompletedIndex = MaxPlayableLevel.MaxLevelNumber - 3;
+                RunDownloads();
+                Assert.True(PlayerLoop.RunUntil(() => synced, 20));
+                player = SmurfsSaveService.Instance.playerData;
+                ChallengeManager.CheckWhichChallengeIsActive();
+                Assert.True(string.IsNullOrEmpty(player.activeChallengeId));
+
+                player.highestLevelCompletedIndex = MaxPlayableLevel.MaxLevelNumber - 1;
+                ChallengeManager.CheckWhichChallengeIsActive();
+                Assert.Equal("current", player.activeChallengeId);
+                Assert.True(ChallengeManager.challengeIsInProgress);
+
+                var state = ChallengeManager.GetCurrentChallengeState();
+                state.progress = 40;
+                ChallengeManager.SaveChallengeProgress(state);
+                PlayerLoop.RunUntil(() => false, 5);
+                int rank = 0;
+                SmurfsDynamoDB.Instance.GetChallengeRankForPlayer("current", player.playerId, (ok, data) => rank = data.playerRank); // as the end popup asks
+                Assert.True(PlayerLoop.RunUntil(() => rank == 1, 10));
+                Assert.Equal(3, ChallengeManager.GetNumberOfCrownsBasedOnRank(rank));
+                Assert.Equal(1, ChallengeManager.GetNumberOfCrownsBasedOnRank(50));
+                Assert.Equal(0, ChallengeManager.GetNumberOfCrownsBasedOnRank(101));
+                Assert.False(ChallengeManager.ShouldRewardPlayerIfChallengeComplete());
+            }
+        }
+
+        static string Minimap(string id, double startHours, double endHours, int level, params string[] levels)
+        {
+            return "{\"ID\":\"" + id + "\",\"minVersion\":\"1.0.0\",\"requiredLevel\":" + level + ",\"startDateTime\":\"" + Date(startHours) + "\",\"endDateTime\":\"" + Date(endHours)
+                + "\",\"levelsFileList\":[\"" + string.Join("\",\"", levels) + "\"],\"rewardPool\":[\"npc_unknown\",\"npc_painter\",\"npc_farmer\"],\"hoursBeforeComingSoon\":0}";
+        }
+
+        [Fact]
+        public void MinimapEventStartsTheFirstUnplayedCurrentOneForThePlayersLevelOpensItsLevelsInOrderAndRewardsAnUnownedCharacter()
+        {
+            CdnFolder("MinimapEventDatabase.json", Encryption.Encrypt("[{\"name\":\"CONTROL\",\"minimapEvents\":[" + string.Join(",",
+                Minimap("played", -2, 20, 1, "mm_a.bytes"), Minimap("current", -1, 20, 5, "mm_a.bytes", "mm_b.bytes"), Minimap("next", -1, 30, 1, "mm_a.bytes")) + "]}]"),
+                "mm_a.bytes", "a", "mm_b.bytes", "b");
+            using (Servers())
+            {
+                Launch();
+                var player = SmurfsSaveService.Instance.playerData;
+                player.minimapEventsPlayed.Add("played");
+                player.highestLevelCompletedIndex = 2;
+                RunDownloads();
+                var events = QuameVio.MinimapEvent.MinimapEventManager.Instance;
+                Assert.Null(events.GetActiveOrUpcomingEvent());
+
+                player.highestLevelCompletedIndex = 9;
+                Assert.Equal("current", events.GetActiveOrUpcomingEvent().ID);
+                Assert.Equal("current", player.activeMinimapEventId);
+                Assert.True(events.IsUserAllowedToPlayLevel(1));
+                Assert.False(events.IsUserAllowedToPlayLevel(2));
+                events.RecordLevelWin(1);
+                events.RecordLevelLoss();
+                Assert.True(events.IsUserAllowedToPlayLevel(2));
+                Assert.False(events.ShouldRewardUserForTheCurrentEvent());
+                events.RecordLevelWin(2);
+                Assert.True(events.ShouldRewardUserForTheCurrentEvent());
+                Assert.Equal("npc_painter", events.GetNpcReward(events.GetActiveOrUpcomingEvent()));
+
+                events.CompleteCurrentEvent();
+                Assert.Equal("next", events.GetActiveOrUpcomingEvent().ID);
+            }
+        }
     }
 }
