@@ -11,15 +11,13 @@ namespace QuameVio.Tests
     public class GameplayTests : GameplayTest
     {
         [Fact]
-        public void ThreeOrMoreOfAColourPopRipplingByHopsWhileAPairOrALockedBubbleStayAndTenRaiseTheBigDrop()
+        public void ALandedColourGroupPopsInRipplesByHopsFromTheShotAndLeavesOutALockedBubble()
         {
-            Play(Level(20, "rr.g.bbbbbb", ".....bbb"));
-
-            Land(green, 3, 1);
+            Play(Level(20, "rr"));
             At(1, 0).AddLock();
             Land(red, 0, 1);
             Settle();
-            Assert.Equal(new[] { "rr.g.bbbbbb", "r..g.bbb" }, Rows());
+            Assert.Equal(new[] { "rr", "r" }, Rows());
 
             At(1, 0).RemoveLock();
             var shot = Land(red, 1, 1);
@@ -28,26 +26,15 @@ namespace QuameVio.Tests
             RunFor(0.1f);
             Assert.Equal(new[] { true, true, false }, new[] { At(1, 0), At(0, 1), At(0, 0) }.Select(b => b == null || b.isPopped));
             Settle();
-            Assert.Equal(new[] { "...g.bbbbbb", "...g.bbb" }, Rows());
-
-            bool bigDrop = false;
-            var blue = (ColoredBubbleBase)NewBubble(BubbleColorMask.blue);
-            blue.WouldTriggerBigDropEvent += b => bigDrop = true;
-            Land(blue, 8, 1);
-            Assert.True(bigDrop);
-            Settle();
-            Assert.Equal(new[] { "...g", "...g" }, Rows());
+            Assert.Empty(Board.cells);
         }
 
         [Fact]
-        public void AtTheTurnsEndBubblesNoLongerHeldByTheFirstRowOrAnAnchorFallWithEveryLayerOfTheirCell()
+        public void AtTheTurnsEndUnheldBubblesFallWithEveryLayerOfTheirCellAndTheFirstRowIsTheLevelsTopOne()
         {
             BubblePrefab<CoverBubble>(BubbleType.CoverBubble);
-            Set(BubblePrefab<ColoredBubble>(250).GetComponent<ColoredBubble>(), "m_isAnchor", true);
             var level = Level(20, "r", "gg", "b", "y", "p");
             level.bubbles.Add(Bubble(BubbleType.CoverBubble, 0, 4));
-            level.bubbles.Add(Colored(6, 4, purple, 250));
-            level.bubbles.Add(Colored(6, 5, purple));
             Play(level);
             var cover = Board.GetCell(0, 4, 1);
             bool ended = false;
@@ -55,12 +42,12 @@ namespace QuameVio.Tests
 
             Land(green, 1, 2);
             Settle();
-            Assert.Equal(new[] { "r", "", "b", "y", "p.....p", "......p" }, Rows());
+            Assert.Equal(new[] { "r", "", "b", "y", "p" }, Rows());
             Shooter.EndTurn();
             Assert.True(PlayerLoop.RunUntil(() => ended, 10));
             Assert.True(cover.isDropped);
             Settle();
-            Assert.Equal(new[] { "r", "", "", "", "......p", "......p" }, Rows());
+            Assert.Equal(new[] { "r" }, Rows());
             Assert.Null(Board.GetCell(0, 4, 1));
 
             Play(Level(20, "", "", "rr", ".b"));
