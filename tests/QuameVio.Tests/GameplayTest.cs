@@ -165,6 +165,36 @@ namespace QuameVio.Tests
             return board;
         }
 
+        /// <summary>The gameplay scene's initializer as the scene holds it (game prefab with the shooter prefab and its
+        /// databases, board prefab, the scene's heart service); it starts the game the next frame.</summary>
+        protected SmurfGameInitializer GameplayScene()
+        {
+            var game = Prefab("Game", typeof(SmurfsActualGame)).GetComponent<SmurfsActualGame>();
+            Set(game, "m_bubbleShooterPrefab", ShooterPrefab().GetComponent<SmurfsBubbleShooter>());
+            var smurfs = ScriptableObject.CreateInstance<SmurfDatabase>();
+            smurfs.decorationDataCollection = new List<DecorationData>();
+            Set(game, "m_smurfDatabase", smurfs);
+            Set(game, "m_boosterDatabase", Boosters);
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            var scene = new GameObject("GameInitializer");
+            scene.SetActive(false);
+            var initializer = scene.AddComponent<SmurfGameInitializer>();
+            Set(initializer, "gamePrefab", game);
+            Set(initializer, "m_boardPrefab", BoardPrefab().GetComponent<SmurfBoard>());
+            Set(initializer, "m_monoHeartService", Hearts = new GameObject("HeartService").AddComponent<QuameVio.ExampleProject.HeartService>());
+            scene.SetActive(true);
+            return initializer;
+        }
+
+        protected QuameVio.ExampleProject.HeartService Hearts;
+
+        /// <summary>Runs frames until the game the scene started waits for the first shot.</summary>
+        protected SmurfsActualGame WaitForGame()
+        {
+            Xunit.Assert.True(PlayerLoop.RunUntil(() => (Shooter = UnityEngine.Object.FindObjectOfType<SmurfsBubbleShooter>()) != null && Shooter.InputEnabled, 600), "the game did not start");
+            return UnityEngine.Object.FindObjectOfType<SmurfsActualGame>();
+        }
+
         /// <summary>A level made in code: rows of colours written as letters (r, y, g, b, p, t; '.' for none; odd
         /// rows are one cell shorter), a bubble count, all six colours weighted alike.</summary>
         protected static SmurfsLevelData Level(short bubbleCount, params string[] rows)

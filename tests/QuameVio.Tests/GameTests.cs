@@ -1,0 +1,73 @@
+using FullInspector;
+using QuameVio.BubbleShooter;
+using QuameVio.ExampleProject;
+using QuameVio.Lannodex;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using static QuameVio.BubbleShooter.BubbleColorMask;
+
+namespace QuameVio.Tests
+{
+    /// <summary>The gameplay scene's game: which level it plays, how it starts, what a win saves, hearts on leaving.</summary>
+    public class GameTests : GameplayTest
+    {
+        static string Json(SmurfsLevelData level)
+        {
+            return SerializationHelpers.SerializeToContent<SmurfsLevelData, JsonNetSerializer>(level);
+        }
+
+        static SmurfsLevelData OneShotLevel()
+        {
+            var level = Level(3, "rr");
+            level.startingBubbles[0] = red;
+            return level;
+        }
+
+        [Fact]
+        public void TheIntroCutsceneStartsTheFirstMissionOnTheTransientLevelWhichOpensNoPopupAndCostsNoHeart()
+        {
+            GameResources(SuperAnimation, StubAnimation, "LannodexLevelData/level_0.txt", Json(OneShotLevel()));
+            Launched();
+            SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "SmurfsGameplay") GameplayScene(); };
+
+            new GameObject("CutsceneDirector").AddComponent<CutsceneDirector>().SwitchScenes();
+            var game = WaitForGame();
+            var player = SmurfsSaveService.Instance.playerData;
+            Assert.Equal(("FindSmurfette", -1, -1), (player.currentMissionId, player.lastLevelCompleted, game.levelIndex));
+            Assert.Equal(new[] { "rr" }, Rows());
+            Assert.True(Shooter.super.supersAreEnabled);
+            Assert.Null(QuameVio.Popups.NewPopupService.Instance.activePopup);
+
+            PlayerLoop.Broadcast("OnApplicationPause", true);
+            Assert.Equal(5, Hearts.heartsRemaining);
+        }
+
+        [Fact]
+        public void LeavingALevelCostsAHeartGivenBackOnReturnAndAWinSavesTheProgressBerriesAndScore()
+        {
+            GameResources(SuperAnimation, StubAnimation, "LannodexLevelData/level_10.txt", Json(OneShotLevel()));
+            Launched();
+            var player = SmurfsSaveService.Instance.playerData;
+            player.highestLevelCompletedIndex = 12;
+            int berries = player.GetSmurfBerries();
+            BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.levelIndexKey, 9);
+            BaseGameInitializer.SetLevelConfiguration(SmurfGameInitializer.isReplayKey, true);
+            GameplayScene();
+            var game = WaitForGame();
+            Assert.Equal(9, game.levelIndex);
+
+            PlayerLoop.Broadcast("OnApplicationPause", true);
+            PlayerLoop.Broadcast("OnApplicationFocus", false);
+            Assert.Equal(4, Hearts.heartsRemaining);
+            PlayerLoop.Broadcast("OnApplicationFocus", true);
+            Assert.Equal(5, Hearts.heartsRemaining);
+
+            Shoot(CellPosition(1, 0));
+            Assert.True(PlayerLoop.RunUntil(() => Shooter.GameIsOver, 300));
+            Assert.Equal((12, 10, berries + 1 + 2, 230), (player.highestLevelCompletedIndex, player.lastLevelCompleted, player.GetSmurfBerries(), player.highScore));
+            PlayerLoop.Broadcast("OnApplicationPause", true);
+            Assert.Equal(5, Hearts.heartsRemaining);
+        }
+    }
+}
