@@ -1,3 +1,4 @@
+using System.Linq;
 using FullInspector;
 using QuameVio.BubbleShooter;
 using QuameVio.ExampleProject;
@@ -68,6 +69,39 @@ namespace QuameVio.Tests
             Assert.Equal((12, 10, berries + 1 + 2, 230), (player.highestLevelCompletedIndex, player.lastLevelCompleted, player.GetSmurfBerries(), player.highScore));
             PlayerLoop.Broadcast("OnApplicationPause", true);
             Assert.Equal(5, Hearts.heartsRemaining);
+        }
+
+        [Fact]
+        public void TheSceneTakesAGymLevelOnceBeforeAllElseAndTheEditorsTestFileGoesToATestGameWithItsOwnShotCountAndRowNumbers()
+        {
+            GameResources(SuperAnimation, StubAnimation);
+            Launched();
+            var gym = Level(4, "g");
+            gym.startingBubbles[0] = green;
+            BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.isGymLevel, true);
+            BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.gymDataKey, gym);
+            BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.isInfinityMode, true);
+            BaseGameInitializer.SetLevelConfiguration(SmurfGameInitializer.isReplayKey, true);
+            GameplayScene();
+            WaitForGame();
+            Assert.Equal(new[] { "g" }, Rows());
+            Assert.False(BaseGameInitializer.GetLevelConfiguration<bool>(BaseGameInitializer.isGymLevel));
+            Assert.Null(BaseGameInitializer.GetLevelConfiguration<ILevelData>(BaseGameInitializer.gymDataKey));
+
+            string file = System.IO.Path.Combine(DataPath, "edited.txt");
+            System.IO.File.WriteAllText(file, Encryption.Encrypt(Json(Level(7, "ry", ".b", "p"))));
+            BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.isTestingKey, true);
+            BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.levelAbsoluteFilepathKey, file);
+            SceneManager.LoadScene("SmurfsGameplay");
+            PlayerLoop.Frame();
+            GameplayScene();
+            PlayerLoop.Frame();
+            var test = Object.FindObjectOfType<SmurfsTestGame>();
+            Assert.NotNull(test);
+            Shooter = Object.FindObjectOfType<SmurfsBubbleShooter>();
+            Assert.Equal(new[] { "ry", ".b", "p" }, Rows());
+            Assert.Equal(7, Queue.bubbleCount);
+            Assert.Equal(new[] { "3", "2", "1" }, Board.bubbleContainer.GetComponentsInChildren<UnityEngine.UI.Text>().Select(t => t.text));
         }
     }
 }

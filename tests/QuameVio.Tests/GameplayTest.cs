@@ -157,6 +157,9 @@ namespace QuameVio.Tests
             ceiling.AddComponent<SpriteRenderer>().material = new Material((Shader)null);
             var smurfBoard = board.GetComponent<SmurfBoard>();
             Set(smurfBoard, "m_ceiling", ceiling.transform);
+            var marker = Prefab("RowMarker");
+            new GameObject("Number").AddComponent<UnityEngine.UI.Text>().transform.SetParent(marker.transform, false);
+            Set(smurfBoard, "m_rowMarkerPrefab", marker);
             var animParent = new GameObject("SmurfAnim");
             animParent.transform.SetParent(board.transform, false);
             Set(smurfBoard, "m_smurfAnimParent", animParent.transform);
@@ -180,6 +183,9 @@ namespace QuameVio.Tests
             scene.SetActive(false);
             var initializer = scene.AddComponent<SmurfGameInitializer>();
             Set(initializer, "gamePrefab", game);
+            var testGame = Prefab("TestGame", typeof(SmurfsTestGame)).GetComponent<SmurfsTestGame>();
+            Set(testGame, "m_bubbleShooterPrefab", Get(game, "m_bubbleShooterPrefab"));
+            Set(initializer, "testPrefab", testGame);
             Set(initializer, "m_boardPrefab", BoardPrefab().GetComponent<SmurfBoard>());
             Set(initializer, "m_monoHeartService", Hearts = new GameObject("HeartService").AddComponent<QuameVio.ExampleProject.HeartService>());
             scene.SetActive(true);
