@@ -103,5 +103,41 @@ namespace QuameVio.Tests
             Assert.Equal(7, Queue.bubbleCount);
             Assert.Equal(new[] { "3", "2", "1" }, Board.bubbleContainer.GetComponentsInChildren<UnityEngine.UI.Text>().Select(t => t.text));
         }
+
+        [Fact]
+        public void ChosenPreLevelBoostersAreTakenFromTheInventoryAndPlayedBeforeTheFirstShotAfterTheStreaksRewardsFromItsStepDown()
+        {
+            GameResources(SuperAnimation, StubAnimation, "LannodexLevelData/level_10.txt", Json(Level(5, "rrrrrrrrrrr", "bbbbbbbbbb")));
+            UseCdnIdentifier();
+            CdnFolder("StreakEventsDatabase.json", Encryption.Encrypt("[{\"cohort\":\"CONTROL\",\"events\":[{\"id\":\"on\",\"minVersion\":\"1.0.0\",\"requiredLevel\":1,"
+                + "\"startDate\":\"" + System.DateTime.UtcNow.AddHours(-1).ToString("o") + "\",\"hourDuration\":48,\"streakLoseType\":1,"
+                + "\"firstStreakReward\":{\"booster\":\"MoreBubbles\",\"quantity\":1},\"secondStreakReward\":{\"booster\":\"HorizontalZap\",\"quantity\":1},"
+                + "\"thirdStreakReward\":{\"booster\":\"IncreasedSuperFillRate\",\"quantity\":1}}]}]"));
+            Launched();
+            RunDownloads();
+            BubblePrefab<HorizontalZapBubble>(BubbleType.HorizontalZapBubble);
+            BubblePrefab<WoodBubble>(BubbleType.Star);
+            var player = SmurfsSaveService.Instance.playerData;
+            player.currentStreakEventId = "on";
+            player.currentStreakProgress = 2;
+            foreach (var booster in new[] { BoosterType.MoreBubbles, BoosterType.StarShower, BoosterType.SuperFill }) player.boosterInventory.Add(booster, 1);
+            int used = player.totalBoostersUsed;
+            var quests = new System.Collections.Generic.List<EQuestCategory>();
+            QuestEventBus.EventPublished += (id, amount, param) => quests.Add((EQuestCategory)id);
+            BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.levelIndexKey, 9);
+            BaseGameInitializer.SetLevelConfiguration(SmurfGameInitializer.isReplayKey, true);
+            BaseGameInitializer.SetLevelConfiguration(SmurfGameInitializer.startBoostersKey,
+                new System.Collections.Generic.HashSet<BoosterType> { BoosterType.SuperFill, BoosterType.StarShower, BoosterType.MoreBubbles });
+            GameplayScene();
+            WaitForGame();
+
+            Assert.Equal((0, 0, 0, used + 3), (player.boosterInventory.GetQuantity(BoosterType.MoreBubbles), player.boosterInventory.GetQuantity(BoosterType.StarShower),
+                player.boosterInventory.GetQuantity(BoosterType.SuperFill), player.totalBoostersUsed));
+            Assert.Equal(new[] { EQuestCategory.UsedSpareBubbleBooster, EQuestCategory.UsedStarShowerBooster, EQuestCategory.UsedSuperChargedBooster }, quests);
+            Assert.Equal((5, 21), (Board.cells.Count(b => b.bubbleType == BubbleType.Star), Board.cells.Length));
+            Assert.Equal(1f, Shooter.super.fillValue);
+            Assert.Equal((5 + 3 + 1 + 3, BubbleType.HorizontalZapBubble), (Queue.bubbleCount, Queue.activeBubble.bubbleType));
+            Assert.True(Shooter.IsStreakBooster(Queue.activeBubble));
+        }
     }
 }

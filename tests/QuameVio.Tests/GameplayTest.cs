@@ -145,6 +145,9 @@ namespace QuameVio.Tests
             Set(smurfs, "m_bubbleLauncherPrefab", launcher.GetComponent<BubbleLauncher>());
             Set(smurfs, "m_superManager", shooter.GetComponent<SuperManager>());
             Set(smurfs, "m_boosterDatabase", Boosters);
+            foreach (var effect in new[] { "m_moreBubblesAnimationPrefab", "m_streakVerticalZapBoosterAnimPrefab", "m_streakHorizontalZapBoosterAnimPrefab",
+                "m_streakSuperFillBoosterAnimPrefab", "m_starBubbleIntroVFXPrefab" })
+                Set(smurfs, effect, Prefab(effect.Substring(2)));
             return shooter;
         }
 
@@ -187,6 +190,7 @@ namespace QuameVio.Tests
             Set(testGame, "m_bubbleShooterPrefab", Get(game, "m_bubbleShooterPrefab"));
             Set(initializer, "testPrefab", testGame);
             Set(initializer, "m_boardPrefab", BoardPrefab().GetComponent<SmurfBoard>());
+            Set(initializer, "m_starShowerBackgroundAnimator", new GameObject("StarShowerBackground").AddComponent<Animator>());
             Set(initializer, "m_monoHeartService", Hearts = new GameObject("HeartService").AddComponent<QuameVio.ExampleProject.HeartService>());
             scene.SetActive(true);
             return initializer;
