@@ -280,6 +280,48 @@ namespace QuameVio.Tests
             Assert.Equal(new[] { "rr..bb" }, Rows());
         }
 
+        [Fact]
+        public void PopsOfTheSuperColourFillTheMeterWhenTheirEffectReachesItButNotThoseOfASuperShot()
+        {
+            var effect = Prefab("PopEffect", typeof(ParticleSystem), typeof(MivilinGenericPopEffectPoolable));
+            var target = new GameObject("ParticleTarget");
+            target.transform.SetParent(effect.transform, false);
+            Set(effect.GetComponent<MivilinGenericPopEffectPoolable>(), "m_parentParticleSystem", effect.GetComponent<ParticleSystem>());
+            Set(effect.GetComponent<MivilinGenericPopEffectPoolable>(), "m_particleTarget", target.AddComponent<ParticleTarget2>());
+            Set(BubblePrefab<ColoredBubble>(BubbleType.NormalColored).GetComponent<ColoredBubble>(), "m_popEffectPrefab", effect);
+            BubblePrefab<BombBubble>(BubbleType.SuperBubble);
+            var hud = new GameObject("SuperMeterHud");
+            hud.SetActive(false);
+            var orb = new GameObject("Orb").AddComponent<UnityEngine.UI.Image>();
+            orb.transform.SetParent(hud.transform, false);
+            orb.transform.position = new Vector3(9f, -15f, 0f);
+            Set(hud.AddComponent<Lannodex.SuperMeterHud>(), "m_meterOrbImage", orb);
+            hud.SetActive(true);
+            var level = Level(3, "rrbbrr");
+            level.SmurfsData.SuperBubblesRequired = 3;
+            level.startingBubbles[0] = blue;
+            level.startingBubbles[1] = red;
+            Play(level);
+            Walls();
+            int filled = 0;
+            Shooter.super.SuperCompletelyFilled += () => filled++;
+            ReadyToShoot(3);
+
+            Shoot(CellPosition(2, 0));
+            RunFor(1f);
+            Assert.Equal((0f, "rr..rr"), (Shooter.super.fillValue, Rows()[0]));
+            Shoot(CellPosition(1, 0));
+            Assert.True(PlayerLoop.RunUntil(() => filled == 1, 120));
+            Assert.Equal((1f, "....rr"), (Shooter.super.fillValue, Rows()[0]));
+
+            Shooter.ActivateSuper();
+            Assert.Equal(BubbleType.SuperBubble, Queue.activeBubble.bubbleType);
+            Shoot(CellPosition(5, 0));
+            RunFor(1.5f);
+            Assert.Empty(Board.cells);
+            Assert.Equal((0f, 1), (Shooter.super.fillValue, filled));
+        }
+
         static (float, float) Round(Vector2 v)
         {
             return ((float)System.Math.Round(v.x, 3), (float)System.Math.Round(v.y, 3));
