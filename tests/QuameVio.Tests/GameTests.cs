@@ -45,7 +45,7 @@ namespace QuameVio.Tests
         }
 
         [Fact]
-        public void LeavingALevelCostsAHeartGivenBackOnReturnAndAWinSavesTheProgressBerriesAndScore()
+        public void LeavingALevelCostsAHeartGivenBackOnReturnAndAWinSavesTheProgressBerriesAndScoreAndReportsTheLevel()
         {
             GameResources(SuperAnimation, StubAnimation, "LannodexLevelData/level_10.txt", Json(OneShotLevel()));
             Launched();
@@ -66,6 +66,8 @@ namespace QuameVio.Tests
 
             Shoot(CellPosition(1, 0));
             Assert.True(PlayerLoop.RunUntil(() => Shooter.GameIsOver, 300));
+            var report = (System.Collections.Generic.Dictionary<string, object>)DeltaDNA.DDNA.Instance.RecordedEvents.Last(e => (string)e["eventName"] == "levelComplete")["eventParams"];
+            Assert.Equal(new object[] { LevelOutcome.WON, 1, 2, 3, 230, 3 }, new[] { "levelOutcome", "bubblesUsed", "bubblesRemaining", "totalBubbles", "totalScore", "smurfberriesWon" }.Select(k => report[k]));
             Assert.Equal((12, 10, berries + 1 + 2, 230), (player.highestLevelCompletedIndex, player.lastLevelCompleted, player.GetSmurfBerries(), player.highScore));
             PlayerLoop.Broadcast("OnApplicationPause", true);
             Assert.Equal(5, Hearts.heartsRemaining);
