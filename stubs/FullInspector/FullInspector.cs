@@ -19,7 +19,21 @@ namespace FullInspector
 
         public override object Deserialize(System.Type storageType, string serializedState)
         {
-            return JsonConvert.DeserializeObject(serializedState, storageType);
+            return JsonConvert.DeserializeObject(serializedState, storageType, s_settings);
+        }
+
+        /// <summary>A stored collection replaces the one a constructor filled, as a serialized field is assigned.</summary>
+        static readonly JsonSerializerSettings s_settings = new JsonSerializerSettings { ContractResolver = new CollectionsReplaced() };
+
+        class CollectionsReplaced : Newtonsoft.Json.Serialization.DefaultContractResolver
+        {
+            protected override Newtonsoft.Json.Serialization.JsonProperty CreateProperty(System.Reflection.MemberInfo member, MemberSerialization memberSerialization)
+            {
+                var property = base.CreateProperty(member, memberSerialization);
+                if (property.PropertyType != typeof(string) && typeof(System.Collections.IEnumerable).IsAssignableFrom(property.PropertyType))
+                    property.ObjectCreationHandling = ObjectCreationHandling.Replace;
+                return property;
+            }
         }
     }
 

@@ -141,5 +141,59 @@ namespace QuameVio.Tests
             Assert.Equal((5 + 3 + 1 + 3, BubbleType.HorizontalZapBubble), (Queue.bubbleCount, Queue.activeBubble.bubbleType));
             Assert.True(Shooter.IsStreakBooster(Queue.activeBubble));
         }
+
+        [Fact]
+        public void ALossOffersAFreeSecondChanceOnceThenOneForCoinsWhosePriceClimbsOnlyOnceTheNextRewardIsUnlocked()
+        {
+            var level = Level(1, "rr");
+            for (int i = 0; i < 4; i++) level.startingBubbles[i] = yellow;
+            GameResources(SuperAnimation, StubAnimation, "LannodexLevelData/level_10.txt", Json(level),
+                "PopupSettings.json", "{\"m_popupConfigs\":[{\"Key\":\"SecondChancePopup\",\"ResourcePath\":\"Popups/SecondChance\"}]}",
+                "Popups/SecondChance.json", "{\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"QuameVio.Lannodex.SmurfSecondChancePopup\","
+                    + "\"confirmButton\":\"Popups/Buy\",\"closeButton\":\"Popups/Close\",\"m_freebeeButton\":\"Popups/Free\",\"m_watchAdButton\":\"Popups/Ad\","
+                    + "\"m_buySecondLifeCoinsText\":\"Popups/Price\",\"m_playerCoinText\":\"Popups/Text\",\"FTUEText\":\"Popups/Text\",\"FTUEName\":\"Popups/Text\","
+                    + "\"m_smurfetteImage\":\"Popups/Image\",\"m_kingBrainyImage\":\"Popups/Image\",\"m_noQuestBlocks\":[],\"m_noQuestParent\":\"Popups/Image\"}]}",
+                "Popups/Buy.json", "{\"components\":[{\"$type\":\"UnityEngine.UI.Button\"}]}", "Popups/Close.json", "{\"components\":[{\"$type\":\"UnityEngine.UI.Button\"}]}",
+                "Popups/Free.json", "{\"components\":[{\"$type\":\"UnityEngine.UI.Button\"}]}", "Popups/Ad.json", "{\"components\":[{\"$type\":\"UnityEngine.UI.Button\"}]}",
+                "Popups/Price.json", "{\"components\":[{\"$type\":\"UnityEngine.UI.Text\"}]}", "Popups/Text.json", "{\"components\":[{\"$type\":\"UnityEngine.UI.Text\"}]}",
+                "Popups/Image.json", "{\"components\":[]}");
+            Launched();
+            UpdateRemoteSettings(("SECOND_CHANCE_BUBBLES_GIVEN", new[] { "value", "1" }));
+            Boosters.boosters = new[] { new BoosterData { boosterType = BoosterType.RainbowBubble, levelNumberCompletedToUnlock = 5 } };
+            var player = SmurfsSaveService.Instance.playerData;
+            player.highestLevelCompletedIndex = 2;
+            SmurfInventory.AddCoins(250, CoinEffector.OTHER);
+            BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.levelIndexKey, 9);
+            BaseGameInitializer.SetLevelConfiguration(SmurfGameInitializer.isReplayKey, true);
+            GameplayScene();
+            WaitForGame();
+
+            SmurfSecondChancePopup Lose()
+            {
+                Shoot(CellPosition(0, 0));
+                Assert.True(PlayerLoop.RunUntil(() => QuameVio.Popups.NewPopupService.Instance.activePopup is SmurfSecondChancePopup, 300), "no second chance offered");
+                return (SmurfSecondChancePopup)QuameVio.Popups.NewPopupService.Instance.activePopup;
+            }
+            string Price(SmurfSecondChancePopup offer) { return ((UnityEngine.UI.Text)Get(offer, "m_buySecondLifeCoinsText")).text; }
+            void Click(SmurfSecondChancePopup offer, string button) { ((UnityEngine.UI.Button)Get(offer, button)).onClick.Invoke(); }
+
+            var popup = Lose();
+            Assert.Equal("100", Price(popup));
+            Click(popup, "m_freebeeButton");
+            Assert.True(player.usedFreebeeSecondChance);
+            Assert.Equal(250, player.GetCoins());
+            popup = Lose();
+            Assert.Equal("100", Price(popup));
+            Click(popup, "confirmButton");
+            Assert.Equal(150, player.GetCoins());
+            popup = Lose();
+            Assert.Equal("100", Price(popup));
+            player.highestLevelCompletedIndex = 12;
+            Click(popup, "confirmButton");
+            Assert.Equal(50, player.GetCoins());
+            popup = Lose();
+            Assert.Equal("200", Price(popup));
+            Assert.Equal(5, Hearts.heartsRemaining);
+        }
     }
 }
