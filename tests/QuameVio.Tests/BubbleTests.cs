@@ -68,5 +68,38 @@ namespace QuameVio.Tests
             Settle();
             Assert.Equal(new[] { "rr..rrrrrrr", "gg.gggg", "bb..bbb..b" }, Rows());
         }
+
+        [Fact]
+        public void ASpikePopsAColouredBubbleLandingBesideItAPlusBubbleTouchedGivesThreeShotsAndAShotThroughFoamPopsIt()
+        {
+            BubblePrefab<SpikeBubble>(200);
+            Set(BubblePrefab<PlusBubble>(201).GetComponent<PlusBubble>(), "m_plusBubbleTrailVFX", Prefab("PlusTrail"));
+            BubblePrefab<FoamBubble>(BubbleType.FoamBubble);
+            var level = Level(3, "rrrr..p.s");
+            level.bubbles[4] = Bubble(201, 6, 0);
+            level.bubbles[5] = Bubble(200, 8, 0);
+            level.bubbles.Add(Bubble(BubbleType.FoamBubble, 2, 4));
+            for (int i = 0; i < 3; i++) level.startingBubbles[i] = red;
+            Play(level);
+            Walls();
+            ReadyToShoot(3);
+            var spike = At(8, 0);
+            var foam = At(2, 4);
+
+            var blue = Land(BubbleColorMask.blue, 8, 1);
+            Assert.True(blue.isPopped);
+            Land(BubbleColorMask.blue, 6, 1);
+            Settle();
+            Assert.Equal(6, Queue.bubbleCount);
+            Assert.Null(At(6, 0));
+            Assert.Same(spike, At(8, 0));
+
+            Shoot(CellPosition(1, 0));
+            Assert.True(PlayerLoop.RunUntil(() => foam.isPopped, 60));
+            var shot = Shooter.BubbleLauncher.lastBubbleShot;
+            Assert.True(PlayerLoop.RunUntil(() => shot.isOnBoard, 120));
+            Settle();
+            Assert.Equal(new[] { "........?", "......b" }, Rows());
+        }
     }
 }
