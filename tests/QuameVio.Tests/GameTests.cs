@@ -18,6 +18,9 @@ namespace QuameVio.Tests
             return SerializationHelpers.SerializeToContent<SmurfsLevelData, JsonNetSerializer>(level);
         }
 
+        /// <summary>The player record as the save service holds it now (a sync replaces it with the merged one).</summary>
+        static SmurfsPlayerData Player { get { return SmurfsSaveService.Instance.playerData; } }
+
         static SmurfsLevelData OneShotLevel()
         {
             var level = Level(3, "rr");
@@ -34,8 +37,7 @@ namespace QuameVio.Tests
 
             new GameObject("CutsceneDirector").AddComponent<CutsceneDirector>().SwitchScenes();
             var game = WaitForGame();
-            var player = SmurfsSaveService.Instance.playerData;
-            Assert.Equal(("FindSmurfette", -1, -1), (player.currentMissionId, player.lastLevelCompleted, game.levelIndex));
+            Assert.Equal(("FindSmurfette", -1, -1), (Player.currentMissionId, Player.lastLevelCompleted, game.levelIndex));
             Assert.Equal(new[] { "rr" }, Rows());
             Assert.True(Shooter.super.supersAreEnabled);
             Assert.Null(QuameVio.Popups.NewPopupService.Instance.activePopup);
@@ -49,9 +51,8 @@ namespace QuameVio.Tests
         {
             GameResources(SuperAnimation, StubAnimation, "LannodexLevelData/level_10.txt", Json(OneShotLevel()));
             Launched();
-            var player = SmurfsSaveService.Instance.playerData;
-            player.highestLevelCompletedIndex = 12;
-            int berries = player.GetSmurfBerries();
+            Player.highestLevelCompletedIndex = 12;
+            int berries = Player.GetSmurfBerries();
             BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.levelIndexKey, 9);
             BaseGameInitializer.SetLevelConfiguration(SmurfGameInitializer.isReplayKey, true);
             GameplayScene();
@@ -68,7 +69,7 @@ namespace QuameVio.Tests
             Assert.True(PlayerLoop.RunUntil(() => Shooter.GameIsOver, 300));
             var report = (System.Collections.Generic.Dictionary<string, object>)DeltaDNA.DDNA.Instance.RecordedEvents.Last(e => (string)e["eventName"] == "levelComplete")["eventParams"];
             Assert.Equal(new object[] { LevelOutcome.WON, 1, 2, 3, 230, 3 }, new[] { "levelOutcome", "bubblesUsed", "bubblesRemaining", "totalBubbles", "totalScore", "smurfberriesWon" }.Select(k => report[k]));
-            Assert.Equal((12, 10, berries + 1 + 2, 230), (player.highestLevelCompletedIndex, player.lastLevelCompleted, player.GetSmurfBerries(), player.highScore));
+            Assert.Equal((12, 10, berries + 1 + 2, 230), (Player.highestLevelCompletedIndex, Player.lastLevelCompleted, Player.GetSmurfBerries(), Player.highScore));
             PlayerLoop.Broadcast("OnApplicationPause", true);
             Assert.Equal(5, Hearts.heartsRemaining);
         }
@@ -119,11 +120,10 @@ namespace QuameVio.Tests
             RunDownloads();
             BubblePrefab<HorizontalZapBubble>(BubbleType.HorizontalZapBubble);
             BubblePrefab<WoodBubble>(BubbleType.Star);
-            var player = SmurfsSaveService.Instance.playerData;
-            player.currentStreakEventId = "on";
-            player.currentStreakProgress = 2;
-            foreach (var booster in new[] { BoosterType.MoreBubbles, BoosterType.StarShower, BoosterType.SuperFill }) player.boosterInventory.Add(booster, 1);
-            int used = player.totalBoostersUsed;
+            Player.currentStreakEventId = "on";
+            Player.currentStreakProgress = 2;
+            foreach (var booster in new[] { BoosterType.MoreBubbles, BoosterType.StarShower, BoosterType.SuperFill }) Player.boosterInventory.Add(booster, 1);
+            int used = Player.totalBoostersUsed;
             var quests = new System.Collections.Generic.List<EQuestCategory>();
             QuestEventBus.EventPublished += (id, amount, param) => quests.Add((EQuestCategory)id);
             BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.levelIndexKey, 9);
@@ -133,8 +133,8 @@ namespace QuameVio.Tests
             GameplayScene();
             WaitForGame();
 
-            Assert.Equal((0, 0, 0, used + 3), (player.boosterInventory.GetQuantity(BoosterType.MoreBubbles), player.boosterInventory.GetQuantity(BoosterType.StarShower),
-                player.boosterInventory.GetQuantity(BoosterType.SuperFill), player.totalBoostersUsed));
+            Assert.Equal((0, 0, 0, used + 3), (Player.boosterInventory.GetQuantity(BoosterType.MoreBubbles), Player.boosterInventory.GetQuantity(BoosterType.StarShower),
+                Player.boosterInventory.GetQuantity(BoosterType.SuperFill), Player.totalBoostersUsed));
             Assert.Equal(new[] { EQuestCategory.UsedSpareBubbleBooster, EQuestCategory.UsedStarShowerBooster, EQuestCategory.UsedSuperChargedBooster }, quests);
             Assert.Equal((5, 21), (Board.cells.Count(b => b.bubbleType == BubbleType.Star), Board.cells.Length));
             Assert.Equal(1f, Shooter.super.fillValue);
@@ -160,8 +160,7 @@ namespace QuameVio.Tests
             Launched();
             UpdateRemoteSettings(("SECOND_CHANCE_BUBBLES_GIVEN", new[] { "value", "1" }));
             Boosters.boosters = new[] { new BoosterData { boosterType = BoosterType.RainbowBubble, levelNumberCompletedToUnlock = 5 } };
-            var player = SmurfsSaveService.Instance.playerData;
-            player.highestLevelCompletedIndex = 2;
+            Player.highestLevelCompletedIndex = 2;
             SmurfInventory.AddCoins(250, CoinEffector.OTHER);
             BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.levelIndexKey, 9);
             BaseGameInitializer.SetLevelConfiguration(SmurfGameInitializer.isReplayKey, true);
@@ -180,17 +179,17 @@ namespace QuameVio.Tests
             var popup = Lose();
             Assert.Equal("100", Price(popup));
             Click(popup, "m_freebeeButton");
-            Assert.True(player.usedFreebeeSecondChance);
-            Assert.Equal(250, player.GetCoins());
+            Assert.True(Player.usedFreebeeSecondChance);
+            Assert.Equal(250, Player.GetCoins());
             popup = Lose();
             Assert.Equal("100", Price(popup));
             Click(popup, "confirmButton");
-            Assert.Equal(150, player.GetCoins());
+            Assert.Equal(150, Player.GetCoins());
             popup = Lose();
             Assert.Equal("100", Price(popup));
-            player.highestLevelCompletedIndex = 12;
+            Player.highestLevelCompletedIndex = 12;
             Click(popup, "confirmButton");
-            Assert.Equal(50, player.GetCoins());
+            Assert.Equal(50, Player.GetCoins());
             popup = Lose();
             Assert.Equal("200", Price(popup));
             Assert.Equal(5, Hearts.heartsRemaining);
