@@ -70,15 +70,17 @@ namespace QuameVio.Tests
         }
 
         [Fact]
-        public void ASpikePopsAColouredBubbleLandingBesideItAPlusBubbleTouchedGivesThreeShotsAndAShotThroughFoamPopsIt()
+        public void ASpikePopsAColouredBubbleLandingBesideItATouchedGlassBreaksWithAllGlassJoinedToItAPlusBubbleGivesThreeShotsAndAShotThroughFoamPopsIt()
         {
             BubblePrefab<SpikeBubble>(200);
             Set(BubblePrefab<PlusBubble>(201).GetComponent<PlusBubble>(), "m_plusBubbleTrailVFX", Prefab("PlusTrail"));
             BubblePrefab<FoamBubble>(BubbleType.FoamBubble);
+            BubblePrefab<SmurfsGlassBubble>(202);
             var level = Level(3, "rrrr..p.s");
             level.bubbles[4] = Bubble(201, 6, 0);
             level.bubbles[5] = Bubble(200, 8, 0);
             level.bubbles.Add(Bubble(BubbleType.FoamBubble, 2, 4));
+            foreach (var (col, row) in new[] { (9, 1), (9, 2), (10, 2), (4, 0) }) level.bubbles.Add(Bubble(202, col, row));
             for (int i = 0; i < 3; i++) level.startingBubbles[i] = red;
             Play(level);
             Walls();
@@ -88,6 +90,8 @@ namespace QuameVio.Tests
 
             var blue = Land(BubbleColorMask.blue, 8, 1);
             Assert.True(blue.isPopped);
+            Settle();
+            Assert.Equal(new[] { (4, 0) }, Board.cells.Where(b => b is SmurfsGlassBubble).Select(b => (b.col, b.row)));
             Land(BubbleColorMask.blue, 6, 1);
             Settle();
             Assert.Equal(6, Queue.bubbleCount);
@@ -99,7 +103,7 @@ namespace QuameVio.Tests
             var shot = Shooter.BubbleLauncher.lastBubbleShot;
             Assert.True(PlayerLoop.RunUntil(() => shot.isOnBoard, 120));
             Settle();
-            Assert.Equal(new[] { "........?", "......b" }, Rows());
+            Assert.Equal(new[] { "....?...?", "......b" }, Rows());
         }
     }
 }
