@@ -37,6 +37,7 @@ namespace QuameVio.Tests
         protected GameplayTest()
         {
             ResetStatic(typeof(BaseGameInitializer), "s_levelConfiguration");
+            ResetStatic(typeof(ABTesting), "m_instance");
             Set(Database, "m_bubblePrefabs", m_types.ToArray());
             Boosters.boosters = new BoosterData[0];
             Input.SetTouches();
@@ -144,6 +145,9 @@ namespace QuameVio.Tests
             Set(smurfs, "m_bubbleLauncherPrefab", launcher.GetComponent<BubbleLauncher>());
             Set(smurfs, "m_superManager", shooter.GetComponent<SuperManager>());
             Set(smurfs, "m_boosterDatabase", Boosters);
+            foreach (var effect in new[] { "m_moreBubblesAnimationPrefab", "m_streakVerticalZapBoosterAnimPrefab", "m_streakHorizontalZapBoosterAnimPrefab",
+                "m_streakSuperFillBoosterAnimPrefab", "m_starBubbleIntroVFXPrefab" })
+                Set(smurfs, effect, Prefab(effect.Substring(2)));
             return shooter;
         }
 
@@ -156,12 +160,49 @@ namespace QuameVio.Tests
             ceiling.AddComponent<SpriteRenderer>().material = new Material((Shader)null);
             var smurfBoard = board.GetComponent<SmurfBoard>();
             Set(smurfBoard, "m_ceiling", ceiling.transform);
+            var marker = Prefab("RowMarker");
+            new GameObject("Number").AddComponent<UnityEngine.UI.Text>().transform.SetParent(marker.transform, false);
+            Set(smurfBoard, "m_rowMarkerPrefab", marker);
             var animParent = new GameObject("SmurfAnim");
             animParent.transform.SetParent(board.transform, false);
             Set(smurfBoard, "m_smurfAnimParent", animParent.transform);
             JsonUtility.FromJsonOverwrite("{\"m_smurfs\":[{\"superType\":\"Bomb\",\"animResourcePath\":\"SuperAnims/Hefty\","
                 + "\"sfxWin\":{\"locationClips\":[{}]},\"sfxSuper\":{\"locationClips\":[{}]}}]}", smurfBoard);
             return board;
+        }
+
+        /// <summary>The gameplay scene's initializer as the scene holds it (game prefab with the shooter prefab and its
+        /// databases, board prefab, the scene's heart service); it starts the game the next frame.</summary>
+        protected SmurfGameInitializer GameplayScene()
+        {
+            var game = Prefab("Game", typeof(SmurfsActualGame)).GetComponent<SmurfsActualGame>();
+            Set(game, "m_bubbleShooterPrefab", ShooterPrefab().GetComponent<SmurfsBubbleShooter>());
+            var smurfs = ScriptableObject.CreateInstance<SmurfDatabase>();
+            smurfs.decorationDataCollection = new List<DecorationData>();
+            Set(game, "m_smurfDatabase", smurfs);
+            Set(game, "m_boosterDatabase", Boosters);
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            var scene = new GameObject("GameInitializer");
+            scene.SetActive(false);
+            var initializer = scene.AddComponent<SmurfGameInitializer>();
+            Set(initializer, "gamePrefab", game);
+            var testGame = Prefab("TestGame", typeof(SmurfsTestGame)).GetComponent<SmurfsTestGame>();
+            Set(testGame, "m_bubbleShooterPrefab", Get(game, "m_bubbleShooterPrefab"));
+            Set(initializer, "testPrefab", testGame);
+            Set(initializer, "m_boardPrefab", BoardPrefab().GetComponent<SmurfBoard>());
+            Set(initializer, "m_starShowerBackgroundAnimator", new GameObject("StarShowerBackground").AddComponent<Animator>());
+            Set(initializer, "m_monoHeartService", Hearts = new GameObject("HeartService").AddComponent<QuameVio.ExampleProject.HeartService>());
+            scene.SetActive(true);
+            return initializer;
+        }
+
+        protected QuameVio.ExampleProject.HeartService Hearts;
+
+        /// <summary>Runs frames until the game the scene started waits for the first shot.</summary>
+        protected SmurfsActualGame WaitForGame()
+        {
+            Xunit.Assert.True(PlayerLoop.RunUntil(() => (Shooter = UnityEngine.Object.FindObjectOfType<SmurfsBubbleShooter>()) != null && Shooter.InputEnabled, 600), "the game did not start");
+            return UnityEngine.Object.FindObjectOfType<SmurfsActualGame>();
         }
 
         /// <summary>A level made in code: rows of colours written as letters (r, y, g, b, p, t; '.' for none; odd
@@ -200,13 +241,13 @@ namespace QuameVio.Tests
 
         /// <summary>The shooter as the game makes it for a level (SmurfsActualGame.InitializeBubbleShooter): an
         /// instance of the prefab given a board of its own, initialised, then loaded with the level.</summary>
-        protected SmurfsBubbleShooter Play(ILevelData level, int levelIndex = 20)
+        protected SmurfsBubbleShooter Play(ILevelData level, int levelIndex = 20, bool testing = false)
         {
             if (UnityEngine.EventSystems.EventSystem.current == null) new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             Shooter = UnityEngine.Object.Instantiate(ShooterPrefab()).GetComponent<SmurfsBubbleShooter>();
             Shooter.Board = UnityEngine.Object.Instantiate(BoardPrefab()).GetComponent<SmurfBoard>();
             Shooter.Init();
-            Shooter.Load(level, levelIndex, false);
+            Shooter.Load(level, levelIndex, testing);
             return Shooter;
         }
 
@@ -243,6 +284,14 @@ namespace QuameVio.Tests
         protected IBubble Land(IBubble bubble, int col, int row)
         {
             bubble.gameObject.transform.position = Board.GetWorldPosition(VectorHex.FromColumnRowCoordinates(col, row));
+            Call(Shooter, "OnBubbleLauncherFinishedThrow", bubble, null);
+            return bubble;
+        }
+
+        /// <summary>Lands the bubble where its flight ended, a world point.</summary>
+        protected IBubble LandAt(IBubble bubble, Vector2 point)
+        {
+            bubble.gameObject.transform.position = point;
             Call(Shooter, "OnBubbleLauncherFinishedThrow", bubble, null);
             return bubble;
         }
@@ -286,6 +335,27 @@ namespace QuameVio.Tests
         protected Vector2 CellPosition(int col, int row)
         {
             return Board.GetWorldPosition(VectorHex.FromColumnRowCoordinates(col, row));
+        }
+
+        /// <summary>The side walls of the gameplay scene (layer 11) along the board's edges, and water (layer 12) above
+        /// it.</summary>
+        protected void Walls()
+        {
+            foreach (var (x, y, w, h, layer) in new[] { (-0.5f, -10f, 1f, 40f, 11), (11.5f, -10f, 1f, 40f, 11), (5.5f, 3f, 13f, 1f, 12) })
+            {
+                var wall = new GameObject(layer == 11 ? "Wall" : "Water") { layer = layer };
+                wall.transform.position = new Vector3(x, y, 0f);
+                wall.AddComponent<BoxCollider2D>().size = new Vector2(w, h);
+            }
+        }
+
+        /// <summary>Fills the queue and lets the player shoot, as the game's turn does.</summary>
+        protected void ReadyToShoot(int shots)
+        {
+            Queue.bubbleCount = shots;
+            while (Queue.bubbles.Length < Queue.size && Queue.bubbles.Length < shots && Queue.GenerateNextBubble()) { }
+            Queue.Reposition();
+            Shooter.InputEnabled = true;
         }
 
         /// <summary>Runs frames for this much game time.</summary>
