@@ -124,5 +124,31 @@ namespace QuameVio.Tests
             Assert.Equal("....", Row(0));
             Assert.Equal(30, m_editor.levelData.bubbleCount);
         }
+
+        [Fact]
+        public void UndoRestoresEachLayerOfTheSnapshotAndARandomBubbleDrawingFromItsLevelsRandomizer()
+        {
+            BubblePrefab<CoverBubble>(BubbleType.CoverBubble);
+            string path = Path.Combine(DataPath, "level_8.bytes");
+            var level = Level(20, "rb");
+            level.bubbles.Add(Bubble(BubbleType.CoverBubble, 0, 0));
+            level.bubbles.Add(Bubble(BubbleType.NormalColored, 2, 0, ("isRandomizable", true), ("randomType", "r3")));
+            level.colorRandomizers[2] = new ColorRandomizer(RandomType.r3, RandomMethod.each, 0, 0, 0, 0, 1, 0);
+            Assert.True(LevelLoader.Instance.TryToBytes(level, out byte[] bytes));
+            File.WriteAllBytes(path, bytes);
+            m_editor.Load(path);
+
+            Pick(blue);
+            Paint(0, 1);
+            Paint(2, 0);
+            m_editor.ViewModel.Undo();
+            m_editor.ViewModel.Undo();
+            var board = m_editor.board;
+            Assert.Equal(("rb?.", "....", typeof(CoverBubble)), (Row(0), Row(1), board.GetCell(0, 0, 1)?.GetType()));
+            var random = (ColoredBubble)board.GetCell(2, 0, 0);
+            Assert.Equal(colorless, random.bubbleColorMask);
+            random.Randomize();
+            Assert.Equal(purple, random.bubbleColorMask);
+        }
     }
 }
