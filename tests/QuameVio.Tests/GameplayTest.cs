@@ -119,7 +119,7 @@ namespace QuameVio.Tests
 
         /// <summary>The shooter prefab: launcher with queue (two spawn points under the board) and firework launcher,
         /// super manager, bubble and booster databases.</summary>
-        protected GameObject ShooterPrefab()
+        protected GameObject ShooterPrefab(Type shooterClass = null)
         {
             if (Database.GetBubblePrefab(BubbleType.NormalColored) == null) BubblePrefab<ColoredBubble>(BubbleType.NormalColored);
             var launcher = Prefab("Launcher", typeof(BubbleLauncher), typeof(BubbleQueue), typeof(BubbleFireworkLauncher));
@@ -139,7 +139,7 @@ namespace QuameVio.Tests
             Set(queue, "m_spawnPoints", points);
             Set(queue, "m_bubbleFireworkSpawnPoint", points[0]);
 
-            var shooter = Prefab("BubbleShooter", typeof(SmurfsBubbleShooter), typeof(SuperManager));
+            var shooter = Prefab("BubbleShooter", shooterClass ?? typeof(SmurfsBubbleShooter), typeof(SuperManager));
             var smurfs = shooter.GetComponent<SmurfsBubbleShooter>();
             Set(smurfs, "m_bubbleDatabase", Database);
             Set(smurfs, "m_bubbleLauncherPrefab", launcher.GetComponent<BubbleLauncher>());

@@ -7,8 +7,8 @@ namespace QuameVio.Lannodex
 	/// <summary>
 	/// Shooter for boss levels. The boss's life is a fraction from 1 down to 0: each freeze ball
 	/// that reaches the boss takes 1 / FreezeBallsRequired of it, and the level is won at 0. The
-	/// boss states run at the intro (load, intro, freeze ball cast), after a turn that cost the boss
-	/// life (counter attacks) and at the win (death).
+	/// boss states run at the intro (load, intro, freeze ball cast), at the start of the turn after
+	/// one whose dropped freeze balls cost the boss life (counter attacks) and at the win (death).
 	/// </summary>
 	public class BossBubbleShooter : SmurfsBubbleShooter
 	{
@@ -46,9 +46,9 @@ namespace QuameVio.Lannodex
 			yield return StartCoroutine(RunState(new BubbleShooterBossOnSegmentLoaded()));
 		}
 
-		protected override IEnumerator EndTurnSequence()
+		protected override IEnumerator StartTurnSequence()
 		{
-			yield return StartCoroutine(base.EndTurnSequence());
+			yield return StartCoroutine(base.StartTurnSequence());
 			if (bossLife < countersRunUpToBossHealth && bossLife > 0f)
 			{
 				yield return StartCoroutine(RunState(new BubbleShooterBossOnHealthLoss()));
