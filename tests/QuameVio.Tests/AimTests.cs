@@ -145,6 +145,34 @@ namespace QuameVio.Tests
             Assert.Equal(new[] { "...xx..xx", "...xx.xx", "....xxxx", ".....L" }, marks["V Split"]);
         }
 
+        [Fact]
+        public void ASuperShotPopsTheBubblesItsPreviewMarked()
+        {
+            BubblePrefab<BounceSuperBubble>(BubbleType.BounceSuper);
+            BubblePrefab<NorthSuperBubble>(BubbleType.NorthSuper);
+            BubblePrefab<VeeSuperBubble>(BubbleType.VSplit);
+            foreach (var super in new[] { "Bounce", "North", "V Split" })
+            {
+                var level = Level(20, "rrrrrrrrrrr", "gggggggggg", "bbbbbbbbbbb", "yyyyyyyyyy");
+                level.SmurfsData.SuperType = super;
+                PlayAiming(level, s_previews);
+                ReadyToShoot(3);
+                Shooter.super.Fill();
+                Shooter.ActivateSuper();
+                Aim(new Vector2(7f, 0f));
+                var marked = Marks(SuperManager.GetSuperBubbleType(super));
+                var board = Board.cells.ToList();
+                Input.SetTouches(new Touch { fingerId = 0, position = new Vector2(7f, 0f), phase = TouchPhase.Ended });
+                PlayerLoop.Frame();
+                Input.SetTouches();
+                Assert.True(PlayerLoop.RunUntil(() => Shooter.BubbleLauncher.lastBubbleShot is BaseSuperBubble shot && (shot.isPopped || shot.isOnBoard), 300), super);
+                Settle();
+                var popped = board.Where(b => b.isPopped).Select(b => (b.col, b.row)).OrderBy(c => c).ToList();
+                Assert.NotEmpty(popped);
+                Assert.Equal(marked.SelectMany((row, r) => row.Select((mark, c) => (mark, c, r))).Where(m => m.mark == 'x').Select(m => (m.c, m.r)).OrderBy(c => c), popped);
+            }
+        }
+
         static (float, float) Round(Vector2 v)
         {
             return ((float)Math.Round(v.x, 3), (float)Math.Round(v.y, 3));
