@@ -180,6 +180,8 @@ namespace UnityEngine
     {
         [SerializeField] Keyframe[] m_Curve = new Keyframe[0];
 
+        public AnimationCurve() { }
+
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
         public Keyframe[] keys

@@ -151,5 +151,89 @@ namespace QuameVio.Tests
             Settle();
             Assert.Equal(new[] { ".....bb" }, Rows());
         }
+
+        /// <summary>The cells of the board's container holding the cauldron's clouds (prefab name's initial, cell).</summary>
+        string[] Clouds()
+        {
+            return Board.bubbleContainer.Cast<Transform>().Where(t => t.name.Contains("BehindCloud"))
+                .Select(t => t.name[2] + " " + Board.GetIndexFromWorldPoint(t.position).col + "," + Board.GetIndexFromWorldPoint(t.position).row).Distinct().OrderBy(c => c).ToArray();
+        }
+
+        [Fact]
+        public void BetweenTurnsAGhostHidesItsBubbleOrShowsItALilyPadSwapsItsTwoAFreeFlowerFloatsUpACauldronCloudsItsNeighboursEveryOtherTurnAndAButterflyFliesFromAMatchBesideIt()
+        {
+            Special<GhostBubble>(BubbleType.GhostBubble);
+            var pad = Prefab("Pad", typeof(LillypadBubbleArtPoolable), typeof(Animator)).GetComponent<LillypadBubbleArtPoolable>();
+            Set(pad, "m_animator", pad.GetComponent<Animator>());
+            Special<LillyPadBubble>(BubbleType.LillyPadBubble, "m_artPrefab", pad);
+            Special<LillyPadDummyBubble>(BubbleType.LillyPadBubbleDummy);
+            Special<FreeFloatingBubble>(BubbleType.FloatingFlower, "m_floatCurve", AnimationCurve.EaseInOut(0f, 0f, 1f, 1f));
+            Special<LannodexMagicCauldronBubble>(203);
+            Special<ButterflyBubble>(BubbleType.ButterflyBubble);
+            Special<CoverBubble>(BubbleType.CoverBubble);
+
+            var level = Level(20, "grrr");
+            level.bubbles.Add(Bubble(BubbleType.GhostBubble, 2, 0, ("GhostVis", false)));
+            Play(level);
+            PlayerLoop.Frame();
+            Land(red, 1, 1);
+            Still();
+            Assert.Equal(new[] { "gr.r", ".r" }, Rows());
+            EndTurn();
+            Assert.Equal(new[] { "grrr", ".r" }, Rows());
+            StartTurn();
+            Land(red, 4, 0);
+            Still();
+            Assert.Equal(new[] { "g" }, Rows());
+            Assert.Single(Board.cells);
+
+            level = Level(20, "rb.y");
+            level.bubbles.Add(Bubble(BubbleType.LillyPadBubble, 0, 0, (LillyPadBubble.lillyPadOrientationKey, "right")));
+            level.bubbles.Add(Bubble(BubbleType.LillyPadBubbleDummy, 1, 0, (LillyPadBubble.lillyPadOrientationKey, "left")));
+            Play(level);
+            StartTurn();
+            EndTurn();
+            Assert.Equal(new[] { "br.y" }, Rows());
+
+            level = Level(20, "rrrrrrrr", ".bb", "");
+            level.bubbles.Add(Bubble(BubbleType.FloatingFlower, 2, 2, ("colorMask", "green")));
+            Play(level);
+            StartTurn();
+            Land(blue, 3, 1);
+            Still();
+            Assert.Equal(new[] { "rrrrrrrr", "", "..g" }, Rows());
+            EndTurn();
+            Still();
+            Assert.Equal(new[] { "rrrrrrrr", "..g" }, Rows());
+
+            level = Level(20, "rrrrrrr", "rrr.rrr", "rrr.rrr");
+            level.bubbles.Add(Bubble(203, 3, 1, ("CauldronRadius", 1L), ("isCauldronActive", false)));
+            level.bubbles.Add(Bubble(BubbleType.CoverBubble, 3, 0));
+            Play(level);
+            StartTurn();
+            Assert.Empty(Clouds());
+            EndTurn();
+            StartTurn();
+            Assert.Equal(new[] { "o 3,0", "r 2,1", "r 4,0", "r 4,1", "r 4,2" }, Clouds());
+            EndTurn();
+            RunFor(0.1f);
+            Assert.Empty(Clouds());
+            var cauldron = Board.GetCell(3, 1, 0);
+            Land(red, 3, 2);
+            Assert.True(cauldron.isPopped);
+
+            level = Level(20, "yy.rggg");
+            level.bubbles.Add(Bubble(BubbleType.ButterflyBubble, 3, 0, ("colorMask", "blue")));
+            Play(level);
+            StartTurn();
+            Land(yellow, 2, 0);
+            Still();
+            EndTurn();
+            Still();
+            var butterfly = Board.cells.OfType<ButterflyBubble>().Single();
+            Assert.Equal((0, 0, red), (butterfly.row, butterfly.layer, At(3, 0).bubbleColorMask));
+            Assert.InRange(butterfly.col, 4, 6);
+            Assert.Equal(2, Board.cells.Count(b => b.bubbleColorMask == green));
+        }
     }
 }

@@ -874,7 +874,9 @@ namespace QuameVio.Lannodex {
             // Between turns the aim line shows the standard bubble; StartTurnSequence switches it
             // back to the active bubble's type.
             BubbleLauncher.SetBubbleIndexForAimline((int)BubbleType.NormalColored);
-            return base.EndTurnSequence();
+            // The shot's pops are over when the turn ends: the bubbles that act after them go first.
+            yield return StartCoroutine(CheckBubbleActionsAfterPoppingAll());
+            yield return StartCoroutine(base.EndTurnSequence());
         }
         
         protected override IEnumerator WinSequence() {
