@@ -44,6 +44,7 @@ public class ServiceInitializer
         StreakEventsManager.CreateInstance(saveService, downloadManager);
         FtueManager.CreateInstance(saveService, popupService);
         SmurfsRequestService.CreateInstance(saveService);
+        PinnedQuestsManager.CreateInstance(saveService, downloadManager);
         StoreItemManager.CreateInstance(downloadManager);
 	}
 }

@@ -44,6 +44,46 @@ namespace QuameVio.Tests
         }
 
         [Fact]
+        public void TheMinimapEventHudCountsDownTheCurrentEventShowsItsIntroOnceThenWarnsThatTimeRunsOut()
+        {
+            UseCdnIdentifier();
+            var now = DateTime.UtcNow;
+            CdnFolder("MinimapEventDatabase.json", Encryption.Encrypt("[{\"name\":\"CONTROL\",\"minimapEvents\":[{\"ID\":\"current\",\"minVersion\":\"1.0.0\",\"requiredLevel\":1,"
+                + "\"startDateTime\":\"" + now.AddHours(-1).ToString("o") + "\",\"endDateTime\":\"" + now.AddHours(2).ToString("o") + "\",\"levelsFileList\":[\"mm_a.bytes\"],"
+                + "\"rewardPool\":[\"npc_painter\"],\"hoursBeforeComingSoon\":0}]}]"), "mm_a.bytes", "a");
+            GameResources("PopupSettings.json", "{\"m_popupConfigs\":[{\"Key\":\"LannodexMinimapEventFTUEPopup\",\"ResourcePath\":\"Popups/Intro\"},"
+                    + "{\"Key\":\"LannodexMinimapEventTimeRunningOutPopup\",\"ResourcePath\":\"Popups/Hurry\"}]}",
+                "Popups/Intro.json", "{\"active\":false,\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"QuameVio.Lannodex.LannodexMinimapEventFTUEPopup\"}]}",
+                "Popups/Hurry.json", "{\"active\":false,\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"QuameVio.Lannodex.LannodexMinimapEventTimeRunningOutPopup\","
+                    + "\"m_playButton\":\"Popups/Play\"}]}", "Popups/Play.json", "{\"components\":[{\"$type\":\"UnityEngine.UI.Button\"}]}");
+            using (Servers())
+            {
+                Launch();
+                Player.highestLevelCompletedIndex = 9;
+                RunDownloads();
+                Func<LannodexMinimapEventHUD> enterCollection = () =>
+                {
+                    SceneManager.LoadScene("Collection");
+                    PlayerLoop.Frame();
+                    return Wired<LannodexMinimapEventHUD>("MinimapEventHud", "m_progressMeter", Wired<ImageFillMeter>("Meter"), "m_timerTextGrade", Wired<GradientColor>("Grade"),
+                        "m_completeText", new GameObject("Done").AddComponent<Text>().gameObject);
+                };
+                var hud = enterCollection();
+                var intro = NewPopupService.Instance.GetPopup<LannodexMinimapEventFTUEPopup>("LannodexMinimapEventFTUEPopup");
+                Assert.True(intro.isOn);
+                Assert.True(Get<Transform>(hud, "m_visualElements").gameObject.activeSelf);
+                PlayerLoop.RunUntil(() => false, 3);
+                Assert.Matches(@"^(01:59:\d\d|02:00:0\d)$", Get<Text>(hud, "m_timerText").text);
+                intro.DispatchCloseEvent(); // as its close button does
+                Assert.False(intro.isOn);
+
+                enterCollection();
+                Assert.False(intro.isOn);
+                Assert.True(NewPopupService.Instance.GetPopup<LannodexMinimapEventTimeRunningOutPopup>("LannodexMinimapEventTimeRunningOutPopup").isOn);
+            }
+        }
+
+        [Fact]
         public void PayingToWinASeasonalEventCostsLessTheFurtherItGotAndNeedsTheCoins()
         {
             UseCdnIdentifier();
@@ -67,8 +107,7 @@ namespace QuameVio.Tests
                 var payToWin = Wire(NewPopupService.Instance.GetPopup<SeasonalEventPayToWinPopup>("SeasonalEventPayToWinPopup"), "m_progressMeter", Wired<ImageFillMeter>("Meter"),
                     "m_iconDatabase", ScriptableObject.CreateInstance<IconDatabase>()); // as its prefab holds it
                 var hud = Wired<SeasonalEventHUD>("SeasonalEventHud", "m_progressMeter", Wired<ImageFillMeter>("Meter"), "m_timerTextGrade", Wired<GradientColor>("Grade"));
-                PlayerLoop.Frame();
-                SeasonalEventHUD.Initialize();
+                PlayerLoop.Frame(); // its Start shows it
                 Assert.True(Get<Transform>(hud, "m_visualElements").gameObject.activeSelf);
                 Assert.Equal(0.4f, Get<ImageFillMeter>(hud, "m_progressMeter").fillAmount, 3);
 

@@ -25,9 +25,7 @@ namespace QuameVio.Tests
             GameResources("QuestDatabase.json", "{\"m_cohorts\":[{\"cohort\":\"CONTROL\",\"quests\":[" + string.Join(",", Quest("levels", QuestType.beatLevel, 2),
                 Quest("rainbow", QuestType.useRainbowBubble, 1), Quest("well", QuestType.placeDecoration, 1, decoration: "deco_well"),
                 Quest("levels5", QuestType.beatLevel, 5), Quest("ads", QuestType.watchAd, 1, level: 50)) + "]},"
-                + "{\"cohort\":\"B\",\"quests\":[" + Quest("pop", QuestType.popAnyBubble, 100) + "]}]}",
-                "PinnedQuestsManager.json", "{\"components\":[{\"$type\":\"QuameVio.Lannodex.PinnedQuestsManager\",\"m_pinnedQuestsDatabase\":\"PinnedQuestsDatabase\"}]}",
-                "PinnedQuestsDatabase.json", "{}");
+                + "{\"cohort\":\"B\",\"quests\":[" + Quest("pop", QuestType.popAnyBubble, 100) + "]}]}");
             LoadConstants();
             Start();
         }
@@ -125,7 +123,8 @@ namespace QuameVio.Tests
             System.IO.File.WriteAllText(downloaded, Encryption.Encrypt("[{\"cohort\":\"CONTROL\",\"quests\":["
                 + string.Join(",", Pinned("place", 3, 4, 30, type: 1, starred: "\"npc_baker\",\"npc_painter\""), Pinned("reach", 1, 5, 20), Pinned("newer", 2, 3, 30, minVersion: "9.0.0"))
                 + "]},{\"cohort\":\"B\",\"quests\":[" + Pinned("b", 1, 1, 99) + "]}]"));
-            PinnedQuestsManager.CreateInstance(SmurfsSaveService.Instance, DownloadManager.Instance);
+            PlayerLoop.Reset();
+            StartGame(); // a new run: ServiceInitializer starts the pinned quests, which read that file
             Player.highestLevelCompletedIndex = 2;
             PinnedQuestsManager.CheckForNewQuest();
             Assert.Null(PinnedQuestsManager.GetActiveEvent());

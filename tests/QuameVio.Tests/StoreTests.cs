@@ -203,5 +203,17 @@ namespace QuameVio.Tests
             sale.Initialize();
             Assert.Equal((IamSaleButton.Status.HIDDEN, false), (IamSaleButton.BtnStatus, art.activeSelf));
         }
+
+        [Fact]
+        public void TheLocationSaleButtonLooksEachFrameForTheRunningLocationSalesMessage()
+        {
+            var saleButton = Wired<IamLocationSaleButton>("LocationSaleButton");
+            PlayerLoop.Frame();
+            Assert.False(Get<bool>(saleButton, "m_alreadyLoggedNoIamReady"));
+            CollectionLocationHelper.StartLocationSaleIfNoneRunning("forestLocation", SmurfsSaveService.Instance); // as unlocking a location does
+            PlayerLoop.Frame();
+            Assert.True(Get<bool>(saleButton, "m_alreadyLoggedNoIamReady")); // Swrve has no message for it, so it stays hidden
+            Assert.False(Get<RectTransform>(saleButton, "m_artParent").gameObject.activeSelf);
+        }
     }
 }

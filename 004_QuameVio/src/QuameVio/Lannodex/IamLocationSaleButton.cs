@@ -52,6 +52,7 @@ namespace QuameVio.Lannodex
 		private void Awake()
 		{
 			IsVisible = false;
+			Initialize();
 		}
 
 		public void Initialize()

@@ -72,6 +72,7 @@ namespace QuameVio.Lannodex
             instance = this;
             transform.localScale = Vector3.zero;
             HideHUD();
+            Init();
 		}
 
         //We need this continously updating loop for the timer

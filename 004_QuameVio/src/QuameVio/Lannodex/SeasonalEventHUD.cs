@@ -72,6 +72,7 @@ namespace QuameVio.Lannodex {
             if (m_activeSeasonalEvent == null || !ServerTime.isServerTimeFetched) {
                 HideHUD();
             }
+            Initialize();
         }
 
         public void Update() {
