@@ -699,9 +699,10 @@ public class GameConstantsUtils
         }
 
         skuSuffix = productId;
+        string prefix = string.Format(QuameVio.Lannodex.CoinStorePopupV2.SKU_FORMAT, string.Empty);
 
         // The prefix check is case-sensitive, while the removal below lowercases first.
-        if (!productId.Contains ("com.telbetra.smurfslostvillage.")) {
+        if (!productId.Contains (prefix)) {
             // An unrecognised ID still returns true, with skuSuffix set to the whole productId and
             // its case left unchanged.
             GarriVan.Error(instance, "Unable to recognize productId " + productId);
@@ -709,7 +710,7 @@ public class GameConstantsUtils
         else {
             // The whole ID is lowercased and the prefix is removed wherever it occurs. For
             // example, prefix + "BundlePack1" gives "bundlepack1".
-            skuSuffix = productId.ToLower ().Replace ("com.telbetra.smurfslostvillage.", string.Empty);
+            skuSuffix = productId.ToLower ().Replace (prefix, string.Empty);
         }
 
         return true;

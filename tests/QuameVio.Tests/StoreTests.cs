@@ -107,6 +107,8 @@ namespace QuameVio.Tests
                 PlayerLoop.RunUntil(() => false, 10);
             }
             UnityPurchasing.PurchasesPay = false;
+            var report = (System.Collections.Generic.Dictionary<string, object>)DeltaDNA.DDNA.Instance.RecordedEvents.Last(e => (string)e["eventName"] == "store")["eventParams"];
+            Assert.Equal(new object[] { StoreEffectorEnum.FAIL, "coinpack1", 1000 }, new[] { "storeEffector", "itemName", "itemAmount" }.Select(k => report.TryGetValue(k, out var v) ? v : null));
         }
 
         [Fact]

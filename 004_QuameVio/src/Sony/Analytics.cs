@@ -15,7 +15,7 @@ namespace Sony
         private SmurfDatabase m_smurfDatabase = null;
 
         private const string ONETIMEFUNNEL_KEY = "ANALYTICS_ONETIMEFUNNEL";
-        private const string PRODUCT_ID_PREFIX = "com.telbetra.smurfslostvillage.";
+        private static readonly string PRODUCT_ID_PREFIX = string.Format(QuameVio.Lannodex.CoinStorePopupV2.SKU_FORMAT, string.Empty);
         // Event and parameter names: EVENT_NAME_KEY is the key AnalyticsBase requires; each other
         // name is its constant in lower camel case without the _KEY or _EVENT ending.
         private const string PINNED_QUEST_EVENT = "pinnedQuest", AB_TEST_EVENT = "abTest", AMOUNT_KEY = "amount", BASIC_EVENT_EVENT = "basicEvent";

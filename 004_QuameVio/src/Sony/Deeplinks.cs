@@ -471,7 +471,7 @@ namespace Sony
 			int itemCost = 0;
 			if (int.TryParse(((object)purchaseDetails[1]).ToString(), out itemCost))
 			{
-				var productId = "com.telbetra.smurfslostvillage." + purchaseDetails[0];
+				var productId = string.Format(CoinStorePopupV2.SKU_FORMAT, purchaseDetails[0]);
 				currentIapRewards = new RewardData();
 				currentIapRewards.boosters.Add(new BoosterTouple(BoosterType.CoinsSingle, System.Convert.ToInt32(purchaseDetails[1])));
 				SaveRewardAmount(productId, itemCost);
@@ -510,7 +510,7 @@ namespace Sony
 			currentIapRewards = ParseMessageRewards (link);
 			int itemCost = !jsonDecode.ContainsKey ("coins") ? 0 : Convert.ToInt32 (jsonDecode["coins"]);
 
-			string productId = "com.telbetra.smurfslostvillage." + sku;
+			string productId = string.Format(CoinStorePopupV2.SKU_FORMAT, sku);
 
 			if (string.IsNullOrEmpty (sku)) {
 				GarriVan.Error (instance, "Deeplink purchase SKU is null.");
