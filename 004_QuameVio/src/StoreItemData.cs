@@ -52,8 +52,9 @@ public class StoreItemData
     }
 
     /// <summary>
-    /// Returns true if, for some index i, every backup list holds an unlocked id at i. As a side
-    /// effect it overwrites mivilinIdList[i] with the last backup id checked.
+    /// Returns true if, for some index i, every backup list (or, without backups, the list itself)
+    /// holds an unlocked id at i. As a side effect it overwrites mivilinIdList[i] with the last
+    /// backup id checked.
     /// </summary>
     public bool HasOwnedMivilin(List<string> unlockedNpcs)
     {
@@ -68,7 +69,7 @@ public class StoreItemData
                 bool allNpcUnlocked = false;
 
                 //iterate through all alternative variation unless no variantion can unlock npc
-                foreach (List<string> backup in mivilinIdBackups)
+                foreach (List<string> backup in mivilinIdBackups.Count > 0 ? mivilinIdBackups : new List<List<string>> { mivilinIdList })
                 {
                     // Every backup list must have at least as many entries as mivilinIdList; a
                     // shorter one throws here.

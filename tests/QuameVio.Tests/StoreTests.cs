@@ -157,7 +157,7 @@ namespace QuameVio.Tests
 
         static string[] Lto(int slot, double startDays, double endDays, string smurfs = "", string saleId = "*")
         {
-            return new[] { "dataType", "LTO_BUNDLE", "skuSuffix", "bundle" + slot, "ltoSlot", slot.ToString(), "smurfIds", smurfs, "smurfIdBackups", smurfs, "saleId", saleId,
+            return new[] { "dataType", "LTO_BUNDLE", "skuSuffix", "bundle" + slot, "ltoSlot", slot.ToString(), "smurfIds", smurfs, "saleId", saleId,
                 "limitedTimeOfferStartTime", DateTimeOffset.UtcNow.AddDays(startDays).ToString("o"), "limitedTimeOfferEndTime", DateTimeOffset.UtcNow.AddDays(endDays).ToString("o") };
         }
 
