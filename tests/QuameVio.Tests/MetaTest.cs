@@ -11,19 +11,6 @@ namespace QuameVio.Tests
     /// before they wake, and the "Collection" FSM whose states run the collection actions.</summary>
     public abstract class MetaTest : EngineTest
     {
-        protected MetaTest()
-        {
-            ResetStatic(typeof(SmurfDatabase), "s_instance");
-            UnityEngine.Purchasing.UnityPurchasing.PurchasesPay = false; // a run starts unpaid
-        }
-
-        /// <summary>A time fetch this test left running ends with the test, as it would with the run.</summary>
-        public override void Dispose()
-        {
-            base.Dispose();
-            ResetStatic(typeof(ServerTime), "<isFetchingServerTime>k__BackingField");
-        }
-
         /// <summary>The game's Resources with these files (path under Resources with its extension, then content) added
         /// or replaced, in an Assets folder of the test's own.</summary>
         protected void GameResources(params string[] pathThenContent)
