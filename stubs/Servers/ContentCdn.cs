@@ -1,6 +1,7 @@
-// Stand-in for the game's content CDN (PriorityDownloadManager, SonyDownloadManager): serves TOC.json, built from
-// the files of a content folder (stubs/Servers/cdn, copied beside the program as cdn/; QUAMEVIO_CDN_FOLDER
-// overrides it) and their modification times, and the files themselves, under any folder of the CDN's paths.
+// Stand-in for the game's content CDN (PriorityDownloadManager, SonyDownloadManager, the events editor): serves
+// TOC.json, built from the files of a content folder (stubs/Servers/cdn, copied beside the program as cdn/;
+// QUAMEVIO_CDN_FOLDER overrides it) and their modification times, and the files themselves, under any folder of
+// the CDN's paths.
 using System;
 using System.IO;
 using System.Linq;
@@ -11,7 +12,7 @@ namespace Servers
 {
     public sealed class ContentCdn : StandInServer
     {
-        public ContentCdn() : base("content CDN", "cdn.game-content.example", "cdn.content.example") { }
+        public ContentCdn() : base("content CDN", "cdn.game-content.example", "cdn.content.example", "cdn.content-host.example") { }
 
         public static string Folder
         {

@@ -59,10 +59,8 @@ namespace QuameVio.Tests
         public void TheEventsEditorReadsTheTocOfItsEnvironmentAndFetchesAFileItLists()
         {
             CdnFolder("MinimapEventDatabase.json", "{\"events\":[]}");
-            using (var servers = Servers())
+            using (Servers())
             {
-                var cdn = servers.All.OfType<Servers.ContentCdn>().Single();
-                Environment.SetEnvironmentVariable("UNITY_HOSTS", Environment.GetEnvironmentVariable("UNITY_HOSTS") + ";cdn.content-host.example=127.0.0.1:" + cdn.Port); // the editor's CDN
                 QuameVio.Popups.NewPopupService.CreateInstance();
                 int tocs = 0;
                 var tool = SceneObject<QuameVio.Lannodex.EventsEditor.CDNEventsEditorTool>("EventsEditor");
