@@ -25,6 +25,8 @@ namespace QuameVio.Start
             new[] { "CoroutineRunner", "CoroutineRunner" },
             new[] { "NetworkServiceErrorHandler", "QuameVio.Lannodex.NetworkServiceErrorHandler" },
             new[] { "SELRONEX_PII", "SELRONEX.EventStore", "SELRONEX.SELRONEX_PII" },
+            new[] { "ServiceLoader", "QuameVio.Frameworks.BaseServiceLoader" }, // its Awake starts the services of its children's factories
+            new[] { "ServiceLoader/FacebookServiceFactory", "QuameVio.Frameworks.FacebookServiceFactory" },
         };
 
         /// <summary>Builds the objects when the first scene loads, before the [RuntimeInitializeOnLoadMethod]s that run

@@ -37,11 +37,6 @@ namespace QuameVio.Tests
             m_titleServers = Servers();
             QuameVio.Start.FirstScene.BuildWhenLoaded();
             StartProgram();
-            var loader = new GameObject("ServiceLoader");
-            loader.SetActive(false);
-            loader.AddComponent<BaseServiceLoader>();
-            new GameObject("Facebook").AddComponent<FacebookServiceFactory>().transform.SetParent(loader.transform, false);
-            loader.SetActive(true);
             SceneManager.LoadScene("SmurfsTitle");
             PlayerLoop.Frame();
             m_play = Child("Play").AddComponent<Button>();
