@@ -107,6 +107,8 @@ namespace QuameVio.Tests
                 PlayerLoop.RunUntil(() => false, 10);
             }
             UnityPurchasing.PurchasesPay = false;
+            var report = (System.Collections.Generic.Dictionary<string, object>)DeltaDNA.DDNA.Instance.RecordedEvents.Last(e => (string)e["eventName"] == "store")["eventParams"];
+            Assert.Equal(new object[] { StoreEffectorEnum.FAIL, "coinpack1", 1000 }, new[] { "storeEffector", "itemName", "itemAmount" }.Select(k => report.TryGetValue(k, out var v) ? v : null));
         }
 
         [Fact]
@@ -155,7 +157,7 @@ namespace QuameVio.Tests
 
         static string[] Lto(int slot, double startDays, double endDays, string smurfs = "", string saleId = "*")
         {
-            return new[] { "dataType", "LTO_BUNDLE", "skuSuffix", "bundle" + slot, "ltoSlot", slot.ToString(), "smurfIds", smurfs, "smurfIdBackups", smurfs, "saleId", saleId,
+            return new[] { "dataType", "LTO_BUNDLE", "skuSuffix", "bundle" + slot, "ltoSlot", slot.ToString(), "smurfIds", smurfs, "saleId", saleId,
                 "limitedTimeOfferStartTime", DateTimeOffset.UtcNow.AddDays(startDays).ToString("o"), "limitedTimeOfferEndTime", DateTimeOffset.UtcNow.AddDays(endDays).ToString("o") };
         }
 
@@ -202,6 +204,18 @@ namespace QuameVio.Tests
             CoppaCompliance.SetAge(10);
             sale.Initialize();
             Assert.Equal((IamSaleButton.Status.HIDDEN, false), (IamSaleButton.BtnStatus, art.activeSelf));
+        }
+
+        [Fact]
+        public void TheLocationSaleButtonLooksEachFrameForTheRunningLocationSalesMessage()
+        {
+            var saleButton = Wired<IamLocationSaleButton>("LocationSaleButton");
+            PlayerLoop.Frame();
+            Assert.False(Get<bool>(saleButton, "m_alreadyLoggedNoIamReady"));
+            CollectionLocationHelper.StartLocationSaleIfNoneRunning("forestLocation", SmurfsSaveService.Instance); // as unlocking a location does
+            PlayerLoop.Frame();
+            Assert.True(Get<bool>(saleButton, "m_alreadyLoggedNoIamReady")); // Swrve has no message for it, so it stays hidden
+            Assert.False(Get<RectTransform>(saleButton, "m_artParent").gameObject.activeSelf);
         }
     }
 }
