@@ -31,6 +31,9 @@ namespace QuameVio.Tests
                     else if (f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType) && f.FieldType != typeof(Transform) && !f.FieldType.IsAbstract)
                     {
                         var art = Prefab(f.Name, typeof(Animator), typeof(SpriteRenderer), typeof(ParticleSystem));
+                        var burst = art.GetComponent<ParticleSystem>().main;
+                        burst.loop = false;
+                        burst.duration = 0.2f;
                         if (f.FieldType != typeof(GameObject) && art.GetComponent(f.FieldType) == null) art.AddComponent(f.FieldType);
                         f.SetValue(bubble, f.FieldType == typeof(GameObject) ? art : (object)art.GetComponent(f.FieldType));
                     }
@@ -234,6 +237,57 @@ namespace QuameVio.Tests
             Assert.Equal((0, 0, red), (butterfly.row, butterfly.layer, At(3, 0).bubbleColorMask));
             Assert.InRange(butterfly.col, 4, 6);
             Assert.Equal(2, Board.cells.Count(b => b.bubbleColorMask == green));
+        }
+
+        [Fact]
+        public void ASuperFillPoppedWithItsBubbleFillsTheMeterByItsAmountAndGumBubblesPopInThreesOrWhenDroppedFlyIntoTheQueueWhileItHasRoom()
+        {
+            var effect = Prefab("PopEffect", typeof(ParticleSystem), typeof(MivilinGenericPopEffectPoolable));
+            var target = new GameObject("ParticleTarget");
+            target.transform.SetParent(effect.transform, false);
+            Set(effect.GetComponent<MivilinGenericPopEffectPoolable>(), "m_parentParticleSystem", effect.GetComponent<ParticleSystem>());
+            Set(effect.GetComponent<MivilinGenericPopEffectPoolable>(), "m_particleTarget", target.AddComponent<ParticleTarget2>());
+            Special<SuperFillBubble>(BubbleType.SuperFillBubble, "m_PopEffectPositive", effect);
+            var hud = new GameObject("SuperMeterHud");
+            hud.SetActive(false);
+            var orb = new GameObject("Orb").AddComponent<UnityEngine.UI.Image>();
+            orb.transform.SetParent(hud.transform, false);
+            orb.transform.position = new Vector3(9f, -15f, 0f);
+            Set(hud.AddComponent<Lannodex.SuperMeterHud>(), "m_meterOrbImage", orb);
+            hud.SetActive(true);
+            var level = Level(3, "bbrr");
+            level.startingBubbles[0] = blue;
+            level.bubbles.Add(Bubble(BubbleType.SuperFillBubble, 1, 0, (SuperFillBubble.saveDataFillAmountKey, 4L)));
+            Play(level);
+            Walls();
+            ReadyToShoot(3);
+            StartTurn();
+            Shoot(CellPosition(0, 0));
+            Assert.True(PlayerLoop.RunUntil(() => Shooter.super.fillValue > 0f, 120));
+            RunFor(1f);
+            Assert.Equal(new[] { "..rr" }, Rows());
+            Assert.Equal(0.4f, Shooter.super.fillValue);
+
+            Special<TripleDentGumBubble>(BubbleType.ChompyBubble);
+            level = Level(20, "rr");
+            level.bubbles.Add(Bubble(BubbleType.ChompyBubble, 2, 0));
+            level.bubbles.Add(Bubble(BubbleType.ChompyBubble, 3, 0));
+            Play(level);
+            Land(NewBubble(colorless, BubbleType.ChompyBubble), 4, 0);
+            Still();
+            Assert.Equal(new[] { "rr" }, Rows());
+
+            level = Level(20, "rrrr", "???");
+            for (int col = 0; col < 3; col++) level.bubbles[4 + col] = Bubble(BubbleType.ChompyBubble, col, 1);
+            Play(level);
+            ReadyToShoot(3);
+            Land(red, 4, 0);
+            Still();
+            EndTurn();
+            Still();
+            Assert.Empty(Board.cells);
+            Assert.Equal(new[] { BubbleType.ChompyBubble, BubbleType.ChompyBubble, BubbleType.NormalColored, BubbleType.NormalColored }, Queue.bubbles.Select(b => b.bubbleType));
+            Assert.Equal(3, Queue.bubbleCount);
         }
     }
 }
