@@ -57,8 +57,11 @@ namespace QuameVio.Tests
             BaseGameInitializer.SetLevelConfiguration(SmurfGameInitializer.isReplayKey, true);
             Player.highestLevelCompletedIndex = 12;
             MetaTest.Wired<RewardedVideoAttachment>("RewardedVideo");
+            new GameObject("Canvas").transform.SetParent(new GameObject("PopupCamera").transform, false);
+            Walls();
             var scene = GameplayScene();
             Set(scene, "m_hud", m_hud = Hud());
+            m_hud.itemObjectiveHud.GetItemTransform(null).position = new Vector3(2f, 3f, 0f);
             return WaitForGame();
         }
 
@@ -122,6 +125,31 @@ namespace QuameVio.Tests
             Assert.IsType<CoinStorePopupV2>(Active);
             Assert.Equal((BubbleType.NormalColored, 50, 0), (Queue.activeBubble.bubbleType, Player.GetCoins(), Player.boosterInventory.GetQuantity(BoosterType.VerticalZap)));
 
+        }
+
+        [Fact]
+        public void OnARescueLevelTheItemObjectiveShowsTheTrappedCharacterWhoDroppedFliesToItCountsAndWins()
+        {
+            BubblePrefab<NpcBubble>(BubbleType.NpcBubble);
+            BubblePrefab<NpcBubble>(BubbleType.Npccenterbubble);
+            const string art = "{\"components\":[{\"$type\":\"UnityEngine.SpriteRenderer\"}]}";
+            var level = Level(5, "rrrrrr");
+            level.GameMode = "RescueSmurf";
+            level.startingBubbles[0] = red;
+            level.bubbles.Add(Bubble(BubbleType.Npccenterbubble, 2, 2, (NpcBubble.centerKey, true)));
+            foreach (var (c, r) in new[] { (2, 1), (3, 1), (1, 2), (3, 2), (2, 3), (3, 3) }) level.bubbles.Add(Bubble(BubbleType.NpcBubble, c, r, (NpcBubble.centerKey, false)));
+            PlayWithHud(level, "TrappedSmurfBubbleArt.json", art, "RainbowChestBubbleArt.json", art, "TrappedSmurfetteBubbleArt.json", art, "TrappedLilySmurfBubbleArt.json", art);
+            Assert.Equal(("0 / 1", true, false), (Text(m_hud.itemObjectiveHud, "m_objectiveHud"), MetaTest.Get<Component>(m_hud.itemObjectiveHud, "m_objectiveHud").gameObject.activeSelf,
+                MetaTest.Get<Component>(m_hud.bubbleObjectiveHud, "m_objectiveHud").gameObject.activeSelf));
+            var center = At(2, 2);
+            var over = new List<bool>();
+            Shooter.GameOverEvent += over.Add;
+
+            Shoot(CellPosition(6, 0));
+            Assert.True(PlayerLoop.RunUntil(() => over.Count > 0, 600));
+            Assert.Equal(new[] { true }, over);
+            Assert.Equal("1 / 1", Text(m_hud.itemObjectiveHud, "m_objectiveHud"));
+            Assert.Equal(m_hud.itemObjectiveHud.GetItemTransform("RainbowChest").position, center.gameObject.transform.position);
         }
     }
 }
