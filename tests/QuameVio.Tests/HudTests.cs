@@ -13,77 +13,8 @@ using static QuameVio.BubbleShooter.BubbleColorMask;
 namespace QuameVio.Tests
 {
     /// <summary>The gameplay scene's HUD: booster buttons, the super meter, the objectives, and the shops they open.</summary>
-    public class HudTests : GameplayTest
+    public class HudTests : GameplayHudTest
     {
-        LannodexGameplayHud m_hud;
-
-        static string Json(SmurfsLevelData level)
-        {
-            return SerializationHelpers.SerializeToContent<SmurfsLevelData, JsonNetSerializer>(level);
-        }
-
-        static SmurfsPlayerData Player { get { return SmurfsSaveService.Instance.playerData; } }
-
-        /// <summary>The HUD as the gameplay scene's prefab holds it: booster buttons, super meter, boss HUD, objectives.</summary>
-        LannodexGameplayHud Hud()
-        {
-            BoosterButton Button(string name) { return MetaTest.Wired<BoosterButton>(name); }
-            var boosters = MetaTest.Wired<InGameBoosterHud>("Boosters", "m_rainbowBubbleButton", Button("Rainbow"), "m_verticalZapButton", Button("VerticalZap"),
-                "m_horizontalZapButton", Button("HorizontalZap"), "m_colorClearButton", Button("ColorClear"), "m_boosterDatabase", Boosters);
-            return MetaTest.Wired<LannodexGameplayHud>("Hud", "m_superMeter", MetaTest.Wired<Lannodex.SuperMeterHud>("SuperMeter", "m_fillMeter", MetaTest.Wired<ImageFillMeter>("Fill")),
-                "m_inGameBoosterHud", boosters, "m_bossHud", MetaTest.Wired<BossHud>("Boss"), "m_boosterDatabase", Boosters, "m_iconDatabase", ScriptableObject.CreateInstance<IconDatabase>(),
-                "m_itemObjectiveHud", MetaTest.Wired<GameplayItemObjectiveHud>("Items", "m_objectiveHud", MetaTest.Wired<SingleItemObjectiveHud>("Item")),
-                "m_bubbleObjectiveHud", MetaTest.Wired<GameplayBubbleObjectiveHud>("Bubbles", "m_objectiveHud", MetaTest.Wired<SingleBubbleObjectiveHud>("Bubble")));
-        }
-
-        /// <summary>Plays the level (saved as level 10's file) in the gameplay scene with its HUD, the shops' popups in Resources.</summary>
-        SmurfsActualGame PlayWithHud(SmurfsLevelData level, params string[] resources)
-        {
-            string[] popups = { "BuyBoosterPopup", "QuameVio.Lannodex.BuyBoosterPopup", "CoinStoreV2Popup", "QuameVio.Lannodex.CoinStorePopupV2" };
-            var files = new List<string> { SuperAnimation, StubAnimation, "LannodexLevelData/level_10.txt", Json(level), "PopupSettings.json",
-                "{\"m_popupConfigs\":[" + string.Join(",", popups.Where((p, i) => i % 2 == 0).Select(key => "{\"Key\":\"" + key + "\",\"ResourcePath\":\"Popups/" + key + "\"}")) + "]}" };
-            for (int i = 0; i < popups.Length; i += 2)
-                files.AddRange(new[] { "Popups/" + popups[i] + ".json", "{\"active\":false,\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"" + popups[i + 1] + "\"}]}" });
-            GameResources(files.Concat(resources).ToArray());
-            Launched();
-            Assert.True(PlayerLoop.RunUntil(() => PurchaseService.Instance.PurchaseEnabled(), 20), "billing did not start");
-            var popupService = NewPopupService.Instance;
-            MetaTest.Wire(popupService.GetPopup<BuyBoosterPopup>("BuyBoosterPopup"), "m_boosterDatabase", Boosters, "m_iconDatabase", ScriptableObject.CreateInstance<IconDatabase>());
-            var store = popupService.GetPopup<CoinStorePopupV2>("CoinStoreV2Popup");
-            MetaTest.Wire(store, "m_shortView", MetaTest.Wired<CoinStorePopupShortView>("Short", "m_owner", store), "m_longView", MetaTest.Wired<CoinStorePopupLongView>("Long", "m_owner", store));
-            Boosters.boosters = new[] { BoosterType.RainbowBubble, BoosterType.VerticalZap, BoosterType.HorizontalZap, BoosterType.ColorClear, BoosterType.SuperFillInLevel }
-                .Select(b => new BoosterData { boosterType = b, levelNumberCompletedToUnlock = 1 }).ToArray();
-            BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.levelIndexKey, 9);
-            BaseGameInitializer.SetLevelConfiguration(SmurfGameInitializer.isReplayKey, true);
-            Player.highestLevelCompletedIndex = 12;
-            MetaTest.Wired<RewardedVideoAttachment>("RewardedVideo");
-            new GameObject("Canvas").transform.SetParent(new GameObject("PopupCamera").transform, false);
-            Walls();
-            var scene = GameplayScene();
-            Set(scene, "m_hud", m_hud = Hud());
-            m_hud.itemObjectiveHud.GetItemTransform(null).position = new Vector3(2f, 3f, 0f);
-            return WaitForGame();
-        }
-
-        /// <summary>Clicks the button once the queue is still, as a player can.</summary>
-        void Click(BoosterButton button)
-        {
-            Assert.True(PlayerLoop.RunUntil(() => !Queue.isAnimating, 120));
-            ((Button)MetaTest.Get<Button>(button, "m_button")).onClick.Invoke();
-        }
-
-        static IPopup Active { get { return NewPopupService.Instance.activePopup; } }
-
-        static string Text(Component hud, string part)
-        {
-            return MetaTest.Get<Text>(MetaTest.Get<Component>(hud, part), "m_objectiveText").text;
-        }
-
-        void Confirm()
-        {
-            ((Button)Get(Active, "confirmButton")).onClick.Invoke();
-        }
-
         [Fact]
         public void ABoosterButtonLoadsOneFromTheInventoryOrElseOpensItsShopWhoseConfirmBuysItForCoinsOrWithoutEnoughOpensTheCoinStoreAndTheSuperMeterBuysItsFill()
         {
