@@ -56,5 +56,65 @@ namespace QuameVio.Tests
             Assert.Equal((0, 0, 1f, 5), (Player.boosterInventory.GetQuantity(BoosterType.StarShower), Player.boosterInventory.GetQuantity(BoosterType.SuperFill),
                 Shooter.super.fillValue, Board.cells.Count(b => b.bubbleType == BubbleType.Star)));
         }
+
+        static string Scene { get { return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name; } }
+
+        [Fact]
+        public void QuittingALevelAfterAShotAsksFirstThenCostsAHeartAndTheLoseScreenReplaysItWhileHeartsRemain()
+        {
+            var level = Level(2, "rr", "bbb");
+            level.startingBubbles[0] = level.startingBubbles[1] = yellow;
+            PlayWithHud(level);
+            Shoot(CellPosition(0, 0));
+            Assert.True(PlayerLoop.RunUntil(() => Shooter.TurnCount == 2 && Shooter.InputEnabled, 300));
+
+            m_hud.pauseButton.onClick.Invoke();
+            Press("quitButton");
+            Assert.IsType<LoseHeartWarningPopup>(Active);
+            Press("m_goBackButton");
+            Assert.IsType<QuameVio.ExampleProject.PausePopup>(Active);
+            Assert.Equal(5, Hearts.heartsRemaining);
+            Press("quitButton");
+            Press("confirmButton");
+            Assert.IsType<SmurfsLosePopup>(Active);
+            Assert.Equal(4, Hearts.heartsRemaining);
+
+            Press("confirmButton");
+            Assert.True(PlayerLoop.RunUntil(() => !Shooter, 60), "the level was not reloaded");
+            Assert.True(BaseGameInitializer.GetLevelConfiguration<bool>("replayLevel"));
+        }
+
+        [Fact]
+        public void DecliningTheSecondChanceCostsAHeartAndTheLoseScreenLeavesForTheVillage()
+        {
+            var level = Level(1, "rr", "bbb");
+            level.startingBubbles[0] = yellow;
+            BeforeLevel = () => Player.usedFreebeeSecondChance = true;
+            PlayWithHud(level);
+            Shoot(CellPosition(0, 0));
+            Assert.True(PlayerLoop.RunUntil(() => Active is SmurfSecondChancePopup, 300));
+            Press("closeButton");
+            Assert.IsType<SmurfsLosePopup>(Active);
+            Assert.Equal(4, Hearts.heartsRemaining);
+            Press("closeButton");
+            Assert.True(PlayerLoop.RunUntil(() => Scene == "Collection", 60));
+        }
+
+        [Fact]
+        public void AWonLevelsTallyShowsItsBerriesAndScoreAndNextLoadsTheFollowingLevel()
+        {
+            CdnFolder("IAPSKUs.json", System.IO.File.ReadAllBytes(System.IO.Path.Combine(System.AppContext.BaseDirectory, "cdn", "IAPSKUs.json")));
+            var level = Level(3, "rr");
+            level.startingBubbles[0] = red;
+            PlayWithHud(level);
+            Shoot(CellPosition(0, 0));
+            Assert.True(PlayerLoop.RunUntil(() => Active is MissionTallyPopup, 600));
+            var tally = Active;
+            Assert.Equal(("Level 10", "1", "2", "230", true), (MetaTest.Get<Text>(tally, "m_subHeaderText").text, MetaTest.Get<Text>(tally, "m_levelBonusText").text,
+                MetaTest.Get<Text>(tally, "m_shotsRemainingBonusText").text, MetaTest.Get<Text>(tally, "m_totalScore").text, MetaTest.Get<GameObject>(tally, "m_regularButtonsParent").activeSelf));
+            Press("m_playButton");
+            Assert.True(PlayerLoop.RunUntil(() => !Shooter, 60), "the next level was not loaded");
+            Assert.Equal(10, BaseGameInitializer.GetLevelConfiguration<int>(BaseGameInitializer.levelIndexKey));
+        }
     }
 }

@@ -95,6 +95,7 @@ namespace QuameVio.Tests
             Walls();
             var scene = GameplayScene();
             Set(Get(scene, "gamePrefab"), "m_iconDatabase", icons);
+            Set(Get(scene, "gamePrefab"), "m_locationDatabase", Resources.Load<Lannodex.Collection.CollectionLocationDatabase>("CollectionLocationDatabase"));
             Set(scene, "m_hud", m_hud = Hud());
             m_hud.itemObjectiveHud.GetItemTransform(null).position = new Vector3(2f, 3f, 0f);
             if (!replay)
