@@ -1,0 +1,86 @@
+using System.Collections.Generic;
+using System.Linq;
+using QuameVio.BubbleShooter;
+using QuameVio.Lannodex;
+using QuameVio.Popups;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace QuameVio.Tests
+{
+    /// <summary>The Collection scene's HUD over its placemat: a rewarded NPC placed on it, its camera (pinch zoom,
+    /// centring as play is tapped).</summary>
+    public class VillageTests : MetaTest
+    {
+        readonly PlacematViewModel m_placemat;
+        readonly ScrollRect m_scroll;
+        readonly PlayMakerFSM m_fsm;
+
+        public VillageTests()
+        {
+            StartGame();
+            m_placemat = Placemat();
+            m_scroll = Get<ScrollRect>(m_placemat, "m_scrollRect");
+            m_fsm = CollectionFsm("m_placematGrid", m_placemat);
+        }
+
+        static CoinCountHud CountHud()
+        {
+            var hud = Wired<CoinCountHud>("Count");
+            Set(hud, "m_countText", hud.gameObject.AddComponent<UITextInteger>());
+            return hud;
+        }
+
+        /// <summary>The Collection HUD as the scene holds it, over the placemat and its scroll view.</summary>
+        CollectionHudManager Hud(params object[] fieldThenValue)
+        {
+            var go = new GameObject("CollectionHud", typeof(RectTransform));
+            go.SetActive(false);
+            var fields = new List<object> { "m_coinCountPrefab", CountHud(), "m_berryCountPrefab", CountHud(), "m_heartCounter", Wired<QuameVio.ExampleProject.HeartCounter>("Hearts"),
+                "m_playButtonHud", Wired<PlayButtonHud>("Play"), "m_heartService", new GameObject("HeartService").AddComponent<QuameVio.ExampleProject.HeartService>(),
+                "m_placematViewModel", m_placemat, "m_placematScrollView", m_scroll, "m_placeNpcToPlacematSequence", Wired<PlaceNpcToPlacematSequence>("PlaceNpc") };
+            fields.AddRange(fieldThenValue);
+            var hud = Wire(go.AddComponent<CollectionHudManager>(), fields.ToArray());
+            go.SetActive(true);
+            return hud;
+        }
+
+        [Fact]
+        public void ARewardedNpcFliesToTheFreeTileNearestTheScreenCentreJoinsTheLocationAndPastItsLimitGoesToTheInventoryTab()
+        {
+            Populate(m_fsm, Npc("baker", "npc_baker", 24, 14));
+            var panes = Wired<CollectionPanesController>("Panes");
+            var hud = Hud("m_panesController", panes);
+            var events = new List<(int, int, string)>();
+            QuameVio.Lannodex.QuestEventBus.EventPublished += (id, amount, param) => events.Add((id, amount, param));
+            int done = 0;
+            var sequence = hud.placeNpcToPlacematSequence;
+            sequence.SequenceDoneEvent += () => done++;
+            SmurfDatabase.Instance.TryGetBasePlaceableData("deco_mushroom", out BasePlaceableData mushroom);
+
+            var flying = Wired<CollectNpcAnimController>("Reward");
+            sequence.StartSequence(m_placemat, panes, hud, mushroom, NpcType.DECORATION, flying);
+            Assert.False(m_scroll.enabled);
+            Assert.True(PlayerLoop.RunUntil(() => done == 1, 200));
+            Assert.True(m_scroll.enabled);
+            var placed = m_placemat.Model.Npcs.Single(n => n.npcId == "deco_mushroom");
+            Assert.Equal("villageLocation", placed.location);
+            Assert.Equal(new int2(22, 14), placed.tilePosition);
+            Assert.StartsWith("deco_mushroom", placed.uniqueNpcId);
+            Assert.InRange(Vector2.Distance(new Vector2(-80, 0), flying.transform.position), 0f, 0.01f);
+            Assert.Same(flying, m_placemat.GetUniqueNpc(placed.uniqueNpcId).ExistingAnimController);
+            Assert.Equal(new[] { ((int)QuestType.placeDecoration, 1, "deco_mushroom") }, events);
+
+            Populate(m_fsm, Enumerable.Range(0, 32).Select(i => Npc("deco" + i, "deco_mushroom", (i % 10) * 4, (i / 10) * 4)).ToArray());
+            flying = Wired<CollectNpcAnimController>("Reward");
+            SmurfDatabase.Instance.TryGetBasePlaceableData("npc_painter", out BasePlaceableData painter);
+            sequence.StartSequence(m_placemat, panes, hud, painter, NpcType.SMURF, flying);
+            Assert.True(PlayerLoop.RunUntil(() => done == 2, 200));
+            Assert.False(flying);
+            Assert.Equal("INVENTORY", m_placemat.Model.Npcs.Single(n => n.uniqueNpcId == "npc_painter").location);
+            Assert.Null(m_placemat.GetUniqueNpc("npc_painter"));
+            Assert.Single(events);
+        }
+    }
+}
