@@ -82,5 +82,60 @@ namespace QuameVio.Tests
             Assert.Null(m_placemat.GetUniqueNpc("npc_painter"));
             Assert.Single(events);
         }
+
+        public override void Dispose()
+        {
+            Input.SetTouches();
+            base.Dispose();
+        }
+
+        static void Pinch(float apart)
+        {
+            Input.SetTouches(new Touch { position = new Vector2(540 - apart / 2, 960), phase = TouchPhase.Moved }, new Touch { position = new Vector2(540 + apart / 2, 960), phase = TouchPhase.Moved });
+            PlayerLoop.Frame();
+        }
+
+        [Fact]
+        public void TwoFingersZoomThePlacematWithinItsLimitsButNotUnderAPopupAndTappingPlayHalvesTheZoomAndStartsCentringIt()
+        {
+            var content = Get<RectTransform>(m_placemat, "m_scaler");
+            content.sizeDelta = new Vector2(2000, 1200);
+            m_scroll.content = content;
+            m_scroll.viewport = new GameObject("Viewport", typeof(RectTransform)).GetComponent<RectTransform>();
+            m_scroll.viewport.sizeDelta = new Vector2(1000, 600);
+            var hud = Hud();
+            var zoom = Wired<PinchToZoom>("Zoom", "m_transformToScale", content, "m_scrollRectToDisable", m_scroll, "m_collectionHudManager", hud, "m_targetScale", 1f);
+            Wired<PlacematReturnToCenterOnGameplay>("Centre", "m_hudManager", hud, "m_scrollRect", m_scroll);
+            var zooming = new List<bool>();
+            zoom.Zooming += zooming.Add;
+
+            Pinch(300);
+            Pinch(600);
+            Assert.Equal(1.2f, zoom.targetScale, 3);
+            Pinch(3000);
+            Assert.Equal(3f, zoom.targetScale);
+            PlayerLoop.RunUntil(() => false, 30);
+            Assert.InRange(content.localScale.x, 2f, 3f);
+            Input.SetTouches();
+            PlayerLoop.Frame();
+            Assert.Equal(new[] { true, false }, zooming);
+
+            var popup = NewPopupService.Instance.GetPopup<ClosePopup>("FbNoInternetPopup");
+            NewPopupService.Instance.OpenAndCloseOthers(popup);
+            Pinch(300);
+            Pinch(100);
+            Assert.Equal(3f, zoom.targetScale);
+            NewPopupService.Instance.ClosePopup(popup);
+            Input.SetTouches();
+            PlayerLoop.RunUntil(() => NewPopupService.Instance.activePopup == null, 30);
+
+            m_scroll.normalizedPosition = new Vector2(0, 1);
+            Get<Button>(Get<PlayButtonHud>(hud, "m_playButtonHud"), "m_playButton").onClick.Invoke();
+            Assert.Equal(1.5f, zoom.targetScale);
+            Assert.InRange(m_scroll.horizontalNormalizedPosition, 0.01f, 0.1f);
+            Assert.InRange(m_scroll.verticalNormalizedPosition, 0.9f, 0.99f);
+            PlayerLoop.Frame();
+            Assert.Equal("SmurfsGameplay", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        }
     }
 }
