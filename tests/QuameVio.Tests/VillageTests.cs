@@ -137,5 +137,29 @@ namespace QuameVio.Tests
             PlayerLoop.Frame();
             Assert.Equal("SmurfsGameplay", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         }
+
+        [Fact]
+        public void TheCharacterCounterCountsTheCoinCharactersOfThePlacematsModelSavesTheCountAndATapOpensTheCharactersPane()
+        {
+            Player.unlockedNPCs = new List<string> { "npc_baker", "npc_painter", "deco_well" };
+            Player.placematPositions.npcs = new NpcPlacematData[0]; // a record with no placemat yet
+            var panes = Wired<CollectionPanesController>("Panes");
+            Set(panes, "m_collectionHudManager", Hud("m_panesController", panes));
+            var presenter = Wired<PlacematPresenter>("OldPlacemat", "m_smurfDatabase", SmurfDatabase.Instance); // its model made from the unlocked characters
+            var count = Wired<Text>("Count");
+            var counter = Wired<NpcCounter>("Counter", "m_npcCountText", count, "m_placematPresenter", presenter, "m_collectionPanesController", panes);
+            Assert.Equal("0", count.text);
+            Assert.True(PlayerLoop.RunUntil(() => count.text == "2", 5));
+            Assert.Equal(2, Player.unlockedNpcCount);
+
+            var popup = NewPopupService.Instance.GetPopup<ClosePopup>("FbNoInternetPopup");
+            NewPopupService.Instance.OpenAndCloseOthers(popup);
+            counter.OnPointerClick(null);
+            Assert.False(panes.IsPaneOpen);
+            NewPopupService.Instance.ClosePopup(popup);
+            PlayerLoop.RunUntil(() => NewPopupService.Instance.activePopup == null, 30);
+            counter.OnPointerClick(null);
+            Assert.True(panes.IsPaneOpen);
+        }
     }
 }
