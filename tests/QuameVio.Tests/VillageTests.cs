@@ -19,6 +19,10 @@ namespace QuameVio.Tests
 
         public VillageTests()
         {
+            GameResources("PopupSettings.json", "{\"m_popupConfigs\":[{\"Key\":\"FbNoInternetPopup\",\"ResourcePath\":\"Popups/ClosePopup\"},"
+                    + "{\"Key\":\"SettingsPopup\",\"ResourcePath\":\"Popups/Settings\"},{\"Key\":\"AboutPopup\",\"ResourcePath\":\"Popups/About\"}]}",
+                "Popups/Settings.json", "{\"active\":false,\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"QuameVio.Lannodex.SmurfSettingsPopup\"}]}",
+                "Popups/About.json", "{\"active\":false,\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"QuameVio.Lannodex.AboutPopup\"}]}");
             StartGame();
             m_placemat = Placemat();
             m_scroll = Get<ScrollRect>(m_placemat, "m_scrollRect");
@@ -160,6 +164,41 @@ namespace QuameVio.Tests
             PlayerLoop.RunUntil(() => NewPopupService.Instance.activePopup == null, 30);
             counter.OnPointerClick(null);
             Assert.True(panes.IsPaneOpen);
+        }
+
+        [Fact]
+        public void TheAboutScreenFromTheSettingsShowsTheAdsGraceLeftTogglesTheGridAndReloadsTheCollection()
+        {
+            var hud = Hud();
+            var grid = Wired<Button>("Grid");
+            var label = Wired<Text>("Label");
+            label.transform.SetParent(grid.transform, false);
+            var about = Wire(NewPopupService.Instance.GetPopup<AboutPopup>("AboutPopup"), "m_collectionGridButton", grid); // as its prefab holds it
+            var settings = Wire(NewPopupService.Instance.GetPopup<SmurfSettingsPopup>("SettingsPopup"));
+            Player.interstitialGracePeriodEndDate = System.DateTime.UtcNow.AddSeconds(93810.5);
+
+            hud.OpenSettingsPopup();
+            PlayerLoop.RunUntil(() => false, 5);
+            settings.DispatchAboutButtonClicked();
+            Assert.True(PlayerLoop.RunUntil(() => about.isOn && !settings.isOn, 30));
+            Assert.Matches(@"^1d02h03m(29|30)s$", Get<Text>(about, "m_adsGracePeriod").text);
+            grid.onClick.Invoke();
+            Assert.Equal("True", label.text);
+            grid.onClick.Invoke();
+            Assert.Equal("False", label.text);
+
+            about.DispatchCloseEvent();
+            Assert.True(PlayerLoop.RunUntil(() => !about.isOn && NewPopupService.Instance.activePopup == null, 30));
+            Player.interstitialGracePeriodEndDate = System.DateTime.UtcNow.AddSeconds(-1);
+            hud.OpenSettingsPopup();
+            PlayerLoop.RunUntil(() => false, 5);
+            settings.DispatchAboutButtonClicked();
+            Assert.True(PlayerLoop.RunUntil(() => about.isOn, 30));
+            Assert.Equal("Ads Should Be Shown", Get<Text>(about, "m_adsGracePeriod").text);
+
+            Get<Button>(about, "m_resetCollectionSceneButton").onClick.Invoke();
+            Assert.True(PlayerLoop.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Collection", 30));
+            Assert.False(about.isOn);
         }
     }
 }
