@@ -200,5 +200,18 @@ namespace QuameVio.Tests
             Assert.True(PlayerLoop.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Collection", 30));
             Assert.False(about.isOn);
         }
+
+        [Fact]
+        public void TheRKeyReloadsTheCollection()
+        {
+            var controller = Wired<CollectionController>("CollectionController", "m_hud", Hud(), "m_collectionFSM", m_fsm, "m_challengeModeHUD", Wired<ChallengeModeHUD>("Challenge"));
+            PlayerLoop.RunUntil(() => false, 3);
+            Assert.True(m_fsm.enabled);
+            Input.SetKey(KeyCode.R, true);
+            PlayerLoop.Frame();
+            Input.SetKey(KeyCode.R, false);
+            Assert.True(PlayerLoop.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Collection", 5));
+            Assert.False(controller);
+        }
     }
 }
