@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using QuameVio.BubbleShooter;
 using QuameVio.Lannodex;
+using QuameVio.Popups;
 using QuameVio.ServerService;
 using UnityEngine;
 using Xunit;
@@ -107,6 +109,44 @@ namespace QuameVio.Tests
             Player.lastQuestRefreshTime = DateTimeOffset.UtcNow.AddHours(-25);
             PlayerLoop.Frame();
             Assert.Equal("pop", Assert.Single(Active).questData.id);
+        }
+
+        [Fact]
+        public void TheBKeyCompletesTheFirstListedQuestWithoutItsRewardAndTheCooldownSlotTakesItsPlace()
+        {
+            Player.highestLevelCompletedIndex = 9;
+            PlayerLoop.Frame();
+            NewPopupService.CreateInstance();
+            QuameVio.Frameworks.Localization.Localization.CreateInstance(DownloadManager.Instance);
+            RewardSystemService.CreateInstance(SmurfsSaveService.Instance, DownloadManager.Instance);
+            var prefabs = new GameObject("Prefabs").transform;
+            prefabs.gameObject.SetActive(false);
+            T Prefab<T>(string name, params object[] fields) where T : Component
+            {
+                var item = Wired<T>(name, fields);
+                for (int i = 1; i < fields.Length; i += 2) ((Component)fields[i]).transform.SetParent(item.transform, false); // its parts
+                item.transform.SetParent(prefabs, false);
+                return item;
+            }
+            var attach = new GameObject("Quests").transform;
+            var active = Prefab<ActiveQuestItem>("Active", "m_fillImage", Wired<ImageFillMeter>("Fill"),
+                "m_toolTipButton", Wired<RewardChestTooltipButton>("Chest", "m_tooltipInstance", Wired<RewardChestTooltip>("Tooltip")));
+            var pane = Wired<MissionPaneView>("MissionPane", "m_activeQuestItemPrefab", active, "m_cooldownQuestItemPrefab", Prefab<CooldownQuestItem>("Cooldown"),
+                "m_lockedQuestItemPrefab", Prefab<LockedQuestItem>("Locked"), "m_attachPoint", attach, "m_iconDb", ScriptableObject.CreateInstance<IconDatabase>());
+            PlayerLoop.Frame();
+            pane.ShowPane();
+            var first = attach.GetChild(0).GetComponent<ActiveQuestItem>().quest;
+            Assert.Equal(3, attach.childCount);
+            var held = (Player.GetCoins(), Player.GetSmurfBerries());
+
+            Input.SetKey(KeyCode.B, true);
+            PlayerLoop.Frame();
+            Input.SetKey(KeyCode.B, false);
+            PlayerLoop.Frame();
+            Assert.Equal(2, Active.Count);
+            Assert.DoesNotContain(first, Active);
+            Assert.Equal(new[] { "Active(Clone)", "Active(Clone)", "Cooldown(Clone)" }, attach.Cast<Transform>().Select(t => t.name));
+            Assert.Equal(held, (Player.GetCoins(), Player.GetSmurfBerries()));
         }
 
         static string Pinned(string id, int sort, int level, int last, int type = 0, string minVersion = "1.0.0", string starred = "")
