@@ -94,5 +94,25 @@ namespace QuameVio.Tests
             Assert.Equal(new[] { "CoinsSingle 100 ", "RainbowBubble 2 ", "NPCUnlock 0 npc_a", "NPCUnlock 0 npc_b" },
                 rewards.ConvertAll(b => b.booster + " " + b.quantity + " " + b.NPCID));
         }
+
+        [Theory]
+        [InlineData(10, "1", false)] // kept from a minor while child-locked
+        [InlineData(20, "0", false)] // switched off
+        [InlineData(20, "1", true)] // waits for Tapjoy, which never connects here
+        public void TheOfferwallIsFetchedOnlyForAnAdultWhileSwitchedOnAndIsNeverReadySoItsStoreButtonHides(int age, string enabled, bool waits)
+        {
+            CoppaCompliance.SetAge(age);
+            FirstScene.Build();
+            Assert.True(PlayerLoop.RunUntil(() => GameConstants.ConstantsLoaded, 10));
+            UpdateRemoteSettings(("OFFERWALL_ENABLED", new[] { "value", enabled })); // before the offerwall reads them, the frame after they load
+            PlayerLoop.RunUntil(() => false, 120);
+
+            var offerwall = UnityEngine.Object.FindObjectOfType<TapjoyOfferwallManager>();
+            Assert.Equal(waits, MetaTest.Get<System.Collections.Generic.List<Coroutine>>(offerwall, "m_coroutines").Count > 0);
+            Assert.False(TapjoyOfferwallManager.IsOfferwallReady());
+            var more = MetaTest.Wired<CoinStoreButtonMoreOffers>("MoreOffers", "m_validSceneName", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            more.SetData(new StoreItemData(StoreItemData.DataType.COIN_PACK));
+            Assert.False(more.gameObject.activeSelf);
+        }
     }
 }
