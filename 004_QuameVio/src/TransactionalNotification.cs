@@ -54,8 +54,8 @@ public class TransactionalNotification : MonoBehaviour
         {
             msg = msg.Replace(field, value);
         }
-        // Text containing NO_KEY is a failed lookup: nothing is sent.
-        if (msg.Contains("NO_KEY"))
+        // A failed lookup gives the id back: nothing is sent.
+        if (msg.Trim() == textId)
         {
             GarriVan.Error(this, "Aborting transactional push. Could not retrieve message " + textId);
             Destroy(gameObject);

@@ -19,7 +19,9 @@ namespace QuameVio.Tests
         {
             ResetStatic(typeof(FacebookConnectAction), "_sHasLoadedFromTitle");
             GameResources("PopupSettings.json", "{\"m_popupConfigs\":[{\"Key\":\"FacebookConnectPopup\",\"ResourcePath\":\"Popups/Connect\"}]}",
-                "Popups/Connect.json", "{\"active\":false,\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"QuameVio.BubbleShooter.ConfirmCancelPopup\"}]}");
+                "Popups/Connect.json", "{\"active\":false,\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"QuameVio.BubbleShooter.ConfirmCancelPopup\"}]}",
+                "Localization.csv", System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "Assets", "Resources", "Localization.csv")).TrimEnd()
+                    + "\nPUSH_PassedLevel,{name} passed you on level {level}!,{name} vous a dépassé au niveau {level} !,,,,,,\n");
             UseCdnIdentifier();
             var now = DateTime.UtcNow;
             CdnFolder("ChallengeList.json", "{\"data\":[{\"ID\":\"current\",\"missionType\":0,\"MinVersion\":\"1.0.0\",\"numberOfPlayersToGetCrown\":100,\"startDateTime\":\""
@@ -120,6 +122,32 @@ namespace QuameVio.Tests
             Assert.Equal("1", Get<Text>(rows[0], "m_playerRank").text);
             Assert.Equal("204", Get<Text>(rows[100], "m_playerRank").text);
             Assert.Equal("40", Get<Text>(rows[100], "m_playerScore").text);
+        }
+
+        [Fact]
+        public void FriendPushesWaitForTheRefusedLoginAndANotifierPostsItsFriendsTextToThePushServiceForAnIdOfAPlatform()
+        {
+            var console = Console.Out;
+            var log = new System.IO.StringWriter();
+            Console.SetOut(log);
+            try
+            {
+                TransactionalManager.instance.SendNotifications(TransactionalManager.NotificationType.PassedFriend); // as a won level does
+                PlayerLoop.RunUntil(() => false, 10);
+                Assert.Empty(UnityEngine.Object.FindObjectsOfType<TransactionalNotification>());
+
+                // a notifier, as the manager makes one for each id of a friend
+                foreach (var id in new[] { "android:friend-1", "web:friend-2" })
+                    new GameObject().AddComponent<TransactionalNotification>().SendPassedFriend(id, "French", "Ana", 13);
+                new GameObject().AddComponent<TransactionalNotification>().SendNewSmurf("android:friend-3", null, "Ana", "Baker"); // a text the game lacks
+                Assert.True(PlayerLoop.RunUntil(() => UnityEngine.Object.FindObjectsOfType<TransactionalNotification>().Length == 0, 60));
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.Equal(new[] { "[push] push to user friend-1 (key YOUR_ANDROID_PASSED_FRIEND_PUSH_KEY): Ana vous a dépassé au niveau 13 !" },
+                log.ToString().Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("[push] push")));
         }
     }
 }
