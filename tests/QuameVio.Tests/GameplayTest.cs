@@ -151,7 +151,7 @@ namespace QuameVio.Tests
             return shooter;
         }
 
-        /// <summary>The board prefab: an 11-column smurf board with its ceiling.</summary>
+        /// <summary>The board prefab: an 11-column SmurfBoard with its ceiling.</summary>
         protected GameObject BoardPrefab()
         {
             var board = Prefab("Board", typeof(SmurfBoard));
