@@ -71,8 +71,6 @@ namespace UnityEngine
 
         public static bool isEditor { get { return false; } }
 
-        public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
-
         /// <summary>UNITY_APP_VERSION.</summary>
         public static string version { get { return Setting("UNITY_APP_VERSION", "1.0.0"); } }
 

@@ -33,7 +33,6 @@ namespace UnityEngine
         public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
         public Component GetComponent(Type type) { return m_gameObject.GetComponent(type); }
         public Component GetComponent(string type) { return m_gameObject.GetComponent(type); }
-        public bool TryGetComponent<T>(out T component) { return m_gameObject.TryGetComponent(out component); }
         public T[] GetComponents<T>() { return m_gameObject.GetComponents<T>(); }
         public void GetComponents<T>(List<T> results) { m_gameObject.GetComponents(results); }
         public Component[] GetComponents(Type type) { return m_gameObject.GetComponents(type); }
@@ -62,11 +61,6 @@ namespace UnityEngine
         }
 
         public void BroadcastMessage(string methodName, SendMessageOptions options) { m_gameObject.BroadcastMessage(methodName, null, options); }
-
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            m_gameObject.SendMessageUpwards(methodName, value, options);
-        }
 
         internal override void DestroyNow()
         {
@@ -185,10 +179,6 @@ namespace UnityEngine
         internal readonly List<Coroutine> m_coroutines = new List<Coroutine>();
         readonly List<PlayerLoop.Timer> m_invokes = new List<PlayerLoop.Timer>();
 
-        public bool useGUILayout { get; set; } = true;
-        public bool runInEditMode { get; set; }
-
-        public static void print(object message) { Debug.Log(message); }
 
         // ---- coroutines ----
 
@@ -217,8 +207,6 @@ namespace UnityEngine
             if (co != null) co.m_methodName = methodName;
             return co;
         }
-
-        public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
 
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
 
@@ -277,10 +265,6 @@ namespace UnityEngine
                 m_invokes.Remove(t);
             }
         }
-
-        public bool IsInvoking() { return m_invokes.Count > 0; }
-
-        public bool IsInvoking(string methodName) { return m_invokes.Any(t => t.name == methodName); }
 
         internal bool ReceiveMessage(string methodName, object value)
         {

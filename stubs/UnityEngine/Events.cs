@@ -16,8 +16,6 @@ namespace UnityEngine.Events
         internal readonly List<Delegate> m_listeners = new List<Delegate>();
 
         public void RemoveAllListeners() { m_listeners.Clear(); }
-
-        public int GetPersistentEventCount() { return 0; }
     }
 
     [Serializable]

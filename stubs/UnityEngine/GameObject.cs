@@ -47,7 +47,6 @@ namespace UnityEngine
         public GameObject gameObject { get { return this; } }
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
-        public bool isStatic { get; set; }
         public bool activeSelf { get { return m_activeSelf; } }
 
         public bool activeInHierarchy
@@ -105,12 +104,6 @@ namespace UnityEngine
         public Component GetComponent(string type)
         {
             return m_components.FirstOrDefault(c => c && (c.GetType().Name == type || c.GetType().FullName == type));
-        }
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
         }
 
         public T[] GetComponents<T>() { return GetComponents(typeof(T)).Cast<T>().ToArray(); }
@@ -236,12 +229,6 @@ namespace UnityEngine
                 mb.ReceiveMessage(methodName, parameter);
         }
 
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            for (var t = m_transform; t != null; t = t.parent)
-                t.gameObject.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-        }
-
         // ---- lookup ----
 
         public static GameObject Find(string name)
@@ -258,20 +245,6 @@ namespace UnityEngine
                 return null;
             }
             return s_all.FirstOrDefault(g => g && g.activeInHierarchy && g.name == name);
-        }
-
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-
-        public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            return s_all.Where(g => g && g.activeInHierarchy && g.tag == tag).ToArray();
-        }
-
-        public static GameObject CreatePrimitive(PrimitiveType type)
-        {
-            return new GameObject(type.ToString());
         }
 
         // ---- destruction ----
@@ -296,6 +269,4 @@ namespace UnityEngine
             c.m_destroyed = true;
         }
     }
-
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 }

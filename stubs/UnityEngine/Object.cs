@@ -23,8 +23,6 @@ namespace UnityEngine
             set { m_name = value; }
         }
 
-        public HideFlags hideFlags { get; set; }
-
         public int GetInstanceID() { return m_instanceId; }
 
         public override string ToString()
@@ -77,8 +75,6 @@ namespace UnityEngine
             if (IsNull(obj)) return;
             obj.DestroyNow();
         }
-
-        public static void DestroyObject(Object obj) { Destroy(obj); }
 
         internal virtual void DestroyNow() { m_destroyed = true; }
 
@@ -323,12 +319,5 @@ namespace UnityEngine
         {
             return typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(boxed, null);
         }
-    }
-
-    [Flags]
-    public enum HideFlags
-    {
-        None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8,
-        DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61
     }
 }

@@ -40,13 +40,11 @@ namespace UnityEngine
 
         internal static Phase CurrentPhase { get; private set; }
         internal static int s_frameCount;
-        internal static float s_time, s_unscaledTime, s_fixedTime, s_timeScale = 1f, s_levelLoadTime;
+        internal static float s_time, s_unscaledTime, s_fixedTime, s_timeScale = 1f;
         internal static bool s_quitRequested, s_quitDone;
 
         /// <summary>The thread that runs frames; the engine's main thread.</summary>
         public static Thread MainThread { get; private set; } = Thread.CurrentThread;
-
-        public static bool QuitRequested { get { return s_quitRequested; } }
 
         // ---- start ----
 
@@ -245,7 +243,7 @@ namespace UnityEngine
             s_operations.Clear();
             ScriptableObject.s_live.Clear();
             s_frameCount = 0;
-            s_time = s_unscaledTime = s_fixedTime = s_levelLoadTime = 0f;
+            s_time = s_unscaledTime = s_fixedTime = 0f;
             s_timeScale = 1f;
             s_quitRequested = s_quitDone = false;
             CurrentPhase = Phase.Idle;
@@ -260,15 +258,10 @@ namespace UnityEngine
         public static float deltaTime { get { return PlayerLoop.FrameStep * PlayerLoop.s_timeScale; } }
         public static float unscaledTime { get { return PlayerLoop.s_unscaledTime; } }
         public static float unscaledDeltaTime { get { return PlayerLoop.FrameStep; } }
-        public static float smoothDeltaTime { get { return deltaTime; } }
         public static float fixedTime { get { return PlayerLoop.s_fixedTime; } }
-        public static float fixedUnscaledTime { get { return PlayerLoop.s_fixedTime; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float realtimeSinceStartup { get { return PlayerLoop.s_unscaledTime; } }
-        public static float timeSinceLevelLoad { get { return PlayerLoop.s_time - PlayerLoop.s_levelLoadTime; } }
         public static int frameCount { get { return PlayerLoop.s_frameCount; } }
-        public static int renderedFrameCount { get { return PlayerLoop.s_frameCount; } }
 
         public static float timeScale
         {

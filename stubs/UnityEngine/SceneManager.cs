@@ -3,7 +3,6 @@
 // scene's name and raises sceneUnloaded, sceneLoaded and activeSceneChanged. Not the engine: a plain host that lets
 // the game's code run headless.
 using System;
-using System.Linq;
 using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
@@ -17,15 +16,7 @@ namespace UnityEngine.SceneManagement
         internal Scene(string name) { m_name = name; }
 
         public string name { get { return m_name; } }
-        public bool isLoaded { get { return m_name != null; } }
-        public int buildIndex { get { return -1; } }
         public bool IsValid() { return m_name != null; }
-
-        public GameObject[] GetRootGameObjects()
-        {
-            string n = m_name;
-            return GameObject.s_all.Where(g => g && g.transform.parent == null && g.scene.name == n).ToArray();
-        }
 
         public static bool operator ==(Scene a, Scene b) { return a.m_name == b.m_name; }
         public static bool operator !=(Scene a, Scene b) { return a.m_name != b.m_name; }
@@ -99,7 +90,6 @@ namespace UnityEngine.SceneManagement
                     else if (go && go.transform.parent == null && !go.m_dontDestroyOnLoad) go.DestroyNow();
                 if (old.IsValid() && old.name.Length > 0) sceneUnloaded?.Invoke(old);
                 s_active = name;
-                PlayerLoop.s_levelLoadTime = PlayerLoop.s_time;
                 activeSceneChanged?.Invoke(old, GetActiveScene());
             }
             sceneLoaded?.Invoke(new Scene(name), mode);

@@ -76,8 +76,6 @@ namespace UnityEngine
             return m_children[index];
         }
 
-        public int GetSiblingIndex() { return m_parent != null ? m_parent.m_children.IndexOf(this) : 0; }
-
         public void SetSiblingIndex(int index)
         {
             if (m_parent == null) return;
@@ -85,8 +83,6 @@ namespace UnityEngine
             list.Remove(this);
             list.Insert(Mathf.Clamp(index, 0, list.Count), this);
         }
-
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
 
         public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
 
@@ -101,19 +97,6 @@ namespace UnityEngine
                 t = next;
             }
             return t;
-        }
-
-        public Transform FindChild(string n) { return Find(n); }
-
-        public bool IsChildOf(Transform p)
-        {
-            for (var t = this; t != null; t = t.m_parent) if (t == p) return true;
-            return false;
-        }
-
-        public void DetachChildren()
-        {
-            foreach (var c in m_children.ToArray()) c.SetParent(null, true);
         }
 
         public IEnumerator GetEnumerator() { return m_children.ToArray().GetEnumerator(); }
@@ -163,12 +146,6 @@ namespace UnityEngine
         {
             get { return m_localScale; }
             set { m_localScale = value; hasChanged = true; }
-        }
-
-        public Vector3 localEulerAngles
-        {
-            get { return m_localRotation.eulerAngles; }
-            set { localRotation = Quaternion.Euler(value); }
         }
 
         // ---- world space ----
@@ -238,8 +215,6 @@ namespace UnityEngine
 
         public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
-        public Vector3 TransformVector(Vector3 v) { return rotation * Vector3.Scale(lossyScale, v); }
-
         public Vector3 InverseTransformVector(Vector3 v)
         {
             var s = lossyScale;
@@ -298,10 +273,5 @@ namespace UnityEngine
             if (dir != Vector3.zero) rotation = Quaternion.LookRotation(dir, worldUp);
         }
 
-        public void SetPositionAndRotation(Vector3 p, Quaternion r)
-        {
-            position = p;
-            rotation = r;
-        }
     }
 }
