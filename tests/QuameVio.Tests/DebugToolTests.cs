@@ -80,5 +80,28 @@ namespace QuameVio.Tests
                 Assert.False(QuameVio.Popups.NewPopupService.Instance.LoadingIndicatorVisible);
             }
         }
+
+        [Fact]
+        public void TheConstantsScreenListsTheLoadedIntegersStringsFloatsAndPacksEachUnderItsTitle()
+        {
+            LoadConstants();
+            UpdateRemoteSettings(("HEART_COST", new[] { "value", "12" }), ("LEVEL_DATA_GROUP", new[] { "value", "B" }), ("AD_RATE", new[] { "value", "0.5" }));
+            var row = Wired<TextTouple>("Row", "m_textKey", Wired<Text>("Key"), "m_textValue", Wired<Text>("Value"));
+            foreach (var part in new[] { "m_textKey", "m_textValue" }) Get<Text>(row, part).transform.SetParent(row.transform, false); // the prefab's parts
+            var container = new GameObject("Rows").transform;
+            Wired<GameConstantsValuesPopup>("ConstantsPopup", "m_textTouplePrefab", row, "m_titleTouplePrefab", Wired<Text>("Title"), "m_container", container);
+            PlayerLoop.Frame();
+
+            var lines = container.Cast<Transform>().Select(t => t.GetComponent<TextTouple>() is TextTouple r
+                ? Get<Text>(r, "m_textKey").text + "=" + Get<Text>(r, "m_textValue").text : t.GetComponent<Text>().text).ToList();
+            int Title(string title) => lines.IndexOf(title);
+            Assert.Equal(new[] { 0, GameConstants.ints.Count + 1, GameConstants.ints.Count + GameConstants.strings.Count + 2,
+                GameConstants.ints.Count + GameConstants.strings.Count + GameConstants.floats.Count + 3 },
+                new[] { Title("Integer Values"), Title("String Values"), Title("Float Values"), Title("IAP Resource Values") });
+            Assert.InRange(lines.IndexOf("HEART_COST=12"), 1, Title("String Values"));
+            Assert.InRange(lines.IndexOf("LEVEL_DATA_GROUP=B"), Title("String Values"), Title("Float Values"));
+            Assert.InRange(lines.LastIndexOf("AD_RATE=0.5"), Title("Float Values"), Title("IAP Resource Values"));
+            Assert.Equal(lines.Count, Title("IAP Resource Values") + 1 + GameConstants.CoinpackInfos.Count);
+        }
     }
 }
