@@ -149,5 +149,27 @@ namespace QuameVio.Tests
             Assert.Equal(new[] { "[push] push to user friend-1 (key YOUR_ANDROID_PASSED_FRIEND_PUSH_KEY): Ana vous a dépassé au niveau 13 !" },
                 log.ToString().Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("[push] push")));
         }
+
+        [Fact]
+        public void AButtonWaitsForTheCloudSyncAtMostFiveSecondsAndIsFreeOnceItHasSucceeded()
+        {
+            Button Locked(string name)
+            {
+                var button = Wired<Button>(name);
+                Wired<CloudSaveSyncButtonLock>(name + "Lock", "m_buttonLocker", Wired<ButtonLocker>(name + "Locker", "m_button", button));
+                PlayerLoop.Frame();
+                return button;
+            }
+            var early = Locked("Early");
+            Assert.False(early.interactable);
+            Assert.False(PlayerLoop.RunUntil(() => early.interactable, 5 * 60 - 5));
+            Assert.True(PlayerLoop.RunUntil(() => early.interactable, 10));
+
+            var waiting = Locked("Waiting");
+            SmurfsSaveService.Instance.SyncPlayerData(ok => { }); // as the title screen does
+            Assert.True(PlayerLoop.RunUntil(() => SmurfsSaveService.cloudSyncSuccessful, 4 * 60));
+            Assert.True(waiting.interactable);
+            Assert.True(Locked("Late").interactable);
+        }
     }
 }
