@@ -171,5 +171,20 @@ namespace QuameVio.Tests
             Assert.True(waiting.interactable);
             Assert.True(Locked("Late").interactable);
         }
+
+        [Fact]
+        public void TheFriendsLeaderboardShowsThePlayersHouseStackAndWithTheLoginRefusedAsksToConnect()
+        {
+            Player.highestLevelCompletedIndex = 7; // 8 levels: 2 of the 4 shipped characters
+            var house = Wired<HouseStack>("You");
+            GameObject connect = new GameObject("Connect"), friends = new GameObject("Friends");
+            Wired<LeaderboardController>("Leaderboard", "m_houseStack", house, "m_smurfDatabase", SmurfDatabase.Instance,
+                "m_connectToFacebookParent", connect.transform, "m_blockedParent", friends.transform);
+            PlayerLoop.Frame();
+            Assert.Equal(("You", "2"), (Get<Text>(house, "m_nameText").text, Get<Text>(house, "m_countText").text));
+            Assert.Equal(0.5f, Get<Animator>(house, "m_animator").GetFloat("Blend"));
+            Assert.True(connect.activeSelf);
+            Assert.False(friends.activeSelf);
+        }
     }
 }
