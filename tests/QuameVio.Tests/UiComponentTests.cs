@@ -1,0 +1,147 @@
+using System;
+using System.Linq;
+using QuameVio.BubbleShooter;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace QuameVio.Tests
+{
+    /// <summary>The small UI components scenes and prefabs hold, each with its fields set as the scene sets them.</summary>
+    public class UiComponentTests : MetaTest
+    {
+        static readonly byte[] s_png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAABCAAAAADRSSBWAAAAC0lEQVR4nGNgYAAAAAMAAbitOmMAAAAASUVORK5CYII=");
+
+        static RectTransform Rect(string name, float width, float height = 100f, Transform parent = null)
+        {
+            var rect = new GameObject(name, typeof(RectTransform)).GetComponent<RectTransform>();
+            rect.SetParent(parent, false);
+            rect.sizeDelta = new Vector2(width, height);
+            return rect;
+        }
+
+        [Fact]
+        public void PlacedPrefabsSitAtTheirHoldersOriginAndTheResourcesOneComesWithEachEnableAndGoesWithEachDisable()
+        {
+            ResourcesFolder("Ui/Badge.json", "{\"components\":[{\"$type\":\"UnityEngine.UI.Image\"}]}");
+            var prefab = new GameObject("Sparkle");
+            prefab.transform.localPosition = new Vector3(5, 6, 7);
+            prefab.transform.localScale = Vector3.one * 3;
+            var holder = SceneObject<PrefabPlacement>("Holder", "m_prefab", prefab);
+            var placed = holder.transform.GetChild(0);
+            Assert.Equal((Vector3.zero, Vector3.one), (placed.localPosition, placed.localScale));
+
+            var target = Rect("Target", 100);
+            target.localScale = Vector3.one * 2;
+            var loader = SceneObject<UIPrefabLoader>("Loader", "targetRect", target, "prefabPathToInstantiate", "Ui/Badge");
+            var badge = Assert.Single(target.Cast<Transform>());
+            Assert.NotNull(badge.GetComponent<Image>());
+            Assert.Equal((Vector3.zero, Vector3.one), (badge.localPosition, badge.localScale));
+            loader.enabled = false;
+            PlayerLoop.Frame();
+            Assert.Empty(target.Cast<Transform>());
+            loader.enabled = true;
+            Assert.Single(target.Cast<Transform>());
+        }
+
+        [Fact]
+        public void ADelayedSpriteLoadsIntoItsImageOrElseItsRendererAndIsLetGoOnDisableOrOnDestroyAsSet()
+        {
+            ResourcesFolder("Art/Leaf.png", s_png);
+            DelayedAsset Leaf() { var asset = new DelayedAsset(); Set(asset, "m_resourcePath", "Art/Leaf"); Set(asset, "m_assetTypeName", "UnityEngine.Sprite"); return asset; }
+            var image = Wired<Image>("Image");
+            var renderer = new GameObject("Renderer").AddComponent<SpriteRenderer>();
+            var intoImage = SceneObject<DelayedSpriteLoader>("IntoImage", "spriteReference", Leaf(), "m_imageToLoadSpriteIn", image, "m_spriteRendererToLoadSpriteIn", renderer);
+            var intoRenderer = SceneObject<DelayedSpriteLoader>("IntoRenderer", "spriteReference", Leaf(), "m_spriteRendererToLoadSpriteIn", renderer, "m_unloadOnDestroy", true);
+            Assert.Equal((2, 1), ((int)image.sprite.rect.width, (int)image.sprite.rect.height));
+            Assert.Same(image.sprite, renderer.sprite);
+
+            var first = image.sprite;
+            intoImage.enabled = false;
+            intoImage.enabled = true;
+            Assert.NotSame(first, image.sprite); // let go on disable, loaded again
+            var kept = renderer.sprite;
+            intoRenderer.enabled = false;
+            intoRenderer.enabled = true;
+            Assert.Same(kept, renderer.sprite);
+        }
+
+        static (PageButtonHorizontalScroll, ScrollRect, Button, Button) Pages<T>(int pages, params object[] fieldThenValue) where T : PageButtonHorizontalScroll
+        {
+            var viewport = Rect("Viewport", 1000);
+            var content = Rect("Content", 1000 * pages, 100, viewport);
+            content.pivot = new Vector2(0, 0.5f);
+            content.anchoredPosition = new Vector2(-500, 0);
+            for (int i = 0; i < pages; i++) Rect("Page" + i, 1000, 100, content);
+            var scroll = SceneObject<ScrollRect>("Scroll");
+            scroll.content = content;
+            scroll.viewport = viewport;
+            Button left = Wired<Button>("Left"), right = Wired<Button>("Right");
+            var fields = new object[] { "m_scrollRect", scroll, "m_leftButton", left, "m_rightButton", right }.Concat(fieldThenValue).ToArray();
+            var paging = Wired<T>("Paging", fields);
+            PlayerLoop.Frame();
+            return (paging, scroll, left, right);
+        }
+
+        [Fact]
+        public void PageButtonsScrollOnePageEachWayAndTheButtonAtAnEndIsOff()
+        {
+            var (paging, scroll, left, right) = Pages<PageButtonHorizontalScroll>(3);
+            var pages = new System.Collections.Generic.List<int>();
+            paging.OnPageScrollChanged += pages.Add;
+            Assert.Equal((false, true, false), (left.interactable, right.interactable, scroll.enabled));
+
+            right.onClick.Invoke();
+            PlayerLoop.RunUntil(() => false, 20);
+            Assert.Equal(0.5f, scroll.horizontalNormalizedPosition, 3);
+            right.onClick.Invoke();
+            right.onClick.Invoke();
+            PlayerLoop.RunUntil(() => false, 20);
+            Assert.Equal(1f, scroll.horizontalNormalizedPosition, 3);
+            Assert.Equal((true, false), (left.interactable, right.interactable));
+            left.onClick.Invoke();
+            Assert.Equal(new[] { 1, 2, 1 }, pages);
+        }
+
+        [Fact]
+        public void TheCarouselWrapsRoundItsItemsShowingItsFocusedOneLargerInTheMiddleAndHidingTheRest()
+        {
+            var items = Enumerable.Range(0, 5).Select(i => Rect("Item" + i, 100)).ToArray();
+            var slots = Enumerable.Range(0, 3).Select(i => { var slot = Rect("Slot" + i, 100); slot.anchoredPosition = new Vector2(300 * (i - 1), 0); return slot; }).ToArray();
+            var hidden = Rect("Hidden", 100);
+            hidden.anchoredPosition = new Vector2(0, -1000);
+            var (carousel, _, left, right) = Pages<PageButtonHorizontalScrollCarousel>(1, "m_Items", items, "m_Containers", slots, "m_HiddenContainer", hidden);
+            Assert.True(left.interactable && right.interactable);
+
+            left.onClick.Invoke();
+            PlayerLoop.RunUntil(() => false, 20);
+            Assert.Equal(new[] { true, false, false, true, true }, items.Select(i => i.gameObject.activeSelf));
+            Assert.Equal(new[] { 300f, 0f, 0f, -300f, 0f }, items.Select(i => i.anchoredPosition.x));
+            Assert.Equal(new[] { 0.6f, 1f }, new[] { items[3].localScale.x, items[4].localScale.x });
+            Assert.Equal(-1000f, items[1].anchoredPosition.y);
+
+            right.onClick.Invoke();
+            right.onClick.Invoke();
+            PlayerLoop.RunUntil(() => false, 20);
+            Assert.Equal(new[] { true, true, true, false, false }, items.Select(i => i.gameObject.activeSelf));
+            Assert.Equal(1f, items[1].localScale.x);
+        }
+
+        [Fact]
+        public void AScaledLabelTakesThePreferredWidthOverItsOwnWithinItsLimitsEachFrame()
+        {
+            var label = Rect("Label", 100);
+            label.gameObject.SetActive(false);
+            Set(label.gameObject.AddComponent<ScaleToPreferredWidth>(), "m_preferredWidth", 110f);
+            label.gameObject.SetActive(true);
+            PlayerLoop.Frame();
+            Assert.Equal(1.1f, label.localScale.x, 4);
+            label.sizeDelta = new Vector2(200, 100);
+            PlayerLoop.Frame();
+            Assert.Equal((0.8f, 0.8f), (label.localScale.x, label.localScale.y));
+            label.sizeDelta = new Vector2(50, 100);
+            PlayerLoop.Frame();
+            Assert.Equal(1.2f, label.localScale.x);
+        }
+    }
+}
