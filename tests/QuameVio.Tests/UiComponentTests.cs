@@ -143,5 +143,81 @@ namespace QuameVio.Tests
             PlayerLoop.Frame();
             Assert.Equal(1.2f, label.localScale.x);
         }
+
+        [Fact]
+        public void ASortingLayerSetsItsRendererOrEveryActiveRendererBelowAndKeepsThemSoWhenToldTo()
+        {
+            var figure = new GameObject("Figure");
+            figure.SetActive(false);
+            var renderer = figure.AddComponent<SpriteRenderer>();
+            renderer.sortingLayerName = "Background";
+            renderer.sortingOrder = 9;
+            var layer = figure.AddComponent<SortingLayer>();
+            Set(layer, "m_sortingOrder", 2);
+            figure.SetActive(true);
+            Assert.Equal(("Background", 2), (renderer.sortingLayerName, renderer.sortingOrder)); // no layer named: the renderer keeps its own
+            layer.sortingLayerName = "OnTop";
+            Assert.Equal("OnTop", renderer.sortingLayerName);
+
+            var group = new GameObject("Group");
+            group.SetActive(false);
+            MeshRenderer Child(string name, bool active)
+            {
+                var child = new GameObject(name);
+                child.transform.SetParent(group.transform, false);
+                child.SetActive(active);
+                var meshRenderer = child.AddComponent<MeshRenderer>();
+                meshRenderer.sortingLayerName = "Background";
+                return meshRenderer;
+            }
+            MeshRenderer shown = Child("Shown", true), off = Child("Off", false);
+            var all = group.AddComponent<SortingLayer>();
+            Set(all, "m_sortingLayerName", "Foreground");
+            all.applyToHierarchy = true;
+            group.SetActive(true);
+            Assert.Equal(("Foreground", "Background"), (shown.sortingLayerName, off.sortingLayerName));
+            shown.sortingLayerName = "Default";
+            PlayerLoop.Frame();
+            Assert.Equal("Default", shown.sortingLayerName);
+            all.executeOnUpdate = true;
+            PlayerLoop.Frame();
+            Assert.Equal("Foreground", shown.sortingLayerName);
+        }
+
+        [Fact]
+        public void AShakeMovesEveryShakingCameraAfterItsDelayPunchesItsViewThenDiesAwayBackToRest()
+        {
+            ResourcesFolder("ScreenShakeConstants.json", "{\"decayPerSecond\":2,\"maxScreenPunch\":5,\"shakeSpeed\":10,\"intensityPower\":1,\"maxOffset\":1,\"maxRotation\":{\"x\":0,\"y\":0,\"z\":3}}");
+            var camera = MainCamera();
+            camera.fieldOfView = 60;
+            camera.transform.position = new Vector3(1, 2, -10);
+            var shake = camera.gameObject.AddComponent<ScreenShake>();
+            PlayerLoop.Frame();
+            ScreenShake.Screenshake(0);
+            ScreenShake.Screenshake(0.5f, 0.2f);
+            PlayerLoop.RunUntil(() => false, 10);
+            Assert.Equal((new Vector3(1, 2, -10), 60f), (camera.transform.position, camera.fieldOfView));
+
+            PlayerLoop.RunUntil(() => false, 5);
+            Assert.NotEqual(new Vector3(1, 2, -10), camera.transform.position);
+            Assert.InRange(camera.fieldOfView, 61f, 62.5f);
+            Assert.True(PlayerLoop.RunUntil(() => !shake.enabled, 40));
+            Assert.Equal((new Vector3(1, 2, -10), 60f), (camera.transform.position, camera.fieldOfView));
+            Assert.Equal(Quaternion.identity, camera.transform.rotation);
+        }
+
+        [Fact]
+        public void APooledEffectGoesBackToItsPoolAfterItsTimeAndIsUsedAgain()
+        {
+            var prefab = new GameObject("Burst");
+            prefab.SetActive(false);
+            Set(prefab.AddComponent<PoolObjectAfterTime>(), "m_timeToDestroy", 0.5f);
+            var burst = PoolManager.GetInstance(prefab);
+            Assert.True(burst.activeSelf);
+            Assert.False(PlayerLoop.RunUntil(() => !burst.activeSelf, 25));
+            Assert.True(PlayerLoop.RunUntil(() => !burst.activeSelf, 10));
+            Assert.Same(burst, PoolManager.GetInstance(prefab));
+            Assert.True(PlayerLoop.RunUntil(() => !burst.activeSelf, 35));
+        }
     }
 }
