@@ -219,5 +219,38 @@ namespace QuameVio.Tests
             Assert.Same(burst, PoolManager.GetInstance(prefab));
             Assert.True(PlayerLoop.RunUntil(() => !burst.activeSelf, 35));
         }
+
+        [Fact]
+        public void TheVillageHudSlidesAwayWhileTheViewIsDraggedOrHeldAndComesBackASecondAfterUnlessKeptShown()
+        {
+            RectTransform top = Rect("Top", 100), bottom = Rect("Bottom", 100);
+            var group = new GameObject("Fading").AddComponent<CanvasGroup>();
+            var hider = Wired<CollectionHudHider>("HudHider", "m_topHud", new[] { top }, "m_bottomHud", new[] { bottom }, "m_canvasGroups", new[] { group });
+            PlayerLoop.RunUntil(() => false, 5);
+            Assert.Equal((0f, 0f, 1f), (top.anchoredPosition.y, bottom.anchoredPosition.y, group.alpha));
+
+            hider.BeginDragOfCollectionScreen();
+            PlayerLoop.RunUntil(() => false, 60);
+            Assert.Equal(235f, top.anchoredPosition.y, 0);
+            Assert.Equal(-235f, bottom.anchoredPosition.y, 0);
+            Assert.Equal(0f, group.alpha, 2);
+            hider.EndDragOfCollectionScreen();
+            PlayerLoop.RunUntil(() => false, 55);
+            Assert.Equal(235f, top.anchoredPosition.y, 0);
+            PlayerLoop.RunUntil(() => false, 60);
+            Assert.Equal((0f, 1f), ((float)Math.Round(top.anchoredPosition.y), (float)Math.Round(group.alpha, 2)));
+
+            hider.OnPointerDown();
+            PlayerLoop.RunUntil(() => false, 10);
+            Assert.Equal(0f, top.anchoredPosition.y, 0);
+            PlayerLoop.RunUntil(() => false, 30);
+            Assert.InRange(top.anchoredPosition.y, 100f, 235f);
+            hider.OnPointerUp();
+
+            CollectionHudHider.IsForceActive = true;
+            hider.BeginDragOfCollectionScreen();
+            PlayerLoop.RunUntil(() => false, 60);
+            Assert.Equal(0f, top.anchoredPosition.y, 0);
+        }
     }
 }
