@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using QuameVio.BubbleShooter;
@@ -36,14 +37,17 @@ namespace QuameVio.Tests
             return hud;
         }
 
+        CollectionHudManager Hud(params object[] fieldThenValue) { return Hud(m_placemat, fieldThenValue); }
+
         /// <summary>The Collection HUD as the scene holds it, over the placemat and its scroll view.</summary>
-        CollectionHudManager Hud(params object[] fieldThenValue)
+        internal static CollectionHudManager Hud(PlacematViewModel placemat, params object[] fieldThenValue)
         {
+            var scroll = Get<ScrollRect>(placemat, "m_scrollRect");
             var go = new GameObject("CollectionHud", typeof(RectTransform));
             go.SetActive(false);
             var fields = new List<object> { "m_coinCountPrefab", CountHud(), "m_berryCountPrefab", CountHud(), "m_heartCounter", Wired<QuameVio.ExampleProject.HeartCounter>("Hearts"),
                 "m_playButtonHud", Wired<PlayButtonHud>("Play"), "m_heartService", new GameObject("HeartService").AddComponent<QuameVio.ExampleProject.HeartService>(),
-                "m_placematViewModel", m_placemat, "m_placematScrollView", m_scroll, "m_placeNpcToPlacematSequence", Wired<PlaceNpcToPlacematSequence>("PlaceNpc") };
+                "m_placematViewModel", placemat, "m_placematScrollView", scroll, "m_placeNpcToPlacematSequence", Wired<PlaceNpcToPlacematSequence>("PlaceNpc") };
             fields.AddRange(fieldThenValue);
             var hud = Wire(go.AddComponent<CollectionHudManager>(), fields.ToArray());
             go.SetActive(true);
@@ -212,6 +216,66 @@ namespace QuameVio.Tests
             Input.SetKey(KeyCode.R, false);
             Assert.True(PlayerLoop.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Collection", 5));
             Assert.False(controller);
+        }
+    }
+}
+
+namespace QuameVio.Tests
+{
+    /// <summary>Play tapped in the village once the levels need the decoration downloads, over a launched program and the
+    /// stand-in CDN.</summary>
+    public class PlayDownloadTests : MetaTest
+    {
+        readonly Servers.StandInServers m_servers;
+
+        public PlayDownloadTests()
+        {
+            GameResources("PopupSettings.json", "{\"m_popupConfigs\":[{\"Key\":\"ConnectToInternetPopup\",\"ResourcePath\":\"Popups/ClosePopup\"},"
+                    + "{\"Key\":\"LoadingBarPopup\",\"ResourcePath\":\"Popups/LoadingBar\"}]}",
+                "Popups/LoadingBar.json", "{\"active\":false,\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"QuameVio.Lannodex.LoadingBarPopup\"}]}");
+            UseCdnIdentifier();
+            CdnFolder("cdn-decoration-thumbnails-2.3.Android", "1", "cdn-collection-object-prefab-models-2.3.Android", "2", "cdn-collection-bg-textures.Android", "3");
+            m_servers = Servers();
+            Launch();
+        }
+
+        public override void Dispose()
+        {
+            m_servers.Dispose();
+            Environment.SetEnvironmentVariable("UNITY_REACHABILITY", null);
+            base.Dispose();
+        }
+
+        [Fact]
+        public void PlayOnceLevelsNeedTheDecorationDownloadsAsksForAConnectionThenShowsTheirBarWhoseOkStartsTheLevel()
+        {
+            Player.highestLevelCompletedIndex = 47;
+            var popups = NewPopupService.Instance;
+            var connect = popups.GetPopup<ClosePopup>("ConnectToInternetPopup");
+            var bar = Wire(popups.GetPopup<LoadingBarPopup>("LoadingBarPopup"), "m_loadingBarMeter", Wired<ImageFillMeter>("Bar")); // as its prefab holds it
+            var hud = VillageTests.Hud(Placemat());
+            PlayerLoop.Frame();
+            Assert.False(EssentialCDNFilesManager.AreAllFilesDownloaded); // the launch has only just asked for them
+
+            Get<Button>(Get<PlayButtonHud>(hud, "m_playButtonHud"), "m_playButton").onClick.Invoke();
+            Assert.True(PlayerLoop.RunUntil(() => connect.isOn && !popups.isTransitioning, 30));
+            Environment.SetEnvironmentVariable("UNITY_REACHABILITY", "NotReachable");
+            connect.DispatchCloseEvent();
+            PlayerLoop.RunUntil(() => false, 30);
+            Assert.Same(connect, popups.activePopup); // asked again while there is no connection
+            Assert.False(bar.isOn);
+            Environment.SetEnvironmentVariable("UNITY_REACHABILITY", null);
+            connect.DispatchCloseEvent();
+
+            Assert.True(PlayerLoop.RunUntil(() => bar.isOn && !popups.isTransitioning, 60));
+            var ok = Get<Button>(bar, "m_okButton");
+            var message = Get<Text>(bar, "m_messageText");
+            Assert.StartsWith("Loading", message.text);
+            Assert.True(PlayerLoop.RunUntil(() => message.text == "", 30)); // all in
+            Assert.Equal((1f, true), (Get<ImageFillMeter>(bar, "m_loadingBarMeter").fillAmount, ok.gameObject.activeSelf));
+            Assert.Equal("Main", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            ok.onClick.Invoke();
+            Assert.True(PlayerLoop.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "SmurfsGameplay", 60));
         }
     }
 }
