@@ -289,5 +289,26 @@ namespace QuameVio.Tests
             Assert.Equal(new[] { BubbleType.ChompyBubble, BubbleType.ChompyBubble, BubbleType.NormalColored, BubbleType.NormalColored }, Queue.bubbles.Select(b => b.bubbleType));
             Assert.Equal(3, Queue.bubbleCount);
         }
+
+        [Fact]
+        public void ANegativeSuperFillTintsItsArtAfterTheFirstColourInOrderOfTheBubbleItCoversOrNeutral()
+        {
+            var art = Prefab("NegativeArt", typeof(ParticleSystem), typeof(PopEffectNegativeBubbleArt));
+            var tint = art.GetComponent<PopEffectNegativeBubbleArt>();
+            Set(tint, "m_particleSystem", art.GetComponent<ParticleSystem>());
+            foreach (var (name, color) in new[] { ("green", UnityEngine.Color.green), ("red", UnityEngine.Color.red), ("neutral", UnityEngine.Color.blue) })
+            {
+                Set(tint, "m_" + name + "Start", color);
+                Set(tint, "m_" + name + "End", color * 0.5f);
+            }
+            Special<SuperFillBubble>(BubbleType.SuperFillBubble, "m_ArtPrefabNegative", art);
+            var level = Level(3, "r.r");
+            level.bubbles[1] = Colored(2, 0, red | green);
+            level.bubbles.Add(Colored(1, 0, colorless));
+            for (int col = 0; col < 3; col++) level.bubbles.Add(Bubble(BubbleType.SuperFillBubble, col, 0, (SuperFillBubble.saveDataFillAmountKey, -2L)));
+            Play(level);
+            UnityEngine.Color Tint(int col) { return ((SuperFillBubble)Board.GetCell(col, 0, SuperFillBubble.SuperFillLayer)).bubbleArt.GetComponent<ParticleSystem>().main.startColor.colorMin; }
+            Assert.Equal(new[] { UnityEngine.Color.red, UnityEngine.Color.blue, UnityEngine.Color.green }, new[] { Tint(0), Tint(1), Tint(2) });
+        }
     }
 }
