@@ -85,7 +85,7 @@ namespace QuameVio.Tests
         public void TheConstantsScreenListsTheLoadedIntegersStringsFloatsAndPacksEachUnderItsTitle()
         {
             LoadConstants();
-            UpdateRemoteSettings(("HEART_COST", new[] { "value", "12" }), ("LEVEL_DATA_GROUP", new[] { "value", "B" }), ("AD_RATE", new[] { "value", "0.5" }));
+            UpdateRemoteSettings(("HEART_COST", new[] { "value", "12" }), ("LEVEL_DATA_GROUP", new[] { "value", "B" }), ("AD_RATE", new[] { "value", "2" }));
             var row = Wired<TextTouple>("Row", "m_textKey", Wired<Text>("Key"), "m_textValue", Wired<Text>("Value"));
             foreach (var part in new[] { "m_textKey", "m_textValue" }) Get<Text>(row, part).transform.SetParent(row.transform, false); // the prefab's parts
             var container = new GameObject("Rows").transform;
@@ -100,7 +100,7 @@ namespace QuameVio.Tests
                 new[] { Title("Integer Values"), Title("String Values"), Title("Float Values"), Title("IAP Resource Values") });
             Assert.InRange(lines.IndexOf("HEART_COST=12"), 1, Title("String Values"));
             Assert.InRange(lines.IndexOf("LEVEL_DATA_GROUP=B"), Title("String Values"), Title("Float Values"));
-            Assert.InRange(lines.LastIndexOf("AD_RATE=0.5"), Title("Float Values"), Title("IAP Resource Values"));
+            Assert.InRange(lines.LastIndexOf("AD_RATE=2"), Title("Float Values"), Title("IAP Resource Values"));
             Assert.Equal(lines.Count, Title("IAP Resource Values") + 1 + GameConstants.CoinpackInfos.Count);
         }
     }
