@@ -10,14 +10,6 @@ namespace QuameVio.Tests
     /// <summary>The obstacle and special bubbles a level places on the board, through the shooter's handlers.</summary>
     public class BubbleTests : GameplayTest
     {
-        void StartTurn()
-        {
-            bool started = false;
-            Shooter.TurnStartEvent += () => started = true;
-            Shooter.StartTurn();
-            Assert.True(PlayerLoop.RunUntil(() => started, 10));
-        }
-
         [Fact]
         public void ACoverLocksItsBubbleFromTheTurnsStartUntilALandingBesideItAndAFogGoesWithItsBubbleOrALandingBesideIt()
         {

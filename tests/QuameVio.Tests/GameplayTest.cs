@@ -5,6 +5,7 @@ using System.Reflection;
 using QuameVio.BubbleShooter;
 using QuameVio.Lannodex;
 using UnityEngine;
+using Xunit;
 
 namespace QuameVio.Tests
 {
@@ -62,6 +63,23 @@ namespace QuameVio.Tests
         }
 
         protected SmurfBoard Board { get { return (SmurfBoard)Shooter.Board; } }
+
+        /// <summary>Starts or ends a turn as the shooter's turn flow does, and waits for its event.</summary>
+        protected void StartTurn()
+        {
+            bool started = false;
+            Shooter.TurnStartEvent += () => started = true;
+            Shooter.StartTurn();
+            Assert.True(PlayerLoop.RunUntil(() => started, 10));
+        }
+
+        protected void EndTurn()
+        {
+            bool ended = false;
+            Shooter.TurnEndEvent += () => ended = true;
+            Shooter.EndTurn();
+            Assert.True(PlayerLoop.RunUntil(() => ended, 10));
+        }
 
         protected BubbleQueue Queue { get { return Shooter.BubbleQueue; } }
 

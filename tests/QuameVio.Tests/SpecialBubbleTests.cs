@@ -42,14 +42,6 @@ namespace QuameVio.Tests
             return bubble;
         }
 
-        void EndTurn()
-        {
-            bool ended = false;
-            Shooter.TurnEndEvent += () => ended = true;
-            Shooter.EndTurn();
-            Assert.True(PlayerLoop.RunUntil(() => ended, 10));
-        }
-
         [Fact]
         public void ATouchedPrimeBubblePopsTwoRingsWhenPrimedEachOtherTurnAThreeWayBlastItsWedgeWhereItPointsAfterTurningAndARainbowRockEachColourGroupItTouches()
         {
@@ -90,14 +82,6 @@ namespace QuameVio.Tests
         void Still()
         {
             Assert.True(PlayerLoop.RunUntil(() => !Board.cells.Any(b => b.isScheduledToPop) && !Shooter.BubblesAreDropping && Board.TurnLocks.Count == 0, 600));
-        }
-
-        void StartTurn()
-        {
-            bool started = false;
-            Shooter.TurnStartEvent += () => started = true;
-            Shooter.StartTurn();
-            Assert.True(PlayerLoop.RunUntil(() => started, 10));
         }
 
         [Fact]
