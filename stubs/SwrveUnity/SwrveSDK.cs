@@ -135,11 +135,8 @@ namespace SwrveUnity
     {
         public enum ImportanceLevel { Default, High, Low, Max, Min, None }
 
-        public AndroidChannel(string id, string name, ImportanceLevel importance) { Id = id; Name = name; Importance = importance; }
-
-        public string Id { get; private set; }
-        public string Name { get; private set; }
-        public ImportanceLevel Importance { get; private set; }
+        // Push is not rebuilt, so the channel is not registered anywhere.
+        public AndroidChannel(string id, string name, ImportanceLevel importance) { }
     }
 
     public class SwrveAssetsQueueItem { }

@@ -22,11 +22,7 @@ namespace TapjoyUnity
         public static event Action<TJPlacement> OnContentShow;
         public static event Action<TJPlacement> OnContentDismiss;
 
-        TJPlacement(string name) { Name = name; }
-
-        public string Name { get; private set; }
-
-        public static TJPlacement CreatePlacement(string placementName) { return new TJPlacement(placementName); }
+        public static TJPlacement CreatePlacement(string placementName) { return new TJPlacement(); }
 
         public void RequestContent()
         {
