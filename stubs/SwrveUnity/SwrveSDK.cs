@@ -47,6 +47,8 @@ public class SwrveSDK
     public readonly Dictionary<string, string> UserAttributes = new Dictionary<string, string>();
 
     public Action ResourcesUpdatedCallback;
+    public ISwrveMessageListener GlobalMessageListener;
+    public ISwrveCustomButtonListener GlobalCustomButtonListener;
     public ISwrvePushNotificationListener PushNotificationListener;
 
     public SwrveResourceManager ResourceManager { get; } = new SwrveResourceManager();
@@ -181,12 +183,14 @@ namespace SwrveUnity.Messaging
 
         public void Dismiss()
         {
+            SwrveComponent.Instance.SDK.GlobalMessageListener?.OnDismiss(this);
         }
     }
 
     public class SwrveButton
     {
         public string Action;
+        public SwrveActionType ActionType;
     }
 }
 
