@@ -64,6 +64,29 @@ namespace QuameVio.Tests
 
         protected SmurfBoard Board { get { return (SmurfBoard)Shooter.Board; } }
 
+        /// <summary>A pop effect prefab whose particles fly to a target, as the super meter's effects do.</summary>
+        protected GameObject PopEffectPrefab()
+        {
+            var effect = Prefab("PopEffect", typeof(ParticleSystem), typeof(MivilinGenericPopEffectPoolable));
+            var target = new GameObject("ParticleTarget");
+            target.transform.SetParent(effect.transform, false);
+            Set(effect.GetComponent<MivilinGenericPopEffectPoolable>(), "m_parentParticleSystem", effect.GetComponent<ParticleSystem>());
+            Set(effect.GetComponent<MivilinGenericPopEffectPoolable>(), "m_particleTarget", target.AddComponent<ParticleTarget2>());
+            return effect;
+        }
+
+        /// <summary>The super meter's HUD, with the orb its effects fly to.</summary>
+        protected static void SuperMeterHud()
+        {
+            var hud = new GameObject("SuperMeterHud");
+            hud.SetActive(false);
+            var orb = new GameObject("Orb").AddComponent<UnityEngine.UI.Image>();
+            orb.transform.SetParent(hud.transform, false);
+            orb.transform.position = new Vector3(9f, -15f, 0f);
+            Set(hud.AddComponent<Lannodex.SuperMeterHud>(), "m_meterOrbImage", orb);
+            hud.SetActive(true);
+        }
+
         /// <summary>Starts or ends a turn as the shooter's turn flow does, and waits for its event.</summary>
         protected void StartTurn()
         {

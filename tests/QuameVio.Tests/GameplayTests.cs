@@ -283,20 +283,10 @@ namespace QuameVio.Tests
         [Fact]
         public void PopsOfTheSuperColourFillTheMeterWhenTheirEffectReachesItButNotThoseOfASuperShot()
         {
-            var effect = Prefab("PopEffect", typeof(ParticleSystem), typeof(MivilinGenericPopEffectPoolable));
-            var target = new GameObject("ParticleTarget");
-            target.transform.SetParent(effect.transform, false);
-            Set(effect.GetComponent<MivilinGenericPopEffectPoolable>(), "m_parentParticleSystem", effect.GetComponent<ParticleSystem>());
-            Set(effect.GetComponent<MivilinGenericPopEffectPoolable>(), "m_particleTarget", target.AddComponent<ParticleTarget2>());
+            var effect = PopEffectPrefab();
             Set(BubblePrefab<ColoredBubble>(BubbleType.NormalColored).GetComponent<ColoredBubble>(), "m_popEffectPrefab", effect);
             BubblePrefab<BombBubble>(BubbleType.SuperBubble);
-            var hud = new GameObject("SuperMeterHud");
-            hud.SetActive(false);
-            var orb = new GameObject("Orb").AddComponent<UnityEngine.UI.Image>();
-            orb.transform.SetParent(hud.transform, false);
-            orb.transform.position = new Vector3(9f, -15f, 0f);
-            Set(hud.AddComponent<Lannodex.SuperMeterHud>(), "m_meterOrbImage", orb);
-            hud.SetActive(true);
+            SuperMeterHud();
             var level = Level(3, "rrbbrr");
             level.SmurfsData.SuperBubblesRequired = 3;
             level.startingBubbles[0] = blue;
