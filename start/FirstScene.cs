@@ -11,8 +11,7 @@ namespace QuameVio.Start
     public static class FirstScene
     {
         /// <summary>Each line: the object (a child after '/'), then its components' classes, each with the serialized
-        /// fields the scene sets (JSON, after a space; an engine object by its Resources path). A class not in the
-        /// build yet is skipped with a log line.</summary>
+        /// fields the scene sets (JSON, after a space; an engine object by its Resources path).</summary>
         static readonly string[][] s_objects =
         {
             new[] { "SDK", "Sony.GarriVan {\"logLevel\":1}", "GameConstants", "Sony.Advertising", "Sony.SonyUtility", "Sony.Deeplinks",
@@ -57,9 +56,7 @@ namespace QuameVio.Start
                 foreach (string entry in line.Skip(1))
                 {
                     string name = entry.Split(' ')[0];
-                    var type = Type.GetType(name);
-                    if (type == null) Debug.Log("First scene: " + name + " is not in the build yet; " + go.name + " goes without it.");
-                    else JsonUtility.FromJsonOverwrite(entry.Substring(name.Length), go.AddComponent(type));
+                    JsonUtility.FromJsonOverwrite(entry.Substring(name.Length), go.AddComponent(Type.GetType(name, true)));
                 }
             }
             foreach (var root in made.Values.Where(g => g.transform.parent == null))
