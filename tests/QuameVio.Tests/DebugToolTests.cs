@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using QuameVio.Lannodex;
+using QuameVio.Lannodex.EventsEditor;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -78,6 +79,44 @@ namespace QuameVio.Tests
                 Assert.True(PlayerLoop.RunUntil(() => tocs == 2, 20));
                 Assert.Equal("Production", PlayerPrefs.GetString("CurrentCdnEnvironmentForEventsEditor"));
                 Assert.False(QuameVio.Popups.NewPopupService.Instance.LoadingIndicatorVisible);
+            }
+        }
+
+        [Fact]
+        public void AnEventThatHasNotStartedIsEditedInTheMinimapPaneAndSavedIntoItsList()
+        {
+            CdnFolder("MinimapEventDatabase.json", Encryption.Encrypt("[{\"name\":\"CONTROL\",\"minimapEvents\":[{\"ID\":\"soon\",\"minVersion\":\"1.0.0\",\"requiredLevel\":1,"
+                + "\"startDateTime\":\"" + DateTime.UtcNow.AddDays(2).ToString("o") + "\",\"endDateTime\":\"" + DateTime.UtcNow.AddDays(4).ToString("o") + "\"}]}]"));
+            using (Servers())
+            {
+                QuameVio.Popups.NewPopupService.CreateInstance();
+                var tool = SceneObject<CDNEventsEditorTool>("EventsEditor");
+                bool toc = false;
+                tool.TOCDownloaded += () => toc = true;
+                Assert.True(PlayerLoop.RunUntil(() => toc, 20));
+                Func<string, DatePickerHelper> picker = name => Wired<DatePickerHelper>(name, "inputFieldDate", new Date(), "inputFieldTime", new QuameVio.Lannodex.EventsEditor.Time());
+                var formObject = new GameObject("Form", typeof(RectTransform));
+                formObject.SetActive(false);
+                var form = Wire(formObject.AddComponent<MinimapEventEditView>(), "m_minimapThemes", Wired<MinimapEventThemes>("Themes"), "m_startTime", picker("Start"), "m_endTime", picker("End"));
+                var pane = Wired<MinimapEventsPaneManager>("Pane", "m_cdnTool", tool, "m_itemViewPrefab", Wired<MinimapEventItemView>("Row"), "m_editView", form);
+                var editor = Wired<EventsEditorToolManager>("Tool", "m_minimapPaneManager", pane);
+                PlayerLoop.Frame();
+                Get<Button>(editor, "m_minimapPaneButton").onClick.Invoke();
+                var rows = Get<Transform>(pane, "m_itemsParent");
+                Assert.True(PlayerLoop.RunUntil(() => rows.childCount == 1, 20));
+
+                Get<Button>(rows.GetChild(0).GetComponent<MinimapEventItemView>(), "m_editButton").onClick.Invoke();
+                Assert.True(formObject.activeSelf);
+                PlayerLoop.Frame();
+                Assert.Equal("soon", Get<InputField>(form, "m_eventIdInputField").text);
+                Get<InputField>(form, "m_eventIdInputField").text = "renamed";
+                Get<InputField>(form, "m_requiredLevelInputField").text = "7";
+                Get<Button>(form, "m_saveButton").onClick.Invoke();
+                PlayerLoop.Frame();
+                Assert.False(formObject.activeSelf);
+                var row = rows.Cast<Transform>().Single().GetComponent<MinimapEventItemView>();
+                Assert.Equal("renamed", Get<Text>(row, "m_eventId").text);
+                Assert.Equal(7, row.ViewModel.EventData.requiredLevel);
             }
         }
 

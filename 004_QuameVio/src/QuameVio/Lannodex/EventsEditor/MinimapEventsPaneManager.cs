@@ -70,8 +70,8 @@ namespace QuameVio.Lannodex.EventsEditor
 
 		private void OpenEditView(MinimapEventData eventData)
 		{
-			m_editView.gameObject.SetActive(true);
 			m_editView.ViewModel = new MinimapEventEditViewModel(eventData, SaveEvent, CloseEditView);
+			m_editView.gameObject.SetActive(true);
 		}
 
 		private void SaveEvent(MinimapEventData eventData)
