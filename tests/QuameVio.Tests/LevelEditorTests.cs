@@ -102,7 +102,7 @@ namespace QuameVio.Tests
         }
 
         [Fact]
-        public void ALoadedLevelIsShownWithItsSettingsSavingTrimsItsEmptyTopRowsAndNewStartsOver()
+        public void ALoadedLevelIsShownWithItsSettingsSavingTrimsItsEmptyTopRowsNewStartsOverAndTheSavedFileLoadsAndTestPlays()
         {
             string path = Path.Combine(DataPath, "level_7.bytes");
             var level = Level(25, "....", "....", "rr", ".b");
@@ -123,6 +123,18 @@ namespace QuameVio.Tests
             m_editor.newButton.onClick.Invoke();
             Assert.Equal("....", Row(0));
             Assert.Equal(30, m_editor.levelData.bubbleCount);
+
+            m_editor.Load(path);
+            Assert.Equal(new[] { "rr.b", ".b.." }, new[] { Row(0), Row(1) });
+            Assert.Equal(25, m_editor.levelData.bubbleCount);
+            m_editor.playButton.onClick.Invoke();
+            PlayerLoop.Frame();
+            GameplayScene();
+            PlayerLoop.Frame();
+            Assert.NotNull(Object.FindObjectOfType<SmurfsTestGame>());
+            Shooter = Object.FindObjectOfType<SmurfsBubbleShooter>();
+            Assert.Equal(new[] { "rr.b", ".b" }, Rows());
+            Assert.Equal(25, Queue.bubbleCount);
         }
 
         [Fact]

@@ -18,7 +18,7 @@ namespace QuameVio.BubbleShooter
 
         private LevelLoader      ()
         {
-            m_implementations.Add(new LannodexLevelLoader());
+            m_implementations.Add(new FlatBuffersLoader());
         }
 
         /// <summary>
@@ -79,9 +79,9 @@ namespace QuameVio.BubbleShooter
             {
                 try
                 {
-                    // Saving goes only through the level-file loader even if other loaders are
+                    // Saving goes only through the FlatBuffers loader even if other loaders are
                     // registered.
-                    if (implementation is LannodexLevelLoader)
+                    if (implementation is FlatBuffersLoader)
                     {
                         implementation.Save(filePath, levelData);
                     }
