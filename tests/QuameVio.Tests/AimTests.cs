@@ -114,7 +114,7 @@ namespace QuameVio.Tests
             BubblePrefab<VeeSuperBubble>(BubbleType.VSplit);
             BubblePrefab<HorizontalZapBubble>(BubbleType.HorizontalZapBubble);
             BubblePrefab<VerticalZapBubble>(BubbleType.VerticalZapBubble);
-            BubblePrefab<ColoredBubble>(BubbleType.RainbowBubble);
+            BubblePrefab<RainbowBubble>(BubbleType.RainbowBubble);
             var marks = new Dictionary<string, string[]>();
             foreach (var super in new[] { "Bomb", "Bounce", "North", "V Split" })
             {
@@ -143,6 +143,19 @@ namespace QuameVio.Tests
             Assert.Equal(new[] { ".....xx", "....xx", ".....xx", ".....o" }, marks["Bounce"]);
             Assert.Equal(new[] { ".....xx", "....xxx", ".....xx", ".....L" }, marks["North"]);
             Assert.Equal(new[] { "...xx..xx", "...xx.xx", "....xxxx", ".....L" }, marks["V Split"]);
+        }
+
+        [Fact]
+        public void ARainbowShotPopsEachColourGroupBesideWhereItLands()
+        {
+            BubblePrefab<RainbowBubble>(BubbleType.RainbowBubble);
+            PlayAiming(Level(20, "rrrrrrrrrrr", "gggggggggg", "bbbbbyrrbbb"), s_previews);
+            ReadyToShoot(3);
+            Shooter.ActivateRainbowBubble();
+            Shoot(new Vector2(6f, 0f));
+            Assert.True(PlayerLoop.RunUntil(() => Shooter.BubbleLauncher.lastBubbleShot is RainbowBubble shot && shot.isPopped, 300));
+            Settle();
+            Assert.Equal(new[] { "rrrrrrrrrrr", "gggggggggg", "bbbbb...bbb" }, Rows());
         }
 
         [Fact]
