@@ -16,17 +16,14 @@ namespace QuameVio.Tests
         public CollectionTests()
         {
             GameResources("PopupSettings.json", "{\"m_popupConfigs\":[{\"Key\":\"SmurfberryHarvestSequencePopup\",\"ResourcePath\":\"Popups/Harvest\"},"
-                    + "{\"Key\":\"RewardSequencePopup\",\"ResourcePath\":\"Popups/Reward\"},{\"Key\":\"NewLocationPopup\",\"ResourcePath\":\"Popups/NewLocation\"},"
+                    + "{\"Key\":\"RewardSequencePopup\",\"ResourcePath\":\"Popups/RewardSequencePopup\"},{\"Key\":\"NewLocationPopup\",\"ResourcePath\":\"Popups/NewLocation\"},"
                     + "{\"Key\":\"CinematicPopup\",\"ResourcePath\":\"Popups/Cinematic\"}]}",
                 "Popups/Cinematic.json", "{\"active\":false,\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"QuameVio.Lannodex.CinematicPopup\"}]}",
                 "Localization.csv", System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "Assets", "Resources", "Localization.csv")).TrimEnd()
                     + "\nCinema_Move,Drag {0} around!,,,,,,,\nCinema_Done,Well done.,,,,,,,\nNpc_Baker,Baker,,,,,,,\nNpc_Painter,Painter,,,,,,,\n",
                 "Popups/NewLocation.json", "{\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"NewLocationPopupView\",\"m_closeButtons\":[\"Popups/Close\"]}]}",
                 "Popups/Close.json", "{\"components\":[{\"$type\":\"UnityEngine.UI.Button\"}]}",
-                "Popups/Harvest.json", "{\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"SmurfberryHarvestSequencePopup\"}]}",
-                "Popups/Reward.json", "{\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"RewardSequencePopup\",\"m_intervalBetweenNewItemDuration\":0.1,"
-                    + "\"m_chestArtList\":[],\"m_backgroundColors\":[],\"m_debugPanel\":\"Popups/Panel\",\"m_useDebugToggle\":\"Popups/Toggle\"}]}",
-                "Popups/Panel.json", "{\"components\":[]}", "Popups/Toggle.json", "{\"components\":[{\"$type\":\"UnityEngine.UI.Toggle\"}]}");
+                "Popups/Harvest.json", "{\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"SmurfberryHarvestSequencePopup\"}]}");
             StartGame();
         }
 
@@ -99,12 +96,6 @@ namespace QuameVio.Tests
         public void RewardRevealShowsCoinsThenHeartsThenOtherBoostersOnceEachAndAChestWaitsForItsTap()
         {
             var popup = NewPopupService.Instance.GetPopup<RewardSequencePopup>("RewardSequencePopup");
-            var chest = new GameObject("Chest").AddComponent<Spine.Unity.SkeletonAnimator>();
-            chest.skeletonDataAsset = Spine.Unity.SkeletonDataAsset.CreateRuntimeInstance(new TextAsset("{\"bones\":[{\"name\":\"root\"}]}"), null, true);
-            chest.Initialize(true);
-            var boosters = ScriptableObject.CreateInstance<BoosterDatabase>();
-            boosters.boosters = new BoosterData[0];
-            Wire(popup, "m_chestSpineAnim", chest, "m_boosterDatabase", boosters, "m_iconDatabase", ScriptableObject.CreateInstance<IconDatabase>()); // as its prefab holds it
             popup.chestType = ChestType.None;
             popup.ClearRewards();
             popup.SetBoosterReward(BoosterType.StarShower, 2);

@@ -13,7 +13,7 @@ namespace QuameVio.Tests
     public class EventUiTests : MetaTest
     {
         [Fact]
-        public void TheStreakHudShowsTheCurrentEventsTimeLeftInHoursAndPassesOnItsClicks()
+        public void TheStreakHudShowsTheCurrentEventsTimeLeftInHoursAndOpensItsPopupFirstWithKingBrainyThenOnAClick()
         {
             UseCdnIdentifier();
             CdnFolder("StreakEventsDatabase.json", Encryption.Encrypt("[{\"cohort\":\"CONTROL\",\"events\":[{\"id\":\"on\",\"minVersion\":\"1.0.0\",\"requiredLevel\":1,\"startDate\":\""
@@ -27,19 +27,29 @@ namespace QuameVio.Tests
                 SceneManager.LoadScene("Collection");
                 PlayerLoop.Frame();
 
-                var hud = Wired<StreakEventHUD>("StreakEventHud");
-                Assert.False(hud.gameObject.activeSelf);
-                int clicks = 0;
-                hud.ClickEvent += () => clicks++;
-                hud.Init(StreakEventsManager.GetActiveEvent()); // as the HUD manager and the FSM's InitializeStreakEventHUD do
-                Assert.True(hud.gameObject.activeSelf);
+                var streakHud = Wired<StreakEventHUD>("StreakEventHud");
+                Assert.False(streakHud.gameObject.activeSelf);
+                var fsm = CollectionFsm("m_hud", VillageTests.Hud(Placemat(), "m_streakEventHud", streakHud, "m_iconDatabase", Resources.Load<IconDatabase>("IconDatabase")));
+                Enter(fsm, new InitializeStreakEventHUD());
+                Assert.True(streakHud.gameObject.activeSelf);
+                var firstTime = new StreakEventFirstTimeAction();
+                Enter(fsm, firstTime);
+                var popup = NewPopupService.Instance.GetPopup<StreakEventPopupView>("StreakEventPopup");
+                Assert.True(popup.isOn);
+                Assert.NotNull(Get<Transform>(popup, "m_kingBrainyParent").GetComponentInChildren<Spine.Unity.SkeletonGraphic>().AnimationState);
                 PlayerLoop.RunUntil(() => false, 3);
-                Assert.Matches(@"^4[67]:\d\d:\d\d$", Get<Text>(hud, "m_timerText").text);
-                Get<Button>(hud, "m_hudButton").onClick.Invoke();
-                Assert.Equal(1, clicks);
+                Assert.Matches(@"^4[67]:\d\d:\d\d$", Get<Text>(streakHud, "m_timerText").text);
+                Assert.Equal(Get<Text>(streakHud, "m_timerText").text, Get<Text>(popup, "m_timerText").text);
+                Get<Button>(popup, "closeButton").onClick.Invoke();
+                Assert.True(firstTime.Finished);
+                PlayerLoop.RunUntil(() => false, 5);
+                Assert.False(popup.gameObject.activeSelf);
 
-                hud.Init(null);
-                Assert.False(hud.gameObject.activeSelf);
+                Get<Button>(streakHud, "m_hudButton").onClick.Invoke();
+                Assert.True(popup.isOn);
+
+                streakHud.Init(null);
+                Assert.False(streakHud.gameObject.activeSelf);
             }
         }
 
@@ -51,11 +61,6 @@ namespace QuameVio.Tests
             CdnFolder("MinimapEventDatabase.json", Encryption.Encrypt("[{\"name\":\"CONTROL\",\"minimapEvents\":[{\"ID\":\"current\",\"minVersion\":\"1.0.0\",\"requiredLevel\":1,"
                 + "\"startDateTime\":\"" + now.AddHours(-1).ToString("o") + "\",\"endDateTime\":\"" + now.AddHours(2).ToString("o") + "\",\"levelsFileList\":[\"mm_a.bytes\"],"
                 + "\"rewardPool\":[\"npc_painter\"],\"hoursBeforeComingSoon\":0}]}]"), "mm_a.bytes", "a");
-            GameResources("PopupSettings.json", "{\"m_popupConfigs\":[{\"Key\":\"LannodexMinimapEventFTUEPopup\",\"ResourcePath\":\"Popups/Intro\"},"
-                    + "{\"Key\":\"LannodexMinimapEventTimeRunningOutPopup\",\"ResourcePath\":\"Popups/Hurry\"}]}",
-                "Popups/Intro.json", "{\"active\":false,\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"QuameVio.Lannodex.LannodexMinimapEventFTUEPopup\"}]}",
-                "Popups/Hurry.json", "{\"active\":false,\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"QuameVio.Lannodex.LannodexMinimapEventTimeRunningOutPopup\","
-                    + "\"m_playButton\":\"Popups/Play\"}]}", "Popups/Play.json", "{\"components\":[{\"$type\":\"UnityEngine.UI.Button\"}]}");
             using (Servers())
             {
                 Launch();
@@ -74,12 +79,44 @@ namespace QuameVio.Tests
                 Assert.True(Get<Transform>(hud, "m_visualElements").gameObject.activeSelf);
                 PlayerLoop.RunUntil(() => false, 3);
                 Assert.Matches(@"^(01:59:\d\d|02:00:0\d)$", Get<Text>(hud, "m_timerText").text);
-                intro.DispatchCloseEvent(); // as its close button does
+                Get<Button>(intro, "closeButton").onClick.Invoke();
                 Assert.False(intro.isOn);
 
                 enterCollection();
                 Assert.False(intro.isOn);
                 Assert.True(NewPopupService.Instance.GetPopup<LannodexMinimapEventTimeRunningOutPopup>("LannodexMinimapEventTimeRunningOutPopup").isOn);
+            }
+        }
+
+        [Fact]
+        public void TheUnlimitedHeartsEventOpensItsPopupOnceWithItsMessageAndTimeLeftAndItsOkClosesIt()
+        {
+            UseCdnIdentifier();
+            CdnFolder("UnlimitedHeartsEventDatabase.json", Encryption.Encrypt("[{\"cohort\":\"CONTROL\",\"events\":[{\"id\":\"now\",\"startDate\":\""
+                + DateTime.UtcNow.AddHours(-1).ToString("o") + "\",\"hourDuration\":3,\"messageLocalizationId\":\"Loading_text\"}]}]"));
+            using (Servers())
+            {
+                Launch();
+                RunDownloads();
+                SceneManager.LoadScene("Collection");
+                PlayerLoop.Frame();
+                var fsm = CollectionFsm("m_heartService", new GameObject("HeartService").AddComponent<QuameVio.ExampleProject.HeartService>());
+                var firstTime = new UnlimitedHeartsEventFirstTimeAction();
+                Enter(fsm, firstTime);
+                var popup = NewPopupService.Instance.GetPopup<UnlimitedHeartsEventPopup>("UnlimitedHeartsEventPopup");
+                Assert.True(popup.isOn);
+                PlayerLoop.RunUntil(() => false, 3);
+                Assert.Equal("Loading...", Get<QuameVio.Frameworks.Localization.UITextLocalizer>(popup, "m_descTextLocalizer").text.text);
+                Assert.Matches(@"^(01:59:\d\d|02:00:00)$", Get<Text>(popup, "m_timerText").text);
+                Get<Button>(popup, "confirmButton").onClick.Invoke();
+                Assert.True(firstTime.Finished);
+                PlayerLoop.RunUntil(() => false, 5);
+                Assert.False(popup.gameObject.activeSelf);
+
+                var again = new UnlimitedHeartsEventFirstTimeAction();
+                Enter(fsm, again);
+                Assert.True(again.Finished);
+                Assert.False(popup.isOn);
             }
         }
 
@@ -91,8 +128,6 @@ namespace QuameVio.Tests
             CdnFolder("SeasonalEventDatabase.json", Encryption.Encrypt("{\"cohorts\":[{\"name\":\"CONTROL\",\"seasonalEvents\":[{\"ID\":\"season\",\"missionType\":0,"
                 + "\"requiredLevel\":1,\"amount\":10,\"basePayToWinCost\":200,\"startDateTime\":\"" + now.AddHours(-1).ToString("o") + "\",\"endDateTime\":\""
                 + now.AddHours(24).ToString("o") + "\",\"filesToDownload\":[]}]}]}"));
-            GameResources("PopupSettings.json", "{\"m_popupConfigs\":[{\"Key\":\"SeasonalEventPayToWinPopup\",\"ResourcePath\":\"Popups/PayToWin\"}]}",
-                "Popups/PayToWin.json", "{\"active\":false,\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"SeasonalEventPayToWinPopup\"}]}");
             using (Servers())
             {
                 Launch();
@@ -104,8 +139,7 @@ namespace QuameVio.Tests
                 state.playerHasSeen = true;
                 SeasonalEventManager.SetNewSeasonalEventData(state);
 
-                var payToWin = Wire(NewPopupService.Instance.GetPopup<SeasonalEventPayToWinPopup>("SeasonalEventPayToWinPopup"), "m_progressMeter", Wired<ImageFillMeter>("Meter"),
-                    "m_iconDatabase", ScriptableObject.CreateInstance<IconDatabase>()); // as its prefab holds it
+                var payToWin = NewPopupService.Instance.GetPopup<SeasonalEventPayToWinPopup>("SeasonalEventPayToWinPopup");
                 var hud = Wired<SeasonalEventHUD>("SeasonalEventHud", "m_progressMeter", Wired<ImageFillMeter>("Meter"), "m_timerTextGrade", Wired<GradientColor>("Grade"));
                 PlayerLoop.Frame(); // its Start shows it
                 Assert.True(Get<Transform>(hud, "m_visualElements").gameObject.activeSelf);

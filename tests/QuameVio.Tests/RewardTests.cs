@@ -85,5 +85,23 @@ namespace QuameVio.Tests
             Assert.InRange(hearts.unlimitedHeartsTimeLeft.Value.TotalHours, 2.9, 3);
             Assert.Contains("npc_baker", save.playerData.unlockedNPCs);
         }
+
+        [Fact]
+        public void ADeeplinksRewardsPlayInTheRewardSequenceAndGoToTheInventoryOnceItEnds()
+        {
+            StartProgram();
+            LoadConstants();
+            UnityEngine.SceneManagement.SceneManager.LoadScene("Collection");
+            PlayerLoop.Frame();
+            var player = SmurfsSaveService.Instance.playerData;
+            Sony.Deeplinks.Process("grantRewards-{\"rainbowBubble\":2,\"coins\":100}"); // as a message's button does
+            var popup = QuameVio.Popups.NewPopupService.Instance.GetPopup<RewardSequencePopup>("RewardSequencePopup");
+            Assert.True(popup.isOn);
+            PlayerLoop.RunUntil(() => false, 60);
+            Assert.Equal((true, 0), (popup.isOn, player.GetCoins()));
+            Assert.True(PlayerLoop.RunUntil(() => !popup.isOn, 300));
+            Assert.Equal(100, player.GetCoins());
+            Assert.Equal(2, player.boosterInventory.GetQuantity(BoosterType.RainbowBubble));
+        }
     }
 }

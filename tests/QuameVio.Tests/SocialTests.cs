@@ -18,9 +18,7 @@ namespace QuameVio.Tests
         public SocialTests()
         {
             ResetStatic(typeof(FacebookConnectAction), "_sHasLoadedFromTitle");
-            GameResources("PopupSettings.json", "{\"m_popupConfigs\":[{\"Key\":\"FacebookConnectPopup\",\"ResourcePath\":\"Popups/Connect\"}]}",
-                "Popups/Connect.json", "{\"active\":false,\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"QuameVio.BubbleShooter.ConfirmCancelPopup\"}]}",
-                "Localization.csv", System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "Assets", "Resources", "Localization.csv")).TrimEnd()
+            ResourcesFolder("Localization.csv", System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "Assets", "Resources", "Localization.csv")).TrimEnd()
                     + "\nPUSH_PassedLevel,{name} passed you on level {level}!,{name} vous a dépassé au niveau {level} !,,,,,,\n");
             UseCdnIdentifier();
             var now = DateTime.UtcNow;
@@ -43,7 +41,7 @@ namespace QuameVio.Tests
             UpdateRemoteSettings(("FBCONNECT_INITIAL_COLLECTION_LOAD", new[] { "value", "1" }));
             Player.highestLevelCompletedIndex = 2;
             int coins = Player.GetCoins();
-            var popup = Wire(NewPopupService.Instance.GetPopup<ConfirmCancelPopup>("FacebookConnectPopup")); // as its prefab holds it
+            var popup = NewPopupService.Instance.GetPopup<ConfirmCancelPopup>("FacebookConnectPopup");
             var fsm = CollectionFsm();
             var connect = new FacebookConnectAction();
             Enter(fsm, connect);
@@ -61,6 +59,19 @@ namespace QuameVio.Tests
             var again = new FacebookConnectAction();
             Enter(fsm, again);
             Assert.True(again.Finished);
+        }
+
+        [Fact]
+        public void ANoInternetEventOpensItsPopupWhoseCloseButtonClosesItAndCallsBack()
+        {
+            bool closed = false;
+            NetworkServiceErrorHandler.CallGenericNoInternetEvent(() => closed = true); // as the challenge leaderboard does when its scores fail
+            var popup = NewPopupService.Instance.GetPopup<ClosePopup>("FbNoInternetPopup");
+            Assert.True(popup.isOn);
+            PlayerLoop.RunUntil(() => false, 3);
+            Get<Button>(popup, "closeButton").onClick.Invoke();
+            Assert.True(closed);
+            Assert.False(popup.isOn);
         }
 
         [Fact]
@@ -108,16 +119,13 @@ namespace QuameVio.Tests
             new GameObject("Cheats").AddComponent<AddPlayersInChallengeCheat>().AddPlayers();
             PlayerLoop.RunUntil(() => false, 260);
 
-            var item = Wired<HeftysLeaderboardItem>("Row");
-            item.gameObject.SetActive(false);
-            var board = Wired<HeftysChallengeLeaderboard>("Leaderboard", "m_itemPrefab", item);
-            var popup = Wired<HeftysChallengeLeaderboardPopup>("ChallengeLeaderboard", "m_heftysLeaderboard", board);
+            var popup = NewPopupService.Instance.GetPopup<HeftysChallengeLeaderboardPopup>("HeftysChallengeLeaderboardPopup");
             popup.InitPopup(challenge, Player.playerId, false);
             NewPopupService.Instance.OpenAndGoToFrontOfQueue(popup);
             var play = Get<Button>(popup, "m_playButton");
             Assert.True(PlayerLoop.RunUntil(() => play.interactable, 30));
 
-            var rows = Get<Transform>(board, "m_content").Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.GetComponent<HeftysLeaderboardItem>()).ToList();
+            var rows = Get<Transform>(Get<HeftysChallengeLeaderboard>(popup, "m_heftysLeaderboard"), "m_content").Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.GetComponent<HeftysLeaderboardItem>()).ToList();
             Assert.Equal(101, rows.Count);
             Assert.Equal("1", Get<Text>(rows[0], "m_playerRank").text);
             Assert.Equal("204", Get<Text>(rows[100], "m_playerRank").text);

@@ -22,13 +22,12 @@ namespace QuameVio.Tests
         {
             UseCdnIdentifier();
             CdnFolder("IAPSKUs.json", Encryption.Encrypt("{\"data\":[{\"sku\":\"" + s_sku + "\"}]}"));
-            string[] popups = { "CoinStoreV2Popup", "QuameVio.Lannodex.CoinStorePopupV2", "PurchaseCompletePopup", "PurchaseCompletePopup", "PurchaseFailPopup", "QuameVio.Lannodex.ExtraClosePopup",
-                "BuyBoosterPopup", "QuameVio.Lannodex.BuyBoosterPopup", "PurchaseSuccessPopup", "QuameVio.Lannodex.PurchaseSuccessPopup" };
-            var files = new System.Collections.Generic.List<string> { "PopupSettings.json",
-                "{\"m_popupConfigs\":[" + string.Join(",", popups.Where((p, i) => i % 2 == 0).Select(key => "{\"Key\":\"" + key + "\",\"ResourcePath\":\"Popups/" + key + "\"}")) + "]}" };
+            string[] popups = { "CoinStoreV2Popup", "QuameVio.Lannodex.CoinStorePopupV2", "BuyBoosterPopup", "QuameVio.Lannodex.BuyBoosterPopup",
+                "PurchaseSuccessPopup", "QuameVio.Lannodex.PurchaseSuccessPopup" };
+            var files = new System.Collections.Generic.List<object>();
             for (int i = 0; i < popups.Length; i += 2)
                 files.AddRange(new[] { "Popups/" + popups[i] + ".json", "{\"active\":false,\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"" + popups[i + 1] + "\"}]}" });
-            GameResources(files.ToArray());
+            ResourcesFolder(files.ToArray());
             m_servers = Servers();
             Launch();
             Assert.True(PlayerLoop.RunUntil(() => PurchaseService.Instance.PurchaseEnabled(), 20), "billing did not start");
@@ -45,15 +44,12 @@ namespace QuameVio.Tests
 
         static T Popup<T>(string key) where T : Component, IPopup { return NewPopupService.Instance.GetPopup<T>(key); }
 
-        /// <summary>The popups' parts, as their prefabs hold them.</summary>
+        /// <summary>The parts of the popups not shipped yet (store, booster purchase, booster granted), as their prefabs hold them.</summary>
         static void WirePopups()
         {
             var store = Popup<CoinStorePopupV2>("CoinStoreV2Popup");
             Wire(store, "m_shortView", Wired<CoinStorePopupShortView>("Short", "m_owner", store), "m_longView", Wired<CoinStorePopupLongView>("Long", "m_owner", store),
                 "m_coinHud", CountHud(), "m_berryHud", CountHud());
-            Wire(Popup<PurchaseCompletePopup>("PurchaseCompletePopup"), "m_singleItemController", Wired<CoinStoreCurrencyImage>("Currency"),
-                "m_layoutGroups", new[] { new GameObject("Single"), new GameObject("One"), new GameObject("Both") });
-            Wire(Popup<ExtraClosePopup>("PurchaseFailPopup"), "m_closeButtons", new[] { new GameObject("Close").AddComponent<Button>() });
             var boosters = ScriptableObject.CreateInstance<BoosterDatabase>();
             boosters.boosters = new BoosterData[0];
             Wire(Popup<BuyBoosterPopup>("BuyBoosterPopup"), "m_boosterDatabase", boosters, "m_iconDatabase", ScriptableObject.CreateInstance<IconDatabase>());
@@ -187,7 +183,7 @@ namespace QuameVio.Tests
         }
 
         [Fact]
-        public void TheSaleButtonShowsTheFlashSaleToAPlayerPastTheFirstLevelAndOpensItsPopup()
+        public void TheSaleButtonShowsTheFlashSaleToAPlayerPastTheFirstLevelAndOpensItsPopupWhosePurchaseFailsUnpaid()
         {
             var now = DateTimeOffset.UtcNow;
             UpdateRemoteSettings(("FLASH_SALE_IAM_1", new[] { "isEnabled", "true", "startDate", now.AddDays(-1).ToString("o"), "endDate", now.AddDays(1).ToString("o"),
@@ -201,6 +197,16 @@ namespace QuameVio.Tests
             Player.highestLevelCompletedIndex = 3;
             sale.Initialize();
             Assert.Equal((IamSaleButton.Status.SHOWN, true), (IamSaleButton.BtnStatus, art.activeSelf));
+            Get<Button>(sale, "m_saleButton").onClick.Invoke();
+            var popup = Popup<FlashSalePopup>("FlashSalePopup");
+            Assert.True(popup.isOn);
+            Assert.Equal("500 COINS", Get<Text>(popup, "m_coinAmount").text);
+            PlayerLoop.RunUntil(() => false, 3);
+            Press(popup, "m_buyButton");
+            var failed = Popup<ExtraClosePopup>("PurchaseFailPopup");
+            Assert.True(PlayerLoop.RunUntil(() => failed.isOn, 30), "no failure shown");
+            Assert.False(popup.isOn);
+            Assert.Equal(0, PlayerPrefs.GetInt("FlashSaleIAMPurchaseCount", 0));
             CoppaCompliance.SetAge(10);
             sale.Initialize();
             Assert.Equal((IamSaleButton.Status.HIDDEN, false), (IamSaleButton.BtnStatus, art.activeSelf));
