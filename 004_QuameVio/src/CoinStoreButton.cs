@@ -175,7 +175,7 @@ public class CoinStoreButton : MonoBehaviour
         {
             m_bundleContentType |= BundleContentType.Hearts;
         }
-        if (storeItemData.mivilinIdList != null && storeItemData.mivilinIdList.Count > 0)
+        if (storeItemData.smurfIdList != null && storeItemData.smurfIdList.Count > 0)
         {
             m_bundleContentType |= BundleContentType.Smurf;
         }

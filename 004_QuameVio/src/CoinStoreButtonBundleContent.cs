@@ -122,13 +122,13 @@ public class CoinStoreButtonBundleContent : MonoBehaviour
 
     private void DrawSmurfs(StoreItemData storeItemData)
     {
-        for (int i = 0; i < storeItemData.mivilinIdList.Count && i < this.m_smurfItems.Length; i++)
+        for (int i = 0; i < storeItemData.smurfIdList.Count && i < this.m_smurfItems.Length; i++)
         {
             this.m_smurfItems[i].gameObject.SetActive(true);
-            this.m_smurfItems[i].SetSprite(this.m_rootButton.thumbnailDatabase.GetSprite(storeItemData.mivilinIdList[i]));
+            this.m_smurfItems[i].SetSprite(this.m_rootButton.thumbnailDatabase.GetSprite(storeItemData.smurfIdList[i]));
             SmurfData data;
             // A smurf with no database entry keeps its thumbnail but gets no name.
-            SmurfDatabase.Instance.TryGetSmurfData(storeItemData.mivilinIdList[i], out data);
+            SmurfDatabase.Instance.TryGetSmurfData(storeItemData.smurfIdList[i], out data);
             if (data != null)
             {
                 this.m_smurfItems[i].SetQuantity(Localization.GetText(data.nameLocalizationId));

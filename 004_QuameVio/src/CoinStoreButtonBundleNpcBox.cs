@@ -90,7 +90,7 @@ public class CoinStoreButtonBundleNpcBox : MonoBehaviour
             else if (this.m_rootButton.HasContentOfType(CoinStoreButton.BundleContentType.Smurf))
             {
                 // Smurf bundles must have at least one id; an empty list throws here.
-                var curSmurfId = storeItemData.mivilinIdList[0];
+                var curSmurfId = storeItemData.smurfIdList[0];
                 npcSprite = this.m_rootButton.thumbnailDatabase.GetSprite(curSmurfId);
             }
 
@@ -114,12 +114,12 @@ public class CoinStoreButtonBundleNpcBox : MonoBehaviour
         {
             if (this.m_rootButton.HasContentOfType(CoinStoreButton.BundleContentType.Smurf))
             {
-                Sprite spriteItem = this.m_rootButton.thumbnailDatabase.GetSprite(storeItemData.mivilinIdList[0]);
+                Sprite spriteItem = this.m_rootButton.thumbnailDatabase.GetSprite(storeItemData.smurfIdList[0]);
                 if(spriteItem != null)
                 {
                     this.m_npcRoot[1].SetActive(true);
                     // Reads the same sprite again; the result matches spriteItem.
-                    this.m_npcIcons[1].sprite = this.m_rootButton.thumbnailDatabase.GetSprite(storeItemData.mivilinIdList[0]);
+                    this.m_npcIcons[1].sprite = this.m_rootButton.thumbnailDatabase.GetSprite(storeItemData.smurfIdList[0]);
                     this.m_npcIcons[1].preserveAspect = true;
                 }
                 else

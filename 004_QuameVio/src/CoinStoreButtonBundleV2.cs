@@ -160,7 +160,7 @@ public class CoinStoreButtonBundleV2 : CoinStoreButton
     GameObject CreateContentObject(StoreItemData storeItemData)
     {
         GameObject item = null;
-        int npcCount = storeItemData.mivilinIdList == null ? 0 : storeItemData.mivilinIdList.Count;
+        int npcCount = storeItemData.smurfIdList == null ? 0 : storeItemData.smurfIdList.Count;
         npcCount += storeItemData.decorationIdList == null ? 0 : storeItemData.decorationIdList.Count;
         // Each booster type counts as one resource, and coins and berries add one each only when
         // positive. boosterQuantityData must not be null here.

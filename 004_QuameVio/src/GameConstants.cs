@@ -219,8 +219,8 @@ public class GameConstants : MonoBehaviour
 			saleId = resource.GetAttribute("saleId", string.Empty),
 			boosterQuantityData = GameConstantsUtils.GetBoostersQuantityFromDictionary(resource.Attributes),
 			decorationIdList = GameConstantsUtils.GetDecorationQuantityFromString(resource.GetAttribute("decorations", string.Empty)),
-			mivilinIdList = SplitList(resource.GetAttribute("smurfIds", string.Empty)),
-			mivilinIdBackups = new List<string>(resource.GetAttribute("smurfIdBackups", string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)).ConvertAll(SplitList)
+			smurfIdList = SplitList(resource.GetAttribute("smurfIds", string.Empty)),
+			smurfIdBackups = new List<string>(resource.GetAttribute("smurfIdBackups", string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)).ConvertAll(SplitList)
 		};
 		DateTimeOffset date;
 		if (DateTimeOffset.TryParse(resource.GetAttribute("limitedTimeOfferStartTime", string.Empty), CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out date))
@@ -234,8 +234,8 @@ public class GameConstants : MonoBehaviour
 	{
 		var resource = new IapResource(item.skuSuffix, item.coinValue, item.saleBanner, 0);
 		resource.smurfberries = item.smurfberryValue;
-		if (item.mivilinIdList != null && item.mivilinIdList.Count > 0)
-			resource.npcUnlock = item.mivilinIdList[0];
+		if (item.smurfIdList != null && item.smurfIdList.Count > 0)
+			resource.npcUnlock = item.smurfIdList[0];
 		if (item.boosterQuantityData == null)
 			return resource;
 		foreach (KeyValuePair<BoosterType, int> booster in item.boosterQuantityData)

@@ -165,8 +165,8 @@ public class GameConstantsUtils
 		    skuSuffix = "bundlepack17",
 		    coinValue = 000000,
 		    smurfberryValue = 000000,
-		    mivilinIdList = new List<string> {"WinterSmurfette"},
-		    mivilinIdBackups = new List<List<string>> {  },
+		    smurfIdList = new List<string> {"WinterSmurfette"},
+		    smurfIdBackups = new List<List<string>> {  },
 		    boosterQuantityData = new Dictionary<BoosterType, int> {  }
 	    },
 	
@@ -182,8 +182,8 @@ public class GameConstantsUtils
 		    limitedTimeOfferEndTime = DateTimeOffset.UtcNow.AddDays(2),
 		    replaceBundlePackId = "STORE_ITEM_BUNDLE_PACK2",
 		    saleId = "LTO_SALE_02-12-2019",
-		    mivilinIdList = new List<string> { "ArchaeologistSmurf" },
-		    mivilinIdBackups = new List<List<string>> {  },
+		    smurfIdList = new List<string> { "ArchaeologistSmurf" },
+		    smurfIdBackups = new List<List<string>> {  },
 		    boosterQuantityData = new Dictionary<BoosterType, int> {  }
 	    },
 	
@@ -194,8 +194,8 @@ public class GameConstantsUtils
 		    skuSuffix = "bundlepack2",
 		    coinValue = 148000,
 		    smurfberryValue = 148000,
-		    mivilinIdList = new List<string> { "ArchaeologistSmurf" },
-		    mivilinIdBackups = new List<List<string>> {  },
+		    smurfIdList = new List<string> { "ArchaeologistSmurf" },
+		    smurfIdBackups = new List<List<string>> {  },
 		    boosterQuantityData = new Dictionary<BoosterType, int> {
 			    { BoosterType.UnlimitedHearts , 24}
 		    }
@@ -208,8 +208,8 @@ public class GameConstantsUtils
 		    skuSuffix = "bundlepack3",
 		    coinValue = 148000,
 		    smurfberryValue = 148000,
-		    mivilinIdList = new List<string> { "ArchaeologistSmurf" },
-		    mivilinIdBackups = new List<List<string>> {  },
+		    smurfIdList = new List<string> { "ArchaeologistSmurf" },
+		    smurfIdBackups = new List<List<string>> {  },
 		    boosterQuantityData = new Dictionary<BoosterType, int> {
 			    { BoosterType.RainbowBubble , 99},
 			    { BoosterType.UnlimitedHearts , 24}
@@ -223,8 +223,8 @@ public class GameConstantsUtils
 		    skuSuffix = "bundlepack4",
 		    coinValue = 148000,
 		    smurfberryValue = 148000,
-		    mivilinIdList = new List<string> { "ArchaeologistSmurf", "BakerSmurf" },
-		    mivilinIdBackups = new List<List<string>> {  },
+		    smurfIdList = new List<string> { "ArchaeologistSmurf", "BakerSmurf" },
+		    smurfIdBackups = new List<List<string>> {  },
 		    boosterQuantityData = new Dictionary<BoosterType, int> {  }
 	    },
 	
@@ -235,8 +235,8 @@ public class GameConstantsUtils
 		    skuSuffix = "bundlepack5",
 		    coinValue = 148000,
 		    smurfberryValue = 148000,
-		    mivilinIdList = new List<string> { "ArchaeologistSmurf", "BakerSmurf" },
-		    mivilinIdBackups = new List<List<string>> {  },
+		    smurfIdList = new List<string> { "ArchaeologistSmurf", "BakerSmurf" },
+		    smurfIdBackups = new List<List<string>> {  },
 		    boosterQuantityData = new Dictionary<BoosterType, int> {
 			    { BoosterType.UnlimitedHearts , 24}
 		    }
@@ -248,8 +248,8 @@ public class GameConstantsUtils
 		    skuSuffix = "bundlepack6",
 		    coinValue = 148000,
 		    smurfberryValue = 148000,
-		    mivilinIdList = new List<string> { "ArchaeologistSmurf", "BakerSmurf" },
-		    mivilinIdBackups = new List<List<string>> {  },
+		    smurfIdList = new List<string> { "ArchaeologistSmurf", "BakerSmurf" },
+		    smurfIdBackups = new List<List<string>> {  },
 		    boosterQuantityData = new Dictionary<BoosterType, int> {
 			    { BoosterType.RainbowBubble , 99},
 			    { BoosterType.UnlimitedHearts , 24}
@@ -262,8 +262,8 @@ public class GameConstantsUtils
 		    skuSuffix = "bundlepack7",
 		    coinValue = 148000,
 		    smurfberryValue = 148000,
-		    mivilinIdList = new List<string> { "ArchaeologistSmurf" },
-		    mivilinIdBackups = new List<List<string>> {  },
+		    smurfIdList = new List<string> { "ArchaeologistSmurf" },
+		    smurfIdBackups = new List<List<string>> {  },
 		    decorationIdList = new Dictionary<string, int>() {{ "TulipPeachDecor", 1 }},
 		    boosterQuantityData = new Dictionary<BoosterType, int> {  }
 	    },
@@ -274,8 +274,8 @@ public class GameConstantsUtils
 		    skuSuffix = "bundlepack8",
 		    coinValue = 148000,
 		    smurfberryValue = 148000,
-		    mivilinIdList = new List<string> { "ArchaeologistSmurf" },
-		    mivilinIdBackups = new List<List<string>> {  },
+		    smurfIdList = new List<string> { "ArchaeologistSmurf" },
+		    smurfIdBackups = new List<List<string>> {  },
 		    decorationIdList = new Dictionary<string, int>() {{ "TulipPeachDecor", 1 }},
 		    boosterQuantityData = new Dictionary<BoosterType, int> {
 			    { BoosterType.UnlimitedHearts , 24}
@@ -288,8 +288,8 @@ public class GameConstantsUtils
 		    skuSuffix = "bundlepack9",
 		    coinValue = 148000,
 		    smurfberryValue = 148000,
-		    mivilinIdList = new List<string> { "ArchaeologistSmurf" },
-		    mivilinIdBackups = new List<List<string>> {  },
+		    smurfIdList = new List<string> { "ArchaeologistSmurf" },
+		    smurfIdBackups = new List<List<string>> {  },
 		    decorationIdList = new Dictionary<string, int>() {{ "BigMushroom", 1 }},
 		    boosterQuantityData = new Dictionary<BoosterType, int> {
 			    { BoosterType.RainbowBubble , 99},
@@ -303,8 +303,8 @@ public class GameConstantsUtils
 		    skuSuffix = "bundlepack10",
 		    coinValue = 148000,
 		    smurfberryValue = 000000,
-		    mivilinIdList = new List<string> { "ArchaeologistSmurf", "BakerSmurf" },
-		    mivilinIdBackups = new List<List<string>> {  },
+		    smurfIdList = new List<string> { "ArchaeologistSmurf", "BakerSmurf" },
+		    smurfIdBackups = new List<List<string>> {  },
 		    decorationIdList = new Dictionary<string, int>() {{ "BigMushroom", 1 }},
 		    boosterQuantityData = new Dictionary<BoosterType, int> {  }
 	    },
@@ -315,8 +315,8 @@ public class GameConstantsUtils
 		    skuSuffix = "bundlepack11",
 		    coinValue = 148000,
 		    smurfberryValue = 148000,
-		    mivilinIdList = new List<string> { "ArchaeologistSmurf", "BakerSmurf" },
-		    mivilinIdBackups = new List<List<string>> {  },
+		    smurfIdList = new List<string> { "ArchaeologistSmurf", "BakerSmurf" },
+		    smurfIdBackups = new List<List<string>> {  },
 		    decorationIdList = new Dictionary<string, int>() {{ "BigMushroom", 1 }},
 		    boosterQuantityData = new Dictionary<BoosterType, int> {  }
 	    },
@@ -327,8 +327,8 @@ public class GameConstantsUtils
 		    skuSuffix = "bundlepack12",
 		    coinValue = 000000,
 		    smurfberryValue = 000000,
-		    mivilinIdList = new List<string> { "ArchaeologistSmurf", "BakerSmurf", "BarberSmurf" },
-		    mivilinIdBackups = new List<List<string>> {  },
+		    smurfIdList = new List<string> { "ArchaeologistSmurf", "BakerSmurf", "BarberSmurf" },
+		    smurfIdBackups = new List<List<string>> {  },
 		    decorationIdList = new Dictionary<string, int>() {{ "BigMushroom", 3 }, { "TulipPeachDecor", 12 }},
 		    boosterQuantityData = new Dictionary<BoosterType, int> {  }
 	    },
@@ -339,8 +339,8 @@ public class GameConstantsUtils
 		    skuSuffix = "bundlepack13",
 		    coinValue = 148000,
 		    smurfberryValue = 148000,
-		    mivilinIdList = new List<string> { "ArchaeologistSmurf" },
-		    mivilinIdBackups = new List<List<string>> {  },
+		    smurfIdList = new List<string> { "ArchaeologistSmurf" },
+		    smurfIdBackups = new List<List<string>> {  },
 		    boosterQuantityData = new Dictionary<BoosterType, int> {
 			    { BoosterType.UnlimitedHearts , 24}
 		    }
@@ -352,8 +352,8 @@ public class GameConstantsUtils
 		    skuSuffix = "bundlepack14",
 		    coinValue = 148000,
 		    smurfberryValue = 148000,
-		    mivilinIdList = new List<string> { "ArchaeologistSmurf" },
-		    mivilinIdBackups = new List<List<string>> {  },
+		    smurfIdList = new List<string> { "ArchaeologistSmurf" },
+		    smurfIdBackups = new List<List<string>> {  },
 		    boosterQuantityData = new Dictionary<BoosterType, int> {
 			    { BoosterType.RainbowBubble , 99},
 			    { BoosterType.UnlimitedHearts , 24}
@@ -366,8 +366,8 @@ public class GameConstantsUtils
 		    skuSuffix = "bundlepack15",
 		    coinValue = 148000,
 		    smurfberryValue = 148000,
-		    mivilinIdList = new List<string> {  },
-		    mivilinIdBackups = new List<List<string>> {  },
+		    smurfIdList = new List<string> {  },
+		    smurfIdBackups = new List<List<string>> {  },
 		    boosterQuantityData = new Dictionary<BoosterType, int> {
 			    { BoosterType.RainbowBubble , 99},
 			    { BoosterType.HorizontalZap , 99},
@@ -381,8 +381,8 @@ public class GameConstantsUtils
 		    skuSuffix = "bundlepack16",
 		    coinValue = 000000,
 		    smurfberryValue = 000000,
-		    mivilinIdList = new List<string> {  },
-		    mivilinIdBackups = new List<List<string>> {  },
+		    smurfIdList = new List<string> {  },
+		    smurfIdBackups = new List<List<string>> {  },
 		    boosterQuantityData = new Dictionary<BoosterType, int> {
 			    { BoosterType.RainbowBubble , 99},
 			    { BoosterType.HorizontalZap , 99},
@@ -548,9 +548,9 @@ public class GameConstantsUtils
             }
         }
 
-        if (storeItemData.mivilinIdList != null)
+        if (storeItemData.smurfIdList != null)
         {
-            foreach (var smurfId in storeItemData.mivilinIdList)
+            foreach (var smurfId in storeItemData.smurfIdList)
             {
                 boosterTouplesOut.Add(new BoosterTouple(BoosterType.NPCUnlock, 1, smurfId));
             }

@@ -120,11 +120,11 @@ public class LTOSaleButton : MonoBehaviour {
             if(hasPairedSlots && buttonIndex+1 != storeItemData.ltoSlot)
                 continue;
 
-            if(storeItemData.mivilinIdList.Count > 0) {
+            if(storeItemData.smurfIdList.Count > 0) {
                 m_decorationArt[buttonIndex].gameObject.SetActive(false);
                 m_smurfArt[buttonIndex].gameObject.SetActive(true);  
                 m_defaultArt[buttonIndex].SetActive(false);
-                m_smurfArt[buttonIndex].sprite = m_smurfIconDatabase.GetSprite(storeItemData.mivilinIdList[0]);
+                m_smurfArt[buttonIndex].sprite = m_smurfIconDatabase.GetSprite(storeItemData.smurfIdList[0]);
             }
             else if(storeItemData.decorationIdList.Count > 0) {
                 string decorationId = null;

@@ -88,8 +88,8 @@ public class PurchaseCompletePopup : ClosePopup
         {
             if (storeItemData.decorationIdList != null &&
                 storeItemData.decorationIdList.Count > 0 &&
-                storeItemData.mivilinIdList != null &&
-                storeItemData.mivilinIdList.Count > 0)
+                storeItemData.smurfIdList != null &&
+                storeItemData.smurfIdList.Count > 0)
             {
                 // Layout indices are fixed: 0 is the single item, 1 is smurf or decoration, 2 is
                 // both; m_layoutGroups needs at least three entries.
@@ -98,8 +98,8 @@ public class PurchaseCompletePopup : ClosePopup
             else if (
                 (storeItemData.decorationIdList != null &&
                 storeItemData.decorationIdList.Count > 0) ||
-                (storeItemData.mivilinIdList != null &&
-                storeItemData.mivilinIdList.Count > 0))
+                (storeItemData.smurfIdList != null &&
+                storeItemData.smurfIdList.Count > 0))
             {
                 m_layoutGroups[1].SetActive(true);//smurf or decoration
             }
@@ -195,14 +195,14 @@ public class PurchaseCompletePopup : ClosePopup
         }
 
         //Smurf
-        if (storeItemData.mivilinIdList != null &&
-               storeItemData.mivilinIdList.Count > 0)
+        if (storeItemData.smurfIdList != null &&
+               storeItemData.smurfIdList.Count > 0)
         {
             for (int i = 0; i < m_smurfImages.Length; i++)
             {
                 m_smurfImages[i].gameObject.SetActive(true);
                 // Every smurf slot shows only the first smurf in the list.
-                m_smurfImages[i].sprite = m_smurfsThumbnailDatabase.GetSprite(storeItemData.mivilinIdList[0]);
+                m_smurfImages[i].sprite = m_smurfsThumbnailDatabase.GetSprite(storeItemData.smurfIdList[0]);
                 m_smurfImages[i].preserveAspect = true;
             }
         }

@@ -33,8 +33,8 @@ public class StoreItemData
     public string storeItemNameKey;
 
     public Dictionary<BoosterType, int> boosterQuantityData; // smurfball quantity [for iap item display name]
-    public List<string> mivilinIdList;
-    public List<List<string>> mivilinIdBackups;
+    public List<string> smurfIdList;
+    public List<List<string>> smurfIdBackups;
     public string smurfId;
     public string decorationId;
     public Dictionary<string, int> decorationIdList; // decoration item and its qunatity
@@ -53,27 +53,27 @@ public class StoreItemData
 
     /// <summary>
     /// Returns true if, for some index i, every backup list (or, without backups, the list itself)
-    /// holds an unlocked id at i. As a side effect it overwrites mivilinIdList[i] with the last
+    /// holds an unlocked id at i. As a side effect it overwrites smurfIdList[i] with the last
     /// backup id checked.
     /// </summary>
     public bool HasOwnedMivilin(List<string> unlockedNpcs)
     {
         bool ownedMivilin = false;
-        if (mivilinIdList != null && mivilinIdList.Count > 0)
+        if (smurfIdList != null && smurfIdList.Count > 0)
         {
             //iterate through all npc
-            for (int i = 0; i < mivilinIdList.Count; i++)
+            for (int i = 0; i < smurfIdList.Count; i++)
             {
                 // Despite its name, this flag becomes true as soon as any backup variant at index
                 // i is still locked.
                 bool allNpcUnlocked = false;
 
                 //iterate through all alternative variation unless no variantion can unlock npc
-                foreach (List<string> backup in mivilinIdBackups.Count > 0 ? mivilinIdBackups : new List<List<string>> { mivilinIdList })
+                foreach (List<string> backup in smurfIdBackups.Count > 0 ? smurfIdBackups : new List<List<string>> { smurfIdList })
                 {
-                    // Every backup list must have at least as many entries as mivilinIdList; a
+                    // Every backup list must have at least as many entries as smurfIdList; a
                     // shorter one throws here.
-                    mivilinIdList[i] = backup[i];
+                    smurfIdList[i] = backup[i];
                     if (!unlockedNpcs.Contains(backup[i]))
                     {
                         allNpcUnlocked = true;

@@ -149,7 +149,7 @@ namespace QuameVio.Lannodex
             {
                 // Badges are refreshed only when the item held decorations or smurfs.
                 if((m_currentStoreItemData.decorationIdList != null && m_currentStoreItemData.decorationIdList.Count > 0)
-                    || (m_currentStoreItemData.mivilinIdList != null && m_currentStoreItemData.mivilinIdList.Count > 0))
+                    || (m_currentStoreItemData.smurfIdList != null && m_currentStoreItemData.smurfIdList.Count > 0))
                 {
                     m_collectionPanesControler.InitBadges();
                 }
