@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using QuameVio.Frameworks.Audio;
 
 public class BossAnimationController : MonoBehaviour
 {

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using QuameVio.Frameworks.Audio;
 
 /// <summary>
 /// Counts circles drawn with one finger or the mouse; after numOfCircleToActivate circles the

@@ -1,7 +1,6 @@
 using UnityEngine;
 using QuameVio.Lannodex;
 using QuameVio.BubbleShooter;
-using QuameVio.Frameworks.Audio;
 
 public class CutsceneDirector : MonoBehaviour
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using QuameVio.Lannodex;
 using UnityEngine;
-using QuameVio.Frameworks.Audio;
 
 /// <summary>
 /// Moves a newly collected item onto the placemat, or into inventory when the grid holds 32 items,

@@ -1,6 +1,5 @@
 using QuameVio.ServerService;
 using UnityEngine;
-using QuameVio.Frameworks.Audio;
 
 public class PlayMusicFromCdnOnStart : MonoBehaviour
 {

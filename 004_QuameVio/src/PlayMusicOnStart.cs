@@ -1,5 +1,4 @@
 using UnityEngine;
-using QuameVio.Frameworks.Audio;
 
 public class PlayMusicOnStart : MonoBehaviour
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using QuameVio.Frameworks.Audio;
 
 /// <summary>
 /// Plays a FB login success SFX on specific facebook event

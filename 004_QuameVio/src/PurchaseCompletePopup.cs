@@ -5,7 +5,6 @@ using QuameVio.Lannodex;
 using QuameVio.BubbleShooter;
 using System;
 using QuameVio.Frameworks.Localization;
-using QuameVio.Frameworks.Audio;
 
 public class PurchaseCompletePopup : ClosePopup
 {

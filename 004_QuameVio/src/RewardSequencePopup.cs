@@ -7,7 +7,6 @@ using QuameVio.Frameworks.Localization;
 using QuameVio.Lannodex;
 using UnityEngine;
 using UnityEngine.UI;
-using QuameVio.Frameworks.Audio;
 
 /// <summary>
 /// Shows rewards one at a time: boosters in BoosterTypeSorter order, then each NPC, then raises

@@ -7,7 +7,6 @@ using QuameVio.Frameworks.Localization;
 using QuameVio.Lannodex;
 using UnityEngine;
 using UnityEngine.UI;
-using QuameVio.Frameworks.Audio;
 
 // This is a redux of the Chest popup because there's some changes
 // to the chest reward flow.

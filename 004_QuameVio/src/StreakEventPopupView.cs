@@ -5,7 +5,6 @@ using QuameVio.BubbleShooter;
 using QuameVio.Windowing;
 using UnityEngine;
 using UnityEngine.UI;
-using QuameVio.Frameworks.Audio;
 
 /// <summary>
 /// Popup showing streak progress on a fill meter, highlights the reward crown for the reached step,

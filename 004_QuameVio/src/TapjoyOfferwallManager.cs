@@ -7,7 +7,6 @@ using LitJson;
 
 using TapjoyUnity;
 using QuameVio.Lannodex;
-using QuameVio.Frameworks.Audio;
 
 public class TapjoyOfferwallManager : MonoBehaviour
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using QuameVio.Frameworks.Audio;
 using QuameVio.Lannodex;
 using QuameVio.ServerService;
 using Servers;

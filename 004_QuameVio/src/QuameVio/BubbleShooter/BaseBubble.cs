@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
-using QuameVio.Frameworks.Audio;
 using QuameVio.Lannodex;
 using UnityEngine;
 

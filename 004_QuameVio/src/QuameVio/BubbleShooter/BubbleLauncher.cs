@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using QuameVio.Lannodex;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.BubbleShooter
 {

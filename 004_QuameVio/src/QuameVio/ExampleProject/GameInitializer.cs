@@ -1,7 +1,6 @@
 using QuameVio.BubbleShooter;
 using QuameVio.Popups;
 using UnityEngine;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.ExampleProject
 {

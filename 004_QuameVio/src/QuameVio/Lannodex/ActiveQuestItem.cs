@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using QuameVio.Frameworks.Localization;
 using System.Text.RegularExpressions;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

@@ -5,7 +5,6 @@ using Newtonsoft.Json.Utilities;
 using QuameVio.BubbleShooter;
 using QuameVio.Lannodex.Bubbles;
 using UnityEngine;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

@@ -5,7 +5,6 @@ using QuameVio;
 using QuameVio.Frameworks.Localization;
 using UnityEngine;
 using UnityEngine.UI;
-using QuameVio.Frameworks.Audio;
 using Random = UnityEngine.Random;
 
 namespace QuameVio.Lannodex

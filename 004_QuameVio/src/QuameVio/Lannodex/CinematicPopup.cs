@@ -4,7 +4,6 @@ using QuameVio.BubbleShooter;
 using QuameVio.Frameworks.Localization;
 using UnityEngine;
 using UnityEngine.UI;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

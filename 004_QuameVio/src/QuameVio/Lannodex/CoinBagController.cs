@@ -6,7 +6,6 @@ using QuameVio.Popups;
 using SwrveUnity.Helpers;
 using UnityEngine;
 using UnityEngine.Serialization;
-using QuameVio.Frameworks.Audio;
 using Random = UnityEngine.Random;
 
 namespace QuameVio.Lannodex

@@ -5,7 +5,6 @@ using System.Diagnostics;
 using SwrveUnity.Helpers;
 using QuameVio.BubbleShooter;
 using UnityEngine;
-using QuameVio.Frameworks.Audio;
 using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;
 

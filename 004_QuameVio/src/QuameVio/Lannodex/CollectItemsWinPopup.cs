@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using QuameVio.BubbleShooter;
 using UnityEngine;
 using UnityEngine.UI;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

@@ -3,7 +3,6 @@ using QuameVio.BubbleShooter;
 using QuameVio.Lannodex.Collection;
 using QuameVio.ToolTips;
 using UnityEngine;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

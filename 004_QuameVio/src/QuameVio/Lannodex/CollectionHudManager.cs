@@ -12,7 +12,6 @@ using QuameVio.ExampleProject;
 using QuameVio.Popups;
 using QuameVio.Purchasing;
 using ZendeskSDK;
-using QuameVio.Frameworks.Audio;
 using WaitForEndOfFrame = UnityEngine.WaitForEndOfFrame;
 
 namespace QuameVio.Lannodex

@@ -8,7 +8,6 @@ namespace QuameVio.Lannodex {
   using QuameVio.ToolTips;
   using UnityEngine;
   using UnityEngine.UI;
-  using QuameVio.Frameworks.Audio;
 
   /// <summary>
   /// This class manages all the control events for the various menu panes available in the collections hud

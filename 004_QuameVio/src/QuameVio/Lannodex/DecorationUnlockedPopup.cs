@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using QuameVio.BubbleShooter;
 using QuameVio.Frameworks.Localization;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

@@ -8,7 +8,6 @@ using QuameVio.Popups;
 using QuameVio.Lannodex.Collection;
 using UnityEngine;
 using UnityEngine.UI;
-using QuameVio.Frameworks.Audio;
 
 
 namespace QuameVio.Lannodex

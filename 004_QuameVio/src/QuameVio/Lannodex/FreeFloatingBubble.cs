@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.Serialization;
 
 using QuameVio.BubbleShooter;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

@@ -8,7 +8,6 @@ using UnityEngine.SceneManagement;
 
 using QuameVio.BubbleShooter;
 using QuameVio.BubbleShooter.LevelEditor;
-using QuameVio.Frameworks.Audio;
 
 
 namespace QuameVio.Lannodex

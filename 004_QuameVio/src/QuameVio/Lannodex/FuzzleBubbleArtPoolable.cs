@@ -1,6 +1,5 @@
 using UnityEngine;
 using QuameVio.BubbleShooter;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

@@ -6,7 +6,6 @@ using QuameVio.Popups;
 using QuameVio.BubbleShooter;
 using QuameVio.BubbleShooter.UI;
 using QuameVio.UI;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

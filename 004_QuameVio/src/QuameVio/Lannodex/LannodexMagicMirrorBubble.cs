@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using QuameVio.BubbleShooter;
 using UnityEngine;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 { 

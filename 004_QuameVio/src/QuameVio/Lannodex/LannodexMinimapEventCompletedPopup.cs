@@ -1,7 +1,6 @@
 using QuameVio.BubbleShooter;
 using UnityEngine;
 using UnityEngine.UI;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

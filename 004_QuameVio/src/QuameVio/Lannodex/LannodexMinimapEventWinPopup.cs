@@ -2,7 +2,6 @@ using DG.Tweening;
 using QuameVio.BubbleShooter;
 using UnityEngine;
 using UnityEngine.UI;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

@@ -4,7 +4,6 @@ using QuameVio.Frameworks.Localization;
 using QuameVio.Lannodex.Collection;
 using UnityEngine;
 using UnityEngine.UI;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

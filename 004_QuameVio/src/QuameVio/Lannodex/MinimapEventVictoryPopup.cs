@@ -3,7 +3,6 @@ using QuameVio.BubbleShooter;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

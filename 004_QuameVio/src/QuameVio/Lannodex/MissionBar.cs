@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using QuameVio.BubbleShooter;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 
 using QuameVio.Frameworks.Localization;
 using DG.Tweening;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

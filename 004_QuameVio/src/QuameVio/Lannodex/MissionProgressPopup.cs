@@ -8,7 +8,6 @@ namespace QuameVio.Lannodex
 	using QuameVio.UI;
 	using QuameVio.BubbleShooter;
 	using QuameVio.Popups;
-	using QuameVio.Frameworks.Audio;
 
 	public class MissionProgressPopup : MissionPopup
 	{

@@ -8,7 +8,6 @@ using UnityEngine.UI;
 using QuameVio.BubbleShooter;
 using QuameVio.Frameworks.Localization;
 using DG.Tweening;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {   

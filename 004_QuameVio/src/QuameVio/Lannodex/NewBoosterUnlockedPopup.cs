@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using QuameVio.BubbleShooter;
 using System.Collections;
 using System.Collections.Generic;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex 
 {

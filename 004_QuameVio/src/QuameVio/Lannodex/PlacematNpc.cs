@@ -10,7 +10,6 @@ namespace QuameVio.Lannodex
 {
     using UnityEngine;
     using UnityEngine.EventSystems;
-    using QuameVio.Frameworks.Audio;
 
     /// <summary>
     /// One draggable character on the mat; it handles drag, tap-to-store and its own animation

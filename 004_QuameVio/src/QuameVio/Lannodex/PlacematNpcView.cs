@@ -4,7 +4,6 @@ using QuameVio.Windowing;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex {
     /// <summary>

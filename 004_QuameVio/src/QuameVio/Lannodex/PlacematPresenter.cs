@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using QuameVio.BubbleShooter;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex {
 	public class PlacematPresenter : MonoBehaviour {

@@ -9,7 +9,6 @@ using UnityEngine.Serialization;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;
 using System.Linq;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

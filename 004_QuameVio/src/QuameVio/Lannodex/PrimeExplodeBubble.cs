@@ -6,7 +6,6 @@ using QuameVio.BubbleShooter;
 using QuameVio.BubbleShooter.LevelEditor;
 
 using DG.Tweening;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

@@ -5,7 +5,6 @@ namespace QuameVio.Lannodex
     using QuameVio.BubbleShooter;
     using QuameVio.Frameworks.Localization;
     using UnityEngine.UI;
-    using QuameVio.Frameworks.Audio;
 
     public class SmurfLosePopup : ConfirmCancelPopup
     {

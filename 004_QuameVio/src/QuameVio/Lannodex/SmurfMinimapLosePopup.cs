@@ -1,6 +1,5 @@
 using QuameVio.BubbleShooter;
 using UnityEngine;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

@@ -10,7 +10,6 @@ using QuameVio.Popups;
 using QuameVio.ExampleProject;
 using QuameVio.Lannodex.Collection;
 using QuameVio.MinimapEvent;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using QuameVio.BubbleShooter;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

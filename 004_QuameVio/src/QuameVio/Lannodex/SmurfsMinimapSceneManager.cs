@@ -11,7 +11,6 @@ using QuameVio.Popups;
 using QuameVio.ExampleProject;
 using QuameVio.ServerService;
 using QuameVio.ToolTips;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

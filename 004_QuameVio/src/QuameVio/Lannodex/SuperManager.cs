@@ -2,7 +2,6 @@ using System;
 using QuameVio.BubbleShooter;
 using QuameVio.Lannodex.Bubbles;
 using UnityEngine;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

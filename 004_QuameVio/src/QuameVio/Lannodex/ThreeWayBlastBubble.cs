@@ -3,7 +3,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using QuameVio.BubbleShooter;
 using DG.Tweening;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex
 {

@@ -7,7 +7,6 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using QuameVio.BubbleShooter;
-using QuameVio.Frameworks.Audio;
 
 namespace QuameVio.Lannodex {
 	/// <summary>

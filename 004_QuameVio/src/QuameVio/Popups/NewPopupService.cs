@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using QuameVio.Frameworks.Audio;
 using UnityEngine;
 
 namespace QuameVio.Popups
