@@ -452,37 +452,37 @@ public static class RewardSystem
 		case BoosterType.CoinsSingle:
 			if(type == RewardSequenceType.HEFTYSCHALLENGE)
 			{
-				SmurfInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.HEFTYCHALLENGE);
+				MivilinInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.HEFTYCHALLENGE);
 			}
 			else if(type == RewardSequenceType.SEASONAL)
 			{
-				SmurfInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.GIFTSEASONAL);
+				MivilinInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.GIFTSEASONAL);
 			}
-			else if (type == RewardSequenceType.DAILYGIFT)
+			else if (type == RewardSequenceType.DAILY_GIFT)
 			{
-				SmurfInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.DAILYGIFT);
+				MivilinInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.DAILYGIFT);
 			}
 			else if(type == RewardSequenceType.PAPAQUEST)
 			{
-				SmurfInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.NORMALPAPAQUESTV2REWARD);
+				MivilinInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.NORMALPAPAQUESTV2REWARD);
 			}
 			else if(type == RewardSequenceType.PINNEDQUEST)
 			{
-				SmurfInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.PINNEDPAPAQUESTV2REWARD);
+				MivilinInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.PINNEDPAPAQUESTV2REWARD);
 			}
 			else if(type == RewardSequenceType.IAP)
 			{
-				SmurfInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.BUYCOINS);
+				MivilinInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.BUYCOINS);
 			}
 			else if(type == RewardSequenceType.VIDEO_AD)
 			{
-				SmurfInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.VIDEO_AD);
+				MivilinInventory.AddCoins(reward.GetRolledQuantity(), CoinEffector.VIDEO_AD);
 			}
 			else
 			{
 				// This block gets hit for database initialization AFTER the level is completed and
 				// todays quest coins could be generated
-				SmurfInventory.AddCoins(reward.GetRolledQuantity(),CoinEffector.OTHER);
+				MivilinInventory.AddCoins(reward.GetRolledQuantity(),CoinEffector.OTHER);
 			}
 			return;
 
