@@ -61,9 +61,6 @@ public abstract class BasePurchaseServiceInitializer : MonoBehaviour
     /// <summary>
     /// Product ids registered with the store.
     /// </summary>
-    /// <summary>
-    /// The product ids given to the purchase service; a game passes its own.
-    /// </summary>
     protected virtual string[] Skus
     {
         get { return productList; }

@@ -423,15 +423,15 @@ namespace Sony
 				GarriVan.Log(instance, "Aborting interstitial display: Interstitials not enabled");
 				return false;
 			}
-			// Placement 0 is the main location, any other value the orbit location; it must match
-			// the configured location number.
+			// Placement 0 is the pre-level location, any other value the post-level location; it must
+			// match the configured location number.
 			AdLocation adEvent = ((placement == 0) ? AdLocation.INTERSTITIAL_PRELVL : AdLocation.INTERSTITIAL_POSTLVL);
 			if (placement != interstitialRules.location)
 			{
 				GarriVan.Log(instance, "Aborting interstitial display: Placement not enabled.");
 				return false;
 			}
-			// Only the main location consumes the skip flag set by a rewarded ad, so an orbit
+			// Only the pre-level location consumes the skip flag set by a rewarded ad, so a post-level
 			// interstitial can still play right after one.
 			if (placement == 0 && instance.doSkipOneInterstitialPlay)
 			{
