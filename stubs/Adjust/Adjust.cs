@@ -1,8 +1,7 @@
 // Stands in for the Adjust attribution SDK (com.adjust.sdk, and the JSON helpers of its purchase add-on). Adjust is not started
 // here (its scene object and app token are not part of the source), so it reports disabled and no ad ids; tracked events are
-// kept in memory and logged, nothing is sent.
+// logged, nothing is sent.
 using System;
-using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -17,13 +16,10 @@ namespace com.adjust.sdk
 
     public static class Adjust
     {
-        public static readonly List<AdjustEvent> TrackedEvents = new List<AdjustEvent>();
-
         public static bool isEnabled() { return false; }
 
         public static void trackEvent(AdjustEvent adjustEvent)
         {
-            TrackedEvents.Add(adjustEvent);
             Debug.Log("Adjust: event " + adjustEvent.eventToken + " recorded (stand-in, nothing is sent)");
         }
 

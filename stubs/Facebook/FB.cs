@@ -1,6 +1,6 @@
 // Stands in for the Facebook SDK for Unity (Facebook.Unity). Sign-in is not rebuilt: FB initialises, every login is refused so the
-// player stays logged out, and graph, request and share calls answer with an error result on the next frame. App events are kept
-// in memory and logged; nothing is sent.
+// player stays logged out, and graph, request and share calls answer with an error result on the next frame. App events are
+// logged; nothing is sent.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -25,7 +25,7 @@ namespace Facebook.Unity
     public interface IGraphResult : IResult { }
     public interface IAppRequestResult : IResult { }
     public interface IShareResult : IResult { }
-    public interface ILoginResult : IResult { AccessToken AccessToken { get; } }
+    public interface ILoginResult : IResult { }
 
     class ErrorResult : IGraphResult, IAppRequestResult, IShareResult, ILoginResult
     {
@@ -34,7 +34,6 @@ namespace Facebook.Unity
         public IDictionary<string, object> ResultDictionary { get; } = new Dictionary<string, object>();
         public string RawResult { get { return "{\"error\":\"" + Error + "\"}"; } }
         public bool Cancelled { get { return false; } }
-        public AccessToken AccessToken { get { return null; } }
     }
 
     public class AccessToken
@@ -50,7 +49,6 @@ namespace Facebook.Unity
 
         public static bool IsInitialized { get; private set; }
         public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
-        public static readonly List<KeyValuePair<string, Dictionary<string, object>>> LoggedAppEvents = new List<KeyValuePair<string, Dictionary<string, object>>>();
 
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null)
         {
@@ -89,7 +87,6 @@ namespace Facebook.Unity
 
         public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null)
         {
-            LoggedAppEvents.Add(new KeyValuePair<string, Dictionary<string, object>>(logEvent, parameters));
             Debug.Log("Facebook: app event " + logEvent + (valueToSum.HasValue ? " " + valueToSum.Value : ""));
         }
 

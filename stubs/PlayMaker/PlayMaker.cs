@@ -12,8 +12,7 @@ namespace HutongGames.PlayMaker
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ActionCategoryAttribute : Attribute
     {
-        public string Category { get; }
-        public ActionCategoryAttribute(string category) { Category = category; }
+        public ActionCategoryAttribute(string category) { }
     }
 
     public class FsmEvent

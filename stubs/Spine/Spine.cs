@@ -56,7 +56,6 @@ namespace Spine
     public class Skeleton
     {
         internal readonly SkeletonData data;
-        internal string skin;
         public float r = 1f, g = 1f, b = 1f, a = 1f;
 
         public Skeleton(SkeletonData data) { this.data = data; }
@@ -64,7 +63,6 @@ namespace Spine
         public void SetSkin(string skinName)
         {
             if (!data.skins.Contains(skinName)) throw new ArgumentException("Skin not found: " + skinName, "skinName");
-            skin = skinName;
         }
 
         public Color GetColor() { return new Color(r, g, b, a); }

@@ -2,7 +2,6 @@
 // assets), the SkeletonRenderer/SkeletonAnimation/SkeletonAnimator/SkeletonGraphic components holding the state
 // the code sets and reads, and the mesh-generation types the repo's sliver names. Animation states advance on
 // the frame loop; nothing is drawn.
-using System.Linq;
 using UnityEngine;
 
 namespace Spine.Unity
@@ -13,29 +12,19 @@ namespace Spine.Unity
 
     public class AtlasAsset : ScriptableObject
     {
-        public TextAsset atlasFile;
-        public Material[] materials;
-
         public static AtlasAsset CreateRuntimeInstance(TextAsset atlasText, Material[] materials, bool initialize)
         {
-            var atlasAsset = CreateInstance<AtlasAsset>();
-            atlasAsset.atlasFile = atlasText;
-            atlasAsset.materials = materials;
-            return atlasAsset;
+            return CreateInstance<AtlasAsset>();
         }
 
-        /// <summary>One copy of materialPropertySource per texture, showing that texture.</summary>
         public static AtlasAsset CreateRuntimeInstance(TextAsset atlasText, Texture2D[] textures, Material materialPropertySource, bool initialize)
         {
-            var materials = textures.Select(t => new Material(materialPropertySource) { mainTexture = t }).ToArray();
-            return CreateRuntimeInstance(atlasText, materials, initialize);
+            return CreateInstance<AtlasAsset>();
         }
     }
 
     public class SkeletonDataAsset : ScriptableObject
     {
-        public AtlasAsset[] atlasAssets;
-        public float scale = 0.01f;
         public TextAsset skeletonJSON;
         SkeletonData m_skeletonData;
 
@@ -43,8 +32,6 @@ namespace Spine.Unity
         {
             var asset = CreateInstance<SkeletonDataAsset>();
             asset.skeletonJSON = skeletonDataFile;
-            asset.atlasAssets = new[] { atlasAsset };
-            asset.scale = scale;
             if (initialize) asset.GetSkeletonData(true);
             return asset;
         }

@@ -44,7 +44,6 @@ public class SwrveSDK
     public const string ResourcesFile = "SwrveResources.json";
 
     public readonly List<KeyValuePair<string, Dictionary<string, string>>> Events = new List<KeyValuePair<string, Dictionary<string, string>>>();
-    public readonly Dictionary<string, string> UserAttributes = new Dictionary<string, string>();
 
     public Action ResourcesUpdatedCallback;
     public ISwrveMessageListener GlobalMessageListener;
@@ -73,8 +72,6 @@ public class SwrveSDK
 
     public void UserUpdate(Dictionary<string, string> attributes)
     {
-        foreach (var pair in attributes)
-            UserAttributes[pair.Key] = pair.Value;
         Record("user", attributes);
     }
 

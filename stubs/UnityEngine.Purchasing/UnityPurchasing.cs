@@ -41,17 +41,14 @@ namespace UnityEngine.Purchasing
         internal Product(ProductDefinition definition) { this.definition = definition; metadata = new ProductMetadata { localizedTitle = definition.id }; }
         public ProductDefinition definition { get; private set; }
         public ProductMetadata metadata { get; private set; }
-        public bool availableToPurchase { get { return true; } }
         public string receipt { get; internal set; }
         public string transactionID { get; internal set; }
-        public bool hasReceipt { get { return !string.IsNullOrEmpty(receipt); } }
     }
 
     public class ProductCollection
     {
         readonly Dictionary<string, Product> m_byId = new Dictionary<string, Product>();
         internal ProductCollection(IEnumerable<Product> products) { foreach (var p in products) m_byId[p.definition.id] = p; }
-        public Product[] all { get { return new List<Product>(m_byId.Values).ToArray(); } }
         public Product WithID(string id) { Product p; return id != null && m_byId.TryGetValue(id, out p) ? p : null; }
     }
 

@@ -36,8 +36,6 @@ namespace UnityEngine
     /// <summary>A C# object standing for a Java interface; with no Java VM nothing calls it.</summary>
     public class AndroidJavaProxy
     {
-        public readonly string javaInterfaceName;
-
-        public AndroidJavaProxy(string javaInterface) { javaInterfaceName = javaInterface; }
+        public AndroidJavaProxy(string javaInterface) { }
     }
 }

@@ -31,8 +31,6 @@ namespace UnityEngine
         public int fullPathHash { get { return Animator.StringToHash(m_name ?? ""); } }
         public int shortNameHash { get { return Animator.StringToHash(ShortName); } }
         public float normalizedTime { get { return 1f; } }
-        public float length { get { return 0f; } }
-        public bool loop { get { return false; } }
 
         string ShortName { get { var n = m_name ?? ""; int dot = n.LastIndexOf('.'); return dot < 0 ? n : n.Substring(dot + 1); } }
 
@@ -129,8 +127,6 @@ namespace UnityEngine
 
         public AnimationClip clip { get { return m_Animation; } set { m_Animation = value; } }
 
-        public bool isPlaying { get { return false; } }
-
         IEnumerable<AnimationClip> Clips { get { return new[] { m_Animation }.Concat(m_Animations).Where(c => c != null).Distinct(); } }
 
         public bool Play() { return Play(m_Animation != null ? m_Animation.name : null, PlayMode.StopSameLayer); }
@@ -141,8 +137,6 @@ namespace UnityEngine
         {
             return animation != null && Clips.Any(c => c.name == animation);
         }
-
-        public void Stop() { }
 
         public void Rewind() { }
 

@@ -62,31 +62,8 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         internal Func<bool> m_isDone = () => true;
-        internal Func<float> m_progress;
-        bool m_completedRaised;
-        Action<AsyncOperation> m_completed;
 
         public bool isDone { get { return m_isDone(); } }
-        public float progress { get { return m_progress != null ? m_progress() : (isDone ? 1f : 0f); } }
-        public int priority { get; set; }
-        public bool allowSceneActivation { get; set; } = true;
-
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (isDone) value(this);
-                else { m_completed += value; PlayerLoop.WatchOperation(this); }
-            }
-            remove { m_completed -= value; }
-        }
-
-        internal bool RaiseCompletedIfDone()
-        {
-            if (!isDone) return false;
-            if (!m_completedRaised) { m_completedRaised = true; m_completed?.Invoke(this); }
-            return true;
-        }
     }
 
     /// <summary>A running coroutine: a stack of enumerators and the condition it waits on.</summary>

@@ -9,7 +9,6 @@ namespace UnityEngine
     public static class Debug
     {
         /// <summary>Raised for every line logged, as Application.logMessageReceived is.</summary>
-        internal static event Action<string, LogType> s_logged;
 
         /// <summary>A development build unless UNITY_DEBUG_BUILD is 0.</summary>
         public static bool isDebugBuild { get { return Environment.GetEnvironmentVariable("UNITY_DEBUG_BUILD") != "0"; } }
@@ -26,7 +25,6 @@ namespace UnityEngine
                     default: Console.Out.WriteLine(type + ": " + text); break;
                 }
             }
-            s_logged?.Invoke(text, type);
         }
 
         public static void Log(object message) { Write(LogType.Log, message, null); }

@@ -2,10 +2,5 @@
 // engine: a plain host that lets the game's code run headless.
 namespace UnityEngine
 {
-    public class GUIContent
-    {
-        public string text { get; set; }
-        public GUIContent() { }
-        public GUIContent(string text) { this.text = text; }
-    }
+    public class GUIContent { }
 }

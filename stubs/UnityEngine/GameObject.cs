@@ -59,8 +59,6 @@ namespace UnityEngine
             }
         }
 
-        public SceneManagement.Scene scene { get { return new SceneManagement.Scene(m_dontDestroyOnLoad ? "DontDestroyOnLoad" : m_sceneName); } }
-
         public bool CompareTag(string tag) { return this.tag == tag; }
 
         // ---- components ----

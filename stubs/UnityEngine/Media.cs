@@ -38,7 +38,6 @@ namespace UnityEngine
 
         public void Play() { m_startTime = Time.time; }
         public void Stop() { m_startTime = -1f; }
-        public void Pause() { m_startTime = -1f; }
     }
 
     public sealed class ParticleSystem : Component
@@ -98,7 +97,6 @@ namespace UnityEngine
 
             public Color colorMin { get { return m_ColorMin; } set { m_ColorMin = value; } }
             public Color colorMax { get { return m_ColorMax; } set { m_ColorMax = value; } }
-            public Color color { get { return m_ColorMax; } set { m_ColorMin = m_ColorMax = value; } }
 
             public static implicit operator MinMaxGradient(Color color) { return new MinMaxGradient(color); }
         }

@@ -68,14 +68,6 @@ namespace UnityEngine
             PlayerLoop.QueueDestroy(obj);
         }
 
-        public static void DestroyImmediate(Object obj) { DestroyImmediate(obj, false); }
-
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
-        {
-            if (IsNull(obj)) return;
-            obj.DestroyNow();
-        }
-
         internal virtual void DestroyNow() { m_destroyed = true; }
 
         public static void DontDestroyOnLoad(Object target)

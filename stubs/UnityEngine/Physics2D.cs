@@ -9,7 +9,6 @@ namespace UnityEngine
     public class Collider2D : Behaviour
     {
         [SerializeField] Vector2 m_Offset;
-        public Vector2 offset { get { return m_Offset; } set { m_Offset = value; } }
 
         internal Vector2 WorldCenter { get { return transform.TransformPoint(m_Offset); } }
 
@@ -35,7 +34,6 @@ namespace UnityEngine
     public sealed class CircleCollider2D : Collider2D
     {
         [SerializeField] float m_Radius = 0.5f;
-        public float radius { get { return m_Radius; } set { m_Radius = value; } }
 
         internal float WorldRadius { get { var s = transform.lossyScale; return m_Radius * Math.Max(Math.Abs(s.x), Math.Abs(s.y)); } }
 
@@ -126,11 +124,10 @@ namespace UnityEngine
         public bool isKinematic { get; set; }
         public float gravityScale { get; set; } = 1f;
         public Vector2 velocity { get; set; }
-        public float angularVelocity { get; private set; }
 
         /// <summary>Nothing moves here; the push is kept as a velocity change for unit mass.</summary>
         public void AddForce(Vector2 force) { velocity += force * Time.fixedDeltaTime; }
-        public void AddTorque(float torque) { angularVelocity += torque * Time.fixedDeltaTime; }
+        public void AddTorque(float torque) { }
     }
 
     public struct RaycastHit2D
@@ -139,7 +136,6 @@ namespace UnityEngine
         public Vector2 point { get; set; }
         public Vector2 normal { get; set; }
         public float distance { get; set; }
-        public float fraction { get; set; }
         public Collider2D collider { get; set; }
         public Transform transform { get { return collider != null ? collider.transform : null; } }
 
@@ -168,7 +164,7 @@ namespace UnityEngine
                     hits.Add(new RaycastHit2D
                     {
                         centroid = origin + d * t, point = point, normal = normal, distance = t,
-                        fraction = float.IsInfinity(distance) || distance <= 0f ? 0f : t / distance, collider = col,
+                        collider = col,
                     });
                 }
             }

@@ -28,7 +28,6 @@ namespace UnityEngine
         static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
         static readonly List<Timer> s_timers = new List<Timer>();
         static readonly List<Object> s_destroyQueue = new List<Object>();
-        static readonly List<AsyncOperation> s_operations = new List<AsyncOperation>();
         static readonly Stopwatch s_clock = Stopwatch.StartNew();
 
         /// <summary>Seconds of game time that one frame advances (scaled by Time.timeScale).</summary>
@@ -146,8 +145,6 @@ namespace UnityEngine
             Dispatch("Update");
             RunCoroutines(Phase.Update);
             RunTimers();
-            foreach (var op in s_operations.ToArray())
-                if (op.RaiseCompletedIfDone()) s_operations.Remove(op);
             SceneManagement.SceneManager.ProcessPendingLoad();
 
             CurrentPhase = Phase.LateUpdate;
@@ -206,7 +203,6 @@ namespace UnityEngine
         internal static void Unregister(Behaviour b) { s_behaviours.Remove(b); }
         internal static void AddCoroutine(Coroutine co) { s_coroutines.Add(co); }
         internal static void QueueDestroy(Object o) { s_destroyQueue.Add(o); }
-        internal static void WatchOperation(AsyncOperation op) { if (!s_operations.Contains(op)) s_operations.Add(op); }
 
         internal static Timer Schedule(float delay, Action action, float repeat = -1f, Object owner = null)
         {
@@ -240,7 +236,6 @@ namespace UnityEngine
             s_coroutines.Clear();
             s_timers.Clear();
             s_destroyQueue.Clear();
-            s_operations.Clear();
             ScriptableObject.s_live.Clear();
             s_frameCount = 0;
             s_time = s_unscaledTime = s_fixedTime = 0f;

@@ -90,32 +90,6 @@ namespace UnityEngine
             return a < 0f ? a + 360f : a;
         }
 
-        public static Quaternion FromToRotation(Vector3 from, Vector3 to)
-        {
-            var f = from.normalized;
-            var t = to.normalized;
-            float d = Vector3.Dot(f, t);
-            if (d >= 0.999999f) return identity;
-            if (d <= -0.999999f)
-            {
-                var axis = Vector3.Cross(Vector3.right, f);
-                if (axis.sqrMagnitude < 1e-6f) axis = Vector3.Cross(Vector3.up, f);
-                return AngleAxis(180f, axis);
-            }
-            return AngleAxis((float)Math.Acos(d) * Mathf.Rad2Deg, Vector3.Cross(f, t));
-        }
-
-        public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
-
-        public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
-        {
-            var q1 = FromToRotation(Vector3.forward, forward);
-            var up = q1 * Vector3.up;
-            var wantedUp = upwards - Vector3.Project(upwards, forward.normalized);
-            if (wantedUp.sqrMagnitude < 1e-10f) return q1;
-            return FromToRotation(up, wantedUp) * q1;
-        }
-
         public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
         {
             float d = Dot(a, b);

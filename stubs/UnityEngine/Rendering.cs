@@ -98,8 +98,6 @@ namespace UnityEngine
             }
             set { m_SortingLayerName = value >= 0 && value < s_sortingLayers.Count ? s_sortingLayers[value] : "Default"; }
         }
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
-        public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 
         /// <summary>As in the engine: the first read gives this renderer its own copy of the shared material.</summary>
         public Material material
@@ -127,16 +125,6 @@ namespace UnityEngine
         public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
         public Color color { get { return m_Color; } set { m_Color = value; } }
 
-        public override Bounds bounds
-        {
-            get
-            {
-                if (m_Sprite == null) return base.bounds;
-                var b = m_Sprite.bounds;
-                var s = transform.lossyScale;
-                return new Bounds(transform.TransformPoint(b.center), Vector3.Scale(b.size, new Vector3(Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z))));
-            }
-        }
     }
 
     public sealed class LineRenderer : Renderer
@@ -161,10 +149,8 @@ namespace UnityEngine
     public sealed class TextMesh : Component
     {
         [SerializeField] string m_Text = "";
-        [SerializeField] Color m_Color = Color.white;
 
         public string text { get { return m_Text; } set { m_Text = value; } }
-        public Color color { get { return m_Color; } set { m_Color = value; } }
     }
 
     public sealed class Shader : Object
@@ -231,8 +217,6 @@ namespace UnityEngine
             return false;
         }
 
-        public void Apply() { }
-
         static bool ImageSize(byte[] d, out int w, out int h)
         {
             w = h = 0;
@@ -268,16 +252,6 @@ namespace UnityEngine
         /// <summary>The pivot in pixels from the rect's bottom-left corner.</summary>
         public Vector2 pivot { get; private set; }
         float pixelsPerUnit { get; set; } = 100f;
-
-        public Bounds bounds
-        {
-            get
-            {
-                var size = new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f);
-                var center = new Vector3((rect.width / 2f - pivot.x) / pixelsPerUnit, (rect.height / 2f - pivot.y) / pixelsPerUnit, 0f);
-                return new Bounds(center, size);
-            }
-        }
 
         /// <param name="pivot">Normalized, (0.5, 0.5) is the centre.</param>
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return Create(texture, rect, pivot, 100f); }

@@ -110,12 +110,6 @@ namespace UnityEngine
         }
 
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
-
-        internal static void Clear()
-        {
-            s_index = null;
-            s_cache.Clear();
-        }
     }
 
     /// <summary>Turns an asset file into the engine object a loader asks for.</summary>

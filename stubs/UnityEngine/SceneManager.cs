@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's UnityEngine.SceneManagement. Engine scenes are not written, so a loaded scene
 // holds no objects of its own: loading one destroys every object not kept by DontDestroyOnLoad, sets the active
-// scene's name and raises sceneUnloaded, sceneLoaded and activeSceneChanged. Not the engine: a plain host that lets
-// the game's code run headless.
+// scene's name and raises sceneUnloaded and sceneLoaded. Not the engine: a plain host that lets the game's code
+// run headless.
 using System;
 using UnityEngine.Events;
 
@@ -31,11 +31,9 @@ namespace UnityEngine.SceneManagement
         static string s_active = string.Empty;
         static string s_pending;
         static LoadSceneMode s_pendingMode;
-        static AsyncOperation s_pendingOperation;
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene> sceneUnloaded;
-        public static event UnityAction<Scene, Scene> activeSceneChanged;
 
         internal static string ActiveSceneName { get { return s_active; } }
 
@@ -57,7 +55,6 @@ namespace UnityEngine.SceneManagement
             var op = new AsyncOperation();
             bool done = false;
             op.m_isDone = () => done;
-            s_pendingOperation = op;
             s_onLoaded = () => done = true;
             return op;
         }
@@ -68,12 +65,10 @@ namespace UnityEngine.SceneManagement
         internal static void ProcessPendingLoad()
         {
             if (s_pending == null) return;
-            if (s_pendingOperation != null && !s_pendingOperation.allowSceneActivation) return;
             string name = s_pending;
             var mode = s_pendingMode;
             var onLoaded = s_onLoaded;
             s_pending = null;
-            s_pendingOperation = null;
             s_onLoaded = null;
             Activate(name, mode);
             onLoaded?.Invoke();
@@ -90,7 +85,6 @@ namespace UnityEngine.SceneManagement
                     else if (go && go.transform.parent == null && !go.m_dontDestroyOnLoad) go.DestroyNow();
                 if (old.IsValid() && old.name.Length > 0) sceneUnloaded?.Invoke(old);
                 s_active = name;
-                activeSceneChanged?.Invoke(old, GetActiveScene());
             }
             sceneLoaded?.Invoke(new Scene(name), mode);
         }
@@ -104,7 +98,6 @@ namespace UnityEngine.SceneManagement
         {
             s_active = string.Empty;
             s_pending = null;
-            s_pendingOperation = null;
             s_onLoaded = null;
         }
     }

@@ -173,13 +173,7 @@ namespace UnityEngine
             get { return m_parent == null ? m_localScale : Vector3.Scale(m_parent.lossyScale, m_localScale); }
         }
 
-        public Vector3 right { get { return rotation * Vector3.right; } set { rotation = Quaternion.FromToRotation(Vector3.right, value); } }
-        public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.FromToRotation(Vector3.up, value); } }
-        public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
-
-        public Matrix4x4 localToWorldMatrix { get { return Matrix4x4.TRS(position, rotation, lossyScale); } }
-
-        /// <summary>The inverse of localToWorldMatrix, built from the inverse rotation and scale.</summary>
+        /// <summary>The inverse of the local-to-world matrix, built from the inverse rotation and scale.</summary>
         public Matrix4x4 worldToLocalMatrix
         {
             get
@@ -254,23 +248,6 @@ namespace UnityEngine
             var q = Quaternion.AngleAxis(angle, axis);
             if (relativeTo == Space.Self) localRotation = localRotation * q;
             else rotation = q * rotation;
-        }
-
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            var q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
-
-        public void LookAt(Transform target) { if (target != null) LookAt(target.position, Vector3.up); }
-
-        public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
-
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-        {
-            var dir = worldPosition - position;
-            if (dir != Vector3.zero) rotation = Quaternion.LookRotation(dir, worldUp);
         }
 
     }

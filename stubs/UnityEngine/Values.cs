@@ -2,7 +2,6 @@
 // AnimationCurve, Keyframe, Gradient): real arithmetic. Not the engine: a plain host that lets the game's code run
 // headless.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -23,7 +22,6 @@ namespace UnityEngine
         public Vector2 size { get { return new Vector2(width, height); } set { width = value.x; height = value.y; } }
         public Vector2 center { get { return new Vector2(x + width / 2f, y + height / 2f); } set { x = value.x - width / 2f; y = value.y - height / 2f; } }
         public Vector2 min { get { return new Vector2(xMin, yMin); } }
-        public Vector2 max { get { return new Vector2(xMax, yMax); } }
         public float xMin { get { return x; } set { float oldMax = xMax; x = value; width = oldMax - x; } }
         public float xMax { get { return x + width; } set { width = value - x; } }
         public float yMin { get { return y; } set { float oldMax = yMax; y = value; height = oldMax - y; } }
@@ -60,8 +58,6 @@ namespace UnityEngine
         public int right { get { return m_Right; } set { m_Right = value; } }
         public int top { get { return m_Top; } set { m_Top = value; } }
         public int bottom { get { return m_Bottom; } set { m_Bottom = value; } }
-        public int horizontal { get { return m_Left + m_Right; } }
-        public int vertical { get { return m_Top + m_Bottom; } }
     }
 
     [Serializable]
@@ -72,7 +68,6 @@ namespace UnityEngine
 
         public Bounds(Vector3 center, Vector3 size) { m_Center = center; m_Extents = size * 0.5f; }
 
-        public Vector3 center { get { return m_Center; } set { m_Center = value; } }
         public Vector3 size { get { return m_Extents * 2f; } set { m_Extents = value * 0.5f; } }
         public Vector3 min { get { return m_Center - m_Extents; } }
         public Vector3 max { get { return m_Center + m_Extents; } }
@@ -92,20 +87,6 @@ namespace UnityEngine
     {
         public float m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33;
 
-        public static Matrix4x4 identity { get { return new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f }; } }
-
-        public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
-        {
-            Vector3 x = q * new Vector3(s.x, 0f, 0f), y = q * new Vector3(0f, s.y, 0f), z = q * new Vector3(0f, 0f, s.z);
-            return new Matrix4x4
-            {
-                m00 = x.x, m10 = x.y, m20 = x.z,
-                m01 = y.x, m11 = y.y, m21 = y.z,
-                m02 = z.x, m12 = z.y, m22 = z.z,
-                m03 = pos.x, m13 = pos.y, m23 = pos.z, m33 = 1f
-            };
-        }
-
         public Vector3 MultiplyPoint3x4(Vector3 p)
         {
             return new Vector3(m00 * p.x + m01 * p.y + m02 * p.z + m03, m10 * p.x + m11 * p.y + m12 * p.z + m13,
@@ -117,8 +98,6 @@ namespace UnityEngine
     public struct LayerMask
     {
         [SerializeField] int m_Mask;
-
-        public int value { get { return m_Mask; } set { m_Mask = value; } }
 
         public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
         public static implicit operator LayerMask(int intVal) { return new LayerMask { m_Mask = intVal }; }
@@ -194,8 +173,6 @@ namespace UnityEngine
             }
         }
 
-        public int length { get { return m_Curve.Length; } }
-
         public Keyframe this[int index] { get { return m_Curve[index]; } }
 
         /// <summary>From valueStart to valueEnd with flat ends (zero tangents).</summary>
@@ -222,44 +199,7 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>A colour gradient; nothing evaluates it here.</summary>
     [Serializable]
-    public struct GradientColorKey
-    {
-        public Color color;
-        public float time;
-        public GradientColorKey(Color col, float time) { color = col; this.time = time; }
-    }
-
-    [Serializable]
-    public struct GradientAlphaKey
-    {
-        public float alpha;
-        public float time;
-        public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
-    }
-
-    /// <summary>Colour and alpha keys blended linearly, as the engine's Gradient evaluates them.</summary>
-    [Serializable]
-    public class Gradient
-    {
-        [SerializeField] GradientColorKey[] m_ColorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
-        [SerializeField] GradientAlphaKey[] m_AlphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
-
-        public Color Evaluate(float time)
-        {
-            var c = Blend(m_ColorKeys, k => k.time, time, (a, b, t) => Color.Lerp(a.color, b.color, t), Color.white);
-            c.a = Blend(m_AlphaKeys, k => k.time, time, (a, b, t) => Mathf.Lerp(a.alpha, b.alpha, t), 1f);
-            return c;
-        }
-
-        static R Blend<K, R>(IList<K> keys, Func<K, float> timeOf, float time, Func<K, K, float, R> lerp, R none)
-        {
-            if (keys == null || keys.Count == 0) return none;
-            if (time <= timeOf(keys[0])) return lerp(keys[0], keys[0], 0f);
-            for (int i = 0; i + 1 < keys.Count; i++)
-                if (time <= timeOf(keys[i + 1]))
-                    return lerp(keys[i], keys[i + 1], Mathf.InverseLerp(timeOf(keys[i]), timeOf(keys[i + 1]), time));
-            return lerp(keys[keys.Count - 1], keys[keys.Count - 1], 0f);
-        }
-    }
+    public class Gradient { }
 }

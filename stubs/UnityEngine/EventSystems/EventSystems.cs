@@ -22,10 +22,7 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData
     {
-        protected readonly EventSystem m_EventSystem;
-        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-        public bool used { get; private set; }
-        public void Use() { used = true; }
+        public BaseEventData(EventSystem eventSystem) { }
     }
 
     public class PointerEventData : BaseEventData
@@ -83,8 +80,6 @@ namespace UnityEngine.EventSystems
         }
 
         [SerializeField] List<Entry> m_Delegates = new List<Entry>();
-
-        public List<Entry> triggers { get { return m_Delegates; } set { m_Delegates = value; } }
 
         void Execute(EventTriggerType id, BaseEventData eventData)
         {

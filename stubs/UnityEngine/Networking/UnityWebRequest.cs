@@ -12,7 +12,6 @@ namespace UnityEngine.Networking
     {
         internal byte[] m_data;
 
-        public byte[] data { get { return m_data; } }
         public string text { get { return m_data == null ? null : Encoding.UTF8.GetString(m_data); } }
 
         internal virtual string FilePath { get { return null; } }
@@ -55,7 +54,6 @@ namespace UnityEngine.Networking
     {
         const string kHttpVerbGET = "GET";
         const string kHttpVerbPOST = "POST";
-        const string kHttpVerbPUT = "PUT";
 
         readonly Dictionary<string, string> m_headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         Task<HttpResult> m_task;
@@ -79,18 +77,11 @@ namespace UnityEngine.Networking
         /// <summary>Seconds; 0 waits for ever.</summary>
         public int timeout { get; set; }
 
-        public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null); }
-
         public static UnityWebRequest Post(string uri, WWWForm formData)
         {
             var r = new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), new UploadHandlerRaw(formData.data));
             foreach (var h in formData.headers) r.SetRequestHeader(h.Key, h.Value);
             return r;
-        }
-
-        public static UnityWebRequest Put(string uri, byte[] bodyData)
-        {
-            return new UnityWebRequest(uri, kHttpVerbPUT, new DownloadHandlerBuffer(), new UploadHandlerRaw(bodyData));
         }
 
         public void SetRequestHeader(string name, string value) { m_headers[name] = value; }
@@ -125,7 +116,6 @@ namespace UnityEngine.Networking
 
         public long responseCode { get { return isDone ? m_result.status : 0; } }
         public bool isNetworkError { get { return isDone && m_result.networkError != null; } }
-        public bool isHttpError { get { return isDone && m_result.networkError == null && m_result.status >= 400; } }
 
         [Obsolete("Use isNetworkError")]
         public bool isError { get { return isNetworkError; } }

@@ -41,8 +41,6 @@ namespace UnityEngine
 
         public override bool keepWaiting { get { return !isDone; } }
 
-        public float progress { get { return isDone ? 1f : 0f; } }
-
         /// <summary>Null on success; "404 Not Found" and the like for an error status; the failure when no answer came.</summary>
         public string error
         {

@@ -92,15 +92,11 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
-
         [SerializeField] Sprite m_Sprite;
-        [SerializeField] Type m_Type;
         [SerializeField] bool m_PreserveAspect;
         [SerializeField] float m_FillAmount = 1f;
 
         public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
-        public Type type { get { return m_Type; } set { m_Type = value; } }
         public bool preserveAspect { get { return m_PreserveAspect; } set { m_PreserveAspect = value; } }
         public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
     }
