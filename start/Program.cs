@@ -19,10 +19,8 @@ namespace QuameVio.Start
         {
             int frames = ReadInt(args, "--frames", "QUAMEVIO_FRAMES");
             float seconds = ReadInt(args, "--seconds", "QUAMEVIO_SECONDS");
-            // The game's own identifier, the one the download manager has a CDN address for.
             if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("UNITY_APP_IDENTIFIER")))
-                Environment.SetEnvironmentVariable("UNITY_APP_IDENTIFIER", (string)typeof(SmurfsPurchaseServiceInitializer)
-                    .GetFields(BindingFlags.NonPublic | BindingFlags.Static).First(f => f.Name.EndsWith("QuameVioBundleId")).GetValue(null));
+                Environment.SetEnvironmentVariable("UNITY_APP_IDENTIFIER", GameIdentifier);
             using (StandInServers.Start())
             using (var cancel = new CancellationTokenSource())
             {
@@ -46,6 +44,16 @@ namespace QuameVio.Start
         }
 
         /// <summary>The player's answer at the title scene's age gate (not built), recorded as that scene records it.</summary>
+        /// <summary>The game's own identifier, the one the download manager has a CDN address for.</summary>
+        public static string GameIdentifier
+        {
+            get
+            {
+                return (string)typeof(SmurfsPurchaseServiceInitializer).GetFields(BindingFlags.NonPublic | BindingFlags.Static)
+                    .First(f => f.Name.EndsWith("QuameVioBundleId")).GetValue(null);
+            }
+        }
+
         static void AnswerAgeGate(int age)
         {
             CoppaCompliance.SetAge(age);

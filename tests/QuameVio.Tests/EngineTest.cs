@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using QuameVio.ServerService;
 using Servers;
 using UnityEngine;
@@ -90,22 +89,10 @@ namespace QuameVio.Tests
             Assert.True(PlayerLoop.RunUntil(() => loaded && DownloadManager.Instance.isInitialized && ServerTime.isServerTimeFetched, 30), "the launch did not finish");
         }
 
-        /// <summary>Sets Application.identifier to one the download manager has a CDN address for, taken from the
-        /// game's own switch (its string literals, tried in turn).</summary>
+        /// <summary>Sets Application.identifier to the game's own, as the start does.</summary>
         protected static void UseCdnIdentifier()
         {
-            var getter = typeof(PriorityDownloadManager).GetProperty("serverUri", BindingFlags.NonPublic | BindingFlags.Instance).GetMethod;
-            var il = getter.GetMethodBody().GetILAsByteArray();
-            var probe = (PriorityDownloadManager)RuntimeHelpers.GetUninitializedObject(typeof(PriorityDownloadManager));
-            for (int i = 0; i + 4 < il.Length; i++)
-            {
-                if (il[i] != 0x72 || il[i + 4] != 0x70) continue; // ldstr with a user-string token
-                string literal = getter.Module.ResolveString(BitConverter.ToInt32(il, i + 1));
-                if (literal.Contains("://")) continue;
-                Environment.SetEnvironmentVariable("UNITY_APP_IDENTIFIER", literal);
-                if (getter.Invoke(probe, null) != null) return;
-            }
-            throw new InvalidOperationException("No identifier with a CDN address");
+            Environment.SetEnvironmentVariable("UNITY_APP_IDENTIFIER", QuameVio.Start.Program.GameIdentifier);
         }
 
         /// <summary>A content folder for the stand-in CDN holding the files given (name, then content; a byte[] or a

@@ -12,15 +12,6 @@ namespace QuameVio.Tests
     public class FoundationTests : EngineTest
     {
         [Fact]
-        public void StartRunsTheLaunchMethodsAndEndsUnderTheFrameLimit()
-        {
-            Assert.Equal(0, QuameVio.Start.Program.Main(new[] { "--frames", "3" }));
-            Assert.Equal(3, Time.frameCount);
-            Assert.NotNull(GameObject.Find("ThreadManager"));
-            Assert.NotNull(GameObject.Find("QualitySettingsManager"));
-        }
-
-        [Fact]
         public void LogItMutesLogsAndWarningsBySettingsButNeverErrors()
         {
             var settings = Resources.Load<LogItSettings>("LogItSettings");

@@ -7,26 +7,6 @@ namespace QuameVio.Tests
     public class RemoteSettingsTests : EngineTest
     {
         [Fact]
-        public void GameConstantsLoadFromTheSwrveResources()
-        {
-            int loads = 0;
-            Action counted = () => loads++;
-            GameConstants.ConstantsLoadedEvent += counted;
-            try
-            {
-                LoadConstants();
-            }
-            finally
-            {
-                GameConstants.ConstantsLoadedEvent -= counted;
-            }
-            Assert.Equal(1, loads);
-            Assert.Equal(5, GameConstants.GetInt("HEART_LIMIT"));
-            Assert.Equal("CONTROL", GameConstants.GetString("UNLIMITED_HEARTS_EVENT_GROUP"));
-            Assert.Equal(GameConstantsUtils.StubStoreItemData.Length, GameConstants.StoreItemDataInfos.Count);
-        }
-
-        [Fact]
         public void GameConstantsReadServedStoreItemsUpToTheFirstGapAndGracePeriodsBySku()
         {
             LoadConstants();

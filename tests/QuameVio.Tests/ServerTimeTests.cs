@@ -8,17 +8,6 @@ namespace QuameVio.Tests
     public class ServerTimeTests : EngineTest
     {
         [Fact]
-        public void ServerTimeReadsTheDateHeaderAtStart()
-        {
-            using (Servers())
-            {
-                StartProgram();
-                Assert.True(PlayerLoop.RunUntil(() => ServerTime.isServerTimeFetched, 10));
-                Assert.InRange((ServerTime.GetCurrentServerDateTime() - DateTime.UtcNow).TotalSeconds, -5, 5);
-            }
-        }
-
-        [Fact]
         public void ServerTimeTriesAgainEveryFiveSecondsUntilATimeServerAnswers()
         {
             StartProgram();

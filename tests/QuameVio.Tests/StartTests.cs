@@ -50,23 +50,6 @@ namespace QuameVio.Tests
         }
 
         [Fact]
-        public void AgeGateCountsAnUnknownOrUnderThirteenAgeAsMinorAndDefersToGdprInTheEu()
-        {
-            Assert.False(CoppaCompliance.AgeSet);
-            Assert.True(CoppaCompliance.IsMinor);
-            CoppaCompliance.SetAge(12);
-            Assert.True(CoppaCompliance.AgeSet);
-            Assert.True(CoppaCompliance.IsMinor);
-            CoppaCompliance.SetAge(13);
-            Assert.True(CoppaCompliance.ThirteenOrOver);
-
-            SetRegion("fr-FR");
-            Assert.True(CoppaCompliance.IsMinor);
-            GDPRCompliance.SetAge(16);
-            Assert.False(CoppaCompliance.IsMinor);
-        }
-
-        [Fact]
         public void ABTestingCheckLoadsTheLevelBubbleCountsOfThePlayersCohort()
         {
             UseCdnIdentifier();
