@@ -208,7 +208,8 @@ namespace UnityEngine
                 {
                     var type = JsonUtility.FindType((string)c["$type"]);
                     if (type == null) { Debug.LogError("Prefab component type not found: " + c["$type"]); continue; }
-                    fields.Add(new KeyValuePair<Component, JObject>(go.AddComponent(type), c));
+                    var component = go.AddComponent(type);
+                    if (!(component is Transform)) fields.Add(new KeyValuePair<Component, JObject>(component, c));
                 }
             if (node["children"] is JArray children)
                 foreach (JObject child in children) BuildTree(child, go.transform, fields);

@@ -11,10 +11,6 @@ namespace QuameVio.Tests
     /// <summary>Boss levels: the boss shooter the game makes for them runs the boss states of the gameplay FSM.</summary>
     public class BossTests : GameplayTest
     {
-        /// <summary>The boss's figure, a placeholder for the art the game ships (an animator and a renderer).</summary>
-        const string BossFigure = "{\"components\":[{\"$type\":\"BossAnimationController\",\"m_bossAnimator\":\"./Figure\",\"m_renderer\":\"./Figure\",\"m_sortingLayer\":\"./\"},"
-            + "{\"$type\":\"SortingLayer\"}],\"children\":[{\"name\":\"Figure\",\"components\":[{\"$type\":\"UnityEngine.Animator\"},{\"$type\":\"UnityEngine.MeshRenderer\"}]}]}";
-
         BossAnimationLoader m_loader;
 
         /// <summary>Starts the boss level in the gameplay scene (its game holding the boss shooter prefab, the scene
@@ -22,7 +18,7 @@ namespace QuameVio.Tests
         BossBubbleShooter PlayBoss(SmurfsLevelData level)
         {
             level.GameMode = "BossOnly";
-            GameResources(SuperAnimation, StubAnimation, "BossAnims/Azrael.json", BossFigure, "LannodexLevelData/level_10.txt",
+            GameResources("LannodexLevelData/level_10.txt",
                 SerializationHelpers.SerializeToContent<SmurfsLevelData, JsonNetSerializer>(level));
             Launched();
             var freezeArt = Prefab("FreezeArt", typeof(FreezeBallArtPoolable));

@@ -31,7 +31,7 @@ namespace QuameVio.Tests
         [Fact]
         public void TheIntroCutsceneStartsTheFirstMissionOnTheTransientLevelWhichOpensNoPopupAndCostsNoHeart()
         {
-            GameResources(SuperAnimation, StubAnimation, "LannodexLevelData/level_0.txt", Json(OneShotLevel()));
+            GameResources("LannodexLevelData/level_0.txt", Json(OneShotLevel()));
             Launched();
             SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "SmurfsGameplay") GameplayScene(); };
 
@@ -49,7 +49,7 @@ namespace QuameVio.Tests
         [Fact]
         public void LeavingALevelCostsAHeartGivenBackOnReturnAndAWinSavesTheProgressBerriesAndScoreAndReportsTheLevel()
         {
-            GameResources(SuperAnimation, StubAnimation, "LannodexLevelData/level_10.txt", Json(OneShotLevel()));
+            GameResources("LannodexLevelData/level_10.txt", Json(OneShotLevel()));
             Launched();
             Player.highestLevelCompletedIndex = 12;
             int berries = Player.GetSmurfBerries();
@@ -77,7 +77,7 @@ namespace QuameVio.Tests
         [Fact]
         public void TheSceneTakesAGymLevelOnceBeforeAllElseAndTheEditorsTestFileGoesToATestGameWithItsOwnShotCountAndRowNumbers()
         {
-            GameResources(SuperAnimation, StubAnimation);
+            GameResources();
             Launched();
             var gym = Level(4, "g");
             gym.startingBubbles[0] = green;
@@ -110,7 +110,7 @@ namespace QuameVio.Tests
         [Fact]
         public void ChosenPreLevelBoostersAreTakenFromTheInventoryAndPlayedBeforeTheFirstShotAfterTheStreaksRewardsFromItsStepDown()
         {
-            GameResources(SuperAnimation, StubAnimation, "LannodexLevelData/level_10.txt", Json(Level(5, "rrrrrrrrrrr", "bbbbbbbbbb")));
+            GameResources("LannodexLevelData/level_10.txt", Json(Level(5, "rrrrrrrrrrr", "bbbbbbbbbb")));
             UseCdnIdentifier();
             CdnFolder("StreakEventsDatabase.json", Encryption.Encrypt("[{\"cohort\":\"CONTROL\",\"events\":[{\"id\":\"on\",\"minVersion\":\"1.0.0\",\"requiredLevel\":1,"
                 + "\"startDate\":\"" + System.DateTime.UtcNow.AddHours(-1).ToString("o") + "\",\"hourDuration\":48,\"streakLoseType\":1,"
@@ -147,16 +147,7 @@ namespace QuameVio.Tests
         {
             var level = Level(1, "rr");
             for (int i = 0; i < 4; i++) level.startingBubbles[i] = yellow;
-            GameResources(SuperAnimation, StubAnimation, "LannodexLevelData/level_10.txt", Json(level),
-                "PopupSettings.json", "{\"m_popupConfigs\":[{\"Key\":\"SecondChancePopup\",\"ResourcePath\":\"Popups/SecondChance\"}]}",
-                "Popups/SecondChance.json", "{\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"QuameVio.Lannodex.SmurfSecondChancePopup\","
-                    + "\"confirmButton\":\"Popups/Buy\",\"closeButton\":\"Popups/Close\",\"m_freebeeButton\":\"Popups/Free\",\"m_watchAdButton\":\"Popups/Ad\","
-                    + "\"m_buySecondLifeCoinsText\":\"Popups/Price\",\"m_playerCoinText\":\"Popups/Text\",\"FTUEText\":\"Popups/Text\",\"FTUEName\":\"Popups/Text\","
-                    + "\"m_smurfetteImage\":\"Popups/Image\",\"m_kingBrainyImage\":\"Popups/Image\",\"m_noQuestBlocks\":[],\"m_noQuestParent\":\"Popups/Image\"}]}",
-                "Popups/Buy.json", "{\"components\":[{\"$type\":\"UnityEngine.UI.Button\"}]}", "Popups/Close.json", "{\"components\":[{\"$type\":\"UnityEngine.UI.Button\"}]}",
-                "Popups/Free.json", "{\"components\":[{\"$type\":\"UnityEngine.UI.Button\"}]}", "Popups/Ad.json", "{\"components\":[{\"$type\":\"UnityEngine.UI.Button\"}]}",
-                "Popups/Price.json", "{\"components\":[{\"$type\":\"UnityEngine.UI.Text\"}]}", "Popups/Text.json", "{\"components\":[{\"$type\":\"UnityEngine.UI.Text\"}]}",
-                "Popups/Image.json", "{\"components\":[]}");
+            GameResources("LannodexLevelData/level_10.txt", Json(level));
             Launched();
             UpdateRemoteSettings(("SECOND_CHANCE_BUBBLES_GIVEN", new[] { "value", "1" }));
             Boosters.boosters = new[] { new BoosterData { boosterType = BoosterType.RainbowBubble, levelNumberCompletedToUnlock = 5 } };

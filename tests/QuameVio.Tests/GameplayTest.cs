@@ -31,7 +31,8 @@ namespace QuameVio.Tests
             }
         }
         protected readonly BubbleDatabase Database = ScriptableObject.CreateInstance<BubbleDatabase>();
-        protected readonly BoosterDatabase Boosters = ScriptableObject.CreateInstance<BoosterDatabase>();
+        /// <summary>The booster database the game ships, which the scene's objects share with the popups.</summary>
+        protected static BoosterDatabase Boosters { get { return Resources.Load<BoosterDatabase>("BoosterDatabase"); } }
         readonly List<BubbleDatabase.BubbleTypePrefabPair> m_types = new List<BubbleDatabase.BubbleTypePrefabPair>();
         protected SmurfsBubbleShooter Shooter;
 
@@ -40,7 +41,6 @@ namespace QuameVio.Tests
             ResetStatic(typeof(BaseGameInitializer), "s_levelConfiguration");
             ResetStatic(typeof(ABTesting), "m_instance");
             Set(Database, "m_bubblePrefabs", m_types.ToArray());
-            Boosters.boosters = new BoosterData[0];
             Input.SetTouches();
             InputLocker.Reset();
         }
@@ -207,8 +207,8 @@ namespace QuameVio.Tests
             var animParent = new GameObject("SmurfAnim");
             animParent.transform.SetParent(board.transform, false);
             Set(smurfBoard, "m_smurfAnimParent", animParent.transform);
-            JsonUtility.FromJsonOverwrite("{\"m_smurfs\":[{\"superType\":\"Bomb\",\"animResourcePath\":\"SuperAnims/Hefty\","
-                + "\"sfxWin\":{\"locationClips\":[{}]},\"sfxSuper\":{\"locationClips\":[{}]}}]}", smurfBoard);
+            JsonUtility.FromJsonOverwrite("{\"m_smurfs\":[" + string.Join(",", new[] { ("Bomb", "HeftySmurf"), ("North", "Smurfette"), ("Bounce", "ClumsySmurf"), ("V Split", "BrainySmurf") }
+                .Select(s => "{\"superType\":\"" + s.Item1 + "\",\"animResourcePath\":\"SuperAnims/" + s.Item2 + "\",\"sfxWin\":{\"locationClips\":[{}]},\"sfxSuper\":{\"locationClips\":[{}]}}")) + "]}", smurfBoard);
             return board;
         }
 
@@ -354,10 +354,6 @@ namespace QuameVio.Tests
             }
             ResourcesFolder(pathThenContent);
         }
-
-        /// <summary>The super character's stand-in animation the board loads for a level of the Bomb super.</summary>
-        protected const string SuperAnimation = "SuperAnims/Hefty.json";
-        protected const string StubAnimation = "{\"components\":[{\"$type\":\"QuameVio.Lannodex.StubImageNpcAnimationController\"}]}";
 
         /// <summary>Waits for the shooter to take a shot, aims at the world point with a finger and lets go, as a
         /// player shoots.</summary>

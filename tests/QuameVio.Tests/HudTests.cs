@@ -63,13 +63,12 @@ namespace QuameVio.Tests
         {
             BubblePrefab<NpcBubble>(BubbleType.NpcBubble);
             BubblePrefab<NpcBubble>(BubbleType.Npccenterbubble);
-            const string art = "{\"components\":[{\"$type\":\"UnityEngine.SpriteRenderer\"}]}";
             var level = Level(5, "rrrrrr");
             level.GameMode = "RescueSmurf";
             level.startingBubbles[0] = red;
             level.bubbles.Add(Bubble(BubbleType.Npccenterbubble, 2, 2, (NpcBubble.centerKey, true)));
             foreach (var (c, r) in new[] { (2, 1), (3, 1), (1, 2), (3, 2), (2, 3), (3, 3) }) level.bubbles.Add(Bubble(BubbleType.NpcBubble, c, r, (NpcBubble.centerKey, false)));
-            PlayWithHud(level, "TrappedSmurfBubbleArt.json", art, "RainbowChestBubbleArt.json", art, "TrappedSmurfetteBubbleArt.json", art, "TrappedLilySmurfBubbleArt.json", art);
+            PlayWithHud(level);
             Assert.Equal(("0 / 1", true, false), (Text(m_hud.itemObjectiveHud, "m_objectiveHud"), MetaTest.Get<Component>(m_hud.itemObjectiveHud, "m_objectiveHud").gameObject.activeSelf,
                 MetaTest.Get<Component>(m_hud.bubbleObjectiveHud, "m_objectiveHud").gameObject.activeSelf));
             var center = At(2, 2);

@@ -22,10 +22,8 @@ namespace QuameVio.Tests
         {
             UseCdnIdentifier();
             CdnFolder("IAPSKUs.json", Encryption.Encrypt("{\"data\":[{\"sku\":\"" + s_sku + "\"}]}"));
-            string[] popups = { "CoinStoreV2Popup", "QuameVio.Lannodex.CoinStorePopupV2", "PurchaseCompletePopup", "PurchaseCompletePopup", "PurchaseFailPopup", "QuameVio.Lannodex.ExtraClosePopup",
-                "BuyBoosterPopup", "QuameVio.Lannodex.BuyBoosterPopup", "PurchaseSuccessPopup", "QuameVio.Lannodex.PurchaseSuccessPopup" };
-            var files = new System.Collections.Generic.List<string> { "PopupSettings.json",
-                "{\"m_popupConfigs\":[" + string.Join(",", popups.Where((p, i) => i % 2 == 0).Select(key => "{\"Key\":\"" + key + "\",\"ResourcePath\":\"Popups/" + key + "\"}")) + "]}" };
+            string[] popups = { "PurchaseCompletePopup", "PurchaseCompletePopup", "PurchaseFailPopup", "QuameVio.Lannodex.ExtraClosePopup" };
+            var files = new System.Collections.Generic.List<string>();
             for (int i = 0; i < popups.Length; i += 2)
                 files.AddRange(new[] { "Popups/" + popups[i] + ".json", "{\"active\":false,\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"" + popups[i + 1] + "\"}]}" });
             GameResources(files.ToArray());
@@ -48,23 +46,9 @@ namespace QuameVio.Tests
         /// <summary>The popups' parts, as their prefabs hold them.</summary>
         static void WirePopups()
         {
-            var store = Popup<CoinStorePopupV2>("CoinStoreV2Popup");
-            Wire(store, "m_shortView", Wired<CoinStorePopupShortView>("Short", "m_owner", store), "m_longView", Wired<CoinStorePopupLongView>("Long", "m_owner", store),
-                "m_coinHud", CountHud(), "m_berryHud", CountHud());
             Wire(Popup<PurchaseCompletePopup>("PurchaseCompletePopup"), "m_singleItemController", Wired<CoinStoreCurrencyImage>("Currency"),
                 "m_layoutGroups", new[] { new GameObject("Single"), new GameObject("One"), new GameObject("Both") });
             Wire(Popup<ExtraClosePopup>("PurchaseFailPopup"), "m_closeButtons", new[] { new GameObject("Close").AddComponent<Button>() });
-            var boosters = ScriptableObject.CreateInstance<BoosterDatabase>();
-            boosters.boosters = new BoosterData[0];
-            Wire(Popup<BuyBoosterPopup>("BuyBoosterPopup"), "m_boosterDatabase", boosters, "m_iconDatabase", ScriptableObject.CreateInstance<IconDatabase>());
-            Wire(Popup<PurchaseSuccessPopup>("PurchaseSuccessPopup"));
-        }
-
-        static CoinCountHud CountHud()
-        {
-            var hud = Wired<CoinCountHud>("Count");
-            Set(hud, "m_countText", hud.GetComponent<UITextInteger>() ?? hud.gameObject.AddComponent<UITextInteger>());
-            return hud;
         }
 
         static StoreItemData Item(string id) { return GameConstants.StoreItemDataInfos.Single(i => i.id == id); }

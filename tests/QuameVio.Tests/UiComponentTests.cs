@@ -187,7 +187,6 @@ namespace QuameVio.Tests
         [Fact]
         public void AShakeMovesEveryShakingCameraAfterItsDelayPunchesItsViewThenDiesAwayBackToRest()
         {
-            ResourcesFolder("ScreenShakeConstants.json", "{\"decayPerSecond\":2,\"maxScreenPunch\":5,\"shakeSpeed\":10,\"intensityPower\":1,\"maxOffset\":1,\"maxRotation\":{\"x\":0,\"y\":0,\"z\":3}}");
             var camera = MainCamera();
             camera.fieldOfView = 60;
             camera.transform.position = new Vector3(1, 2, -10);
