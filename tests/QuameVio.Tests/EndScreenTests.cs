@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using QuameVio.BubbleShooter;
 using QuameVio.Lannodex;
+using QuameVio.Popups;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -55,6 +56,32 @@ namespace QuameVio.Tests
             WaitForGame();
             Assert.Equal((0, 0, 1f, 5), (Player.boosterInventory.GetQuantity(BoosterType.StarShower), Player.boosterInventory.GetQuantity(BoosterType.SuperFill),
                 Shooter.super.fillValue, Board.cells.Count(b => b.bubbleType == BubbleType.Star)));
+        }
+
+        [Fact]
+        public void TheStartTutorialOpensOverTheLevelInfoPopupWhosePlayWaitsForItsTapThenTheFirstTurnsTutorialClosesAtTheFirstShot()
+        {
+            BeforeLevel = () => Player.highestLevelCompletedIndex = -1;
+            PlayWithHud(null, false, 0);
+            var info = (SmurfLevelInfoPopup)Active;
+            var tutorial = Popup<AnimatorPopup>("FtueAimPopup");
+            Assert.True(PlayerLoop.RunUntil(() => tutorial.isOn, 60), "no start tutorial");
+            MetaTest.Get<Button>(info, "confirmButton").onClick.Invoke();
+            PlayerLoop.RunUntil(() => false, 5);
+            Assert.Same(info, Active);
+            foreach (var phase in new[] { TouchPhase.Began, TouchPhase.Ended })
+            {
+                Input.SetTouches(new Touch { phase = phase });
+                PlayerLoop.Frame();
+            }
+            Input.SetTouches();
+            Assert.True(PlayerLoop.RunUntil(() => !tutorial.gameObjectActive, 60), "the tutorial did not close");
+            MetaTest.Get<Button>(info, "confirmButton").onClick.Invoke();
+            WaitForGame();
+            var match = Popup<AnimatorPopup>("FtueMatchPopup");
+            Assert.True(PlayerLoop.RunUntil(() => match.isOn, 60), "no first turn tutorial");
+            Shoot(CellPosition(5, 0));
+            Assert.True(PlayerLoop.RunUntil(() => !match.isOn, 60), "the first shot did not close it");
         }
 
         static string Scene { get { return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name; } }

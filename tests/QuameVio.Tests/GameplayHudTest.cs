@@ -41,15 +41,15 @@ namespace QuameVio.Tests
         /// <summary>What the player holds as the level starts, set once the program has launched.</summary>
         protected Action BeforeLevel;
 
-        /// <summary>Plays the level (saved as level 10's file) in the gameplay scene with its HUD, from its level info popup
-        /// unless it is a replay.</summary>
-        protected SmurfsActualGame PlayWithHud(SmurfsLevelData level, bool replay = true)
+        /// <summary>Plays the level (saved as level 10's file; without one, the shipped level of the index) in the gameplay
+        /// scene with its HUD, from its level info popup unless it is a replay.</summary>
+        protected SmurfsActualGame PlayWithHud(SmurfsLevelData level, bool replay = true, int levelIndex = 9)
         {
-            GameResources("LannodexLevelData/level_10.txt", Json(level));
+            GameResources(level == null ? new string[0] : new[] { "LannodexLevelData/level_10.txt", Json(level) });
             Launched();
             Assert.True(PlayerLoop.RunUntil(() => PurchaseService.Instance.PurchaseEnabled(), 20), "billing did not start");
             var icons = ScriptableObject.CreateInstance<IconDatabase>();
-            BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.levelIndexKey, 9);
+            BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.levelIndexKey, levelIndex);
             BaseGameInitializer.SetLevelConfiguration(SmurfGameInitializer.isReplayKey, replay);
             Player.highestLevelCompletedIndex = 12;
             BeforeLevel?.Invoke();

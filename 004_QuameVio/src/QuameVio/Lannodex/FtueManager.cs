@@ -636,8 +636,9 @@ namespace QuameVio.Lannodex
         {
             // Waits until no popup is open or transitioning, then one more frame, so the tutorial
             // never opens on top of another popup or in the frame the level info popup finishes
-            // closing.
-            yield return new WaitWhile( () => { return s_popupService.isTransitioning || s_popupService.activePopup != null; });
+            // closing. A START tutorial opens over the level info popup (OpenStartFtue).
+            if(ftue.openCondition != Ftue.OpenCondition.START)
+                yield return new WaitWhile( () => { return s_popupService.isTransitioning || s_popupService.activePopup != null; });
             // This is to clear the level info popup, it was finishing its disappearance on the current frame, and messing up the ftue
             yield return new WaitForEndOfFrame();
             ShowFtueContinued(ftue);
