@@ -130,7 +130,7 @@ namespace QuameVio.Tests
             }
             var attach = new GameObject("Quests").transform;
             var active = Prefab<ActiveQuestItem>("Active", "m_fillImage", Wired<ImageFillMeter>("Fill"),
-                "m_toolTipButton", Wired<RewardChestTooltipButton>("Chest", "m_tooltipInstance", Wired<RewardChestTooltip>("Tooltip")));
+                "m_toolTipButton", Wired<RewardChestTooltipButton>("Chest"));
             var pane = Wired<MissionPaneView>("MissionPane", "m_activeQuestItemPrefab", active, "m_cooldownQuestItemPrefab", Prefab<CooldownQuestItem>("Cooldown"),
                 "m_lockedQuestItemPrefab", Prefab<LockedQuestItem>("Locked"), "m_attachPoint", attach, "m_iconDb", ScriptableObject.CreateInstance<IconDatabase>());
             PlayerLoop.Frame();
