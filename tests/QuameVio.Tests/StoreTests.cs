@@ -22,18 +22,11 @@ namespace QuameVio.Tests
         {
             UseCdnIdentifier();
             CdnFolder("IAPSKUs.json", Encryption.Encrypt("{\"data\":[{\"sku\":\"" + s_sku + "\"}]}"));
-            string[] popups = { "CoinStoreV2Popup", "QuameVio.Lannodex.CoinStorePopupV2", "BuyBoosterPopup", "QuameVio.Lannodex.BuyBoosterPopup",
-                "PurchaseSuccessPopup", "QuameVio.Lannodex.PurchaseSuccessPopup" };
-            var files = new System.Collections.Generic.List<object>();
-            for (int i = 0; i < popups.Length; i += 2)
-                files.AddRange(new[] { "Popups/" + popups[i] + ".json", "{\"active\":false,\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"" + popups[i + 1] + "\"}]}" });
-            ResourcesFolder(files.ToArray());
             m_servers = Servers();
             Launch();
             Assert.True(PlayerLoop.RunUntil(() => PurchaseService.Instance.PurchaseEnabled(), 20), "billing did not start");
             UpdateRemoteSettings(("STORE_ITEM_COIN_PACK1", new[] { "skuSuffix", "coinpack1", "coinValue", "1000" }),
                 ("STORE_ITEM_COIN_CONVERSION1", new[] { "coinValue", "200", "smurfberryValue", "30" }));
-            WirePopups();
         }
 
         public override void Dispose()
@@ -43,25 +36,6 @@ namespace QuameVio.Tests
         }
 
         static T Popup<T>(string key) where T : Component, IPopup { return NewPopupService.Instance.GetPopup<T>(key); }
-
-        /// <summary>The parts of the popups not shipped yet (store, booster purchase, booster granted), as their prefabs hold them.</summary>
-        static void WirePopups()
-        {
-            var store = Popup<CoinStorePopupV2>("CoinStoreV2Popup");
-            Wire(store, "m_shortView", Wired<CoinStorePopupShortView>("Short", "m_owner", store), "m_longView", Wired<CoinStorePopupLongView>("Long", "m_owner", store),
-                "m_coinHud", CountHud(), "m_berryHud", CountHud());
-            var boosters = ScriptableObject.CreateInstance<BoosterDatabase>();
-            boosters.boosters = new BoosterData[0];
-            Wire(Popup<BuyBoosterPopup>("BuyBoosterPopup"), "m_boosterDatabase", boosters, "m_iconDatabase", ScriptableObject.CreateInstance<IconDatabase>());
-            Wire(Popup<PurchaseSuccessPopup>("PurchaseSuccessPopup"));
-        }
-
-        static CoinCountHud CountHud()
-        {
-            var hud = Wired<CoinCountHud>("Count");
-            Set(hud, "m_countText", hud.GetComponent<UITextInteger>() ?? hud.gameObject.AddComponent<UITextInteger>());
-            return hud;
-        }
 
         static StoreItemData Item(string id) { return GameConstants.StoreItemDataInfos.Single(i => i.id == id); }
 
