@@ -1,9 +1,9 @@
 // Stand-in for the Unity engine's Resources: reads the files under every Assets/**/Resources/ folder. A PNG or JPEG
 // loads as a Texture2D (or Sprite) of its size, a sound file as an AudioClip, another text or binary file as a
-// TextAsset; a ScriptableObject or a prefab is a .json file of serialized fields (read as JsonUtility reads them; a
-// prefab file lists "components" with their "$type" and "children", and a field may name another part of the same
-// prefab as "./path"); a name with no file gives null, as the engine does. Not the engine: a plain host that lets the
-// game's code run headless.
+// TextAsset; a ScriptableObject, an AnimationClip or a prefab is a .json file of serialized fields (read as JsonUtility
+// reads them; a prefab file lists "components" with their "$type" and "children", and a field may name another part of
+// the same prefab as "./path"); a name with no file gives null, as the engine does. Not the engine: a plain host that
+// lets the game's code run headless.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -143,6 +143,12 @@ namespace UnityEngine
                 JsonUtility.FromJsonOverwrite(text, so);
                 so.Register();
                 return so;
+            }
+            if (type == typeof(AnimationClip))
+            {
+                var clip = new AnimationClip();
+                JsonUtility.FromJsonOverwrite(text, clip);
+                return clip;
             }
             if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) || type == typeof(Object))
             {

@@ -15,16 +15,9 @@ namespace QuameVio.Tests
     {
         public CollectionTests()
         {
-            GameResources("PopupSettings.json", "{\"m_popupConfigs\":[{\"Key\":\"SmurfberryHarvestSequencePopup\",\"ResourcePath\":\"Popups/Harvest\"},"
-                    + "{\"Key\":\"RewardSequencePopup\",\"ResourcePath\":\"Popups/Reward\"},{\"Key\":\"NewLocationPopup\",\"ResourcePath\":\"Popups/NewLocation\"},"
-                    + "{\"Key\":\"CinematicPopup\",\"ResourcePath\":\"Popups/Cinematic\"}]}",
-                "Popups/Cinematic.json", "{\"active\":false,\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"QuameVio.Lannodex.CinematicPopup\"}]}",
-                "Localization.csv", System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "Assets", "Resources", "Localization.csv")).TrimEnd()
+            ResourcesFolder("Localization.csv", System.IO.File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "Assets", "Resources", "Localization.csv")).TrimEnd()
                     + "\nCinema_Move,Drag {0} around!,,,,,,,\nCinema_Done,Well done.,,,,,,,\nNpc_Baker,Baker,,,,,,,\nNpc_Painter,Painter,,,,,,,\n",
-                "Popups/NewLocation.json", "{\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"NewLocationPopupView\",\"m_closeButtons\":[\"Popups/Close\"]}]}",
-                "Popups/Close.json", "{\"components\":[{\"$type\":\"UnityEngine.UI.Button\"}]}",
-                "Popups/Harvest.json", "{\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"SmurfberryHarvestSequencePopup\"}]}",
-                "Popups/Reward.json", "{\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"RewardSequencePopup\",\"m_intervalBetweenNewItemDuration\":0.1,"
+                "Popups/RewardSequencePopup.json", "{\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"RewardSequencePopup\",\"m_intervalBetweenNewItemDuration\":0.1,"
                     + "\"m_chestArtList\":[],\"m_backgroundColors\":[],\"m_debugPanel\":\"Popups/Panel\",\"m_useDebugToggle\":\"Popups/Toggle\"}]}",
                 "Popups/Panel.json", "{\"components\":[]}", "Popups/Toggle.json", "{\"components\":[{\"$type\":\"UnityEngine.UI.Toggle\"}]}");
             StartGame();
@@ -76,14 +69,8 @@ namespace QuameVio.Tests
             Player.smurfBerriesLastCollectedTime = DateTimeOffset.Now.AddMinutes(-61);
             Assert.True(PlayerLoop.RunUntil(() => bush.gameObject.activeSelf, 20));
 
-            var harvest = NewPopupService.Instance.GetPopup<SmurfberryHarvestSequencePopup>("SmurfberryHarvestSequencePopup"); // as its prefab holds it
-            var harvestButton = new GameObject("Harvest").AddComponent<Button>();
-            var clip = new AnimationClip();
-            Set(clip, "m_length", 0.5f);
-            Set(harvest, "m_harvestButton", harvestButton);
-            Set(harvest, "m_berryBustAnimator", new GameObject("Bush").AddComponent<Animator>());
-            Set(harvest, "m_berryPickAnimation", clip);
-            Set(harvest, "m_handContainer", new GameObject("Hand"));
+            var harvest = NewPopupService.Instance.GetPopup<SmurfberryHarvestSequencePopup>("SmurfberryHarvestSequencePopup");
+            var harvestButton = Get<Button>(harvest, "m_harvestButton");
 
             bushButton.onClick.Invoke();
             Assert.True(PlayerLoop.RunUntil(() => harvestButton.enabled, 10));
@@ -157,6 +144,7 @@ namespace QuameVio.Tests
             Enter(fsm, unlock);
             var popup = NewPopupService.Instance.GetPopup<NewLocationPopupView>("NewLocationPopup");
             Assert.True(popup.isOn);
+            Assert.Equal("forest_thumb", Get<Image>(popup, "m_locationThumbnailImage").sprite.name);
             Assert.False(unlock.Finished);
             Assert.DoesNotContain("forestLocation", Player.UnlockedCollectionLocations);
 
@@ -176,8 +164,7 @@ namespace QuameVio.Tests
         {
             var cinematics = Asset<CinematicDatabase>("{\"cinematicData\":[{\"cinematicId\":\"PapaMivilinFTUE_MoveMivilin\",\"dialogueLines\":["
                 + "{\"npcId\":\"npc_baker\",\"dialogue\":\"Cinema_Move\",\"data\":[\"Mivilin\"],\"portraitSide\":0},{\"npcId\":\"npc_painter\",\"dialogue\":\"Cinema_Done\",\"portraitSide\":1}]}]}");
-            var popup = Wire(NewPopupService.Instance.GetPopup<CinematicPopup>("CinematicPopup"), "m_smurfDb", SmurfDatabase.Instance,
-                "m_thumbnailDatabase", Asset<SmurfThumbnailIconDatabase>("{\"m_entries\":[]}")); // as its prefab holds it
+            var popup = NewPopupService.Instance.GetPopup<CinematicPopup>("CinematicPopup");
             var fsm = CollectionFsm("m_cinematicDatabase", cinematics);
             Player.highestLevelCompletedIndex = 0;
             var ftue = new MivilinMoveFTUEAction();

@@ -28,11 +28,6 @@ namespace QuameVio.Tests
         /// until the age gate opens and returns it.</summary>
         AgeGatePopup Title()
         {
-            GameResources("PopupSettings.json", "{\"m_popupConfigs\":[{\"Key\":\"AgeGatePopup\",\"ResourcePath\":\"Popups/AgeGate\"},"
-                    + "{\"Key\":\"OptOutLegalPopup\",\"ResourcePath\":\"Popups/ClosePopup\"}]}",
-                "Popups/AgeGate.json", "{\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"QuameVio.Lannodex.AgeGatePopup\",\"m_okayButton\":\"Popups/Ok\",\"m_ageInput\":\"Popups/Age\"}]}",
-                "Popups/Ok.json", "{\"components\":[{\"$type\":\"UnityEngine.UI.Button\"}]}",
-                "Popups/Age.json", "{\"components\":[{\"$type\":\"UnityEngine.UI.InputField\"}]}");
             UseCdnIdentifier();
             m_titleServers = Servers();
             QuameVio.Start.FirstScene.BuildWhenLoaded();
@@ -89,7 +84,9 @@ namespace QuameVio.Tests
             gate.AddNumber(0);
             Ok(gate).onClick.Invoke();
             Assert.True(GDPRCompliance.AgeSet && !GDPRCompliance.IsMinor);
-            Assert.IsType<ClosePopup>(NewPopupService.Instance.activePopup);
+            var legal = Assert.IsType<ClosePopup>(NewPopupService.Instance.activePopup);
+            ((Button)Get(legal, "closeButton")).onClick.Invoke();
+            Assert.Null(NewPopupService.Instance.activePopup);
             Assert.True(PlayerLoop.RunUntil(() => m_play.gameObject.activeSelf, 300));
             Assert.True(m_facebook.gameObject.activeSelf);
         }

@@ -20,10 +20,6 @@ namespace QuameVio.Tests
 
         public VillageTests()
         {
-            GameResources("PopupSettings.json", "{\"m_popupConfigs\":[{\"Key\":\"FbNoInternetPopup\",\"ResourcePath\":\"Popups/ClosePopup\"},"
-                    + "{\"Key\":\"SettingsPopup\",\"ResourcePath\":\"Popups/Settings\"},{\"Key\":\"AboutPopup\",\"ResourcePath\":\"Popups/About\"}]}",
-                "Popups/Settings.json", "{\"active\":false,\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"QuameVio.Lannodex.SmurfSettingsPopup\"}]}",
-                "Popups/About.json", "{\"active\":false,\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"QuameVio.Lannodex.AboutPopup\"}]}");
             StartGame();
             m_placemat = Placemat();
             m_scroll = Get<ScrollRect>(m_placemat, "m_scrollRect");
@@ -174,11 +170,10 @@ namespace QuameVio.Tests
         public void TheAboutScreenFromTheSettingsShowsTheAdsGraceLeftTogglesTheGridAndReloadsTheCollection()
         {
             var hud = Hud();
-            var grid = Wired<Button>("Grid");
-            var label = Wired<Text>("Label");
-            label.transform.SetParent(grid.transform, false);
-            var about = Wire(NewPopupService.Instance.GetPopup<AboutPopup>("AboutPopup"), "m_collectionGridButton", grid); // as its prefab holds it
-            var settings = Wire(NewPopupService.Instance.GetPopup<SmurfSettingsPopup>("SettingsPopup"));
+            var about = NewPopupService.Instance.GetPopup<AboutPopup>("AboutPopup");
+            var settings = NewPopupService.Instance.GetPopup<SmurfSettingsPopup>("SettingsPopup");
+            var grid = Get<Button>(about, "m_collectionGridButton");
+            var label = grid.GetComponentInChildren<Text>(true);
             Player.interstitialGracePeriodEndDate = System.DateTime.UtcNow.AddSeconds(93810.5);
 
             hud.OpenSettingsPopup();
@@ -230,9 +225,6 @@ namespace QuameVio.Tests
 
         public PlayDownloadTests()
         {
-            GameResources("PopupSettings.json", "{\"m_popupConfigs\":[{\"Key\":\"ConnectToInternetPopup\",\"ResourcePath\":\"Popups/ClosePopup\"},"
-                    + "{\"Key\":\"LoadingBarPopup\",\"ResourcePath\":\"Popups/LoadingBar\"}]}",
-                "Popups/LoadingBar.json", "{\"active\":false,\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"QuameVio.Lannodex.LoadingBarPopup\"}]}");
             UseCdnIdentifier();
             CdnFolder("cdn-decoration-thumbnails-2.3.Android", "1", "cdn-collection-object-prefab-models-2.3.Android", "2", "cdn-collection-bg-textures.Android", "3");
             m_servers = Servers();
@@ -252,7 +244,7 @@ namespace QuameVio.Tests
             Player.highestLevelCompletedIndex = 47;
             var popups = NewPopupService.Instance;
             var connect = popups.GetPopup<ClosePopup>("ConnectToInternetPopup");
-            var bar = Wire(popups.GetPopup<LoadingBarPopup>("LoadingBarPopup"), "m_loadingBarMeter", Wired<ImageFillMeter>("Bar")); // as its prefab holds it
+            var bar = popups.GetPopup<LoadingBarPopup>("LoadingBarPopup");
             var hud = VillageTests.Hud(Placemat());
             PlayerLoop.Frame();
             Assert.False(EssentialCDNFilesManager.AreAllFilesDownloaded); // the launch has only just asked for them
