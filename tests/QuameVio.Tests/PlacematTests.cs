@@ -69,6 +69,33 @@ namespace QuameVio.Tests
         }
 
         [Fact]
+        public void AnNpcIsPickedUpByItsModelsClickTargetDraggedAndDroppedOnTheTileUnderThePointer()
+        {
+            var canvas = new GameObject("Canvas", typeof(RectTransform)).AddComponent<Canvas>();
+            canvas.worldCamera = Camera.main;
+            var npcs = Get<Transform>(m_placemat, "m_npcParentTransform");
+            npcs.SetParent(canvas.transform, false);
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            var npcViewPrefab = Wired<PlacematNpcView>("NpcView", "m_smurfDatabase", SmurfDatabase.Instance);
+            npcViewPrefab.transform.SetParent(prefabs.transform, false);
+            Wired<CollectionPanesController>("Panes");
+            SceneObject<PlacematView>("PlacematView", "m_placematViewModel", m_placemat, "m_placematNpcViewPrefab", npcViewPrefab, "m_npcsParent", npcs);
+            Populate(Npc("baker", "npc_baker", 10, 5));
+            PlayerLoop.Frame();
+            var view = npcs.GetComponentInChildren<PlacematNpcView>();
+            Assert.True(PlayerLoop.RunUntil(() => Get<bool>(view, "m_isAnimLoaded"), 60));
+
+            var pointer = new UnityEngine.EventSystems.PointerEventData(null) { position = Camera.main.WorldToScreenPoint(npcs.TransformPoint(Centre(9, 5))) };
+            view.OnBeginDrag(pointer);
+            pointer.position = Camera.main.WorldToScreenPoint(npcs.TransformPoint(Centre(30, 12)));
+            view.OnDrag(pointer);
+            Assert.True(view.isDragging && m_placemat.GetUniqueNpc("baker").IsPickedUp);
+            view.OnEndDrag(pointer);
+            Assert.Equal(new int2(30, 12), Saved("baker").tilePosition);
+        }
+
+        [Fact]
         public void AStoredNpcGoesToTheInventoryAndTheLocationHoldsAtMost32()
         {
             Populate(Enumerable.Range(0, 33).Select(i => Npc("deco" + i, "deco_mushroom", (i % 10) * 4, (i / 10) * 4)).ToArray());

@@ -198,6 +198,57 @@ namespace QuameVio.Tests
             Get<Button>(about, "m_resetCollectionSceneButton").onClick.Invoke();
             Assert.True(PlayerLoop.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Collection", 30));
             Assert.False(about.isOn);
+
+            // Nothing in the code raises the About screen's A/B cheat event, so its popup is opened here as the HUD opens it.
+            var cheat = NewPopupService.Instance.GetPopup<ABTestingCheatPopup>("ABTestingCheatPopup");
+            NewPopupService.Instance.OpenAndCloseOthers(cheat);
+            Assert.True(PlayerLoop.RunUntil(() => cheat.gameObjectActive && !cheat.isTransitioningIn, 10));
+        }
+
+        [Fact]
+        public void TheMailButtonOpensTheMailboxWithItsConnectPromptAndEscapeAsksWhetherToQuit()
+        {
+            var hud = Hud("m_panesController", Wired<CollectionPanesController>("Panes"));
+            var popups = NewPopupService.Instance;
+            PlayerLoop.Frame();
+            Get<Button>(hud, "m_mailButton").onClick.Invoke();
+            var mailbox = Assert.IsType<MailboxPopup>(popups.activePopup);
+            Assert.True(PlayerLoop.RunUntil(() => Get<Transform>(mailbox, "m_hasNotConnectedToFacebookBeforeParent").gameObject.activeInHierarchy, 10));
+            Get<Button>(mailbox, "closeButton").onClick.Invoke();
+            Assert.Null(popups.activePopup);
+
+            PlayerLoop.RunUntil(() => false, 10);
+            Input.SetKey(KeyCode.Escape, true);
+            PlayerLoop.Frame();
+            Input.SetKey(KeyCode.Escape, false);
+            Assert.True(PlayerLoop.RunUntil(() => popups.activePopup is ExitPopup, 10));
+            Get<Button>((ExitPopup)popups.activePopup, "closeButton").onClick.Invoke();
+            Assert.Null(popups.activePopup);
+        }
+
+        [Fact]
+        public void TheHeartsPlusOffersARefillAtItsPriceAndPlayWithoutHeartsSellsThemForCoins()
+        {
+            var hearts = new GameObject("HeartService").AddComponent<QuameVio.ExampleProject.HeartService>();
+            var counter = Wired<QuameVio.ExampleProject.HeartCounter>("Hearts", "m_heartService", hearts, "m_textColorComponent", Wired<GradientColor>("Gradient"),
+                "m_outlineComponent", Wired<BetterOutline>("Outline"));
+            var hud = Hud("m_heartCounter", counter, "m_heartService", hearts);
+            Wired<RewardedVideoAttachment>("VideoAttachment"); // the scene's
+            var popups = NewPopupService.Instance;
+            Player.hearts = 0;
+            SmurfInventory.AddCoins(500, CoinEffector.OTHER);
+
+            Get<Button>(counter, "m_plusButton").onClick.Invoke();
+            var refill = Assert.IsType<BuyHeartRefillPopup>(popups.activePopup);
+            Assert.Equal(GameConstants.GetInt("HEART_COST").ToString(), Get<Text>(refill, "m_heartsCostText").text);
+            Get<Button>(refill, "closeButton").onClick.Invoke();
+            Assert.Null(popups.activePopup);
+
+            Get<Button>(Get<PlayButtonHud>(hud, "m_playButtonHud"), "m_playButton").onClick.Invoke();
+            var noHearts = Assert.IsType<NoHeartsPopup>(popups.activePopup);
+            Assert.True(PlayerLoop.RunUntil(() => Get<Text>(noHearts, "m_playerCoinText").text == "500", 10));
+            Get<Button>(noHearts, "confirmButton").onClick.Invoke();
+            Assert.Equal((500 - GameConstants.GetInt("HEART_COST"), hearts.maxHearts), (Player.GetCoins(), Player.hearts));
         }
 
         [Fact]

@@ -9,11 +9,13 @@ namespace QuameVio.Lannodex
 	/// Builds the animated model of a character or decoration as a coroutine of the runner given. A
 	/// prefab model comes from the built-in collection model bundle, else from the downloaded one;
 	/// a Spine character is built from the skeleton data the collection cached for it, in its skin,
-	/// driven by the gender's animator controller. Missing art gives an empty model.
+	/// driven by the gender's animator controller, on the model of Resources (which holds the click
+	/// target it is dragged by). Missing art gives that model alone.
 	/// </summary>
 	public class CollectionNpcAnimationLoader
 	{
 		private static readonly string[] ModelBundleNames = { "local-collection-object-prefab-models", "cdn-collection-object-prefab-models-2.3" };
+		private const string ModelResourcePath = "CollectionNpcModel";
 
 		private readonly MonoBehaviour m_runner;
 
@@ -63,8 +65,8 @@ namespace QuameVio.Lannodex
 
 			if (model == null)
 			{
-				LogIt.Warn("CollectionNpcAnimationLoader", "No art for " + npcId + "; using an empty model.");
-				model = new GameObject(npcId);
+				LogIt.Warn("CollectionNpcAnimationLoader", "No art for " + npcId + "; using the model without it.");
+				model = NewModel(npcId);
 			}
 
 			CollectNpcAnimController anim = model.GetComponent<CollectNpcAnimController>();
@@ -97,10 +99,17 @@ namespace QuameVio.Lannodex
 				skeleton.transform.localScale = Vector3.one * modelData.spineAnimationData.modelScale;
 			}
 
-			GameObject model = new GameObject(npcId);
+			GameObject model = NewModel(npcId);
 			skeleton.transform.SetParent(model.transform, false);
 			DefaultAnimationData genderData = modelData.gender == NpcGender.FEMALE ? SmurfDatabase.Instance.DefaultFemaleSmurfAnimationData : SmurfDatabase.Instance.DefaultMaleSmurfAnimationData;
-			model.AddComponent<CollectNpcAnimController>().SetSkeletonAnimator(skeleton, Resources.Load<RuntimeAnimatorController>(genderData.AnimatorFilePath));
+			model.GetComponent<CollectNpcAnimController>().SetSkeletonAnimator(skeleton, Resources.Load<RuntimeAnimatorController>(genderData.AnimatorFilePath));
+			return model;
+		}
+
+		private static GameObject NewModel(string npcId)
+		{
+			GameObject model = Object.Instantiate(Resources.Load<GameObject>(ModelResourcePath));
+			model.name = npcId;
 			return model;
 		}
 	}
