@@ -252,6 +252,26 @@ namespace QuameVio.Tests
         }
 
         [Fact]
+        public void ALockedDecorationsTabShowsItsTooltipAndOnceOpenTooFewBerriesForADecorationShowTheirs()
+        {
+            var decorations = Wired<DecorationsPaneView>("Decorations");
+            var panes = Wired<CollectionPanesController>("Panes", "m_decorationsPaneView", decorations);
+            Set(panes, "m_collectionHudManager", Hud("m_panesController", panes, "m_smurfDatabase", SmurfDatabase.Instance));
+            var tips = QuameVio.ToolTips.ToolTipService.instance;
+
+            panes.HandleDecorationsTabClick();
+            var locked = tips.GetToolTip<QuameVio.ToolTips.ToolTipText>("DecorationTabLockedText");
+            Assert.Equal(("DecorationSubTabLocked_Text", true, false), (locked.toolTipText.id, locked.GetComponent<CanvasGroup>().alpha > 0.9f, panes.IsPaneOpen));
+
+            Player.smurfberryDecorationsFTUEShown = true;
+            panes.HandleDecorationsTabClick();
+            Assert.True(panes.IsPaneOpen);
+            decorations.ShowNotEnoughCurrency(Vector3.zero);
+            var berries = tips.GetToolTip<QuameVio.ToolTips.ToolTipText>("NotEnoughSmurfberriesText");
+            Assert.Equal(("ToolTip_Not_Enough_Smurfberries", true), (berries.toolTipText.id, berries.GetComponent<CanvasGroup>().alpha > 0.9f));
+        }
+
+        [Fact]
         public void TheRKeyReloadsTheCollection()
         {
             var controller = Wired<CollectionController>("CollectionController", "m_hud", Hud(), "m_collectionFSM", m_fsm, "m_challengeModeHUD", Wired<ChallengeModeHUD>("Challenge"));
