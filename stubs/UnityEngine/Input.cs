@@ -34,7 +34,7 @@ namespace UnityEngine
         public static void SetTouches(params Touch[] touches) { s_touches = touches ?? new Touch[0]; }
 
         /// <summary>Keys held, with the frame each went down or up.</summary>
-        static readonly Dictionary<KeyCode, (bool held, int frame)> s_keys = new Dictionary<KeyCode, (bool, int)>();
+        internal static readonly Dictionary<KeyCode, (bool held, int frame)> s_keys = new Dictionary<KeyCode, (bool, int)>();
 
         public static bool mousePresent { get; set; }
         public static bool multiTouchEnabled { get; set; } = true;

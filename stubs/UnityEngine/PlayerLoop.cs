@@ -243,6 +243,7 @@ namespace UnityEngine
             s_operations.Clear();
             ScriptableObject.s_live.Clear();
             s_frameCount = 0;
+            Input.s_keys.Clear(); // their frames count from the loop's start
             s_time = s_unscaledTime = s_fixedTime = 0f;
             s_timeScale = 1f;
             s_quitRequested = s_quitDone = false;
