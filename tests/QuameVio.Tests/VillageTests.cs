@@ -20,10 +20,6 @@ namespace QuameVio.Tests
 
         public VillageTests()
         {
-            GameResources("PopupSettings.json", "{\"m_popupConfigs\":[{\"Key\":\"FbNoInternetPopup\",\"ResourcePath\":\"Popups/ClosePopup\"},"
-                    + "{\"Key\":\"SettingsPopup\",\"ResourcePath\":\"Popups/Settings\"},{\"Key\":\"AboutPopup\",\"ResourcePath\":\"Popups/About\"}]}",
-                "Popups/Settings.json", "{\"active\":false,\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"QuameVio.Lannodex.SmurfSettingsPopup\"}]}",
-                "Popups/About.json", "{\"active\":false,\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"QuameVio.Lannodex.AboutPopup\"}]}");
             StartGame();
             m_placemat = Placemat();
             m_scroll = Get<ScrollRect>(m_placemat, "m_scrollRect");
@@ -174,11 +170,10 @@ namespace QuameVio.Tests
         public void TheAboutScreenFromTheSettingsShowsTheAdsGraceLeftTogglesTheGridAndReloadsTheCollection()
         {
             var hud = Hud();
-            var grid = Wired<Button>("Grid");
-            var label = Wired<Text>("Label");
-            label.transform.SetParent(grid.transform, false);
-            var about = Wire(NewPopupService.Instance.GetPopup<AboutPopup>("AboutPopup"), "m_collectionGridButton", grid); // as its prefab holds it
-            var settings = Wire(NewPopupService.Instance.GetPopup<SmurfSettingsPopup>("SettingsPopup"));
+            var about = NewPopupService.Instance.GetPopup<AboutPopup>("AboutPopup");
+            var settings = NewPopupService.Instance.GetPopup<SmurfSettingsPopup>("SettingsPopup");
+            var grid = Get<Button>(about, "m_collectionGridButton");
+            var label = grid.GetComponentInChildren<Text>(true);
             Player.interstitialGracePeriodEndDate = System.DateTime.UtcNow.AddSeconds(93810.5);
 
             hud.OpenSettingsPopup();
@@ -203,6 +198,77 @@ namespace QuameVio.Tests
             Get<Button>(about, "m_resetCollectionSceneButton").onClick.Invoke();
             Assert.True(PlayerLoop.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Collection", 30));
             Assert.False(about.isOn);
+
+            // Nothing in the code raises the About screen's A/B cheat event, so its popup is opened here as the HUD opens it.
+            var cheat = NewPopupService.Instance.GetPopup<ABTestingCheatPopup>("ABTestingCheatPopup");
+            NewPopupService.Instance.OpenAndCloseOthers(cheat);
+            Assert.True(PlayerLoop.RunUntil(() => cheat.gameObjectActive && !cheat.isTransitioningIn, 10));
+        }
+
+        [Fact]
+        public void TheMailButtonOpensTheMailboxWithItsConnectPromptAndEscapeAsksWhetherToQuit()
+        {
+            var hud = Hud("m_panesController", Wired<CollectionPanesController>("Panes"));
+            var popups = NewPopupService.Instance;
+            PlayerLoop.Frame();
+            Get<Button>(hud, "m_mailButton").onClick.Invoke();
+            var mailbox = Assert.IsType<MailboxPopup>(popups.activePopup);
+            Assert.True(PlayerLoop.RunUntil(() => Get<Transform>(mailbox, "m_hasNotConnectedToFacebookBeforeParent").gameObject.activeInHierarchy, 10));
+            Get<Button>(mailbox, "closeButton").onClick.Invoke();
+            Assert.Null(popups.activePopup);
+
+            PlayerLoop.RunUntil(() => false, 10);
+            Input.SetKey(KeyCode.Escape, true);
+            PlayerLoop.Frame();
+            Input.SetKey(KeyCode.Escape, false);
+            Assert.True(PlayerLoop.RunUntil(() => popups.activePopup is ExitPopup, 10));
+            Get<Button>((ExitPopup)popups.activePopup, "closeButton").onClick.Invoke();
+            Assert.Null(popups.activePopup);
+        }
+
+        [Fact]
+        public void TheHeartsPlusOffersARefillAtItsPriceAndPlayWithoutHeartsSellsThemForCoins()
+        {
+            var hearts = new GameObject("HeartService").AddComponent<QuameVio.ExampleProject.HeartService>();
+            var counter = Wired<QuameVio.ExampleProject.HeartCounter>("Hearts", "m_heartService", hearts, "m_textColorComponent", Wired<GradientColor>("Gradient"),
+                "m_outlineComponent", Wired<BetterOutline>("Outline"));
+            var hud = Hud("m_heartCounter", counter, "m_heartService", hearts);
+            Wired<RewardedVideoAttachment>("VideoAttachment"); // the scene's
+            var popups = NewPopupService.Instance;
+            Player.hearts = 0;
+            SmurfInventory.AddCoins(500, CoinEffector.OTHER);
+
+            Get<Button>(counter, "m_plusButton").onClick.Invoke();
+            var refill = Assert.IsType<BuyHeartRefillPopup>(popups.activePopup);
+            Assert.Equal(GameConstants.GetInt("HEART_COST").ToString(), Get<Text>(refill, "m_heartsCostText").text);
+            Get<Button>(refill, "closeButton").onClick.Invoke();
+            Assert.Null(popups.activePopup);
+
+            Get<Button>(Get<PlayButtonHud>(hud, "m_playButtonHud"), "m_playButton").onClick.Invoke();
+            var noHearts = Assert.IsType<NoHeartsPopup>(popups.activePopup);
+            Assert.True(PlayerLoop.RunUntil(() => Get<Text>(noHearts, "m_playerCoinText").text == "500", 10));
+            Get<Button>(noHearts, "confirmButton").onClick.Invoke();
+            Assert.Equal((500 - GameConstants.GetInt("HEART_COST"), hearts.maxHearts), (Player.GetCoins(), Player.hearts));
+        }
+
+        [Fact]
+        public void ALockedDecorationsTabShowsItsTooltipAndOnceOpenTooFewBerriesForADecorationShowTheirs()
+        {
+            var decorations = Wired<DecorationsPaneView>("Decorations");
+            var panes = Wired<CollectionPanesController>("Panes", "m_decorationsPaneView", decorations);
+            Set(panes, "m_collectionHudManager", Hud("m_panesController", panes, "m_smurfDatabase", SmurfDatabase.Instance));
+            var tips = QuameVio.ToolTips.ToolTipService.instance;
+
+            panes.HandleDecorationsTabClick();
+            var locked = tips.GetToolTip<QuameVio.ToolTips.ToolTipText>("DecorationTabLockedText");
+            Assert.Equal(("DecorationSubTabLocked_Text", true, false), (locked.toolTipText.id, locked.GetComponent<CanvasGroup>().alpha > 0.9f, panes.IsPaneOpen));
+
+            Player.smurfberryDecorationsFTUEShown = true;
+            panes.HandleDecorationsTabClick();
+            Assert.True(panes.IsPaneOpen);
+            decorations.ShowNotEnoughCurrency(Vector3.zero);
+            var berries = tips.GetToolTip<QuameVio.ToolTips.ToolTipText>("NotEnoughSmurfberriesText");
+            Assert.Equal(("ToolTip_Not_Enough_Smurfberries", true), (berries.toolTipText.id, berries.GetComponent<CanvasGroup>().alpha > 0.9f));
         }
 
         [Fact]
@@ -230,9 +296,6 @@ namespace QuameVio.Tests
 
         public PlayDownloadTests()
         {
-            GameResources("PopupSettings.json", "{\"m_popupConfigs\":[{\"Key\":\"ConnectToInternetPopup\",\"ResourcePath\":\"Popups/ClosePopup\"},"
-                    + "{\"Key\":\"LoadingBarPopup\",\"ResourcePath\":\"Popups/LoadingBar\"}]}",
-                "Popups/LoadingBar.json", "{\"active\":false,\"components\":[{\"$type\":\"UnityEngine.CanvasGroup\"},{\"$type\":\"QuameVio.Lannodex.LoadingBarPopup\"}]}");
             UseCdnIdentifier();
             CdnFolder("cdn-decoration-thumbnails-2.3.Android", "1", "cdn-collection-object-prefab-models-2.3.Android", "2", "cdn-collection-bg-textures.Android", "3");
             m_servers = Servers();
@@ -252,7 +315,7 @@ namespace QuameVio.Tests
             Player.highestLevelCompletedIndex = 47;
             var popups = NewPopupService.Instance;
             var connect = popups.GetPopup<ClosePopup>("ConnectToInternetPopup");
-            var bar = Wire(popups.GetPopup<LoadingBarPopup>("LoadingBarPopup"), "m_loadingBarMeter", Wired<ImageFillMeter>("Bar")); // as its prefab holds it
+            var bar = popups.GetPopup<LoadingBarPopup>("LoadingBarPopup");
             var hud = VillageTests.Hud(Placemat());
             PlayerLoop.Frame();
             Assert.False(EssentialCDNFilesManager.AreAllFilesDownloaded); // the launch has only just asked for them
