@@ -104,6 +104,28 @@ namespace QuameVio.Tests
         }
 
         [Fact]
+        public void AShippedLevelsColourFillsItsSuperMeterAndTheLevelLostWithItsShotsEnds()
+        {
+            GameResources(SuperAnimation, StubAnimation);
+            Launched();
+            RunDownloads();
+            Set(BubblePrefab<ColoredBubble>(BubbleType.NormalColored).GetComponent<ColoredBubble>(), "m_popEffectPrefab", PopEffectPrefab());
+            SuperMeterHud();
+            var level = (SmurfsLevelData)LevelDatabase.GetLevelData(1);
+            level.bubbleCount = 1;
+            level.startingBubbles[0] = red;
+            Play(level, 0);
+            Assert.Equal(("Bomb", red, 0f), (Shooter.super.superType, Shooter.super.superColor, Shooter.super.fillValue));
+            var over = new System.Collections.Generic.List<bool>();
+            Shooter.GameOverEvent += over.Add;
+            Shooter.StartGame();
+            Shoot(CellPosition(2, 5));
+            Assert.True(PlayerLoop.RunUntil(() => over.Count > 0, 300), "the lost level did not end");
+            RunFor(2f);
+            Assert.Equal((0.3f, false, true), (Shooter.super.fillValue, over[0], Shooter.GameIsOver));
+        }
+
+        [Fact]
         public void AimBouncesOffTheSideWallsToStopACellShortOfTheBubbleItMeetsAndTheShotFliesThatPathToTheCellThere()
         {
             var level = Level(3, "rrrrrrrrrrr");
