@@ -41,21 +41,26 @@ namespace QuameVio.Tests
         }
 
         [Fact]
-        public void ACharacterJoinsTheInventoryOnceAndEachDecorationAsANewOne()
+        public void AMissionsCharacterJoinsTheInventoryOnceAndEachDecorationAsANewOne()
         {
-            var player = Load();
+            StartProgram();
+            var player = Player;
             var npcs = SmurfDatabase.Instance;
-            player.AddNpcToInventory("npc_baker", npcs, true);
-            player.AddNpcToInventory("npc_baker", npcs, false);
+            Assert.Equal(NpcType.SMURF, npcs.GetNpcType(player.placematPositions.npcs[0].npcId));
+            player.levelIndexOfLastCollectedMissionReward = 9;
+            Assert.Equal("TrappedSmurf", MissionService.Instance.GetMissionRewardIconId());
+            string reward = MissionService.Instance.GetNpcRewardForMission(14);
+            player.AddNpcToInventory(reward, npcs, true);
+            player.AddNpcToInventory(reward, npcs, false);
             player.AddNpcToInventory("deco_well", npcs, false);
             player.AddNpcToInventory("deco_well", npcs, false);
             player.AddNpcToInventory("unknown", npcs, false);
 
             var added = player.placematPositions.npcs.Skip(1).ToList();
-            Assert.Equal(new[] { "npc_baker", "deco_well", "deco_well" }, added.Select(n => n.npcId));
+            Assert.Equal(new[] { "HeftySmurf", "deco_well", "deco_well" }, added.Select(n => n.npcId));
             Assert.All(added, n => Assert.Equal("INVENTORY", n.location));
             Assert.True(added[0].wasPurchased);
-            Assert.Equal("npc_baker", added[0].uniqueNpcId);
+            Assert.Equal("HeftySmurf", added[0].uniqueNpcId);
             Assert.Equal(3, added.Select(n => n.uniqueNpcId).Distinct().Count());
             Assert.Contains("deco_well", player.unlockedNPCs);
         }

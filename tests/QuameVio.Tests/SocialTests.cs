@@ -175,14 +175,14 @@ namespace QuameVio.Tests
         [Fact]
         public void TheFriendsLeaderboardShowsThePlayersHouseStackAndWithTheLoginRefusedAsksToConnect()
         {
-            Player.highestLevelCompletedIndex = 7; // 8 levels: 2 of the 4 shipped characters
+            Player.highestLevelCompletedIndex = 7; // 8 levels: 4 of the 9 shipped characters
             var house = Wired<HouseStack>("You");
             GameObject connect = new GameObject("Connect"), friends = new GameObject("Friends");
             Wired<LeaderboardController>("Leaderboard", "m_houseStack", house, "m_smurfDatabase", SmurfDatabase.Instance,
                 "m_connectToFacebookParent", connect.transform, "m_blockedParent", friends.transform);
             PlayerLoop.Frame();
-            Assert.Equal(("You", "2"), (Get<Text>(house, "m_nameText").text, Get<Text>(house, "m_countText").text));
-            Assert.Equal(0.5f, Get<Animator>(house, "m_animator").GetFloat("Blend"));
+            Assert.Equal(("You", "4"), (Get<Text>(house, "m_nameText").text, Get<Text>(house, "m_countText").text));
+            Assert.Equal(4f / 9f, Get<Animator>(house, "m_animator").GetFloat("Blend"));
             Assert.True(connect.activeSelf);
             Assert.False(friends.activeSelf);
         }
