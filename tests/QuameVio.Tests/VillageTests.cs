@@ -278,4 +278,52 @@ namespace QuameVio.Tests
             Assert.True(PlayerLoop.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "SmurfsGameplay", 60));
         }
     }
+
+    /// <summary>The Collection scene's decorations tab over the shipped catalogue and the CDN's NPC price test.</summary>
+    public class DecorationsTabTests : MetaTest
+    {
+        /// <summary>A scroll view as the scene holds it: a viewport and the content it scrolls.</summary>
+        static ScrollRect Scroll(string name, float width, float height)
+        {
+            var scroll = Wired<ScrollRect>(name);
+            scroll.viewport = Rect("Viewport", scroll.transform);
+            scroll.viewport.sizeDelta = new Vector2(width, height);
+            scroll.content = Rect("Content", scroll.viewport);
+            return scroll;
+        }
+
+        static RectTransform Rect(string name, Transform parent = null)
+        {
+            var rect = new GameObject(name, typeof(RectTransform)).GetComponent<RectTransform>();
+            rect.SetParent(parent, false);
+            return rect;
+        }
+
+        [Fact]
+        public void TheDecorationsTabOpensForANewPlayerOnItsThemesNewDecorationPricedByTheNpcPriceTest()
+        {
+            UseCdnIdentifier();
+            using (Servers())
+            {
+                Launch();
+                RunDownloads();
+                Player.highestLevelCompletedIndex = -1; // a new player back from the intro's level
+                var themes = Scroll("Themes", 1000f, 400f);
+                Rect("Page", themes.content);
+                var group = Wired<DecorationItemsLocationGroupView>("Group", "m_slotPrefab", Rect("Slot"));
+                var scroll = Scroll("Items", 1000f, 1600f);
+                var pane = Wired<DecorationsPaneView>("Decorations", "m_themeIds", new[] { "villageTheme" }, "scrollRect", scroll, "m_scrollParent", scroll.content,
+                    "m_themeScroll", Wired<PageButtonHorizontalScroll>("ThemeScroll", "m_scrollRect", themes), "m_decorationDetailView", Wired<DecorationDetailView>("Detail"),
+                    "m_decorationItemsLocationGroupView", group, "m_npcItemView", Wired<NpcItemView>("Item"));
+                bool loaded = false;
+                pane.PaneLoadedEvent += () => loaded = true;
+                PlayerLoop.Frame(); // the pane hides itself once awake; the panes controller shows it with its data
+                pane.gameObject.SetActive(true);
+                pane.SetData(SmurfDatabase.Instance, Placemat(), CollectionFsm());
+                Assert.Equal((1, "deco_mushroom"), (pane.GetUnseenNpcCountForTheme("villageTheme"), pane.GetRecentlyUnlockedId("villageTheme")));
+                Assert.Equal(40, pane.GetDecorationsForLocation("villageLocation").Single(d => d.decorationId == "deco_mushroom").npcItemPrice);
+                Assert.True(PlayerLoop.RunUntil(() => loaded, 120), "the tab did not load");
+            }
+        }
+    }
 }
