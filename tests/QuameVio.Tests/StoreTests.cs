@@ -12,7 +12,7 @@ using Xunit;
 namespace QuameVio.Tests
 {
     /// <summary>The coin store and the low-stock booster purchase of the Collection HUD, over a launched program
-    /// whose billing sells the CDN's SKUs (unpaid unless the test pays, the receipt server refusing).</summary>
+    /// whose billing sells the shipped CDN's SKUs (unpaid unless the test pays, the receipt server refusing).</summary>
     public class StoreTests : MetaTest
     {
         static readonly string s_sku = string.Format(CoinStorePopupV2.SKU_FORMAT, "coinpack1");
@@ -21,7 +21,6 @@ namespace QuameVio.Tests
         public StoreTests()
         {
             UseCdnIdentifier();
-            CdnFolder("IAPSKUs.json", Encryption.Encrypt("{\"data\":[{\"sku\":\"" + s_sku + "\"}]}"));
             string[] popups = { "CoinStoreV2Popup", "QuameVio.Lannodex.CoinStorePopupV2", "PurchaseCompletePopup", "PurchaseCompletePopup", "PurchaseFailPopup", "QuameVio.Lannodex.ExtraClosePopup",
                 "BuyBoosterPopup", "QuameVio.Lannodex.BuyBoosterPopup", "PurchaseSuccessPopup", "QuameVio.Lannodex.PurchaseSuccessPopup" };
             var files = new System.Collections.Generic.List<string> { "PopupSettings.json",
@@ -93,6 +92,7 @@ namespace QuameVio.Tests
         public void ACoinPackBoughtInTheStoreFailsUnpaidAndWhenPaidStillFailsOnTheRefusedReceiptGrantingNothing()
         {
             int coins = Player.GetCoins();
+            Assert.True(PurchaseService.Instance.HasProductDataFor(s_sku)); // billing sells what the store buys
             foreach (bool pay in new[] { false, true })
             {
                 UnityPurchasing.PurchasesPay = pay;
