@@ -61,6 +61,35 @@ namespace QuameVio.Tests
             }
         }
 
+        [Fact]
+        public void PinnedQuestsAreReadByTheLaunchAfterTheirDownloadAndNoLaunchLogsAnError()
+        {
+            var console = Console.Out;
+            var log = new StringWriter();
+            Console.SetOut(log);
+            try
+            {
+                using (Servers())
+                {
+                    Launch();
+                    SmurfsSaveService.Instance.playerData.currentPinnedQuestId = "PINNED_VILLAGE";
+                    Assert.Null(PinnedQuestsManager.GetActiveEvent());
+                    RunDownloads();
+                    PlayerLoop.Quit();
+                    PlayerLoop.Reset();
+
+                    Launch();
+                    SmurfsSaveService.Instance.playerData.currentPinnedQuestId = "PINNED_VILLAGE";
+                    Assert.Equal(new[] { "deco_mushroom", "deco_well" }, PinnedQuestsManager.GetActiveEvent().Value.StarredNpcs);
+                }
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.DoesNotContain(log.ToString().Split('\n'), line => line.StartsWith("Error") && line.Contains("PinnedQuestsDatabase"));
+        }
+
         static byte[] Wav(int seconds)
         {
             var data = new byte[44 + 8000 * seconds];

@@ -158,11 +158,16 @@ namespace QuameVio.Tests
         [Fact]
         public void PinnedQuestIsTheCohortsFirstUnplayedOneForTheNextLevelAndCountsItsStarredNpcsAtItsLocation()
         {
-            string downloaded = DownloadManager.Instance.GenerateLocalPath("PinnedQuestsDatabase.json"); // fetched by an earlier run
-            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(downloaded));
-            System.IO.File.WriteAllText(downloaded, Encryption.Encrypt("[{\"cohort\":\"CONTROL\",\"quests\":["
+            UseCdnIdentifier();
+            CdnFolder("PinnedQuestsDatabase.json", Encryption.Encrypt("[{\"cohort\":\"CONTROL\",\"quests\":["
                 + string.Join(",", Pinned("place", 3, 4, 30, type: 1, starred: "\"npc_baker\",\"npc_painter\""), Pinned("reach", 1, 5, 20), Pinned("newer", 2, 3, 30, minVersion: "9.0.0"))
                 + "]},{\"cohort\":\"B\",\"quests\":[" + Pinned("b", 1, 1, 99) + "]}]"));
+            using (Servers())
+            {
+                PlayerLoop.Reset();
+                DownloadManager.CreateInstance(); // an earlier run fetches it
+                RunDownloads();
+            }
             PlayerLoop.Reset();
             StartGame(); // a new run: ServiceInitializer starts the pinned quests, which read that file
             Player.highestLevelCompletedIndex = 2;

@@ -48,7 +48,7 @@ namespace QuameVio.Lannodex
 		/// </summary>
 		void FetchRemoteData()
 		{
-			string filepath = s_downloadManager.GenerateLocalPath(jsonFileName);
+			string filepath = s_downloadManager.GetLocalPath(jsonFileName);
 			if(!string.IsNullOrEmpty(filepath))
 			{
 				try
