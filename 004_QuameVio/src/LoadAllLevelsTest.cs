@@ -72,7 +72,7 @@ public class LoadAllLevelsTest : MonoBehaviour
             LogIt.Garth(this, "Returning to LevelEditor.");
 
             // The scene name must match the editor scene in the build settings.
-            LoadingScreen.LoadLevel("LannodexLevelEditor");
+            LoadingScreen.LoadLevel("SmurfsLevelEditor");
 
             yield return null;
             yield return null;

@@ -75,19 +75,25 @@ namespace QuameVio.Tests
         }
 
         [Fact]
-        public void TheSceneTakesAGymLevelOnceBeforeAllElseAndTheEditorsTestFileGoesToATestGameWithItsOwnShotCountAndRowNumbers()
+        public void TheGymPopupListsTheGymLevelsWhoseButtonPlaysOneInTheSceneBeforeAllElseAndTheEditorsTestFileGoesToATestGameWithItsOwnShotCountAndRowNumbers()
         {
             GameResources(SuperAnimation, StubAnimation);
             Launched();
-            var gym = Level(4, "g");
-            gym.startingBubbles[0] = green;
-            BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.isGymLevel, true);
-            BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.gymDataKey, gym);
             BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.isInfinityMode, true);
-            BaseGameInitializer.SetLevelConfiguration(SmurfGameInitializer.isReplayKey, true);
-            GameplayScene();
-            WaitForGame();
-            Assert.Equal(new[] { "g" }, Rows());
+            var popups = QuameVio.Popups.NewPopupService.Instance;
+            var gyms = popups.GetPopup<GymLevelsPopup>("GymLevelsPopup");
+            popups.OpenAndGoToFrontOfQueue(gyms); // as the about screen's gym button opens it
+            var grid = (RectTransform)Get(gyms, "m_gridParent");
+            Assert.True(PlayerLoop.RunUntil(() => grid.childCount > 0, 30), "no gym level listed");
+            var items = grid.Cast<Transform>().ToList();
+            Assert.Equal(new[] { "gym_1", "gym_2" }, items.Select(i => i.GetComponentInChildren<UnityEngine.UI.Text>().text));
+            UnityEngine.Events.UnityAction<Scene, LoadSceneMode> gameplay = (scene, mode) => { if (scene.name == "SmurfsGameplay") GameplayScene(); };
+            SceneManager.sceneLoaded += gameplay;
+            items[1].GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+            SmurfsActualGame game = null;
+            Assert.True(PlayerLoop.RunUntil(() => (game = Object.FindObjectOfType<SmurfsActualGame>()) != null && Get(game, "m_levelData") != null, 300), "no gym level played");
+            SceneManager.sceneLoaded -= gameplay;
+            Assert.Equal((65, 6), (game.levelIndex, ((ILevelData)Get(game, "m_levelData")).rowCount)); // the second gym level, before its info popup
             Assert.False(BaseGameInitializer.GetLevelConfiguration<bool>(BaseGameInitializer.isGymLevel));
             Assert.Null(BaseGameInitializer.GetLevelConfiguration<ILevelData>(BaseGameInitializer.gymDataKey));
 

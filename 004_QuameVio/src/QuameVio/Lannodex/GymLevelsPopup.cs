@@ -72,7 +72,7 @@ namespace QuameVio.Lannodex
                     BaseGameInitializer.SetLevelConfiguration("gymDataKey", gymData);
                     BaseGameInitializer.SetLevelConfiguration("isGymLevel", true);
                     BaseGameInitializer.SetLevelConfiguration("replayLevel", false);
-                    BaseGameInitializer.PlayLevel("LannodexGameplay");
+                    BaseGameInitializer.PlayLevel("SmurfsGameplay");
                     Sony.Analytics.BeginTrackLoadTime(LoadTimeTrackType.MINIMAP_GAME);
 
                 }

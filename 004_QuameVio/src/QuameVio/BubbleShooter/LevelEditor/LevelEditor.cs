@@ -68,7 +68,7 @@ namespace QuameVio.BubbleShooter.LevelEditor
 		private BoardGridDrawer boardGridDrawerPrefab;
 
 		[SerializeField] protected Camera m_backgroundCamera;
-		public string gameplaySceneName = "Gameplay";
+		public string gameplaySceneName = "SmurfsGameplay";
 		public Button saveButton;
 		public Button saveAsButton;
 		public Button loadButton;
