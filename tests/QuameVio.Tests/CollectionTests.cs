@@ -33,13 +33,25 @@ namespace QuameVio.Tests
         static DateTimeOffset? NextCoinSlot(CoinBagController bags) { return bags.GetNextCoinsSpawnTime(); }
 
         [Fact]
-        public void CoinBagsComeOncePerTimeSlotOnTheLocationsCoinNpcsSplitUpToTheBagLimit()
+        public void CoinBagsComeOncePerTimeSlotOnTheLocationsCoinNpcsSplitUpToTheBagLimitAndATapOnOnePaysThemAll()
         {
             var placemat = Placemat();
             var fsm = CollectionFsm("m_placematGrid", placemat);
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            var npcViewPrefab = Wired<PlacematNpcView>("NpcView", "m_smurfDatabase", SmurfDatabase.Instance);
+            var coinPrefab = Wired<CoinBagCoin>("Coin");
+            npcViewPrefab.transform.SetParent(prefabs.transform, false);
+            coinPrefab.transform.SetParent(prefabs.transform, false);
+            Wired<CollectionPanesController>("Panes"); // its badges are counted as an NPC view refreshes
+            var npcViews = new GameObject("NpcViews").transform;
+            SceneObject<PlacematView>("PlacematView", "m_placematViewModel", placemat, "m_placematNpcViewPrefab", npcViewPrefab, "m_npcsParent", npcViews);
             Populate(fsm, Npc("npc_baker", "npc_baker", 0, 0), Npc("npc_painter", "npc_painter", 4, 0), Npc("npc_poet", "npc_poet", 8, 0),
                 Npc("npc_farmer", "npc_farmer", 0, 0, "INVENTORY"), Npc("deco", "deco_mushroom", 12, 0));
-            var bags = SceneObject<CoinBagController>("CoinBags", "m_mivilinDatabase", SmurfDatabase.Instance, "m_placematViewModel", placemat);
+            var bags = SceneObject<CoinBagController>("CoinBags", "m_mivilinDatabase", SmurfDatabase.Instance, "m_placematViewModel", placemat,
+                "m_bagCoinPrefab", coinPrefab.gameObject, "m_coinBagCoinParent", new GameObject("Coins").transform, "m_hudManager", VillageTests.Hud(placemat),
+                "m_inventory", new GameObject("Inventory").AddComponent<SmurfInventory>());
+            PlayerLoop.Frame();
             UpdateRemoteSettings(("MAX_COINS_PER_BAG", new[] { "value", "6" }));
 
             Enter(fsm, new CoinMineAction());
@@ -55,8 +67,19 @@ namespace QuameVio.Tests
             var withBags = Player.placematPositions.npcs.Where(n => n.HasCoinBag).ToList();
             Assert.Equal(new[] { "npc_baker", "npc_painter", "npc_poet" }, withBags.Select(n => n.npcId).OrderBy(n => n));
             Assert.All(withBags, n => Assert.Equal(6, n.CoinsInBag));
-            Assert.All(withBags, n => Assert.NotNull(placemat.GetUniqueNpc(n.uniqueNpcId).RequestSpawnCoinBagAsync));
-            Assert.Null(placemat.GetUniqueNpc("deco").RequestSpawnCoinBagAsync);
+            var shown = npcViews.GetComponentsInChildren<CoinBag>();
+            Assert.Equal(withBags.Select(n => n.uniqueNpcId).OrderBy(n => n), shown.Select(b => b.NpcId).OrderBy(n => n));
+            Assert.All(shown, b => Assert.Equal(b.NpcId, b.GetComponentInParent<PlacematNpcView>().DebugViewModel.UniqueNpcId));
+
+            int coins = Player.GetCoins();
+            var tapped = shown[0].GetComponentInParent<PlacematNpcView>();
+            PlayerLoop.RunUntil(() => false, 60); // the NPC pops in before it takes taps
+            Input.SetTouches(new Touch());
+            tapped.OnPointerDown(new UnityEngine.EventSystems.PointerEventData(null));
+            tapped.OnPointerUp(new UnityEngine.EventSystems.PointerEventData(null));
+            Input.SetTouches();
+            Assert.True(PlayerLoop.RunUntil(() => Player.GetCoins() == coins + 18, 600));
+            Assert.DoesNotContain(Player.placematPositions.npcs, n => n.HasCoinBag);
 
             QuameVio.SecurePlayerPrefs.SetString("NextCoinSpawnKey", DateTimeOffset.Now.AddMinutes(-1).ToString());
             Enter(fsm, new CoinMineAction());

@@ -570,6 +570,12 @@ namespace QuameVio.Lannodex {
                     return;
                 }
 
+                // Collect any potential gifts
+                var coinBag = GetComponentInChildren<CoinBag>();
+                if (coinBag != null && coinBag.coinCount > 0) {
+                    coinBag.CallTapEvent();
+                }
+
                 m_storeButton.gameObject.SetActive(true);
                 m_requestButton.gameObject.SetActive(false);
                 // Starts from zero and pops out to the scale recorded in Awake.
@@ -752,6 +758,7 @@ namespace QuameVio.Lannodex {
                 case "TargetTilePosition":
                 case "TilePosition":
                 case "SetFtueFlag": { break; }
+                case "RequestSpawnCoinBagAsync": { SpawnCoinBag(); break; }
                 default: LogIt.Error(this, "Not Implemented for key " + key); break;
             }
         }
@@ -763,6 +770,17 @@ namespace QuameVio.Lannodex {
 
             var color = ViewModel.BlockedFromDropping ? m_cantPlaceColor : m_originalColor;
             m_animController.SetColor(color);
+        }
+
+        /// <summary>
+        /// Makes the coin bag on this character, as the older CoinMineController makes its bags,
+        /// and hands it to the requester.
+        /// </summary>
+        private void SpawnCoinBag() {
+            CoinBag bag = Instantiate(Resources.Load<CoinBag>("CoinBag"), transform);
+            bag.transform.localPosition = Vector3.zero;
+            bag.transform.localScale = new Vector3(0.75f, 0.75f, 0.75f);
+            ViewModel.RequestSpawnCoinBagAsync(bag);
         }
 
         private void DestroySelf() {
