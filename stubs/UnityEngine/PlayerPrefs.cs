@@ -55,7 +55,7 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue) { return Get(key, defaultValue); }
         public static void SetInt(string key, int value) { Set(key, value); }
         public static void SetFloat(string key, float value) { Set(key, value); }
-        public static void SetString(string key, string value) { Set(key, value); }
+        public static void SetString(string key, string value) { Set(key, value ?? string.Empty); } // the engine keeps a null string as empty
 
         public static bool HasKey(string key)
         {

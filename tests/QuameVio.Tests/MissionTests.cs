@@ -52,7 +52,7 @@ namespace QuameVio.Tests
         }
 
         [Fact]
-        public void AMissionCharacterIsTheLevelsOwnUntilOwnedThenARollOfUnownedChestableOnesKeptForThatLevel()
+        public void AMissionCharacterIsTheLevelsOwnUntilOwnedThenARollOfUnownedChestableOnesKeptForThatLevelOrNoneOnceAllAreOwned()
         {
             Own("HeftySmurf");
             Own("npc_a");
@@ -64,6 +64,8 @@ namespace QuameVio.Tests
 
             Player.highestLevelCompletedIndex = 40;
             Assert.Equal("WinterSmurfette", Missions.GetNpcRewardForMission(29));
+            Own("WinterSmurfette");
+            Assert.Equal(string.Empty, Missions.GetNpcRewardForMission(34)); // no character left to roll
         }
 
         [Fact]
