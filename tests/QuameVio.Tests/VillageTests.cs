@@ -147,12 +147,22 @@ namespace QuameVio.Tests
         }
 
         [Fact]
-        public void TheCharacterCounterCountsTheCoinCharactersOfThePlacematsModelSavesTheCountAndATapOpensTheCharactersPane()
+        public void TheCharacterCounterCountsTheCoinCharactersOfThePlacematsModelSavesTheCountAndATapOpensTheCharactersPaneWithThem()
         {
             Player.unlockedNPCs = new List<string> { "npc_baker", "npc_painter", "deco_well" };
             Player.placematPositions.npcs = new NpcPlacematData[0]; // a record with no placemat yet
-            var panes = Wired<CollectionPanesController>("Panes");
-            Set(panes, "m_collectionHudManager", Hud("m_panesController", panes));
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            var cell = Wired<NpcItemView>("Cell");
+            cell.transform.SetParent(prefabs.transform, false);
+            var characters = Wired<SmurfsPaneView>("Characters", "m_npcItemView", cell, "m_columnCount", 3, "m_cellSize", new Vector2(100, 100), "m_padding", new RectOffset());
+            var cells = Get<ScrollRect>(characters, "scrollRect");
+            cells.content = (RectTransform)new GameObject("Content", typeof(RectTransform)).transform;
+            cells.viewport = (RectTransform)new GameObject("Viewport", typeof(RectTransform)).transform;
+            cells.viewport.sizeDelta = new Vector2(400, 400);
+            cells.viewport.pivot = cells.content.pivot = new Vector2(0, 1); // the grid hangs from the top left
+            var panes = Wired<CollectionPanesController>("Panes", "m_smurfsPaneView", characters);
+            Set(panes, "m_collectionHudManager", Hud("m_panesController", panes, "m_smurfDatabase", SmurfDatabase.Instance));
             var presenter = Wired<PlacematPresenter>("OldPlacemat", "m_smurfDatabase", SmurfDatabase.Instance); // its model made from the unlocked characters
             var count = Wired<Text>("Count");
             var counter = Wired<NpcCounter>("Counter", "m_npcCountText", count, "m_placematPresenter", presenter, "m_collectionPanesController", panes);
@@ -168,6 +178,7 @@ namespace QuameVio.Tests
             PlayerLoop.RunUntil(() => NewPopupService.Instance.activePopup == null, 30);
             counter.OnPointerClick(null);
             Assert.True(panes.IsPaneOpen);
+            Assert.Equal(new[] { "npc_baker", "npc_painter" }, cells.content.GetComponentsInChildren<NpcItemView>().Where(c => c.IsUnlocked).Select(c => c.NpcData.id).OrderBy(id => id));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 // ReSharper disable once CheckNamespace
 
@@ -16,7 +17,7 @@ namespace QuameVio.Windowing
         /// Assigns the field and raises PropertyChanged only when the value actually changed. A
         /// null or empty name logs, leaves the field unchanged and returns false.
         /// </summary>
-        protected bool SetProperty<T>(ref T privateBackingField, T newValue, string propertyName = null)
+        protected bool SetProperty<T>(ref T privateBackingField, T newValue, [CallerMemberName] string propertyName = null)
         {
             if (string.IsNullOrEmpty(propertyName))
             {
