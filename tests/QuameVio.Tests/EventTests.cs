@@ -94,6 +94,26 @@ namespace QuameVio.Tests
             }
         }
 
+        [Fact]
+        public void ASecondLaunchWithTheScheduleDownloadedPicksTheRunningSeasonalEvent()
+        {
+            CdnFolder("SeasonalEventDatabase.json", Encryption.Encrypt("{\"cohorts\":[{\"name\":\"CONTROL\",\"seasonalEvents\":[" + Season("running", -1, 24) + "]}]}"));
+            using (Servers())
+            {
+                StartDownloadManager(); // an earlier run fetched the schedule and saved the player's level
+                RunDownloads();
+                SmurfsSaveService.CreateInstance();
+                SmurfsSaveService.Instance.playerData.highestLevelCompletedIndex = 9;
+                SmurfsSaveService.Instance.Save();
+                PlayerLoop.Quit();
+                PlayerLoop.Reset();
+                ResetStatic(typeof(QuameVio.ServerService.PriorityDownloadManager), "Toc");
+
+                Launch();
+                Assert.Equal("running", SmurfsSaveService.Instance.playerData.activeSeasonalEventId);
+            }
+        }
+
         static string Challenge(string id, double startHours, double endHours)
         {
             return "{\"ID\":\"" + id + "\",\"missionType\":0,\"MinVersion\":\"1.0.0\",\"numberOfPlayersToGetCrown\":100,\"startDateTime\":\"" + s_now.AddHours(startHours).ToString("MM-dd-yyyy HH:mm:ss")

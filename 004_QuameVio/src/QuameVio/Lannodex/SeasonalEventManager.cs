@@ -187,6 +187,8 @@ namespace QuameVio.Lannodex
         /// </summary>
         private  void Start()
         {
+            GameConstants.ConstantsLoadedEvent += InitOnceReady;
+            ServerTime.ServerTimeFetchedEvent += InitOnceReady;
             LoadJsonFileFromCDN();
             if (s_downloadManager.isInitialized)
             {
@@ -231,6 +233,18 @@ namespace QuameVio.Lannodex
                 m_seasonalEventDatabase = ScriptableObject.CreateInstance<SeasonalEventDatabase>();
                 string seasonalEventDatabaseJson = s_downloadManager.GetDownloadedFilePath(jsonFileName);
                 m_seasonalEventDatabase.LoadFromJson(seasonalEventDatabaseJson);
+                InitOnceReady();
+            }
+        }
+
+        /// <summary>
+        /// The pick needs the cohort from the constants and the server time for the event windows,
+        /// so it runs once the database, the constants and the server time are all in.
+        /// </summary>
+        private static void InitOnceReady()
+        {
+            if (GameConstants.ConstantsLoaded && ServerTime.isServerTimeFetched)
+            {
                 Init();
             }
         }
