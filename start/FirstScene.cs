@@ -14,7 +14,7 @@ namespace QuameVio.Start
         /// fields the scene sets (JSON, after a space; an engine object by its Resources path).</summary>
         static readonly string[][] s_objects =
         {
-            new[] { "SDK", "Sony.GarriVan {\"logLevel\":1}", "GameConstants", "Sony.Advertising", "Sony.SonyUtility", "Sony.Deeplinks",
+            new[] { "SDK", "Sony.GarriVan {\"logLevel\":1}", "Sony.GarriVanSettings", "GameConstants", "Sony.Advertising", "Sony.SonyUtility", "Sony.Deeplinks",
                 "Sony.IapVerification", "Sony.IAM", "Sony.LocalNotifications", "Sony.Analytics {\"m_smurfDatabase\":\"NpcDatabase\"}",
                 "Sony.AdService" },
             new[] { "SDK/TapjoyOfferwallManager", "TapjoyOfferwallManager" },

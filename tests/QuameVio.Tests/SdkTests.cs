@@ -82,6 +82,38 @@ namespace QuameVio.Tests
         }
 
         [Fact]
+        public void LogCategoriesHideTheirSourcesUntilTheFourThreeTwoThreeFourTapShowsThemAllAndAnUnlistedSourceIsShownWithAWarning()
+        {
+            var console = Console.Out;
+            var output = new System.IO.StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                FirstScene.Build();
+                PlayerLoop.Frame();
+                GameObject.Find("SDK").GetComponent<GarriVan>().logLevel = GarriVan.GarriVanLevel.LOG; // a scene logging all levels, its categories off
+                Sony.Analytics.Basic_Event("before_the_tap");
+                Assert.DoesNotContain("before_the_tap", output.ToString());
+
+                foreach (int fingers in new[] { 4, 3, 2, 3, 4 })
+                {
+                    Input.SetTouches(new Touch[fingers]);
+                    PlayerLoop.RunUntil(() => false, 20);
+                }
+                Input.SetTouches();
+                CoppaCompliance.SetAge(20);
+                Assert.True(PlayerLoop.RunUntil(() => GameConstants.ConstantsLoaded, 10)); // the SDK start logs the PII client's start from the source "DataCollection"
+                Sony.Analytics.Basic_Event("after_the_tap");
+                Assert.Contains("after_the_tap", output.ToString());
+                Assert.Contains("Unaccounted for type: System.String", output.ToString());
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+        }
+
+        [Fact]
         public void DeeplinkGrantsCoinsAndReadsTheRewardsOfAMessage()
         {
             LoadConstants();

@@ -22,7 +22,7 @@ namespace Sony {
 			Type sourceType = source.GetType();
 
 			//coverage checker
-			if (sourceType != typeof(Advertising) && sourceType != typeof(AdService) && sourceType != typeof(Analytics) && sourceType != typeof(GameConstants) && sourceType != typeof(IapVerification) && sourceType != typeof(IAM) && sourceType != typeof(SwrveMessageListener) && sourceType != typeof(SwrveButtonListener) && sourceType != typeof(SwrvePushNotificationListener) && sourceType != typeof(Deeplinks) && sourceType != typeof(LocalNotifications) && sourceType != typeof(TransactionalNotification) && sourceType != typeof(TransactionalManager)) {
+			if (sourceType != typeof(GarriVanSettings) && sourceType != typeof(Advertising) && sourceType != typeof(AdService) && sourceType != typeof(Analytics) && sourceType != typeof(GameConstants) && sourceType != typeof(IapVerification) && sourceType != typeof(IAM) && sourceType != typeof(SwrveMessageListener) && sourceType != typeof(SwrveButtonListener) && sourceType != typeof(SwrvePushNotificationListener) && sourceType != typeof(Deeplinks) && sourceType != typeof(LocalNotifications) && sourceType != typeof(TransactionalNotification) && sourceType != typeof(TransactionalManager)) {
 				GarriVan.Warning(this, "Unaccounted for type: " + sourceType.ToString());
 			}
 
