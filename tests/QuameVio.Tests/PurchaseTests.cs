@@ -9,13 +9,14 @@ namespace QuameVio.Tests
     public class PurchaseTests : EngineTest
     {
         [Fact]
-        public void StoreStartsBillingWithTheCdnSkusAndAPurchaseFailsUnpaidOrWhenTheReceiptIsRefused()
+        public void StoreStartsBillingWithTheCdnSkusAndAPurchaseFailsUnpaidOrWhenTheReceiptIsRefusedEvenBeforeTheRemoteSettingsLoad()
         {
             UseCdnIdentifier();
             CdnFolder("IAPSKUs.json", Encryption.Encrypt("{\"data\":[{\"sku\":\"coinpack1\"},{\"sku\":\"coinpack2\"}]}"));
             using (Servers())
             {
-                Launch();
+                QuameVio.Start.FirstScene.BuildWhenLoaded();
+                StartProgram(); // no age given yet, so the remote settings wait for it
                 Assert.True(PlayerLoop.RunUntil(() => PurchaseService.Instance.PurchaseEnabled(), 20), "billing did not start");
                 Assert.Equal(new[] { "coinpack1", "coinpack2" }, StoreItemManager.GetIAPSkus());
                 Assert.True(PurchaseService.Instance.HasProductDataFor("coinpack2"));
@@ -28,6 +29,7 @@ namespace QuameVio.Tests
                 PurchaseService.Instance.PurchaseProduct("coinpack9", done);
                 Assert.Equal(new[] { "coinpack2:False:False", "coinpack1:False:False", "coinpack9:False:False" }, results);
 
+                Assert.False(GameConstants.ConstantsLoaded);
                 UnityPurchasing.PurchasesPay = true;
                 results.Clear();
                 int coins = SmurfInventoryCoins();

@@ -53,7 +53,7 @@ namespace Sony
 			// If IAP VERIFICATION is turned off in playfab
 			// it'll return true and not go through the calls
 
-			if (GameConstants.GetInt("IAP_VERIFICATION_ENABLED") == 0)
+			if (GameConstants.TryGetInt("IAP_VERIFICATION_ENABLED", out int verificationEnabled) && verificationEnabled == 0)
 			{
 				// Let's inform us on analytics that this game IAP verification
 				// is disabled.
