@@ -9,7 +9,7 @@ namespace QuameVio.Tests
     public class PurchaseTests : EngineTest
     {
         [Fact]
-        public void StoreStartsBillingWithTheCdnSkusAndAPurchaseFailsUnpaidOrWhenTheReceiptIsRefusedEvenBeforeTheRemoteSettingsLoad()
+        public void StoreStartsBillingWithTheCdnSkusAndAPurchaseFailsUnpaidKeepingNoDeeplinkRewardOrWhenTheReceiptIsRefusedEvenBeforeTheRemoteSettingsLoad()
         {
             UseCdnIdentifier();
             CdnFolder("IAPSKUs.json", Encryption.Encrypt("{\"data\":[{\"sku\":\"coinpack1\"},{\"sku\":\"coinpack2\"}]}"));
@@ -28,6 +28,9 @@ namespace QuameVio.Tests
                 Assert.True(PlayerLoop.RunUntil(() => results.Count == 2, 10));
                 PurchaseService.Instance.PurchaseProduct("coinpack9", done);
                 Assert.Equal(new[] { "coinpack2:False:False", "coinpack1:False:False", "coinpack9:False:False" }, results);
+                Sony.Deeplinks.Process("iap-coinpack2-777"); // a message's purchase of 777 coins, failed: its reward is not kept for a later purchase
+                PlayerLoop.RunUntil(() => false, 10);
+                Assert.DoesNotContain(Sony.Analytics.GetRewardDataForIAP(string.Format(QuameVio.Lannodex.CoinStorePopupV2.SKU_FORMAT, "coinpack2")).boosters, b => b.quantity == 777);
 
                 Assert.False(GameConstants.ConstantsLoaded);
                 UnityPurchasing.PurchasesPay = true;

@@ -599,6 +599,7 @@ namespace Sony
 				}
 
 				Analytics.Store_Event (StoreEffectorEnum.FAIL, skuOrProductId, currentIapCoinReward, currentDeeplinkOrigin);
+				ClearRewardAmount (sku);
 
 				Scene currentScene = SceneManager.GetActiveScene();
 				if (currentScene.name == "Collection" && colHud != null)
@@ -621,28 +622,7 @@ namespace Sony
 
 		public static void ClearRewardAmount(string productId)
 		{
-			try
-			{
-				string rewardAmountJson = PlayerPrefs.GetString(PlayerPrefsRewardKey, null);
-				Dictionary<string, int> productToReward = new Dictionary<string, int>();
-				if (!string.IsNullOrEmpty(rewardAmountJson))
-				{
-					rewardAmountJson = Encryption.Decrypt(rewardAmountJson);
-					productToReward = JsonConvert.DeserializeObject<Dictionary<string, int>>(rewardAmountJson);
-				}
-
-				if (productToReward.ContainsKey(productId))
-				{
-					productToReward.Remove (productId);
-					rewardAmountJson = JsonConvert.SerializeObject(productToReward);
-					rewardAmountJson = Encryption.Encrypt(rewardAmountJson);
-					PlayerPrefs.SetString (PlayerPrefsRewardKey, rewardAmountJson);
-				}
-			}
-			catch(System.Exception e)
-			{
-				GarriVan.Error(instance, "SaveRewardAmount got " +  e + ": " + e.Message);
-			}
+			PlayerPrefs.DeleteKey(PlayerPrefsRewardKey + "_" + productId);
 		}
 
 		private static void SaveRewardAmount(string productId, int rewardAmount)
