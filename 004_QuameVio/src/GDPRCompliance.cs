@@ -39,6 +39,9 @@ public static class GDPRCompliance
 		try
 		{
 			UserCountry = RegionInfo.CurrentRegion.TwoLetterISORegionName.ToUpperInvariant();
+			// The invariant region (no region set) is unknown, as LocaleGetter treats it.
+			if (UserCountry == "IV")
+				UserCountry = string.Empty;
 		}
 		catch (ArgumentException)
 		{

@@ -61,13 +61,20 @@ namespace QuameVio.Tests
         [Fact]
         public void SdkStartWaitsForTheAgeGateThenStartsAnalyticsWithTheHashedIdOfAFreshInstallOrTheDeviceIdOfAnUpdate()
         {
+            SetRegion(""); // a device without a region
+            var console = Console.Out;
+            var output = new System.IO.StringWriter();
+            Console.SetOut(output);
             FirstScene.Build();
             PlayerLoop.RunUntil(() => false, 10);
             Assert.False(GameConstants.ConstantsLoaded);
             Assert.Null(SwrveComponent.Instance.SDK.UserId);
 
             CoppaCompliance.SetAge(10);
-            Assert.True(PlayerLoop.RunUntil(() => GameConstants.ConstantsLoaded, 10));
+            bool started = PlayerLoop.RunUntil(() => GameConstants.ConstantsLoaded, 10);
+            Console.SetOut(console);
+            Assert.True(started);
+            Assert.DoesNotContain("\"country\"", output.ToString()); // the PII payloads (logged before they are encrypted) name no country
             Assert.Equal(QuameVio.Lannodex.SmurfsSaveService.GetHashedDeviceId(), SwrveComponent.Instance.SDK.UserId);
             Assert.Equal(2, PlayerPrefs.GetString("SELRONEX_PII_EVENT_STORE").Split("|?", System.StringSplitOptions.RemoveEmptyEntries).Length); // session start, age
 
