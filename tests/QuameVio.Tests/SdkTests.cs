@@ -61,13 +61,20 @@ namespace QuameVio.Tests
         [Fact]
         public void SdkStartWaitsForTheAgeGateThenStartsAnalyticsWithTheHashedIdOfAFreshInstallOrTheDeviceIdOfAnUpdate()
         {
+            SetRegion(""); // a device without a region
+            var console = Console.Out;
+            var output = new System.IO.StringWriter();
+            Console.SetOut(output);
             FirstScene.Build();
             PlayerLoop.RunUntil(() => false, 10);
             Assert.False(GameConstants.ConstantsLoaded);
             Assert.Null(SwrveComponent.Instance.SDK.UserId);
 
             CoppaCompliance.SetAge(10);
-            Assert.True(PlayerLoop.RunUntil(() => GameConstants.ConstantsLoaded, 10));
+            bool started = PlayerLoop.RunUntil(() => GameConstants.ConstantsLoaded, 10);
+            Console.SetOut(console);
+            Assert.True(started);
+            Assert.DoesNotContain("\"country\"", output.ToString()); // the PII payloads (logged before they are encrypted) name no country
             Assert.Equal(QuameVio.Lannodex.SmurfsSaveService.GetHashedDeviceId(), SwrveComponent.Instance.SDK.UserId);
             Assert.Equal(2, PlayerPrefs.GetString("SELRONEX_PII_EVENT_STORE").Split("|?", System.StringSplitOptions.RemoveEmptyEntries).Length); // session start, age
 
@@ -79,6 +86,38 @@ namespace QuameVio.Tests
             FirstScene.Build();
             Assert.True(PlayerLoop.RunUntil(() => SwrveComponent.Instance.SDK.UserId != null, 10));
             Assert.Equal(SystemInfo.deviceUniqueIdentifier, SwrveComponent.Instance.SDK.UserId);
+        }
+
+        [Fact]
+        public void LogCategoriesHideTheirSourcesUntilTheFourThreeTwoThreeFourTapShowsThemAllAndAnUnlistedSourceIsShownWithAWarning()
+        {
+            var console = Console.Out;
+            var output = new System.IO.StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                FirstScene.Build();
+                PlayerLoop.Frame();
+                GameObject.Find("SDK").GetComponent<GarriVan>().logLevel = GarriVan.GarriVanLevel.LOG; // a scene logging all levels, its categories off
+                Sony.Analytics.Basic_Event("before_the_tap");
+                Assert.DoesNotContain("before_the_tap", output.ToString());
+
+                foreach (int fingers in new[] { 4, 3, 2, 3, 4 })
+                {
+                    Input.SetTouches(new Touch[fingers]);
+                    PlayerLoop.RunUntil(() => false, 20);
+                }
+                Input.SetTouches();
+                CoppaCompliance.SetAge(20);
+                Assert.True(PlayerLoop.RunUntil(() => GameConstants.ConstantsLoaded, 10)); // the SDK start logs the PII client's start from the source "DataCollection"
+                Sony.Analytics.Basic_Event("after_the_tap");
+                Assert.Contains("after_the_tap", output.ToString());
+                Assert.Contains("Unaccounted for type: System.String", output.ToString());
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
         }
 
         [Fact]
