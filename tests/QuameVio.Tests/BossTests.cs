@@ -18,7 +18,7 @@ namespace QuameVio.Tests
         BossBubbleShooter PlayBoss(SmurfsLevelData level)
         {
             level.GameMode = "BossOnly";
-            GameResources("LannodexLevelData/level_10.txt",
+            ResourcesFolder("LannodexLevelData/level_10.txt",
                 SerializationHelpers.SerializeToContent<SmurfsLevelData, JsonNetSerializer>(level));
             Launched();
             var freezeArt = Prefab("FreezeArt", typeof(FreezeBallArtPoolable));

@@ -31,7 +31,7 @@ namespace QuameVio.Tests
         [Fact]
         public void TheIntroCutsceneStartsTheFirstMissionOnTheTransientLevelWhichOpensNoPopupAndCostsNoHeart()
         {
-            GameResources("LannodexLevelData/level_0.txt", Json(OneShotLevel()));
+            ResourcesFolder("LannodexLevelData/level_0.txt", Json(OneShotLevel()));
             Launched();
             SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "SmurfsGameplay") GameplayScene(); };
 
@@ -49,7 +49,7 @@ namespace QuameVio.Tests
         [Fact]
         public void LeavingALevelCostsAHeartGivenBackOnReturnAndAWinSavesTheProgressBerriesAndScoreAndReportsTheLevel()
         {
-            GameResources("LannodexLevelData/level_10.txt", Json(OneShotLevel()));
+            ResourcesFolder("LannodexLevelData/level_10.txt", Json(OneShotLevel()));
             Launched();
             Player.highestLevelCompletedIndex = 12;
             int berries = Player.GetSmurfBerries();
@@ -77,7 +77,7 @@ namespace QuameVio.Tests
         [Fact]
         public void TheGymPopupListsTheGymLevelsWhoseButtonPlaysOneInTheSceneBeforeAllElseAndTheEditorsTestFileGoesToATestGameWithItsOwnShotCountAndRowNumbers()
         {
-            GameResources();
+            ResourcesFolder();
             Launched();
             BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.isInfinityMode, true);
             var popups = QuameVio.Popups.NewPopupService.Instance;
@@ -116,7 +116,7 @@ namespace QuameVio.Tests
         [Fact]
         public void ChosenPreLevelBoostersAreTakenFromTheInventoryAndPlayedBeforeTheFirstShotAfterTheStreaksRewardsFromItsStepDown()
         {
-            GameResources("LannodexLevelData/level_10.txt", Json(Level(5, "rrrrrrrrrrr", "bbbbbbbbbb")));
+            ResourcesFolder("LannodexLevelData/level_10.txt", Json(Level(5, "rrrrrrrrrrr", "bbbbbbbbbb")));
             UseCdnIdentifier();
             CdnFolder("StreakEventsDatabase.json", Encryption.Encrypt("[{\"cohort\":\"CONTROL\",\"events\":[{\"id\":\"on\",\"minVersion\":\"1.0.0\",\"requiredLevel\":1,"
                 + "\"startDate\":\"" + System.DateTime.UtcNow.AddHours(-1).ToString("o") + "\",\"hourDuration\":48,\"streakLoseType\":1,"
@@ -153,7 +153,7 @@ namespace QuameVio.Tests
         {
             var level = Level(1, "rr");
             for (int i = 0; i < 4; i++) level.startingBubbles[i] = yellow;
-            GameResources("LannodexLevelData/level_10.txt", Json(level));
+            ResourcesFolder("LannodexLevelData/level_10.txt", Json(level));
             Launched();
             UpdateRemoteSettings(("SECOND_CHANCE_BUBBLES_GIVEN", new[] { "value", "1" }));
             Boosters.boosters = new[] { new BoosterData { boosterType = BoosterType.RainbowBubble, levelNumberCompletedToUnlock = 5 } };

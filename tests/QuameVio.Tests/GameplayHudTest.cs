@@ -45,7 +45,7 @@ namespace QuameVio.Tests
         /// scene with its HUD, from its level info popup unless it is a replay.</summary>
         protected SmurfsActualGame PlayWithHud(SmurfsLevelData level, bool replay = true, int levelIndex = 9)
         {
-            GameResources(level == null ? new string[0] : new[] { "LannodexLevelData/level_10.txt", Json(level) });
+            ResourcesFolder(level == null ? new string[0] : new[] { "LannodexLevelData/level_10.txt", Json(level) });
             Launched();
             Assert.True(PlayerLoop.RunUntil(() => PurchaseService.Instance.PurchaseEnabled(), 20), "billing did not start");
             var icons = ScriptableObject.CreateInstance<IconDatabase>();

@@ -342,19 +342,6 @@ namespace QuameVio.Tests
             return Land(NewBubble(color), col, row);
         }
 
-        /// <summary>The shipped Resources with these files added (path under Resources, then content).</summary>
-        protected void GameResources(params string[] pathThenContent)
-        {
-            string from = System.IO.Path.Combine(AppContext.BaseDirectory, "Assets"), to = System.IO.Path.Combine(DataPath, "Assets");
-            foreach (var file in System.IO.Directory.GetFiles(from, "*", System.IO.SearchOption.AllDirectories))
-            {
-                string target = System.IO.Path.Combine(to, System.IO.Path.GetRelativePath(from, file));
-                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(target));
-                System.IO.File.Copy(file, target);
-            }
-            ResourcesFolder(pathThenContent);
-        }
-
         /// <summary>Waits for the shooter to take a shot, aims at the world point with a finger and lets go, as a
         /// player shoots.</summary>
         protected void Shoot(Vector2 target)

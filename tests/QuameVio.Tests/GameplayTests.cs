@@ -61,7 +61,7 @@ namespace QuameVio.Tests
         [Fact]
         public void TurnsGoOnUntilTheBoardIsClearOrTheShotsRunOutAndASecondChanceGivesTheConfiguredShots()
         {
-            GameResources();
+            ResourcesFolder();
             Launched();
             var level = Level(1, "rr");
             level.startingBubbles[0] = red;
@@ -220,7 +220,7 @@ namespace QuameVio.Tests
         [Fact]
         public void PopsAndDropsOfSingleColoursCountForTheQuestsAtTheLevelsEndTenInATurnLaunchFireworksAndObstaclesLeftDoNotHoldTheWin()
         {
-            GameResources();
+            ResourcesFolder();
             Launched();
             var quests = new System.Collections.Generic.List<(EQuestCategory, int)>();
             QuestEventBus.EventPublished += (id, amount, param) => quests.Add(((EQuestCategory)id, amount));

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Reflection;
 using HutongGames.PlayMaker;
 using QuameVio.Lannodex;
@@ -11,20 +10,6 @@ namespace QuameVio.Tests
     /// before they wake, and the "Collection" FSM whose states run the collection actions.</summary>
     public abstract class MetaTest : EngineTest
     {
-        /// <summary>The game's Resources with these files (path under Resources with its extension, then content) added
-        /// or replaced, in an Assets folder of the test's own.</summary>
-        protected void GameResources(params string[] pathThenContent)
-        {
-            string shipped = Path.Combine(AppContext.BaseDirectory, "Assets");
-            foreach (var file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
-            {
-                string copy = Path.Combine(DataPath, "Assets", Path.GetRelativePath(shipped, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                File.Copy(file, copy);
-            }
-            ResourcesFolder(pathThenContent);
-        }
-
         /// <summary>The program started (ServiceInitializer's services and the other launch methods) with the remote
         /// settings of the first scene's SDK object loaded.</summary>
         protected static void StartGame()

@@ -20,7 +20,7 @@ namespace QuameVio.Tests
 
         public MissionTests()
         {
-            GameResources(
+            ResourcesFolder(
                 "NpcDatabase.json", "{\"smurfDataCollection\":[" + string.Join(",", Smurf("HeftySmurf"), Smurf("npc_a"), Smurf("npc_b"), Smurf("WinterSmurfette"), Smurf("npc_c", false))
                     + "],\"decorationDataCollection\":[]}",
                 "MissionDatabase.json", "{\"m_missionInfos\":[{\"missionId\":\"m1\",\"missionGiverSmurfId\":\"PapaSmurf\",\"unlocksSmurfId\":\"npc_a\",\"itemGoals\":["

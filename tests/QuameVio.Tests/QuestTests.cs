@@ -24,7 +24,7 @@ namespace QuameVio.Tests
         {
             ResetStatic(typeof(QuestManager), "s_isInitialized");
             ResetStatic(typeof(QuestManager), "s_activeQuests");
-            GameResources("QuestDatabase.json", "{\"m_cohorts\":[{\"cohort\":\"CONTROL\",\"quests\":[" + string.Join(",", Quest("levels", QuestType.beatLevel, 2),
+            ResourcesFolder("QuestDatabase.json", "{\"m_cohorts\":[{\"cohort\":\"CONTROL\",\"quests\":[" + string.Join(",", Quest("levels", QuestType.beatLevel, 2),
                 Quest("rainbow", QuestType.useRainbowBubble, 1), Quest("well", QuestType.placeDecoration, 1, decoration: "deco_well"),
                 Quest("levels5", QuestType.beatLevel, 5), Quest("ads", QuestType.watchAd, 1, level: 50)) + "]},"
                 + "{\"cohort\":\"B\",\"quests\":[" + Quest("pop", QuestType.popAnyBubble, 100) + "]}]}");

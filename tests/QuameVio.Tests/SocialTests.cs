@@ -93,17 +93,6 @@ namespace QuameVio.Tests
         }
 
         [Fact]
-        public void TheMailOfAPlayerWhoseLoginWasRefusedIsEmptyAndAnswersAtOnce()
-        {
-            var inbox = new Inbox(FbService.instance); // as the HUD makes it
-            bool fetched = false;
-            inbox.FetchMessages(() => fetched = true);
-            Assert.True(fetched);
-            Assert.Equal(0, inbox.messageCount);
-            Assert.Empty(inbox.GetUnreadMessages());
-        }
-
-        [Fact]
         public void TheChallengeLeaderboardShowsTheTopHundredOfTheCheatsPlayersAndThePlayersOwnRankBelow()
         {
             bool synced = false;

@@ -10,7 +10,7 @@ namespace QuameVio.Tests
         [Fact]
         public void AQuotedTextKeepsItsCommasQuotesAndLineBreaksAndTheNextRowsStillLoad()
         {
-            GameResources("Localization.csv", "KEY,English,French\r\nNumerical,en-US,fr-FR\r\n"
+            ResourcesFolder("Localization.csv", "KEY,English,French\r\nNumerical,en-US,fr-FR\r\n"
                 + "Greeting,\"Say \"\"hi\"\", friend\nnow\",\"Salut, ami\"\r\nPlay,Play,Jouer\r\n");
             StartProgram();
             Localization.SetLanguage(Localization.Language.English);

@@ -9,7 +9,7 @@ using Xunit;
 namespace QuameVio.Tests
 {
     /// <summary>Services and components that show things: their state, since nothing is drawn.</summary>
-    public class ViewTests : EngineTest
+    public class ViewTests : MetaTest
     {
         [Fact]
         public void PopupServiceBuildsEachPopupOnceOpensItInFrontAndClosesOrDestroysTheOthers()
@@ -64,26 +64,15 @@ namespace QuameVio.Tests
             Assert.False(tip);
         }
 
-        /// <summary>An object as a scene holds it: components added while inactive, their fields set, then woken.</summary>
-        static GameObject SceneObject(string name, params (Type type, string fields)[] components)
-        {
-            var go = new GameObject(name);
-            go.SetActive(false);
-            foreach (var (type, fields) in components)
-                JsonUtility.FromJsonOverwrite(fields ?? "{}", go.AddComponent(type));
-            go.SetActive(true);
-            return go;
-        }
-
         [Fact]
         public void ScreenFittingTakesTheTallLayoutFromAHeightOfOnePointEightWidths()
         {
             foreach (var (screen, tall) in new[] { ("1080x1920", false), ("1000x1800", true) })
             {
                 Environment.SetEnvironmentVariable("UNITY_SCREEN", screen);
-                var hud = SceneObject("Hud", (typeof(PositionByModel), "{\"m_originalLocalPosition\":{\"x\":1},\"m_newLocalPosition\":{\"x\":2}}"));
-                var camera = SceneObject("Camera", (typeof(Camera), null),
-                    (typeof(CameraViewportByModel), "{\"m_newViewPort\":{\"x\":0,\"y\":0.05,\"width\":1,\"height\":0.9}}")).GetComponent<Camera>();
+                var hud = SceneObject<PositionByModel>("Hud", "m_originalLocalPosition", Vector3.right, "m_newLocalPosition", 2f * Vector3.right);
+                var camera = new GameObject("Camera").AddComponent<Camera>();
+                Set(camera.gameObject.AddComponent<CameraViewportByModel>(), "m_newViewPort", new Rect(0f, 0.05f, 1f, 0.9f));
                 PlayerLoop.Frame();
 
                 Assert.Equal(tall ? 2f : 1f, hud.transform.localPosition.x);
@@ -102,7 +91,7 @@ namespace QuameVio.Tests
                 foreach (var country in new[] { "en-GB", "fr-FR", "nl-NL", "en-US" })
                 {
                     SetRegion(country);
-                    var terms = SceneObject("Terms", (typeof(UnityEngine.UI.Button), null), (typeof(TermsOfUseButton), null));
+                    var terms = SceneObject<TermsOfUseButton>("Terms");
                     var privacy = new GameObject("Privacy");
                     privacy.SetActive(false);
                     privacy.AddComponent<UnityEngine.UI.Button>();
@@ -125,15 +114,15 @@ namespace QuameVio.Tests
         [Fact]
         public void BuildGatesRemoveTheirObjectAndTheLevelEditorGateOnlyInTheLevelEditor()
         {
-            var cheats = SceneObject("Cheats", (typeof(DestroyIfNotCheatBuild), null));
-            var editorOnly = SceneObject("NotInEditor", (typeof(DestroyIfLevelEditor), null));
+            var cheats = SceneObject<DestroyIfNotCheatBuild>("Cheats");
+            var editorOnly = SceneObject<DestroyIfLevelEditor>("NotInEditor");
             PlayerLoop.Frame();
             Assert.False(cheats);
             Assert.True(editorOnly);
 
             UnityEngine.SceneManagement.SceneManager.LoadScene("LevelEditor");
             PlayerLoop.Frame();
-            editorOnly = SceneObject("NotInEditor", (typeof(DestroyIfLevelEditor), null));
+            editorOnly = SceneObject<DestroyIfLevelEditor>("NotInEditor");
             PlayerLoop.Frame();
             Assert.False(editorOnly);
         }
