@@ -207,6 +207,8 @@ public class AudioManager : MonoBehaviour
     }
 }
 
-// Three callers also import this namespace; AudioManager stands in the global one, where they and all
-// its other callers find it.
+// Some callers also import one of these namespaces; AudioManager stands in the global one, where they and
+// all its other callers find it.
 namespace QuameVio.Frameworks.Audio { }
+namespace QuameVio.Frameworks.AudioSystem { }
+namespace QuameVio.Frameworks.QuameVioSound { }

@@ -1,4 +1,5 @@
 using QuameVio.Lannodex;
+using QuameVio.Frameworks.AudioSystem;
 using QuameVio.Frameworks.Localization;
 using UnityEngine;
 using UnityEngine.Events;

@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using QuameVio.BubbleShooter;
 using QuameVio.Frameworks.Localization;
+using QuameVio.Frameworks.QuameVioSound;
 
 namespace QuameVio.Lannodex
 {
