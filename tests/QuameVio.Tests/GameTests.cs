@@ -75,14 +75,19 @@ namespace QuameVio.Tests
         }
 
         [Fact]
-        public void TheGymPopupListsTheGymLevelsWhoseButtonPlaysOneInTheSceneBeforeAllElseAndTheEditorsTestFileGoesToATestGameWithItsOwnShotCountAndRowNumbers()
+        public void TheAboutScreensGymButtonListsTheGymLevelsWhoseButtonPlaysOneInTheSceneBeforeAllElseAndTheEditorsTestFileGoesToATestGameWithItsOwnShotCountAndRowNumbersWhoseWinGoesToTheWorldMap()
         {
             ResourcesFolder();
             Launched();
             BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.isInfinityMode, true);
             var popups = QuameVio.Popups.NewPopupService.Instance;
             var gyms = popups.GetPopup<GymLevelsPopup>("GymLevelsPopup");
-            popups.OpenAndGoToFrontOfQueue(gyms); // as the about screen's gym button opens it
+            var about = popups.GetPopup<AboutPopup>("AboutPopup");
+            VillageTests.Hud(MetaTest.Placemat()).OpenSettingsPopup();
+            PlayerLoop.RunUntil(() => false, 5);
+            popups.GetPopup<SmurfSettingsPopup>("SettingsPopup").DispatchAboutButtonClicked();
+            Assert.True(PlayerLoop.RunUntil(() => about.isOn, 30));
+            about.DispatchGymLevelsClicked();
             var grid = (RectTransform)Get(gyms, "m_gridParent");
             Assert.True(PlayerLoop.RunUntil(() => grid.childCount > 0, 30), "no gym level listed");
             var items = grid.Cast<Transform>().ToList();
@@ -98,7 +103,9 @@ namespace QuameVio.Tests
             Assert.Null(BaseGameInitializer.GetLevelConfiguration<ILevelData>(BaseGameInitializer.gymDataKey));
 
             string file = System.IO.Path.Combine(DataPath, "edited.txt");
-            System.IO.File.WriteAllText(file, Encryption.Encrypt(Json(Level(7, "ry", ".b", "p"))));
+            var edited = Level(7, "rr", "r", "r");
+            edited.startingBubbles[0] = red;
+            System.IO.File.WriteAllText(file, Encryption.Encrypt(Json(edited)));
             BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.isTestingKey, true);
             BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.levelAbsoluteFilepathKey, file);
             SceneManager.LoadScene("SmurfsGameplay");
@@ -108,9 +115,15 @@ namespace QuameVio.Tests
             var test = Object.FindObjectOfType<SmurfsTestGame>();
             Assert.NotNull(test);
             Shooter = Object.FindObjectOfType<SmurfsBubbleShooter>();
-            Assert.Equal(new[] { "ry", ".b", "p" }, Rows());
+            Assert.Equal(new[] { "rr", "r", "r" }, Rows());
             Assert.Equal(7, Queue.bubbleCount);
             Assert.Equal(new[] { "3", "2", "1" }, Board.bubbleContainer.GetComponentsInChildren<UnityEngine.UI.Text>().Select(t => t.text));
+
+            Shoot(CellPosition(1, 0));
+            var win = popups.GetPopup<WinProgressPopup>("WinProgressPopup");
+            Assert.True(PlayerLoop.RunUntil(() => win.isOn && !win.isTransitioningIn, 600), "no win popup");
+            win.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.True(PlayerLoop.RunUntil(() => SceneManager.GetActiveScene().name == "WorldMap", 60));
         }
 
         [Fact]

@@ -112,7 +112,7 @@ namespace QuameVio.Tests
         protected static SmurfsPlayerData Player { get { return SmurfsSaveService.Instance.playerData; } }
 
         /// <summary>The placemat of the Collection scene (with its scroll view and NPC parent), the main camera beside it.</summary>
-        protected static PlacematViewModel Placemat()
+        internal static PlacematViewModel Placemat()
         {
             MainCamera();
             return SceneObject<PlacematViewModel>("Placemat", "m_scrollRect", SceneObject<UnityEngine.UI.ScrollRect>("Scroll"), "m_npcParentTransform",

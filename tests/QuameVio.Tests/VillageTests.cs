@@ -178,7 +178,7 @@ namespace QuameVio.Tests
         }
 
         [Fact]
-        public void TheAboutScreenFromTheSettingsShowsTheAdsGraceLeftTogglesTheGridAndReloadsTheCollection()
+        public void TheAboutScreenFromTheSettingsShowsTheAdsGraceLeftTogglesTheGridSwapsToTheABCheatScreenAndBackAndReloadsTheCollection()
         {
             var hud = Hud();
             var about = NewPopupService.Instance.GetPopup<AboutPopup>("AboutPopup");
@@ -206,14 +206,15 @@ namespace QuameVio.Tests
             Assert.True(PlayerLoop.RunUntil(() => about.isOn, 30));
             Assert.Equal("Ads Should Be Shown", Get<Text>(about, "m_adsGracePeriod").text);
 
+            var cheat = NewPopupService.Instance.GetPopup<ABTestingCheatPopup>("ABTestingCheatPopup");
+            about.DispatchABTestingClicked();
+            Assert.True(PlayerLoop.RunUntil(() => cheat.isOn && !cheat.isTransitioningIn && !about.gameObjectActive, 30));
+            cheat.DispatchCloseEvent();
+            Assert.True(PlayerLoop.RunUntil(() => about.isOn && !cheat.gameObjectActive, 30));
+
             Get<Button>(about, "m_resetCollectionSceneButton").onClick.Invoke();
             Assert.True(PlayerLoop.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Collection", 30));
             Assert.False(about.isOn);
-
-            // Nothing in the code raises the About screen's A/B cheat event, so its popup is opened here as the HUD opens it.
-            var cheat = NewPopupService.Instance.GetPopup<ABTestingCheatPopup>("ABTestingCheatPopup");
-            NewPopupService.Instance.OpenAndCloseOthers(cheat);
-            Assert.True(PlayerLoop.RunUntil(() => cheat.gameObjectActive && !cheat.isTransitioningIn, 10));
         }
 
         [Fact]

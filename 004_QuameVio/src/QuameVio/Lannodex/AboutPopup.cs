@@ -127,11 +127,18 @@ namespace QuameVio.Lannodex
 
         public void DispatchABTestingClicked()
         {
-            
+            if (ABTestingCheatClickedEvent != null)
+            {
+                ABTestingCheatClickedEvent();
+            }
         }
 
         public void DispatchGymLevelsClicked()
         {
+            if (GymLevelsClickedEvent != null)
+            {
+                GymLevelsClickedEvent();
+            }
         }
 
         /// <summary>

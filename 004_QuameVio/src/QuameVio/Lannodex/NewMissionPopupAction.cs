@@ -64,12 +64,12 @@ namespace QuameVio.Lannodex
 
 		void OpenFacebookConnectPopup()
 		{
-			var popup = popupService.GetPopup<ClosePopup>("FacebookConnectPopup");
+			var popup = popupService.GetPopup<ConfirmCancelPopup>("FacebookConnectPopup");
 
 			if (popup != null)
 			{
-				popup.CloseEvent -= HandleCloseFacebookConnectPopup;
-				popup.CloseEvent += HandleCloseFacebookConnectPopup;
+				popup.CancelEvent -= HandleCloseFacebookConnectPopup;
+				popup.CancelEvent += HandleCloseFacebookConnectPopup;
 
 				popupService.OpenAndCloseOthers(popup);
 			}
@@ -77,11 +77,11 @@ namespace QuameVio.Lannodex
 
 		private void HandleCloseFacebookConnectPopup()
 		{
-			var popup = popupService.GetPopup<ClosePopup>("FacebookConnectPopup");
+			var popup = popupService.GetPopup<ConfirmCancelPopup>("FacebookConnectPopup");
 
 			if (popup != null)
 			{
-				popup.CloseEvent -= HandleCloseFacebookConnectPopup;
+				popup.CancelEvent -= HandleCloseFacebookConnectPopup;
 
 				popupService.ClosePopup(popup);
 			}
