@@ -82,12 +82,7 @@ namespace QuameVio.Tests
             BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.isInfinityMode, true);
             var popups = QuameVio.Popups.NewPopupService.Instance;
             var gyms = popups.GetPopup<GymLevelsPopup>("GymLevelsPopup");
-            var about = popups.GetPopup<AboutPopup>("AboutPopup");
-            VillageTests.Hud(MetaTest.Placemat()).OpenSettingsPopup();
-            PlayerLoop.RunUntil(() => false, 5);
-            popups.GetPopup<SmurfSettingsPopup>("SettingsPopup").DispatchAboutButtonClicked();
-            Assert.True(PlayerLoop.RunUntil(() => about.isOn, 30));
-            about.DispatchGymLevelsClicked();
+            VillageTests.OpenAboutFromSettings(VillageTests.Hud(MetaTest.Placemat())).DispatchGymLevelsClicked();
             var grid = (RectTransform)Get(gyms, "m_gridParent");
             Assert.True(PlayerLoop.RunUntil(() => grid.childCount > 0, 30), "no gym level listed");
             var items = grid.Cast<Transform>().ToList();

@@ -177,20 +177,28 @@ namespace QuameVio.Tests
             Assert.Equal(new[] { "npc_baker", "npc_painter" }, cells.content.GetComponentsInChildren<NpcItemView>().Where(c => c.IsUnlocked).Select(c => c.NpcData.id).OrderBy(id => id));
         }
 
+        /// <summary>Settings, then its About button, as a player opens the about screen; returns it once it is on.</summary>
+        internal static AboutPopup OpenAboutFromSettings(CollectionHudManager hud)
+        {
+            var about = NewPopupService.Instance.GetPopup<AboutPopup>("AboutPopup");
+            var settings = NewPopupService.Instance.GetPopup<SmurfSettingsPopup>("SettingsPopup");
+            hud.OpenSettingsPopup();
+            PlayerLoop.RunUntil(() => false, 5);
+            settings.DispatchAboutButtonClicked();
+            Assert.True(PlayerLoop.RunUntil(() => about.isOn && !settings.isOn, 30));
+            return about;
+        }
+
         [Fact]
         public void TheAboutScreenFromTheSettingsShowsTheAdsGraceLeftTogglesTheGridSwapsToTheABCheatScreenAndBackAndReloadsTheCollection()
         {
             var hud = Hud();
             var about = NewPopupService.Instance.GetPopup<AboutPopup>("AboutPopup");
-            var settings = NewPopupService.Instance.GetPopup<SmurfSettingsPopup>("SettingsPopup");
             var grid = Get<Button>(about, "m_collectionGridButton");
             var label = grid.GetComponentInChildren<Text>(true);
             Player.interstitialGracePeriodEndDate = System.DateTime.UtcNow.AddSeconds(93810.5);
 
-            hud.OpenSettingsPopup();
-            PlayerLoop.RunUntil(() => false, 5);
-            settings.DispatchAboutButtonClicked();
-            Assert.True(PlayerLoop.RunUntil(() => about.isOn && !settings.isOn, 30));
+            OpenAboutFromSettings(hud);
             Assert.Matches(@"^1d02h03m(29|30)s$", Get<Text>(about, "m_adsGracePeriod").text);
             grid.onClick.Invoke();
             Assert.Equal("True", label.text);
@@ -200,10 +208,7 @@ namespace QuameVio.Tests
             about.DispatchCloseEvent();
             Assert.True(PlayerLoop.RunUntil(() => !about.isOn && NewPopupService.Instance.activePopup == null, 30));
             Player.interstitialGracePeriodEndDate = System.DateTime.UtcNow.AddSeconds(-1);
-            hud.OpenSettingsPopup();
-            PlayerLoop.RunUntil(() => false, 5);
-            settings.DispatchAboutButtonClicked();
-            Assert.True(PlayerLoop.RunUntil(() => about.isOn, 30));
+            OpenAboutFromSettings(hud);
             Assert.Equal("Ads Should Be Shown", Get<Text>(about, "m_adsGracePeriod").text);
 
             var cheat = NewPopupService.Instance.GetPopup<ABTestingCheatPopup>("ABTestingCheatPopup");
