@@ -95,26 +95,5 @@ namespace QuameVio.Tests
             Assert.Equal("m2", Missions.GetCurrentMissionInfo().missionId);
             Assert.Same(m_no, Enter(fsm, new WereAllItemsCollectedAction { yesEvent = m_yes, noEvent = m_no }));
         }
-
-        [Fact]
-        public void ANewMissionIsAcceptedAsItsPopupClosesAndALoggedOutPlayerWithFiveLevelsDoneIsAskedToConnectBeforeTheStateEnds()
-        {
-            var missionHud = Wired<MainMissionHud>("MissionHud", "m_missionService", Missions);
-            var fsm = CollectionFsm("m_hud", VillageTests.Hud(Placemat(), "m_mainMissionHud", missionHud));
-            var prompt = QuameVio.Popups.NewPopupService.Instance.GetPopup<QuameVio.BubbleShooter.ConfirmCancelPopup>("FacebookConnectPopup");
-            Player.highestLevelCompletedIndex = 4;
-            var action = new NewMissionPopupAction();
-            Enter(fsm, action);
-            var mission = Assert.IsType<MissionProgressPopup>(QuameVio.Popups.NewPopupService.Instance.activePopup);
-            Assert.Null(Player.currentMissionId);
-
-            mission.DispatchCloseEvent();
-            Assert.Equal("m1", Player.currentMissionId);
-            Assert.True(PlayerLoop.RunUntil(() => prompt.isOn && !mission.isOn, 30));
-            Assert.False(action.Finished);
-            Get<UnityEngine.UI.Button>(prompt, "closeButton").onClick.Invoke();
-            Assert.True(action.Finished);
-            Assert.False(prompt.isOn);
-        }
     }
 }

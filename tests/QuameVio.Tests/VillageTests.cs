@@ -190,7 +190,7 @@ namespace QuameVio.Tests
         }
 
         [Fact]
-        public void TheAboutScreenFromTheSettingsShowsTheAdsGraceLeftTogglesTheGridSwapsToTheABCheatScreenAndBackAndReloadsTheCollection()
+        public void TheAboutScreenFromTheSettingsShowsTheAdsGraceLeftTogglesTheGridSwapsToTheABCheatScreenWhereAForcedGroupShowsAndBackAndReloadsTheCollection()
         {
             var hud = Hud();
             var about = NewPopupService.Instance.GetPopup<AboutPopup>("AboutPopup");
@@ -214,12 +214,35 @@ namespace QuameVio.Tests
             var cheat = NewPopupService.Instance.GetPopup<ABTestingCheatPopup>("ABTestingCheatPopup");
             about.DispatchABTestingClicked();
             Assert.True(PlayerLoop.RunUntil(() => cheat.isOn && !cheat.isTransitioningIn && !about.gameObjectActive, 30));
+            cheat.ForceFTUECohort("B");
+            Assert.Equal("B", Get<Text>(cheat, "m_ftueForcedCohortText").text);
             cheat.DispatchCloseEvent();
             Assert.True(PlayerLoop.RunUntil(() => about.isOn && !cheat.gameObjectActive, 30));
 
             Get<Button>(about, "m_resetCollectionSceneButton").onClick.Invoke();
             Assert.True(PlayerLoop.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Collection", 30));
             Assert.False(about.isOn);
+        }
+
+        [Fact]
+        public void TheShippedFirstMissionOpensAsTheNewMissionAndIsAcceptedAsItsPopupClosesThenALoggedOutPlayerWithFiveLevelsDoneIsAskedToConnectBeforeTheStateEnds()
+        {
+            var fsm = CollectionFsm("m_hud", Hud("m_mainMissionHud", Wired<MainMissionHud>("MissionHud", "m_missionService", MissionService.Instance)));
+            var prompt = NewPopupService.Instance.GetPopup<ConfirmCancelPopup>("FacebookConnectPopup");
+            Player.highestLevelCompletedIndex = 4;
+            var action = new NewMissionPopupAction();
+            Enter(fsm, action);
+            var mission = Assert.IsType<MissionProgressPopup>(NewPopupService.Instance.activePopup);
+            Assert.Equal(("Collect these to find Smurfette!", "0/3"), (Get<Text>(mission, "m_missionBlurbText").text, Get<Text>(mission, "m_firstItemProgressText").text));
+            Assert.Null(Player.currentMissionId);
+
+            mission.DispatchCloseEvent();
+            Assert.Equal("FindSmurfette", Player.currentMissionId);
+            Assert.True(PlayerLoop.RunUntil(() => prompt.isOn && !mission.isOn, 30));
+            Assert.False(action.Finished);
+            Get<Button>(prompt, "closeButton").onClick.Invoke();
+            Assert.True(action.Finished);
+            Assert.False(prompt.isOn);
         }
 
         [Fact]
