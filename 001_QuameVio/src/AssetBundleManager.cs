@@ -24,7 +24,7 @@ namespace QuameVio
             {
                 if (s_bundlesIncludedInBuild == null)
                 {
-                    if (AssetBundleManagerSettings.instance.bundlesIncludedInBuild != null)
+                    if (AssetBundleManagerSettings.instance != null && AssetBundleManagerSettings.instance.bundlesIncludedInBuild != null)
                     {
                         s_bundlesIncludedInBuild = new HashSet<string>(AssetBundleManagerSettings.instance.bundlesIncludedInBuild);
                     }
@@ -50,9 +50,9 @@ namespace QuameVio
         public static AssetBundleManager LoadFromFile(string path)
         {
             // The corrected path may point into StreamingAssets, where File.Exists can report
-            // false on some platforms, so built-in bundles may come back null here.
+            // false on some platforms, so built-in bundles skip that check.
             path = CorrectPath(path);
-            if (File.Exists(path))
+            if (bundlesIncludedInBuild.Contains(Path.GetFileName(path)) || File.Exists(path))
             {
                 var assetBundle = AssetBundle.LoadFromFile(path);
                 // Unity's object bool check treats a failed load as false.

@@ -8,8 +8,7 @@ namespace QuameVio
         private const string assetBundleSettingsAssetName = "AssetBundleManagerSettings";
 
         /// <summary>
-        /// Loaded once from a Resources asset with this name; stays null if that asset is missing,
-        /// and every caller then throws.
+        /// Loaded once from a Resources asset with this name; stays null if that asset is missing.
         /// </summary>
         public static AssetBundleManagerSettings instance
         {
