@@ -140,8 +140,8 @@ public static class LogIt
 
 		if (LogEvent != null)
 		{
-			// Warn(object) with a null message would reach ToString here if not muted.
-			LogEvent(message.ToString());
+			// Warn(object) with a null message is passed on as the text "null".
+			LogEvent(message == null ? "null" : message.ToString());
 		}
 	}
 
@@ -196,8 +196,8 @@ public static class LogIt
 
 			if ( LogEvent != null )
 			{
-				// The same applies to Log(object): a null message reaches ToString here.
-				LogEvent( message.ToString() );
+				// The same applies to Log(object): a null message is passed on as "null".
+				LogEvent( message == null ? "null" : message.ToString() );
 			}
 		}
 	}
