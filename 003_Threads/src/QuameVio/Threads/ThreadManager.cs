@@ -148,9 +148,15 @@ namespace QuameVio.Threads
 
 				if (actionToRun != null)
 				{
-					// An action that throws leaves m_currentlyProcessing true, so later drains
-					// would never start.
-					actionToRun();
+					// An action that throws is logged, and the drain goes on with the next one.
+					try
+					{
+						actionToRun();
+					}
+					catch (Exception e)
+					{
+						Debug.LogException(e);
+					}
 				}
 			} while (numActions > 0);
 
