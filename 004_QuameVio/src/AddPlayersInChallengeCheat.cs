@@ -51,9 +51,9 @@ public class AddPlayersInChallengeCheat : MonoBehaviour
     public static string GetUniqueID()
     {
         System.Random random = new System.Random();
-        // Convert.ToInt32 throws OverflowException once Time.time passes about 2147 seconds.
+        // Convert.ToInt64 holds Time.time in microseconds for any session length.
         // Example: 1.5 s gives "-16E360-" plus hex of 0 to 999999999.
-        string randomString = "-" + string.Format("{0:X}", Convert.ToInt32((Time.time * 1000000))) + "-" + string.Format("{0:X}", random.Next(1000000000));
+        string randomString = "-" + string.Format("{0:X}", Convert.ToInt64((Time.time * 1000000))) + "-" + string.Format("{0:X}", random.Next(1000000000));
         Debug.Log("Generated Unique ID: " + randomString);
         return randomString;
     }
