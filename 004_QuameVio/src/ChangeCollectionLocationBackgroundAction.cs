@@ -92,6 +92,7 @@ public class ChangeCollectionLocationBackgroundAction : CollectionAction
         Resources.UnloadUnusedAssets();
 
         string zoneName = saveService.playerData.CurrentCollectionLocationId;
+        PlacematViewModel.LocationId = string.Empty;
         collectionController.CacheSkeletonData();
         CollectionViewModel.ChangeBackground(zoneName);
         Finish();
