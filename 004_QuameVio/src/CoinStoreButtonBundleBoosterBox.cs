@@ -35,13 +35,18 @@ public class CoinStoreButtonBundleBoosterBox : MonoBehaviour
     }
 
     /// <summary>
-    /// Hearts are not skipped here; the heart slot is rewritten by SetHearts afterwards.
+    /// Hearts are skipped here; SetHearts shows them in the last slot afterwards.
     /// </summary>
     private void SetBoosters(StoreItemData storeItemData)
     {
         int cnt = 0;
         foreach (var slot in storeItemData.boosterQuantityData)
         {
+            if (slot.Key == BoosterType.ExtraHearts || slot.Key == BoosterType.UnlimitedHearts)
+            {
+                continue;
+            }
+
             if (cnt < m_boosterRoot.Length)
             {
                 m_boosterRoot[cnt].SetActive(true);
