@@ -88,6 +88,7 @@ public class CoinStoreButtonBundleContent : MonoBehaviour
             CoinStoreButton.BundleContentType.Hearts))
         {
             DrawResources(storeItemData);
+            this.m_resourcesRoot.gameObject.SetActive(true);
         }
 
         (this.transform as RectTransform).anchoredPosition = this.m_anchorPosition;
