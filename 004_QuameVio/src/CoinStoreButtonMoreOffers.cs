@@ -58,13 +58,13 @@ public class CoinStoreButtonMoreOffers : CoinStoreButton
     }
 
     /// <summary>
-    /// Polling stops once the button is shown. Deactivating the object also runs OnDisable, which
+    /// Polling continues while the button is shown. Deactivating the object also runs OnDisable, which
     /// cancels the repeat.
     /// </summary>
     void Tick()
     {
         UpdateOffersVisibility();
-        if (gameObject.activeSelf)
+        if (!gameObject.activeSelf)
         {
             CancelInvoke("Tick");
         }
