@@ -219,10 +219,13 @@ public class CollectionView : BaseView<ICollectionViewModel>
 
 			var assetBundle = AssetBundleManager.LoadFromFile(assetBundlePath);
 
-			var asyncOpLoadTexture = assetBundle.LoadAssetAsync<Texture2D>(textureFileName);
+			if (null != assetBundle)
+			{
+				var asyncOpLoadTexture = assetBundle.LoadAssetAsync<Texture2D>(textureFileName);
 
-			yield return asyncOpLoadTexture;
-			CurrentBackgroundTexture = asyncOpLoadTexture.asset as Texture2D;
+				yield return asyncOpLoadTexture;
+				CurrentBackgroundTexture = asyncOpLoadTexture.asset as Texture2D;
+			}
 		}
 
 		if (null == CurrentBackgroundTexture)
@@ -245,7 +248,8 @@ public class CollectionView : BaseView<ICollectionViewModel>
 
 			var assetBundle = AssetBundleManager.LoadFromFile(assetBundlePath);
 
-			CurrentBackgroundTexture = assetBundle.LoadAsset<Texture2D>(textureFileName);
+			if (null != assetBundle)
+				CurrentBackgroundTexture = assetBundle.LoadAsset<Texture2D>(textureFileName);
 		}
 
 		if (null == CurrentBackgroundTexture)
