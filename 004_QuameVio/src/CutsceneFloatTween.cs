@@ -5,7 +5,7 @@ using UnityEngine;
 public class CutsceneFloatTween : MonoBehaviour
 {
 	/// <summary>
-	/// Offsets are measured from the anchored y position read in OnEnable, so moving the object
+	/// Offsets are measured from the local y position read in OnEnable, so moving the object
 	/// between enables shifts the range.
 	/// </summary>
 	[SerializeField] private float m_floatMaxOffset;
@@ -31,9 +31,9 @@ public class CutsceneFloatTween : MonoBehaviour
 
 	void OnEnable()
 	{
-		// Note that the tweens move local y while these bounds are worked out from anchored y.
-		m_floatMin = m_rectTransform.anchoredPosition.y - m_floatMinOffset;
-		m_floatMax = m_rectTransform.anchoredPosition.y + m_floatMaxOffset;
+		// The tweens move local y, so these bounds are worked out from local y as well.
+		m_floatMin = m_rectTransform.localPosition.y - m_floatMinOffset;
+		m_floatMax = m_rectTransform.localPosition.y + m_floatMaxOffset;
 
 		if (m_floatUpDown)
 		{
