@@ -136,12 +136,13 @@ public class DecorationsPaneViewModel : BaseViewModel, IDecorationsPaneViewModel
                 isUnlocked = true;
                 if (!saveService.playerData.decorationsSeenInventory.Contains(decorationId))
                 {
-                    // Keyed by npcUnlockLocation before the empty-location fallback below, so this
+                    // Keyed by npcUnlockLocation, with the same empty-location fallback as below, so this
                     // indexer throws when that id is not a key from InitializeData.
-                    m_unseenNpcCount[decorationData.npcUnlockLocation]++;
+                    string unseenLocation = string.IsNullOrEmpty(decorationData.npcUnlockLocation) ? "villageLocation" : decorationData.npcUnlockLocation;
+                    m_unseenNpcCount[unseenLocation]++;
                     // Later unseen decorations overwrite earlier ones, so each location keeps only
                     // the last unseen id in database order.
-                    m_recentlyUnlockedIdBasedOnLocations[decorationData.npcUnlockLocation] = decorationId;
+                    m_recentlyUnlockedIdBasedOnLocations[unseenLocation] = decorationId;
                     isSeen = false;
                 }
 
