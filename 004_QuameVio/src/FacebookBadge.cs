@@ -81,7 +81,7 @@ public class FacebookBadge : MonoBehaviour
 
   public void OnLoginClicked()
   {
-    if (!FbService.instance.IsInitialized)
+    if (!FbService.instance.IsInitialized || m_facebookLoginFlowController == null)
       return;
 
     Scene activeScene = SceneManager.GetActiveScene();
