@@ -171,7 +171,7 @@ public class LTOSaleButton : MonoBehaviour {
 
     void HandlePurchaseProductFulfilled(Product product) {
         bool cleanBundlePurchased = false;
-        for(int i = 0; i < m_ltoStoreItemData.Count; i++) {
+        for(int i = 0; m_ltoStoreItemData != null && i < m_ltoStoreItemData.Count; i++) {
             // Matching is by substring of the store-specific id, so a suffix contained in another
             // SKU also triggers a rebuild.
             cleanBundlePurchased = cleanBundlePurchased || product.definition.storeSpecificId.Contains(m_ltoStoreItemData[i].skuSuffix);
@@ -182,14 +182,15 @@ public class LTOSaleButton : MonoBehaviour {
     }
 
     IEnumerator Countdown(StoreItemData storeItemData, GameObject artObject, Text timerText) {
-        // Uses UtcNow, unlike the local-time countdown in IamSaleButton.
-        TimeSpan timeLeft = storeItemData.limitedTimeOfferEndTime - DateTimeOffset.UtcNow;
+        // Uses server time, the same clock Setup filters bundles with.
+        TimeSpan timeLeft = storeItemData.limitedTimeOfferEndTime - ServerTime.GetCurrentServerDateTime();
         while(artObject.activeSelf && timeLeft.TotalSeconds > 0) {
-            timeLeft = storeItemData.limitedTimeOfferEndTime - DateTimeOffset.UtcNow;
+            timeLeft = storeItemData.limitedTimeOfferEndTime - ServerTime.GetCurrentServerDateTime();
             timerText.text = String.Format("{0:00}:{1:00}:{2:00}", (timeLeft.Hours + timeLeft.Days * 24), timeLeft.Minutes, timeLeft.Seconds);
 
             if(timeLeft.TotalSeconds <= 0) {
                 artObject.SetActive(false);
+                Setup();
                 yield break;
             }
             yield return new WaitForSeconds(1f);
