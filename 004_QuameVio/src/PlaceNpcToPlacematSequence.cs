@@ -78,8 +78,7 @@ public class PlaceNpcToPlacematSequence : MonoBehaviour
             this.placematViewModel.GridSize, 
             blockedPositions);
 
-        // With no vacant tile, the item flies to screen centre and tilePosition keeps its previous
-        // or default value.
+        // With no vacant tile, the item goes to inventory instead of the mat.
         if (tilePosition != null)
         {
             this.tilePosition = (int2)tilePosition;
@@ -92,7 +91,7 @@ public class PlaceNpcToPlacematSequence : MonoBehaviour
         this.locationId = this.placematViewModel.LocationId;
         int npcsAlreadyOnGrid = this.placematViewModel.GetNpcsCountOnGrid();
         // Capacity is 32 items; the new one must still fit.
-        if ((npcsAlreadyOnGrid + 1) <= 32)
+        if ((npcsAlreadyOnGrid + 1) <= 32 && tilePosition != null)
         {
             // Unparented with world position kept so the tween works in world space.
             this.npcAnimation.transform.SetParent(null, true);
