@@ -33,11 +33,7 @@ namespace QuameVio.Art
             // Skeleton Data Asset.
             var skeletonDataAsset = SkeletonDataAsset.CreateRuntimeInstance(skeletonData, atlasAsset, true, 0.01f);
 
-            // Spawn The SkeletonAnimation GameObject.
-            var spine = SkeletonAnimation.NewSkeletonAnimationGameObject(skeletonDataAsset);
-            
-            // This is the object returned to the caller; the SkeletonAnimation object spawned just
-            // above is not returned.
+            // Spawn the one skeleton GameObject, which is returned to the caller.
             var spineAnimator =  SkeletonRenderer.NewSpineGameObject<SkeletonAnimator>(skeletonDataAsset);
             return spineAnimator;
         }
