@@ -54,7 +54,7 @@ namespace QuameVio
             {
                 if (s_bundlesIncludedInBuild == null)
                 {
-                    if (AssetBundleManagerSettings.instance.bundlesIncludedInBuild != null)
+                    if (AssetBundleManagerSettings.instance != null && AssetBundleManagerSettings.instance.bundlesIncludedInBuild != null)
                     {
                         s_bundlesIncludedInBuild = new HashSet<string>(AssetBundleManagerSettings.instance.bundlesIncludedInBuild);
                     }
