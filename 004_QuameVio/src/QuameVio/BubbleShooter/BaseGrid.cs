@@ -159,7 +159,7 @@ namespace QuameVio.BubbleShooter
         /// </summary>
         public virtual int GetCellsNonAlloc(ref T[] preAllocatedArray, int col, int row)
         {
-            if (row < 0 || col < 0)
+            if (row < 0 || col < 0 || col >= colCount)
             {
                 return 0;
             }
@@ -471,9 +471,9 @@ namespace QuameVio.BubbleShooter
 
                 foreach (var cell in cellsToRemove)
                 {
-                    // RemoveCells clears the spot in all layers, not only the one being
-                    // enumerated.
-                    RemoveCells(cell.col, cell.row);
+                    // Only the layer being enumerated is cleared; other layers handle their own
+                    // cells.
+                    RemoveCell(cell.col, cell.row, gridKey);
                 }
 
                 int colCount = this.colCount;
