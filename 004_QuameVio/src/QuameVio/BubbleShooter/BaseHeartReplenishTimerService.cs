@@ -143,6 +143,7 @@ namespace QuameVio.BubbleShooter
         if (heartData.extraHearts > 0)
         {
           heartData.extraHearts--;
+          DispatchHeartCountChanged();
           return true;
         }
         else
