@@ -5,18 +5,19 @@ using System.Collections.Generic;
 namespace QuameVio.BubbleShooter {
 
     /// <summary>
-    /// One shared instance whose mask is static, so starting another enumeration through
-    /// GetInstance changes the mask for any enumeration still in progress.
+    /// Each call to GetInstance returns its own instance holding the mask, so enumerations
+    /// of different masks do not affect each other.
     /// </summary>
     public class BubbleColorMaskEnumerable : IEnumerable<BubbleColorMask> {
 
-        private static BubbleColorMask s_bubbleColorMask;
+        private BubbleColorMask s_bubbleColorMask;
         static readonly BubbleColorMaskEnumerable instance = new BubbleColorMaskEnumerable();
         
         private BubbleColorMaskEnumerable() { }
         public static BubbleColorMaskEnumerable GetInstance(BubbleColorMask mask) {
-            s_bubbleColorMask = mask;
-            return instance;
+            BubbleColorMaskEnumerable enumerable = new BubbleColorMaskEnumerable();
+            enumerable.s_bubbleColorMask = mask;
+            return enumerable;
         }
 
         public IEnumerator<BubbleColorMask> GetEnumerator() {
