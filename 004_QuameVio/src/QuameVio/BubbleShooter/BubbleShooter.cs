@@ -552,7 +552,7 @@ namespace QuameVio.BubbleShooter
 		{
 			this.m_bubblesScheduledToPop.Add(bubble);
 
-			var neighborIndices = m_tempNeighborArray2;
+			var neighborIndices = new VectorHex[6];
 			VectorHex.GetNeighborsNonAlloc(bubble.Position, neighborIndices);
 			foreach (VectorHex bubbleIndex in neighborIndices)
 			{
@@ -561,11 +561,12 @@ namespace QuameVio.BubbleShooter
 					continue;
 				}
 
-				int numOfAdjacent =  this.Board.GetCellsNonAlloc(ref PreAllocatedBubbleCache, bubbleIndex);
+				IBubble[] adjacent = this.Board.GetCells(bubbleIndex)?.ToArray() ?? Array.Empty<IBubble>();
+				int numOfAdjacent = adjacent.Length;
 
 				for (int i = 0; i < numOfAdjacent; i++)
 				{
-					IBubble adjBubble = PreAllocatedBubbleCache[i];
+					IBubble adjBubble = adjacent[i];
 					var adjBubbleHandler = adjBubble as IHandleAdjacentBubbleScheduledToPop;
 					if (null != adjBubbleHandler)
 					{
@@ -734,10 +735,11 @@ namespace QuameVio.BubbleShooter
 					continue;
 				}
 
-				int count = this.Board.GetCellsNonAlloc(ref PreAllocatedBubbleCache, bubbleIndex);
+				IBubble[] touched = this.Board.GetCells(bubbleIndex)?.ToArray() ?? Array.Empty<IBubble>();
+				int count = touched.Length;
 				for(int i = 0 ; i < count ; i++)
 				{
-					IBubble existingBubble = PreAllocatedBubbleCache[i];
+					IBubble existingBubble = touched[i];
 					var handler = existingBubble as IHandleBubbleTouchBeforeActivation;
 					if (null != handler)
 					{
@@ -758,10 +760,11 @@ namespace QuameVio.BubbleShooter
 					continue;
 				}
 
-				int count = this.Board.GetCellsNonAlloc(ref PreAllocatedBubbleCache, bubbleIndex);
+				IBubble[] touched = this.Board.GetCells(bubbleIndex)?.ToArray() ?? Array.Empty<IBubble>();
+				int count = touched.Length;
 				for(int i = 0 ; i < count ; i++)
 				{
-					IBubble existingBubble = PreAllocatedBubbleCache[i];
+					IBubble existingBubble = touched[i];
 					var handler = existingBubble as IHandleBubbleTouchAfterActivation;
 					if (null != handler)
 					{
@@ -1131,6 +1134,7 @@ namespace QuameVio.BubbleShooter
 				if (!generatedNextBubble)
 				{
 					Debug.LogError("There was a problem generating all the bubbles needed for the second chance!");
+					break;
 				}
 			}
 			this.BubbleQueue.Reposition();
