@@ -105,15 +105,16 @@ namespace QuameVio.BubbleShooter
         public override void Pop()
         {
             base.Pop();
+            var bubbleBeneath = affectedBubble;
+            // Cleared before popping so that the affected bubble's own PopEvent, raised by the call
+            // below, no longer reaches this fog.
+            affectedBubble = null;
             // Only a direct destroy carries through to the bubble beneath; a match pop leaves it
             // in place.
             if(wasPoppedBy == PopCondition.Destroyed)
             {
-                affectedBubble.Pop();
+                bubbleBeneath.Pop();
             }
-            // Cleared after popping so that the affected bubble's own PopEvent, raised by the call
-            // above, no longer reaches this fog.
-            affectedBubble = null;
         }
 
         public override void Drop()
