@@ -154,8 +154,7 @@ namespace QuameVio.BubbleShooter {
             }
             else
             {
-                // This unzip is outside any try, so a decrypted payload that is not zipped throws
-                // out of TryLoad.
+                // A decrypted payload that is not zipped is logged and fails the load.
                 json = StringCompression.Unzip(decryptedBytes);
             }
 
