@@ -146,7 +146,7 @@ namespace QuameVio.BubbleShooter {
             }
             else
             {
-                // Not guarded, so a non-zipped decrypted payload throws to the caller.
+                // A non-zipped decrypted payload gives null here, and the load returns false.
                 json = StringCompression.Unzip(decryptedBytes);
             }
 
