@@ -444,9 +444,11 @@ namespace QuameVio.BubbleShooter.LevelEditor
 		{
 			ValidateAllColorsAreInColorWeights(this.levelData);
 
+			this.colorWeightPair = new Dictionary<BubbleColorMask, ColorWeightPair>();
 			foreach (var colorWeight in levelData.colorWeights)
 			{
 				colorWeight.weight = 1f;
+				this.colorWeightPair.Add(colorWeight.color, colorWeight);
 			}
 
 			// Assumes startingBubbles holds at least 50 entries; a shorter list makes this throw.
