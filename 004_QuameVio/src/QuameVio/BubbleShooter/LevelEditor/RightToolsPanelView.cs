@@ -69,8 +69,12 @@ namespace QuameVio.BubbleShooter.LevelEditor
                 }
             }
 
-            // These lines read ViewModel without a null check, so a refresh with no view model
-            // assigned throws here after unbinding.
+            // With no view model assigned there is nothing to show once unbinding is done.
+            if (ViewModel == null)
+            {
+                return;
+            }
+
             mSelectionToolButton.colors = ViewModel.SelectionToolActive
                 ? mHighlightedColorBlock
                 : mNormalColorBlock;
