@@ -23,6 +23,10 @@ namespace QuameVio.BubbleShooter
 				if (s_loader == null)
 				{
 					s_loader = GameObject.FindObjectOfType<LoadingScreenLoader>();
+					if (s_loader != null)
+					{
+						s_loader.PreLoadLevelEvent += OnPreLevelLoad;
+					}
 					if(s_loader == null)
 					{
 						var p = Resources.Load<LoadingScreenLoader>(path);
@@ -40,8 +44,8 @@ namespace QuameVio.BubbleShooter
 							}
 							else
 							{
-							    // Only an instantiated loader gets the pre-load forwarding; one
-							    // already in the scene does not.
+							    // An instantiated loader gets the pre-load forwarding here; one
+							    // already in the scene gets it after the lookup.
 							    s_loader.PreLoadLevelEvent += OnPreLevelLoad;
 							}
 						}
