@@ -98,7 +98,7 @@ namespace QuameVio.BubbleShooter {
                     return false;
                 }
             } else {
-                // Exceptions from this unzip are not caught here and reach the caller.
+                // Unzip logs a payload that is not zipped and gives null, so the load fails.
                 dataString = StringCompression.Unzip(decryptedData);
             }
 
