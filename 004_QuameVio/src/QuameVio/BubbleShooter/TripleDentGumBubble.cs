@@ -32,6 +32,27 @@ namespace QuameVio.BubbleShooter
         /// </summary>
         private static int inTransitCount { get; set; }
 
+        // Whether this bubble is counted in inTransitCount.
+        private bool m_inTransit;
+
+        /// <summary>
+        /// Takes this bubble out of inTransitCount once, when it lands or when it is disabled,
+        /// which stops its flight.
+        /// </summary>
+        private void EndTransit()
+        {
+            if (m_inTransit)
+            {
+                m_inTransit = false;
+                --inTransitCount;
+            }
+        }
+
+        private void OnDisable()
+        {
+            EndTransit();
+        }
+
         public void ResolveDependency(BubbleQueue bubbleQueue)
         {
             m_bubbleQueue = bubbleQueue;
@@ -168,6 +189,7 @@ namespace QuameVio.BubbleShooter
             {
                 float elapsedTime = 0;
                 inTransitCount++;
+                m_inTransit = true;
                 // Decide where we are going 
 
                 // There's one space remaining, so we're going to the first slot
@@ -198,6 +220,7 @@ namespace QuameVio.BubbleShooter
                 {
                     // Never saw this happen, but I fear it's possible -- all 2 queues full. 
                     LogIt.Error(this, "Could not find a target");
+                    EndTransit();
                     StartCoroutine(base.DropSequenceRoutine());
                     yield break;
                 }
@@ -264,7 +287,7 @@ namespace QuameVio.BubbleShooter
                     }
                 }
 
-                --inTransitCount;
+                EndTransit();
 
                 // Only the last bubble in flight repositions the queue, so earlier landings do not
                 // move slots that others are heading for.
