@@ -108,9 +108,10 @@ namespace QuameVio.ExampleProject
 		{
 			var popup = popupService.GetPopup<LevelInfoPopup>("LevelInfoPopup");
 			popup.levelIndex = levelIndex;
-			// These handlers are removed only in CloseLevelInfoPopup. Every open must be followed
-			// by a close, or the handlers stack.
+			// Removing before adding keeps a reopened level info popup from subscribing twice.
+			popup.PlayEvent -= OnLevelInfoPopupPlayClicked;
 			popup.PlayEvent += OnLevelInfoPopupPlayClicked;
+			popup.CancelEvent -= OnLevelInfoPopupCancelClicked;
 			popup.CancelEvent += OnLevelInfoPopupCancelClicked;
 
 			popupService.OpenAndCloseOthers(popup);

@@ -126,9 +126,11 @@ namespace QuameVio.Lannodex
 				popup.UpdateLevelInfoPopupData(levelData, 0, false, false, levelData.targetWinRate);
 			}
 
+			// Removing before adding keeps a reopened level info popup from subscribing twice;
+			// CloseLevelInfoPopup is the cancel handler and removes both subscriptions.
+			popup.PlayEvent -= OnLevelInfoPopupPlayClicked;
 			popup.PlayEvent += OnLevelInfoPopupPlayClicked;
-			// CloseLevelInfoPopup is the cancel handler and removes both subscriptions. Every open
-			// needs a matching close, or handlers stack.
+			popup.CancelEvent -= CloseLevelInfoPopup;
 			popup.CancelEvent += CloseLevelInfoPopup;
 
 			popupService.OpenAndCloseOthers(popup);
