@@ -16,11 +16,12 @@ namespace QuameVio.Frameworks
 
         private void Awake()
         {
-            // Only the first loader survives scene loads. A duplicate is destroyed, but the rest
-            // of Awake still runs for it until the frame ends.
+            // Only the first loader survives scene loads. A duplicate is destroyed and skips the
+            // rest of Awake.
             if(m_instance != null)
             {
                 Destroy(gameObject);
+                return;
             }
             else
             {
@@ -49,10 +50,9 @@ namespace QuameVio.Frameworks
             { 
                 foreach(var serviceFactory in m_serviceFactories.Values)
                 {
-                    // The check uses the factory's own type, not its service type, so it does not
-                    // skip services already created by GetService. Such a service is then rejected
-                    // by AddService.
-                    if (!m_createdServices.ContainsKey(serviceFactory.GetType()))
+                    // The check uses the factory's service type, so it skips services already
+                    // created by GetService.
+                    if (!m_createdServices.ContainsKey(serviceFactory.GetServiceType()))
                     {
                         var service = serviceFactory.CreateService(this);
                         AddService(serviceFactory.GetServiceType(), service);
