@@ -13,12 +13,13 @@ namespace QuameVio.Lannodex {
         public static int playerRank;
 
         /// <summary>
-        /// The copy leaves rewardCollected at its default value of false.
+        /// The copy carries over rewardCollected from the original.
         /// </summary>
         public ActiveChallengeData(ActiveChallengeData original)
         {
             this.challengeId = original.challengeId;
             this.progress = original.progress;
+            this.rewardCollected = original.rewardCollected;
         }
 
         public ActiveChallengeData(string tempChallengeId, int tempProgress, bool tempRewardCollected)
