@@ -29,6 +29,7 @@ namespace QuameVio.Lannodex
 			this.seasonCohort = original.seasonCohort;
 			this.progress = original.progress;
 			this.playerHasSeen = original.playerHasSeen;
+			this.paidToWin = original.paidToWin;
 		}
 
 		public ActiveSeasonalEvent(string seasonId, string cohort)
