@@ -60,6 +60,7 @@ namespace QuameVio.Lannodex
             m_playingAnimClipName = m_loseClipName;
             // The callback is stored before SetAnimation so it is in place when Complete fires;
             // HandleAnimEnd removes itself once the clip ends.
+            animationState.Complete -= HandleAnimEnd;
             animationState.Complete += HandleAnimEnd;
             m_animFinishedCallback = finishedCallback;
             animationState.SetAnimation(0, m_loseClipName, false);
@@ -174,6 +175,7 @@ namespace QuameVio.Lannodex
             {
                 // HandleAnimEnd matches on m_playingAnimClipName, so only the most recent call's
                 // clip fires the callback.
+                animationState.Complete -= HandleAnimEnd;
                 animationState.Complete += HandleAnimEnd;
                 animationState.ClearTrack(0);
                 animationState.SetAnimation(0, m_playingAnimClipName, false);
