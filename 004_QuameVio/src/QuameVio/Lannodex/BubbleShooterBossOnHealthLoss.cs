@@ -77,7 +77,7 @@ namespace QuameVio.Lannodex
             yield return StartCoroutine(Animate(m_bubblesToAnimate));
 
             // With no bubbles queued no tween will call Finish, so the action finishes here.
-            if (m_bubblesToAnimate.Count == 0)
+            if (m_bubblesAnimating <= 0)
             {
                 Finish();
             }
@@ -142,9 +142,9 @@ private IEnumerator TweenBubble(IBubble bubble)
 
     startLocalPosition = Camera.main.ViewportToWorldPoint(startLocalPosition);
 
-    // Brings the world point back into the art's local space before it is written as
+    // Brings the world point back into the art's parent space before it is written as
     // localPosition.
-    startLocalPosition = bubble.bubbleArt.transform.InverseTransformDirection(startLocalPosition);
+    startLocalPosition = bubble.bubbleArt.transform.parent.InverseTransformPoint(startLocalPosition);
 
     float elapsedTweenTime = 0;
     bubble.bubbleArt.transform.localPosition = startLocalPosition;
