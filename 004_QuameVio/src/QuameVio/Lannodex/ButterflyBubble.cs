@@ -87,6 +87,9 @@ namespace QuameVio.Lannodex
         {
            SetArt(artPrefab, artPlacement);
             m_shouldFly = false;
+            m_bubbleInited = false;
+            m_tempLayer = overlayLayer;
+            m_affectedBubble = null;
             base.OnSpawn();
         }
 
