@@ -127,9 +127,8 @@ namespace QuameVio.Lannodex {
 			if (challenges != null && challenges.Count > 0) {
 				foreach (var challenge in challenges) {
 					DateTime parsedDate;
-					// Exact format is read as-is without a time zone conversion, while the
-					// fallback below converts to UTC, so the two paths can disagree by the local
-					// offset.
+					// Both the exact format and the invariant-culture fallback read a time without
+					// a zone as UTC; the fallback converts a time with a zone to UTC.
 					if (DateTime.TryParseExact(challenge.startDateTime,
 						"MM-dd-yyyy HH:mm:ss",
 						System.Globalization.CultureInfo.InvariantCulture,
@@ -138,11 +137,11 @@ namespace QuameVio.Lannodex {
 						challenge.parsedStartTime = parsedDate;
 					} else {
 						// Because sometimes setting a date using a date-time picker (UI not text input) will set it in a polymorphic format: 8/20/2018 12:00:00 AM
-						if (DateTime.TryParse(challenge.startDateTime, out parsedDate)) {
-							challenge.parsedStartTime = parsedDate.ToUniversalTime();
+						if (DateTime.TryParse(challenge.startDateTime, System.Globalization.CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out parsedDate)) {
+							challenge.parsedStartTime = parsedDate;
 						} else {
 							// On failure the parsed time keeps DateTime.MinValue, so the challenge
-							// never counts as in progress.
+							// counts as started.
 							LogIt.Error("ChallengeManager", "Unable to parse date time value from string: " + challenge.startDateTime + " for challenge id: " + challenge.ID);
 						}
 					}
@@ -154,8 +153,8 @@ namespace QuameVio.Lannodex {
 						challenge.parsedEndTime = parsedDate;
 					} else {
 						// Because sometimes setting a date using a date-time picker (UI not text input) will set it in a polymorphic format: 8/20/2018 12:00:00 AM
-						if (DateTime.TryParse(challenge.endDateTime, out parsedDate)) {
-							challenge.parsedEndTime = parsedDate.ToUniversalTime();
+						if (DateTime.TryParse(challenge.endDateTime, System.Globalization.CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out parsedDate)) {
+							challenge.parsedEndTime = parsedDate;
 						} else {
 							LogIt.Error("ChallengeManager", "Unable to parse date time value from string:" + challenge.endDateTime + " for challenge id:" + challenge.ID);
 						}
@@ -175,7 +174,7 @@ namespace QuameVio.Lannodex {
 			var result = ServerTime.isServerTimeFetched && data != null;
 			if (result) {
 				var current = ServerTime.GetCurrentServerDateTime();
-				result = current < data.parsedEndTime;
+				result = current >= data.parsedStartTime && current < data.parsedEndTime;
 			}
 			return result;
 
