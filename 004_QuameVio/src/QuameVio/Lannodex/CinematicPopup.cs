@@ -93,6 +93,8 @@ namespace QuameVio.Lannodex
             //These cached avatar images are WEIRDLY coupled to this popup's enable state
             m_leftAvatarImage.enabled = false;
             m_rightAvatarImage.enabled = false;
+            m_leftNpcLoadedId = string.Empty;
+            m_rightNpcLoadedId = string.Empty;
             //Reset the cinematics (probably already should have been done)
             runningCinematicCoroutine = null;
             m_cinematicData = null;
@@ -256,7 +258,8 @@ namespace QuameVio.Lannodex
             switch (currentDialogue.portraitSide)
             {
                 case LeftRight.Left:
-                    // The sprite is reloaded only when the speaker on this side changes. The
+                    // The sprite is reloaded only when the speaker on this side changes or the
+                    // popup has been disabled since it was loaded. The
                     // loaded id is recorded even when the lookup fails, so an unknown npc leaves a
                     // blank sprite without retrying.
                     if(m_leftNpcLoadedId != currentDialogue.npcId)
