@@ -58,6 +58,11 @@ namespace QuameVio.Lannodex
 			CoinCountByBagId = new Dictionary<int, int>();
 		}
 
+		private void OnDisable()
+		{
+			_mOpenAllBagsCollectionRoutineIsRunning = false;
+		}
+
 		/// <summary>
 		/// Meant to be called when the client enters the collections screen.
 		/// This method will first attempt to spawn bags (NPC characters) with coin counts by updating PlayerData if needed
@@ -170,7 +175,7 @@ namespace QuameVio.Lannodex
 			int coinsToGive = CalculateCoinsToGive(nextCoinSpawnTimeOffset, now);
 
 			//how many bags and how many coins each bag has
-			List<int> coinsPerBag = GetCoinsPerBag(coinsToGive, placematModel.npcs);
+			List<int> coinsPerBag = GetCoinsPerBag(coinsToGive, placematModel.npcs) ?? new List<int>();
 			// Shuffling the npc array before the fill spreads new bags across random characters
 			// instead of always the first eligible ones.
 			SwrveHelper.Shuffle(placematModel.npcs);
@@ -629,8 +634,8 @@ namespace QuameVio.Lannodex
 				minWaitTime *= 0.8f;
 			}
 
-			// If this object is disabled mid-routine the coroutine stops, and this flag stays
-			// true, so later taps are ignored.
+			// If this object is disabled mid-routine the coroutine stops, and OnDisable clears
+			// this flag so later taps still work.
 			_mOpenAllBagsCollectionRoutineIsRunning = false;
 		}
 
