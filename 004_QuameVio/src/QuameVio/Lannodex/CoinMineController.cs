@@ -249,7 +249,7 @@ namespace QuameVio.Lannodex {
 			// randomize who gets the coins
 			SwrveHelper.Shuffle(placematData);
 
-			if (placematData != null) {
+			if (placematData != null && coinsPerBag != null) {
 				// Each bag goes to the first eligible NPC without a bag. A zero-coin bag found on
 				// the way is cleared and reused. The inner break stops one bag landing on several
 				// NPCs.
@@ -306,7 +306,7 @@ namespace QuameVio.Lannodex {
 			coinsToAward += SecurePlayerPrefs.GetInt(ExtraBagCoinsKey, 0);
 
 			int maxCoinBags = -1;
-			// Returns null on missing config. The caller's loop then reads Count from it.
+			// Returns null on missing config. The caller then places no bags.
 			if (GameConstants.TryGetInt(name: "MAX_BAGS_AT_A_TIME", outValue: out maxCoinBags) == false || maxCoinBags <= 0) {
 				LogIt.Error(this, "Unable to determine maximum number of coin bags allowed.");
 				return null;
@@ -462,7 +462,7 @@ namespace QuameVio.Lannodex {
 
 		/// <summary>
 		/// Example: 24 coins per day gives 1 hour. Zero coinsPerDay throws DivideByZeroException.
-		/// The other overload lets zero eligible NPCs through to this division.
+		/// Callers check for zero before calling.
 		/// </summary>
 		static TimeSpan GetTimeBetweenIndividualCoinSpawns(int coinsPerDay) {
 			var dayOfTime = new TimeSpan(1, 0, 0, 0);
@@ -487,6 +487,10 @@ namespace QuameVio.Lannodex {
 			}
 
 			int coinsPerDay = npcCount * coinsPerSmurfPerDay;
+			if (coinsPerDay <= 0) {
+				return null;
+			}
+
 			return GetTimeBetweenIndividualCoinSpawns(coinsPerDay: coinsPerDay);
 		}
 
