@@ -56,6 +56,8 @@ namespace QuameVio.Lannodex
 		
 		public void StartFTUE()
 		{
+			flowComplete = false;
+			
 			// The shown flag is saved before any step runs, so quitting mid-tour does not replay
 			// it on the next launch.
 			SmurfsSaveService.Instance.playerData.coinShopFTUEPopupShown = true;
