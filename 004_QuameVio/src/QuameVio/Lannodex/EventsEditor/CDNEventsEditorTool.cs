@@ -149,14 +149,14 @@ namespace QuameVio.Lannodex.EventsEditor
         }
 
         /// <summary>
-        /// Reports success whenever the request finished, so an HTTP or network error can still
-        /// arrive as true with the response text.
+        /// Reports success only when the request finished without an error; otherwise the
+        /// callback gets false with an empty string.
         /// </summary>
         private IEnumerator FetchTextRoutine(string fileUrl, Action<bool, string> callback)
         {
             var request = new WWW(fileUrl);
             yield return request;
-            if (request.isDone)
+            if (string.IsNullOrEmpty(request.error))
             {
                 callback(true, request.text);
             }
