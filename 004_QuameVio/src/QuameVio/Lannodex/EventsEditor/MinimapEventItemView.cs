@@ -28,12 +28,14 @@ namespace QuameVio.Lannodex.EventsEditor
         }
 
         /// <summary>
-        /// AddListener runs on every refresh without removing earlier listeners, so repeated
-        /// refreshes make one click invoke its handler several times.
+        /// Earlier listeners are removed on every refresh before AddListener runs, so one click
+        /// invokes its handler once.
         /// </summary>
         private void SetDisplay()
         {
             m_eventId.text = ViewModel.EventData.ID;
+            m_editButton.onClick.RemoveAllListeners();
+            m_deleteButton.onClick.RemoveAllListeners();
             if (ViewModel.IsEditable)
             {
                 m_editButton.onClick.AddListener(ViewModel.HandleEditButtonClick);
