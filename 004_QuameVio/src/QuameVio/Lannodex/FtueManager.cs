@@ -123,6 +123,7 @@ namespace QuameVio.Lannodex
 
         private void ResetFtueManager()
         {
+            m_canShowFtues = false;
             if (m_curShownFtue != null)
             {
                 CloseCurFtue();
@@ -148,7 +149,12 @@ namespace QuameVio.Lannodex
         void LoadCohortFromGameConstants()
         {
             if (GameConstants.ConstantsLoaded)
-                GameConstants.TryGetString("FTUE_DATA_GROUP", out currentCohort);
+            {
+                string cohort;
+                GameConstants.TryGetString("FTUE_DATA_GROUP", out cohort);
+                if (cohort != null)
+                    currentCohort = cohort;
+            }
         }
 
 		public void SetBubbleShooter(BubbleShooter.BubbleShooter newBubbleShooter)
@@ -881,6 +887,7 @@ namespace QuameVio.Lannodex
             m_freezeFtue = null;
 
             m_superFullFtue = null;
+            m_superActivatedFtue = null;
 
             m_lowBubblesFtue = null;
             m_moreBubblesInGameFtue = null;
