@@ -40,6 +40,7 @@ namespace QuameVio.Lannodex
 
         int currentAnimatorState = StartState;
         bool m_isActivePlayer;
+        HeftysChallengeLeaderboard.HeftyItemData m_currentData;
 
         void OnEnable()
         {
@@ -56,6 +57,7 @@ namespace QuameVio.Lannodex
         /// </summary>
         void ScrollCellContent(HeftysChallengeLeaderboard.HeftyItemData data)
         {
+            m_currentData = data;
             if (data == null || data.playerRank == -1)
             {
                 ResetData();
@@ -87,8 +89,8 @@ namespace QuameVio.Lannodex
                 {
                     if (string.IsNullOrEmpty(data.facebookId))
                     {
-                        // Substring(0, 5) requires playerId to have at least 5 characters.
-                        m_playerName.text = "player#" + data.playerId.Substring(0, 5);
+                        // The name uses at most the first 5 characters of playerId.
+                        m_playerName.text = string.IsNullOrEmpty(data.playerId) ? "unknownID" : "player#" + data.playerId.Substring(0, Math.Min(5, data.playerId.Length));
                     }
                     else if (string.IsNullOrEmpty(data.playerName))
                     {
@@ -126,12 +128,12 @@ namespace QuameVio.Lannodex
                                     }
                                 }
 
-                                if (m_playerName != null)
+                                if (m_playerName != null && m_currentData == data)
                                 {
                                     m_playerName.text = combinedLastName;
-
-                                    data.playerName = combinedLastName;
                                 }
+
+                                data.playerName = combinedLastName;
                             });
                         }
                     }
