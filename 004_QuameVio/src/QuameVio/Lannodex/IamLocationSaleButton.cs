@@ -70,7 +70,7 @@ namespace QuameVio.Lannodex
 			while (gameObject.activeInHierarchy)
 			{
 				string nextIamTrigger = GetNextIamTriggerString();
-				if (!string.IsNullOrEmpty(nextIamTrigger))
+				if (!string.IsNullOrEmpty(nextIamTrigger) && null != SwrveComponent.Instance && null != SwrveComponent.Instance.SDK)
 				{
 					var iam = SwrveComponent.Instance.SDK.GetBaseMessage(nextIamTrigger, null);
 					bool saleIsReady = iam != null;
