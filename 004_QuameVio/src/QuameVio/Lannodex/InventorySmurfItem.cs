@@ -181,8 +181,19 @@ namespace QuameVio.Lannodex
                 m_isNpcLoaded = true;
 
                 // A fresh loader is created per load; the one made in InitItem is replaced here.
-                m_loader = new CollectionNpcGraphicLoader(CoroutineRunner.Instance);
-                m_loader.GetGraphicInstance(NpcId, LoadedCallback, m_smurfPlacement);
+                var loader = new CollectionNpcGraphicLoader(CoroutineRunner.Instance);
+                m_loader = loader;
+                m_loader.GetGraphicInstance(NpcId, controller =>
+                {
+                    if (m_loader == loader)
+                    {
+                        LoadedCallback(controller);
+                    }
+                    else if (controller != null)
+                    {
+                        Destroy(controller.gameObject);
+                    }
+                }, m_smurfPlacement);
 
                 if (!m_isLocked)
                 {
@@ -265,6 +276,7 @@ namespace QuameVio.Lannodex
             m_initDone = false;
             m_isNpcLoaded = false;
             m_shouldLoadNpc = false;
+            m_loader = null;
 
             // Only the first child of the placement is destroyed, which assumes the loaded graphic
             // is its sole child.
