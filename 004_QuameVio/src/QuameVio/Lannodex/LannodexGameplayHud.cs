@@ -454,6 +454,10 @@ namespace QuameVio.Lannodex
 				// popup fails.
 				saveService.Save();
 				CloseBoosterStorePopup();
+				if (m_boosterForSale == BoosterType.MoreBubblesInGame)
+				{
+					BubbleShooter.InputLocker.allowedInputs = BubbleShooter.InputLocker.Inputs.NONE;
+				}
 			}
 			else
 			{
