@@ -32,8 +32,8 @@ namespace QuameVio.Lannodex
 
 
         /// <summary>
-        /// Clouds spawned by UpdateAnimator while active; they are destroyed when it runs while
-        /// inactive, but the list itself is never cleared.
+        /// Clouds spawned by UpdateAnimator while active; they are destroyed and the list cleared
+        /// each time it runs, before any new clouds are spawned.
         /// </summary>
         private List<GameObject> m_objectsBehindCloud = new List<GameObject>();
 
@@ -281,11 +281,12 @@ namespace QuameVio.Lannodex
         }
 
         /// <summary>
-        /// Results are added into m_neighbors without clearing it first, so cells found on earlier
-        /// turns stay in the set.
+        /// m_neighbors is cleared first, so only cells around the current position and radius
+        /// stay in the set.
         /// </summary>
         private void FindNeighbors()
         {
+            m_neighbors.Clear();
             Position.GetNeighborsNonAlloc(m_immediateNeighbors);
 
             if (m_immediateNeighbors != null)
@@ -342,10 +343,16 @@ namespace QuameVio.Lannodex
 
             LogIt.Log(this, "UpdateAnimator IsActive:" + IsActive + " Radius:" + Radius);
 
-            // Every call while active instantiates a fresh cloud for each occupied neighbour cell,
-            // adding to any already listed.
+            // Every call while active replaces any listed clouds with a fresh cloud for each
+            // occupied neighbour cell.
             if (IsActive)
             {
+                for (int i = 0; i < m_objectsBehindCloud.Count; i++)
+                {
+                    GameObject.Destroy(m_objectsBehindCloud[i]);
+                }
+                m_objectsBehindCloud.Clear();
+
                 foreach (VectorHex target in m_neighbors)
                 {
 
@@ -385,6 +392,7 @@ namespace QuameVio.Lannodex
                 {
                     GameObject.Destroy(m_objectsBehindCloud[i]);
                 }
+                m_objectsBehindCloud.Clear();
             }
         }
 
