@@ -29,10 +29,10 @@ namespace QuameVio.Lannodex
         List<BubbleColorMask> colorSequence;
         bool hasRolledThisTurn;
 		/// <summary>
-		/// Static cache of board colours, shared by all mirrors and keyed on turnCount.
+		/// Cache of board colours for this mirror, keyed on turnCount.
 		/// </summary>
-		static int lastUpdated = -1;
-        static BubbleColorMask cachedBubbleColorsOnBoard;
+		int lastUpdated = -1;
+        BubbleColorMask cachedBubbleColorsOnBoard;
 
         IBubble m_affectedBubble;
         Animator m_artEffectAnimator;
@@ -277,6 +277,7 @@ namespace QuameVio.Lannodex
             SetArt(m_artPrefab, artPlacement);
 
             turnCount = 0;
+            lastUpdated = -1;
 
             base.OnSpawn();
 
@@ -355,7 +356,7 @@ namespace QuameVio.Lannodex
 
         /// <summary>
         /// At most one re-colour per mirror per turn. The board colour scan runs once per turn
-        /// value, and the result is shared by every mirror.
+        /// value for each mirror.
         /// </summary>
         void RerollColor()
         {
