@@ -214,7 +214,7 @@ namespace QuameVio.Lannodex
 
 
                     //event ended
-                    if (remaining.TotalSeconds <= 0 && MinimapEventManager.Instance.GetCurrentEventProgress() <= m_currentMinimapEvent.numberOfLevels)
+                    if (remaining.TotalSeconds <= 0 && MinimapEventManager.Instance.GetCurrentEventProgress() < m_currentMinimapEvent.numberOfLevels)
                     {
                         OpenEventEndedPopup();
                     }
