@@ -33,10 +33,10 @@ namespace QuameVio.Lannodex
                 }
             }
             // The downloaded name carries the structure group and client version, e.g. level 12
-            // with group "B" on version 3.4 gives "level_12B_3.4.bytes". Requires Initialize to
-            // have set s_clientVersion.
-            var lname = string.Format("level_{0}{1}_{2}.{3}.bytes", levelNumber, mLevelItem, s_clientVersion.Major, s_clientVersion.Minor);
-            if (TryGetFromDisk(lname, out mData))
+            // with group "B" on version 3.4 gives "level_12B_3.4.bytes". Without a client version
+            // set by Initialize the disk lookup is skipped.
+            var lname = s_clientVersion == null ? null : string.Format("level_{0}{1}_{2}.{3}.bytes", levelNumber, mLevelItem, s_clientVersion.Major, s_clientVersion.Minor);
+            if (lname != null && TryGetFromDisk(lname, out mData))
             {
                 s_lastLevelLoaded = mData;
                 s_lastLevelNumberLoaded = levelNumber;
