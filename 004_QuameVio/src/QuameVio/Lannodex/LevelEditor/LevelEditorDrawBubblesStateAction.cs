@@ -93,9 +93,9 @@ namespace QuameVio.Lannodex.LevelEditor
             {
                 previousActivePaint1 = levelEditor.activePaint1;
 
-                // One undo snapshot is taken after the left button is released, so a whole drag
+                // One undo snapshot is taken after both mouse buttons are released, so a whole drag
                 // stroke undoes as one step; the flag also covers right-button paints.
-                if (needToTakeUndoSnapshot && !Input.GetMouseButton(0))
+                if (needToTakeUndoSnapshot && !Input.GetMouseButton(0) && !Input.GetMouseButton(1))
                 {
                     needToTakeUndoSnapshot = false;
                     var undoImplementor = levelEditor as IUndo;
