@@ -194,8 +194,9 @@ namespace QuameVio.Lannodex
             m_ftueScreenLocation.SetActive(m_shouldShowFTUELocation);
             if (m_ftueButton)
             {
-                // AddListener runs every time the coroutine finishes, so listeners pile up unless
-                // HidePane removes them between rebuilds.
+                // AddListener runs every time the coroutine finishes, so the previous listener is
+                // removed first to keep a single one between rebuilds.
+                m_ftueButton.onClick.RemoveListener(FtueButtonClicked);
                 m_ftueButton.onClick.AddListener(FtueButtonClicked);
             }
         }
