@@ -318,7 +318,7 @@ namespace QuameVio.Lannodex
         public void OpenMissionProgressPopup(Transform scaleFrom = null)
 		{
 			// A non-null m_currentlyShowingPopup means the mission popup is open or still playing
-			// its outro. Only HandlePopupOutroEndEvent clears it.
+			// its outro. HandlePopupOutroEndEvent clears it, as does a refused open below.
 			if (m_currentlyShowingPopup != null)
 			{
 				LogIt.Error("BonusMissionHud", "OpenBonusMissionPopup sees there is already a popup assigned to m_currentlyShowingPopup");
@@ -353,6 +353,7 @@ namespace QuameVio.Lannodex
             if ( isTransitioning || popupServiceIsTransitioning || isOn )
             {
                 LogIt.Error( this, "Fix Popup Service so we can open popups while they are transitioning out. isTransitioning: "+PopupService.isTransitioning+", isTransitioningOut: "+m_currentlyShowingPopup.isTransitioningOut+", isTransitioningIn: "+m_currentlyShowingPopup.isTransitioningIn+", isOn: "+m_currentlyShowingPopup.isOn+", gameObjectActive: "+m_currentlyShowingPopup.gameObjectActive );
+                m_currentlyShowingPopup = null;
                 return;
             }
             
@@ -361,12 +362,14 @@ namespace QuameVio.Lannodex
             if ( m_currentlyDisplayingMission == null )
             {
                 LogIt.Error( this, "null m_currentlyDisplayingMission" );
+                m_currentlyShowingPopup = null;
                 return;
             }
 
 			if ( String.IsNullOrEmpty(m_currentlyDisplayingMission.missionId) )
 			{
 				LogIt.Error( this, "missing missionId" );
+				m_currentlyShowingPopup = null;
 				return;
 			}
 
