@@ -210,9 +210,9 @@ namespace QuameVio.Lannodex {
         private void TriggerAvatarAnimations() {
             string lastLevelOutcome = Model.LastLevelOutcome;
 
-            // With no outcome, or a win in non-RogueLike mode, the avatar is placed at the next
+            // With no outcome, or a loss in non-RogueLike mode, the avatar is placed at the next
             // level; e.g. 2 completed gives transition 3.
-            if (string.IsNullOrEmpty(lastLevelOutcome) || (lastLevelOutcome == "WIN" && !this.Model.RogueLike)) {
+            if (string.IsNullOrEmpty(lastLevelOutcome) || (lastLevelOutcome == "LOSE" && !this.Model.RogueLike)) {
                 m_avatarAnimator.SetInteger(transitionNumberAvatar, Model.LevelNumberCompleted + 1);
 
             } else if (Model.LevelNumberCompleted == 0) {
