@@ -112,17 +112,16 @@ namespace QuameVio.Lannodex
         }
 
         /// <summary>
-        /// Shows up to three goal slots; reads itemGoals.Length before the null checks below, so a
-        /// null array throws at the first line.
+        /// Shows up to three goal slots; a null goals array hides all three slots.
         /// </summary>
         private void DisplayItemGoals(MissionPopupData data)
         {
-            m_firstItemParent.SetActive((data.itemGoals.Length > 0));
-            m_secondItemParent.SetActive((data.itemGoals.Length > 1));
+            m_firstItemParent.SetActive((data.itemGoals != null && data.itemGoals.Length > 0));
+            m_secondItemParent.SetActive((data.itemGoals != null && data.itemGoals.Length > 1));
 
             if(m_thirdItemParent != null)
             {
-                m_thirdItemParent.SetActive((data.itemGoals.Length > 2));
+                m_thirdItemParent.SetActive((data.itemGoals != null && data.itemGoals.Length > 2));
             }
 
             if (m_missionGoalMeter != null)
