@@ -43,6 +43,10 @@ namespace QuameVio.Lannodex {
 			}
 		}
 
+		void OnDestroy() {
+			QuestManager.RefreshEvent -= OnNewQuest;
+		}
+
 		public void ShowPane() {
 			gameObject.SetActive(true);
 			LoadContent();
