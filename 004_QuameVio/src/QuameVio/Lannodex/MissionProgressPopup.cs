@@ -143,7 +143,7 @@ namespace QuameVio.Lannodex
             movementTarget.DOBlendableLocalMoveBy(Vector3.up*3, popupSpeed).SetEase(Ease.OutCirc).SetDelay(popupSpeed*0.5f);
             movementTarget.DOBlendableLocalMoveBy(-Vector3.up*3, popupSpeed).SetEase(Ease.InCirc).SetDelay(popupSpeed*1.5f);
 
-            Vector3 vector = NewPopupService.Instance.attachPoint.position - transform.position;
+            Vector3 vector = NewPopupService.Instance.attachPoint.position - m_scaleTransform.position;
             // Runs from 0.1s to 0.5s, so travel to the attach point finishes after the scale
             // completes and IntroEnd has fired.
             movementTarget.DOBlendableMoveBy(vector, popupSpeed*2).SetDelay(popupSpeed*0.5f);
