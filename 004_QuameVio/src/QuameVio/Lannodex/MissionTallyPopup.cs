@@ -301,6 +301,10 @@ namespace QuameVio.Lannodex
         protected virtual void DisplayBlurb()
         {
             m_newMissionsComingSoonTextObject.SetActive(false);
+            m_paintImageObject.SetActive(true);
+            m_prizeTextObject.SetActive(true);
+            m_missionBlurbText.gameObject.SetActive(true);
+            m_shareButton.gameObject.SetActive(true);
             Debug.Log("DISPLAY BLURB MISSION PROGRESS POPUP data.localizedBlurb: " + data.localizedBlurb);
             m_missionBlurbText.text = data.localizedBlurb;
         }
@@ -347,6 +351,7 @@ namespace QuameVio.Lannodex
             }
             if (m_missionGoalMeter)
             {
+                m_missionGoalMeter.gameObject.SetActive(true);
                 if (m_meterFillingSFX)
                 {
                     AudioManager.instance.PlaySoundEffect(m_meterFillingSFX);
