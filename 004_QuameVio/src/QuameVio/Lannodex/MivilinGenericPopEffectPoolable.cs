@@ -17,7 +17,7 @@ namespace QuameVio.Lannodex
         private ParticleTarget2 m_particleTarget;
 
         /// <summary>
-        /// Subscribes to the target on every call and unsubscribes only after arrival, so calling
+        /// Subscribes to the target on every call and unsubscribes after arrival or on despawn, so calling
         /// this twice before arrival makes the event fire twice.
         /// </summary>
         public void InitTarget(Transform targetTransform)
@@ -47,6 +47,7 @@ namespace QuameVio.Lannodex
             // component itself stays disabled until InitTarget runs again.
             m_particleTarget.gameObject.SetActive(true);
             m_particleTarget.enabled = false;
+            m_particleTarget.ParticleReachedTarget -= ReachedTarget;
         }
 
         private void ReachedTarget()
