@@ -199,9 +199,8 @@ namespace QuameVio.Lannodex
                     centerNeighbors[i] = new VectorHex();
                 }
             }
-            // Fills the ring around this bubble's own Position, not the center's, although the
-            // array is named for the center.
-            Position.GetNeighborsNonAlloc(centerNeighbors);
+            // Fills the ring around the center's Position.
+            centerBubble.Position.GetNeighborsNonAlloc(centerNeighbors);
             for (int i = 0; i < centerNeighbors.Length; i++)
             {
                 IBubble neighbor = board.GetCell(centerNeighbors[i]);
