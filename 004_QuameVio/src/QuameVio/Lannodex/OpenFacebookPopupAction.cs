@@ -11,6 +11,8 @@ namespace QuameVio.Lannodex
 
         FacebookLoginFlowController m_facebookLoginFlowController;
 
+        System.Action m_connectAction;
+
         public override void OnEnter()
         {
             base.OnEnter();
@@ -91,7 +93,8 @@ namespace QuameVio.Lannodex
                         m_facebookLoginFlowController.StartFlow();
                     }
                 };
-                facebookConnectPopup.ConfirmEvent -= connectAction;
+                facebookConnectPopup.ConfirmEvent -= m_connectAction;
+                m_connectAction = connectAction;
                 facebookConnectPopup.ConfirmEvent += connectAction;
                 // Unsubscribe-then-subscribe keeps this handler attached once when the popup is
                 // reopened.
@@ -108,6 +111,7 @@ namespace QuameVio.Lannodex
             if (popup != null)
             {
                 popup.CancelEvent -= HandleCloseFacebookConnectPopup;
+                popup.ConfirmEvent -= m_connectAction;
                 popupService.ClosePopup(popup);
             }
             // Cancel is the only path here that finishes the action once the popup is shown.
