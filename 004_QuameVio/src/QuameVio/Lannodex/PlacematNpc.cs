@@ -413,7 +413,10 @@ namespace QuameVio.Lannodex
                     .OnComplete(() =>
                     {
                         // Play a punch animation on the tab the NPC went to
-                        anim1TransformRectTransform.DOPunchScale(new Vector3(0.3f, 0.3f, 0.3f), 0.5f, 5, 1);
+                        if (anim1TransformRectTransform != null)
+                        {
+                            anim1TransformRectTransform.DOPunchScale(new Vector3(0.3f, 0.3f, 0.3f), 0.5f, 5, 1);
+                        }
 
                         // Play sound effect
                         if (m_npcStoredAudioClip)
@@ -443,7 +446,9 @@ namespace QuameVio.Lannodex
             {
                 if (runOnMissionGiverClick != null)
                 {
-                    runOnMissionGiverClick();
+                    var onClick = runOnMissionGiverClick;
+                    runOnMissionGiverClick = null;
+                    onClick();
                 }
                 m_animParentBigSmallScaler.Small();
                 return;
