@@ -193,6 +193,15 @@ namespace DG.Tweening
         }
     }
 
+    public static class DOVirtual
+    {
+        /// <summary>Calls back once the delay has passed; ignoreTimeScale is not honoured, the stand-in steps scaled time.</summary>
+        public static Tween DelayedCall(float delay, TweenCallback callback, bool ignoreTimeScale = true)
+        {
+            return new Tweener(null, 0f, () => k => { }).SetDelay(delay).OnComplete(callback);
+        }
+    }
+
     sealed class DOTweenRunner : MonoBehaviour
     {
         void Update() { DOTween.Step(Time.deltaTime); }

@@ -985,24 +985,30 @@ namespace QuameVio.Lannodex {
 
             IPlacematNpcViewModel requestingNpc = placematViewModel.GetUniqueNpc(requestingNpcUniqueId);
             if (requestingNpc != null) {
-                ViewModel.DecorationRequest = null;
-                ViewModel.DecorationRequestComplete = false;
+                requestingNpc.DecorationRequest = null;
+                requestingNpc.DecorationRequestComplete = false;
             }
 
-            yield return new WaitForSeconds(seconds);
+            Vector3 coinOrigin = m_requestGraphicContainer.TransformPoint(Vector3.zero);
+            DOVirtual.DelayedCall(seconds, () => {
+                if (m_requestGraphicContainer != null) {
+                    coinOrigin = m_requestGraphicContainer.TransformPoint(Vector3.zero);
+                }
 
-            DecorationData placedDecoration = null;
-            if (m_smurfDatabase.TryGetDecorationData(requestedDecorId, out placedDecoration)) {
-                SmurfInventory.AddCoins(
-                    placedDecoration.coinBonus,
-                    CoinEffector.SMURFREQUESTFILLED,
-                    null,
-                    true,
-                    m_requestGraphicContainer.TransformPoint(Vector3.zero)
-                    );
-            }
+                DecorationData placedDecoration = null;
+                if (m_smurfDatabase.TryGetDecorationData(requestedDecorId, out placedDecoration)) {
+                    SmurfInventory.AddCoins(
+                        placedDecoration.coinBonus,
+                        CoinEffector.SMURFREQUESTFILLED,
+                        null,
+                        true,
+                        coinOrigin
+                        );
+                }
 
-            QuestEventBus.Publish((int)QuestTrigger.COLLECTION_FULFILL, 1, null);
+                QuestEventBus.Publish((int)QuestTrigger.COLLECTION_FULFILL, 1, null);
+            }, false);
+            yield break;
         }
         #endregion
         #endregion Private Methods
