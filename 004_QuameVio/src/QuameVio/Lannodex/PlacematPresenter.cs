@@ -240,8 +240,8 @@ namespace QuameVio.Lannodex {
 		/// <summary>
 		/// Scrolls until the npc sits at viewport (0.5, 0.35). An axis also counts as done when the
 		/// scroll rect hits either end, since it cannot scroll further. The loop runs only while
-		/// panning is true and calls finishedCallback on every centred frame until panning is
-		/// cleared, as in ReturnMissionGiverToPlacemat.
+		/// panning is true and ends once centred, calling finishedCallback once. Clearing
+		/// panning, as in ReturnMissionGiverToPlacemat, also stops it.
 		/// </summary>
 		private IEnumerator CenterRoutine (PlacematNpc placematNpc, Action finishedCallback) {
 			Vector3 npcViewportPosition = Camera.main.WorldToViewportPoint(placematNpc.transform.position);
@@ -271,8 +271,12 @@ namespace QuameVio.Lannodex {
 				yield return null;
 
 				if (centeredHorizontally) {
-					if (centeredVertically && finishedCallback != null) {
-						finishedCallback();
+					if (centeredVertically) {
+						panning = false;
+						if (finishedCallback != null) {
+							finishedCallback();
+						}
+						yield break;
 					}
 				}
 			}
