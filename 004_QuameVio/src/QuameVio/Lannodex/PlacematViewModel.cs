@@ -61,7 +61,10 @@ namespace QuameVio.Lannodex
 					// Tile spaces must be assigned before the backing field is set, because
 					// SetProperty raises "Model" and listeners may read tile positions straight
 					// away.
+					IPlacematModel previousModel = m_modelBackingField;
+					m_modelBackingField = value;
 					UpdatePlayerDataToTileSpacesIfNeeded(value.PlayerData);
+					m_modelBackingField = previousModel;
 				}
 
 				SetProperty(ref m_modelBackingField, value, "Model");
@@ -93,6 +96,11 @@ namespace QuameVio.Lannodex
 		{
 			// Only NPCs whose location matches the current LocationId get a view model; an NPC
 			// that already has one is skipped, so calling this twice creates nothing new.
+			if (Model == null)
+			{
+				return;
+			}
+
 			NpcPlacematData[] allPlacematData = Model.Npcs;
 			string locationId = Model.LocationId;
 			for (int index = 0; index < allPlacematData.Length; index++)
