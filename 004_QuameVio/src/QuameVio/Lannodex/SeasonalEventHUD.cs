@@ -177,6 +177,7 @@ namespace QuameVio.Lannodex {
                     && PopupService.activePopup == null)
                 {
                     PopSeasonalEventFailedPopup();
+                    return;
                 }
             }
 
