@@ -47,10 +47,9 @@ namespace QuameVio.Lannodex
 
 		public void ActivateItem()
 		{
+			// Setting isOn raises onValueChanged itself, and only when isOn changes, so an id is
+			// added to the popup list once.
 			m_toggleItem.isOn = true;
-			// onValueChanged is invoked by hand as well, so the handler runs even when isOn did
-			// not change; that can add the same id twice in the popup list.
-			m_toggleItem.onValueChanged.Invoke(true);
 		}
 
 		public void DisableItem()

@@ -171,8 +171,6 @@ namespace QuameVio.Lannodex
 			} 
 			else 
 			{
-				// Remove drops only one copy of the id, so after a doubled add it can stay
-				// selected.
 				m_sendHeartsToFriendsList.Remove (fbId);
 			}
 
