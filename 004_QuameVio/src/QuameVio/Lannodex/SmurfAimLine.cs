@@ -192,14 +192,13 @@ namespace QuameVio.Lannodex
                 base.SetWorldSpacePoints(points);
             }
 
-            // Redraws the preview only when both coordinates differ from the last drawn point. A
-            // move along just one axis keeps the old preview, which limits the redraw to once per
-            // real change.
-            if (points[points.Length - 1].x != m_lastPoint.x && points[points.Length - 1].y != m_lastPoint.y)
+            // Redraws the preview only when either coordinate differs from the last drawn point,
+            // which limits the redraw to once per real change.
+            if (points[points.Length - 1].x != m_lastPoint.x || points[points.Length - 1].y != m_lastPoint.y)
             {
                 // Only short paths, meaning few bounces, get an impact preview. Longer paths clear
                 // it.
-                if (points.Length < 4)
+                if (points.Length >= 2 && points.Length < 4)
                 {
                     m_hasLastPoint = true;
                     m_lastPoint = new Vector2(points[points.Length - 1].x, points[points.Length - 1].y);
