@@ -189,8 +189,8 @@ namespace QuameVio.Lannodex
                     continue;
                 }
                 IBubble neighborBubble = GetCell(neighbor);
-                // When ignoredBubbleTypes is null, an occupied neighbour is not skipped.
-                if (neighborBubble != null && ignoredBubbleTypes != null && !ignoredBubbleTypes.Contains(neighborBubble.bubbleType))
+                // When ignoredBubbleTypes is null, every occupied neighbour is skipped.
+                if (neighborBubble != null && (ignoredBubbleTypes == null || !ignoredBubbleTypes.Contains(neighborBubble.bubbleType)))
                 {
                     continue;
                 }
