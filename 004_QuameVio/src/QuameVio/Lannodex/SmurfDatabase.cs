@@ -262,12 +262,13 @@ namespace QuameVio.Lannodex {
         }
 
         /// <summary>
-        /// Replaces the whole list, yet lookup tables already built keep the old entries.
+        /// Replaces the whole list; the decoration lookup table is rebuilt on next use.
         /// </summary>
         public void UpdateDecorationData(List<DecorationData> decorationDataList) {
             decorationDataCollection.Clear();
 
             decorationDataCollection.AddRange(decorationDataList);
+            m_decorationDictionary = null;
         }
         /// <summary>
         /// Editor tool: multiplies each scale by 1.2, and a scale near zero is set to 1.2.
