@@ -474,11 +474,13 @@ namespace QuameVio.Lannodex
             // Rerolls until the pick is unlocked. A booster counts as locked when its required
             // level is at or above the level number (levelIndex + 1) and is not -1. For example,
             // levelIndex 4 rejects a required level of 5 but accepts 4. Minimap levels accept any
-            // pick. At least one of the three must pass this test, or the loop does not end.
-            while (!foundValidBooster)
+            // pick. Each of the three is tried at most once, in random order; if none passes,
+            // nothing is awarded.
+            System.Collections.Generic.List<BoosterType> types = new System.Collections.Generic.List<BoosterType> { BoosterType.StarShower, BoosterType.SuperFill, BoosterType.MoreBubbles };
+            while (!foundValidBooster && types.Count > 0)
             {
-                BoosterType[] types = (new BoosterType[] { BoosterType.StarShower, BoosterType.SuperFill, BoosterType.MoreBubbles });
-                booster = types[UnityEngine.Random.Range(0, types.Length)];
+                booster = types[UnityEngine.Random.Range(0, types.Count)];
+                types.Remove(booster);
 
                 int boosterUnlockLevel = m_boosterDatabase.GetRequiredLevelToComplete(booster);
 
@@ -487,6 +489,12 @@ namespace QuameVio.Lannodex
                 {
                     foundValidBooster = true;
                 }
+            }
+
+            if (!foundValidBooster)
+            {
+                LogIt.Error(this, "No unlocked booster available for the random booster reward");
+                return;
             }
 
             // Expects a SmurfsActualGame in the active scene.
