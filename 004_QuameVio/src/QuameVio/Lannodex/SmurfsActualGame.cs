@@ -1124,6 +1124,10 @@ private void OpenMissionTallyScreen() {
         
         SmurfSecondChancePopup popup = popupService.GetPopup<SmurfSecondChancePopup>("SecondChancePopup");
 
+        popup.WatchAdEvent -= OnSecondChancePopupWatchAdClicked;
+        popup.ConfirmEvent -= OnSecondChancePopupBuyClicked;
+        popup.FreebeeEvent -= OnSecondChancePopupFreebeeClicked;
+        popup.CancelEvent -= OnSecondChancePopupCloseClicked;
         popup.WatchAdEvent += OnSecondChancePopupWatchAdClicked;
         popup.ConfirmEvent += OnSecondChancePopupBuyClicked;
         popup.FreebeeEvent += OnSecondChancePopupFreebeeClicked;
@@ -1168,6 +1172,7 @@ private void OpenMissionTallyScreen() {
         // always removes it, so a late video cannot grant a second chance after the popup is gone.
         if (isAdSecondChanceAvailable) {
             popup.ShowWatchAd();
+            rewardedVideoAttachment.onVideoFinished -= HandleRewardedVideoWatchedForSecondChance;
             rewardedVideoAttachment.onVideoFinished += HandleRewardedVideoWatchedForSecondChance;
         } else {
             popup.ShowConfimButton();
@@ -1766,6 +1771,7 @@ private void OpenMissionTallyScreen() {
                 // If no bubble has been shot yet, the player gets the used boosters back along
                 // with losing the heart. The resume branch applies the same null-shot test to
                 // remove them again, so the refund and the deduction stay balanced.
+                didDeductLife = true;
                 var shot = bubbleShooter.BubbleLauncher.lastBubbleShot;
                 if ( shot == null ) {
                     RefundBoosters();
