@@ -362,8 +362,8 @@ namespace QuameVio.Lannodex
             this.m_bossFreezeBallsRequired.text = mivilinLevelData.SmurfsData.FreezeBallsRequired.ToString();
               
             // The counter-attack array always ends up with at least 6 slots. A null array becomes
-            // six empty slots. A shorter array is grown to 6 with its old entries kept at the same
-            // indices.
+            // six empty slots. A shorter array is grown to 6. All slots are then emptied before the
+            // incoming entries are copied in.
             if (mivilinLevelData.SmurfsData.BossCounterAttacks == null)
             {
                 // Starting with a new level that doesn't have any boss counter attacks.
@@ -376,6 +376,8 @@ namespace QuameVio.Lannodex
                 mivilinLevelData.SmurfsData.BossCounterAttacks = new CounterAttackSetting[6];
                 oldBossCounters.CopyTo(mivilinLevelData.SmurfsData.BossCounterAttacks, 0);
             }
+
+            Array.Clear(mivilinLevelData.SmurfsData.BossCounterAttacks, 0, mivilinLevelData.SmurfsData.BossCounterAttacks.Length);
 
             if (parsedLevelData.SmurfsData.BossCounterAttacks != null)
             {
