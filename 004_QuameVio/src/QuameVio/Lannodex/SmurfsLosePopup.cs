@@ -190,7 +190,21 @@ namespace QuameVio.Lannodex
                 bool foundBooster = false;
                 // Keeps drawing until the booster's required level is -1 or below levelIndex + 1.
                 // For example, at levelIndex 4 a booster needing level 5 is redrawn. If none of
-                // the three qualifies, this loop never ends.
+                // the three qualifies, no booster is granted.
+                bool anyEligible = false;
+                foreach (BoosterType candidate in new BoosterType[3] { BoosterType.StarShower, BoosterType.SuperFill, BoosterType.MoreBubbles })
+                {
+                    int candidateLevel = m_boosterDatabase.GetRequiredLevelToComplete(candidate);
+                    if (candidateLevel < levelIndex + 1 || candidateLevel == -1)
+                    {
+                        anyEligible = true;
+                    }
+                }
+                if (anyEligible == false)
+                {
+                    LogIt.Log(this, "No booster is unlocked for this level, so no random booster is granted.");
+                    return;
+                }
                 while (foundBooster == false)
                 {
                     BoosterType[] possibleBoosters = new BoosterType[3] { BoosterType.StarShower, BoosterType.SuperFill, BoosterType.MoreBubbles };
