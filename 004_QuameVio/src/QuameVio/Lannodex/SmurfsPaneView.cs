@@ -138,6 +138,9 @@ namespace QuameVio.Lannodex
             // Stays -1 unless the recently unlocked character is unlocked and badging is on;
             // RefreshView uses -1 to skip the centering animation.
             m_recentlyUnlockIndex = -1;
+            m_cellGridLayout.Clear();
+            foreach (var index in new List<int>(m_instancedCells.Keys))
+                PoolItem(index);
             for (int i = 0; i < m_smurfsItemData.Count; i++)
             {
                 Rect rect = Rect.zero;
