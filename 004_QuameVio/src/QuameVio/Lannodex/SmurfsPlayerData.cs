@@ -483,13 +483,13 @@ namespace QuameVio.Lannodex
 		/// <summary>
 		/// Tiered conversion rate. 8,000 coins give 8,000 berries. 50,000 give 10,000 + 25,000 =
 		/// 35,000. 400,000 give 60,000 + 40,000 = 100,000. Anything above 400,000 returns a flat
-		/// 25,000.
+		/// 100,000.
 		/// </summary>
 		private int ConvertCoinsToBerries(int coinValue){
 			if(coinValue<=10000) return coinValue;
 			if(coinValue<=100000) return (10000+Mathf.CeilToInt(coinValue*0.5f));
 			if(coinValue<=400000) return (60000+Mathf.CeilToInt(coinValue*0.1f));
-			return 25000;
+			return 100000;
 		}
 
 		/// <summary>
