@@ -237,6 +237,19 @@ public class SmurfsSaveService : BaseSaveService<SmurfsPlayerData>
 					}
 				}
 			}
+			else if (!loadPlayerDataYield.notFound)
+			{
+				// Not-found is a normal outcome for a newly linked account, so sync continues and
+				// the local data gets uploaded. Any other failure ends the sync and reports false.
+				isSyncingPlayerData = false;
+
+				if (callback != null)
+				{
+					callback(false);
+				}
+
+				yield break;
+			}
 		}
 		else
 		{
@@ -302,6 +315,17 @@ public class SmurfsSaveService : BaseSaveService<SmurfsPlayerData>
 						{
 							playerIdsToDelete.Add(loadedPlayerId);
 						}
+					}
+					else if (!loadPlayerYield.notFound)
+					{
+						isSyncingPlayerData = false;
+
+						if (callback != null)
+						{
+							callback(false);
+						}
+
+						yield break;
 					}
 				}
 			}
@@ -1035,10 +1059,11 @@ public class SmurfsSaveService : BaseSaveService<SmurfsPlayerData>
 		{
 			int levelIndex = pair.Key;
 
-			// Remote scores are applied only to levels local already has, and only when remote's
-			// score is higher. Levels found only in remote are dropped.
+			// Levels found only in remote are added. For levels local already has, remote's score
+			// is applied only when it is higher.
 			if (!(mergedPlayerData.levelScores.ContainsKey(levelIndex)))
 			{
+				mergedPlayerData.levelScores.Add(levelIndex, pair.Value);
 				continue;
 			}
 
