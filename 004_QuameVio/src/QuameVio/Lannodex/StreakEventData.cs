@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using FullSerializer;
 using Newtonsoft.Json;
@@ -84,7 +85,7 @@ namespace QuameVio.Lannodex {
 			get {
 				if(m_parsedStartDate == null) {
 					DateTime parsedDateTime;
-					if(DateTime.TryParse(m_startDate, out parsedDateTime)) {
+					if(DateTime.TryParse(m_startDate, CultureInfo.CurrentCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out parsedDateTime)) {
 						m_parsedStartDate = parsedDateTime.ToUniversalTime();
 					}
 				}
