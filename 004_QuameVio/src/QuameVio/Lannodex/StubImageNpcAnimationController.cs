@@ -55,11 +55,15 @@ namespace QuameVio.Lannodex
         }
 
         /// <summary>
-        /// The callback here is never called, unlike PlaySuperSmurfAnim.
+        /// Calls the callback at once, like PlaySuperSmurfAnim.
         /// </summary>
         public override void Lose(Action finishedCallback = null)
         {
             Debug.LogWarning("Need actual animations for " + name);
+            if (finishedCallback != null)
+            {
+                finishedCallback();
+            }
         }
 
         public override void SetSkin(string skinName)
