@@ -42,7 +42,7 @@ namespace QuameVio.Lannodex
 		}
 		
 		private int m_bubblesNeededForSuper;
-		private int m_bubblesSoFar;
+		private float m_bubblesSoFar;
 
 		internal void Increment( int amount, float fillMultiplier )
 		{
@@ -53,9 +53,10 @@ namespace QuameVio.Lannodex
 				return;
 			}
 			
-			// The multiplier applies to the running total, not just the amount. For example, 4 so
-			// far plus 2 at 1.5 gives 9, clamped to at most bubblesNeededForSuper.
-			m_bubblesSoFar = Mathf.Clamp( Mathf.RoundToInt((m_bubblesSoFar + amount) * fillMultiplier), 0, bubblesNeededForSuper);
+			// The multiplier applies only to the amount, not the running total, and fractions are
+			// kept. For example, 4 so far plus 2 at 1.5 gives 7, clamped to at most
+			// bubblesNeededForSuper.
+			m_bubblesSoFar = Mathf.Clamp( m_bubblesSoFar + amount * fillMultiplier, 0, bubblesNeededForSuper);
 		}
 		
 		internal void Reset()
