@@ -134,8 +134,8 @@ namespace QuameVio.Lannodex {
             m_facebookButton.gameObject.SetActive(false);
             m_playButton.gameObject.SetActive(false);
 
-			// The handler is added at every login start and never removed, so repeated attempts
-			// call it more than once.
+			// The handler is removed before it is added, so repeated attempts call it only once.
+			m_facebookLoginFlowController.FinishEvent -= OnFacebookLoginFlowEnd;
 			m_facebookLoginFlowController.FinishEvent += OnFacebookLoginFlowEnd;
 			m_facebookLoginFlowController.StartFlow();
         }
