@@ -154,9 +154,9 @@ namespace QuameVio.Minimap
         public override string[] CompletedEventIds
         {
             // Returns a copy, so changes to the array do not affect saved data. If
-            // minimapEventsPlayed is null the ToArray call throws; RecordEventIdAsComplete is what
+            // minimapEventsPlayed is null an empty array is returned; RecordEventIdAsComplete is what
             // creates the list.
-            get { return PlayerData != null ? PlayerData.minimapEventsPlayed.ToArray() : null; }
+            get { return PlayerData != null ? (PlayerData.minimapEventsPlayed != null ? PlayerData.minimapEventsPlayed.ToArray() : new string[0]) : null; }
         }
 
         /// <summary>
