@@ -5,6 +5,7 @@ namespace QuameVio.MinimapEvent
     using QuameVio.Minimap;
     using System.Text;
     using System;
+    using System.Globalization;
 
     [Serializable]
     public class MinimapEventCohort
@@ -129,7 +130,7 @@ namespace QuameVio.MinimapEvent
         }
 
         /// <summary>
-        /// rewardPool is not copied, so the copy's field stays null. levelsFileList,
+        /// rewardPool (when set), levelsFileList,
         /// filesToDownload and each list in loadFilesBeforeSceneLoad get new containers. The
         /// strings inside are shared, which is harmless because strings are immutable.
         /// </summary>
@@ -151,6 +152,7 @@ namespace QuameVio.MinimapEvent
             levelsFileList = new string[toDeepCopy.levelsFileList.Length];
             toDeepCopy.levelsFileList.CopyTo(levelsFileList, 0);
             hoursBeforeComingSoon = toDeepCopy.hoursBeforeComingSoon;
+            rewardPool = toDeepCopy.rewardPool == null ? null : (string[])toDeepCopy.rewardPool.Clone();
 
             filesToDownload = new Dictionary<string, string>(toDeepCopy.filesToDownload);
 
@@ -181,10 +183,10 @@ namespace QuameVio.MinimapEvent
                 if (m_parsedStartTime == null)
                 {
                     DateTime dttemp;
-                    if (DateTime.TryParse(startDateTime, out dttemp))
+                    if (DateTime.TryParse(startDateTime, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out dttemp))
                     {
-                        // TryParse uses the device culture, and a value with no offset is taken as
-                        // local time. On a UTC+2 device, 06/01/2024 10:00:00 becomes 08:00 UTC.
+                        // TryParse uses the invariant culture, and a value with no offset is taken as
+                        // UTC on every device.
                         m_parsedStartTime = dttemp.ToUniversalTime();
                     }
                 }
@@ -200,7 +202,7 @@ namespace QuameVio.MinimapEvent
                 if (m_parsedEndTime == null)
                 {
                     DateTime dttemp;
-                    if (DateTime.TryParse(endDateTime, out dttemp))
+                    if (DateTime.TryParse(endDateTime, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal, out dttemp))
                     {
                         m_parsedEndTime = dttemp.ToUniversalTime();
                     }
