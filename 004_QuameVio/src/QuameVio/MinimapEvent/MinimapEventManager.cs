@@ -783,7 +783,7 @@ namespace QuameVio.MinimapEvent
             IEnumerable<MinimapEventData> eventDatas = m_minimapEventDatabase.GetMinimapEventData(cohort);
             List<MinimapEventData> eligibleEvents = new List<MinimapEventData>();
             DateTime now = ServerTime.GetCurrentServerDateTime();
-            // An event qualifies if its start or its end falls within the next 7 days.
+            // An event qualifies if it runs at any time within the next 7 days.
             DateTime nextWeekDate = now.Add(new TimeSpan(7, 0, 0, 0));
             foreach (MinimapEventData eventData in eventDatas)
             {
@@ -793,8 +793,8 @@ namespace QuameVio.MinimapEvent
                 }
                 
                 //Only download required files of the current and the coming events
-                if ((eventData.parsedStartTime.Value >= now && eventData.parsedStartTime.Value <= nextWeekDate) ||
-                    (eventData.parsedEndTime.Value >= now && eventData.parsedEndTime.Value <= nextWeekDate))
+                if (eventData.parsedStartTime.Value <= nextWeekDate &&
+                    eventData.parsedEndTime.Value >= now)
                 {                    
                     eligibleEvents.Add(eventData);
                 }
@@ -808,14 +808,20 @@ namespace QuameVio.MinimapEvent
                     return;
                 }
 
-                foreach (string downloadLocation in eventData.filesToDownload.Values)
+                if (eventData.filesToDownload != null)
                 {
-                    m_downloadManager.Download(downloadLocation, DownloadPriority.Normal);
+                    foreach (string downloadLocation in eventData.filesToDownload.Values)
+                    {
+                        m_downloadManager.Download(downloadLocation, DownloadPriority.Normal);
+                    }
                 }
                 
-                foreach (string downloadLocation in eventData.levelsFileList)
+                if (eventData.levelsFileList != null)
                 {
-                    m_downloadManager.Download(downloadLocation, DownloadPriority.Normal);
+                    foreach (string downloadLocation in eventData.levelsFileList)
+                    {
+                        m_downloadManager.Download(downloadLocation, DownloadPriority.Normal);
+                    }
                 }
             }
         }
