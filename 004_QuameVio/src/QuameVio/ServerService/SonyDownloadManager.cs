@@ -55,7 +55,7 @@ namespace QuameVio.ServerService
                         return "https://cdn.content.example/games/wheelpop/en-us/content/prod/";
                     case "com.sonypicturestelevision.wofpuzzlepop":
                     case "com.tictocgames.WheelPop":
-                        return "http://cdn.content.example/games/wheelpop2/en-us/content/prod/";
+                        return "https://cdn.content.example/games/wheelpop2/en-us/content/prod/";
                     case "com.tictocgames.common":
                         LogIt.Warn(this, "No CDN available for com.tictocgames.common");
                         return null;
@@ -334,7 +334,12 @@ namespace QuameVio.ServerService
 
                     CreateFileInfo(fileName);
 
-                    int secondsSinceNinteenSeventy = Convert.ToInt32(toc[i].lastModifiedOn);
+                    // An invalid value is read as 0, as a missing one is, so the file is still queued.
+                    int secondsSinceNinteenSeventy;
+                    if (!int.TryParse(toc[i].lastModifiedOn, out secondsSinceNinteenSeventy))
+                    {
+                        LogIt.Error(this, "Manifest has an invalid modified value for " + fileName);
+                    }
                     DateTimeOffset lastModifiedOnServer = ConvertServerUtcSeconds(secondsSinceNinteenSeventy);
 
                     m_fileInfoDictionary[fileName] =
@@ -487,7 +492,7 @@ namespace QuameVio.ServerService
                             {
                                 try
                                 {
-                                    callback(new CdnResult(null, "IOException"));
+                                    callback(new CdnResult(fileNameWithExt, null, "IOException"));
                                 }
                                 catch (Exception e)
                                 {
@@ -546,12 +551,12 @@ namespace QuameVio.ServerService
                         }
                         else
                         {
-                            m_fileInfoDictionary[fileNameWithExt] = m_fileInfoDictionary[fileNameWithExt].SetState(FileStateEnum.Queued);
+                            m_fileInfoDictionary[fileNameWithExt] = m_fileInfoDictionary[fileNameWithExt].SetState(FileStateEnum.NotQueued);
                         }
                     }
                     FallbackToUnversioned(fileNameWithExt);
 
-                    DownloadRequest request = new DownloadRequest(fileNameWithExt, callback);
+                    DownloadRequest request = new DownloadRequest(fileNameWithExt, null);
 
                     m_downloadQueue.Add(request);
 
@@ -559,7 +564,7 @@ namespace QuameVio.ServerService
                     {
                         try
                         {
-                            callback(new CdnResult(fileNameWithExt, m_fileInfoDictionary[fileNameWithExt].LocalPath));
+                            callback(new CdnResult(fileNameWithExt, null, errorText));
                         }
                         catch (Exception e)
                         {
