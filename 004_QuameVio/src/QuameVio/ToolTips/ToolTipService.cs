@@ -74,8 +74,8 @@ namespace QuameVio.ToolTips
             for (int i = 0; i < toolTips.Count; i++)
             {
                 if (toolTips[i].actual == null || toolTips[i].actual.lastUse > now) continue;
-                // Only the tooltip component is destroyed, not its GameObject.
-                Destroy(toolTips[i].actual);
+                // The tooltip's whole GameObject is destroyed.
+                Destroy(toolTips[i].actual.gameObject);
                 toolTips[i].actual = null;
             }
         }
