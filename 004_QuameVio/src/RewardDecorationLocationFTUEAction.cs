@@ -22,7 +22,12 @@ public class RewardDecorationLocationFTUEAction : CollectionAction
 
         // Only the first id of the comma-separated list is placed, at tile (20,13); empty entries
         // are dropped.
-        string[] decorationsToPlace = unlockedData.RewardedDecorationId.Split(new[] { "," }, System.StringSplitOptions.RemoveEmptyEntries);
+        string[] decorationsToPlace = (unlockedData.RewardedDecorationId ?? string.Empty).Split(new[] { "," }, System.StringSplitOptions.RemoveEmptyEntries);
+        if (decorationsToPlace.Length == 0)
+        {
+            Finish();
+            return;
+        }
 
         PanesController.PlaceNpc(decorationsToPlace[0], new int2(20, 13));
         // Waits 1.75 seconds so the placement can play before the sequence moves on.
