@@ -34,7 +34,7 @@ public static class RewardSystem
 		options.AddRange(rewardDatabase.currentVersionData.rewards);
 		// The level is passed one above highestLevel, so rewards requiring the next unplayed level
 		// are still eligible.
-		GetRefinedRewards(highestLevel + 1, pool);
+		GetRefinedRewards(highestLevel == int.MaxValue ? highestLevel : highestLevel + 1, pool);
 
 		Raffle<RewardData> raffle = new Raffle<RewardData>();
 		for(int i = 0; i < options.Count; i++)
