@@ -721,7 +721,7 @@ public class RewardSystemService : MonoBehaviour
         RewardData reward = null;        
 
         ChestType chestType = GetChestTypeForHeftyRank(rank);    
-        reward = GetRewardForChestType(Int32.MaxValue, chestType);            
+        reward = GetRewardForChestType(Int32.MaxValue - 1, chestType);            
 
         if (reward == null)
         {
