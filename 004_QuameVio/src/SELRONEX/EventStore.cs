@@ -10,6 +10,7 @@ namespace SELRONEX
         private string prefsKey;
         private string endpoint;
         private List <string> events;
+        private HashSet<string> inFlight = new HashSet<string>();
         private string[] stringSeparators = new string[] { "|?" };
 
         public void Init(string prefsKey, string endpoint)
@@ -40,7 +41,10 @@ namespace SELRONEX
             {
                 for (int i = 0; i < events.Count; i++)
                 {
-                    StartCoroutine(TransmitEvent(events[i]));
+                    if (inFlight.Add(events[i]))
+                    {
+                        StartCoroutine(TransmitEvent(events[i]));
+                    }
                 }
 
                 yield return new WaitForSeconds(5.0f);
@@ -56,6 +60,7 @@ namespace SELRONEX
             headers.Add("Content-Type", "application/json");
             WWW request = new WWW(endpoint, encodedBody, headers);
             yield return request;
+            inFlight.Remove(eventBody);
 
             if (request.error == null)
             {
