@@ -734,7 +734,7 @@ public class SmurfsDynamoDB : MonoBehaviour
     {
         string currentTime = curTimeStr;
 
-        string playerdata = "{\"time\":\"" + currentTime + "\",\"challengeid\":\"" + challengeId + "\",\"playerid\":\"" + playerId + "\",\"facebookid\":\"" + facebookId + "\",\"playerName\":\"" + playerName + "\",\"score\":\"" + score + "\"}";
+        string playerdata = "{\"time\":\"" + currentTime + "\",\"challengeid\":\"" + challengeId + "\",\"playerid\":\"" + playerId + "\",\"facebookid\":\"" + facebookId + "\",\"playerName\":" + Newtonsoft.Json.JsonConvert.ToString(playerName) + ",\"score\":\"" + score + "\"}";
 
         string body = "{\"signature\":\"" + GenerateSignature(playerId, currentTime) + "\",\"playerData\":" + playerdata + "}";
 

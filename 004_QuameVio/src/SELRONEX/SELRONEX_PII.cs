@@ -177,7 +177,6 @@ namespace SELRONEX
         {
             if (!instance.InitPayload(Events.userInfo))
                 return;
-            instance.AddElement(Fields.facebookConnected, "true");
 
             if (!string.IsNullOrEmpty(country))
             {
@@ -224,7 +223,33 @@ namespace SELRONEX
 
         private void AddElement(Fields key, string value)
         {
-            jsonPayload += "\"" + key.ToString() + "\":\"" + value + "\",";
+            jsonPayload += "\"" + key.ToString() + "\":\"" + EscapeJson(value) + "\",";
+        }
+
+        private static string EscapeJson(string value)
+        {
+            if (string.IsNullOrEmpty(value))
+                return string.Empty;
+
+            var sb = new System.Text.StringBuilder(value.Length);
+            foreach (char c in value)
+            {
+                switch (c)
+                {
+                    case '\\': sb.Append("\\\\"); break;
+                    case '"': sb.Append("\\\""); break;
+                    case '\n': sb.Append("\\n"); break;
+                    case '\r': sb.Append("\\r"); break;
+                    case '\t': sb.Append("\\t"); break;
+                    default:
+                        if (c < 0x20)
+                            sb.Append("\\u").Append(((int)c).ToString("x4"));
+                        else
+                            sb.Append(c);
+                        break;
+                }
+            }
+            return sb.ToString();
         }
 
         private void FinalizePayload()
@@ -233,7 +258,9 @@ namespace SELRONEX
             jsonPayload = jsonPayload.Substring(0, jsonPayload.Length - 1);
             jsonPayload += "}";
 
+#if UNITY_EDITOR
             Debug.LogWarning("\nJSON PAYLOAD: " + jsonPayload);
+#endif
 
             string encStr = EncryptData(jsonPayload);
             string entry = "{\"ev\":\"" + ev + "\",\"data\":\"" + encStr + "\"}";
