@@ -18,6 +18,7 @@ public class ScreenShake : MonoBehaviour
 	Quaternion initialRotation;
 	Quaternion offsetRotation;
 	bool initialPositionChanging;
+	Vector3 shakeOffset = Vector3.zero;
 	bool shaking;
 	float intensity;
 
@@ -34,7 +35,7 @@ public class ScreenShake : MonoBehaviour
 
 	void Start()
 	{
-		initialPos = transform.position;
+		initialPos = transform.localPosition;
 		initialRotation = transform.rotation;
 		offsetRotation = transform.rotation;
 
@@ -55,7 +56,7 @@ public class ScreenShake : MonoBehaviour
 			// the shake rides on top of it.
 			if(initialPositionChanging)
 			{
-				initialPos = transform.localPosition;
+				initialPos = transform.localPosition - shakeOffset;
 			}
 
 			// Clamp01 below pins decayed intensity to exactly 0, so the frame after it runs out
@@ -82,6 +83,7 @@ public class ScreenShake : MonoBehaviour
 			panX *= newShake*ScreenShakeConstants.Instance.maxOffset*_shakeScaler;
 			panY *= newShake*ScreenShakeConstants.Instance.maxOffset*_shakeScaler;
 			transform.localPosition = new Vector3(initialPos.x+panX, initialPos.y+panY, initialPos.z);
+			shakeOffset = new Vector3(panX, panY, 0);
 	
 			float rotX = ((Mathf.PerlinNoise(seed+2, Time.time*ScreenShakeConstants.Instance.shakeSpeed)*2)-1)*newShake*ScreenShakeConstants.Instance.maxRotation.x;
 			float rotZ = ((Mathf.PerlinNoise(seed+4, Time.time*ScreenShakeConstants.Instance.shakeSpeed)*2)-1)*newShake*ScreenShakeConstants.Instance.maxRotation.z;
@@ -117,13 +119,15 @@ public class ScreenShake : MonoBehaviour
 
 	void AddScreenshake(float intensity)
 	{
+		bool fromRest = !enabled || !shaking;
 		shaking = true;
 		this.intensity += intensity;
 		// Position, rotation and FOV are re-captured only when starting from rest; adding to a
 		// running shake keeps the existing base, so offsets don't compound.
-		if(!enabled)
+		if(fromRest)
 		{
 			enabled = true;
+			shakeOffset = Vector3.zero;
 			initialPos = transform.localPosition;
 			initialRotation = transform.rotation;
 			initialFOV = cam.fieldOfView;
@@ -132,6 +136,13 @@ public class ScreenShake : MonoBehaviour
 
 	public void stop()
 	{
+		if(shaking && enabled)
+		{
+			transform.localPosition -= shakeOffset;
+			transform.rotation = initialRotation;
+			cam.fieldOfView = initialFOV;
+			shakeOffset = Vector3.zero;
+		}
 		shaking = false;
 		intensity = 0;
 		enabled = false;
