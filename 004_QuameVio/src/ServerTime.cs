@@ -107,7 +107,10 @@ public class ServerTime : MonoBehaviour
 			yield return request;
 	        
 			if (request.responseHeaders == null)
+			{
+                callback(false, -1);
                 yield break;
+			}
 
 	        string dateString = null;
 
