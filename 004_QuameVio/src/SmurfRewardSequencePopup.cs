@@ -253,12 +253,17 @@ public class    SmurfRewardSequencePopup    : AnimatorPopup
 
         m_npcNameText.text  = Localization.GetText(npcData.nameLocalizationId);
 
+        if (npcAnimationController != null)
+        {
+            Destroy(npcAnimationController.gameObject);
+        }
+
         CollectionNpcAnimationLoader    animLoader = new CollectionNpcAnimationLoader(this);
         AnimationResourceRequest    request = animLoader.GetAnimInstanceAsync(m_npcRewardId, npcData.modelData);
         yield return request;
         npcAnimationController = request.anim;
 
-        // Unlike the chest popup, the model is never unparented or destroyed here.
+        // The previous model, if any, is destroyed before a new one is loaded.
         npcAnimationController.transform.SetParent(m_npcAttachPoint);
         npcAnimationController.transform.localPosition  = Vector3.zero;
         npcAnimationController.transform.localScale     = Vector3.one;
