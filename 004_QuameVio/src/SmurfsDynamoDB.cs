@@ -118,19 +118,19 @@ public class SmurfsDynamoDB : MonoBehaviour
         {
             playerDataString = "{\"time\":\"" + currentTime + "\",\"playerid\":\""
                                     + playerId + "\",\"facebookId\":\"" + playerData.facebookId + "\",\"playerdata\":"
-                                    + playerDataContainerJsonString.Replace(" ", string.Empty) + "}";
+                                    + playerDataContainerJsonString + "}";
         }
         else
         {
             playerDataString = "{\"time\":\"" + currentTime + "\",\"playerid\":\""
                                     + playerId + "\",\"playerdata\":"
-                                    + playerDataContainerJsonString.Replace(" ", string.Empty) + "}";
+                                    + playerDataContainerJsonString + "}";
         }
 
         string body = "{\"signature\":\"" + GenerateSignature(playerId, currentTime) + "\",\"playerData\":" + playerDataString
              + "}";
 
-        byte[] encodedBody = System.Text.Encoding.ASCII.GetBytes(body);
+        byte[] encodedBody = System.Text.Encoding.UTF8.GetBytes(body);
 
         Dictionary<string, string> headers = new Dictionary<string, string>();
         headers.Add("Content-Type", "application/json");
@@ -738,7 +738,7 @@ public class SmurfsDynamoDB : MonoBehaviour
 
         string body = "{\"signature\":\"" + GenerateSignature(playerId, currentTime) + "\",\"playerData\":" + playerdata + "}";
 
-        byte[] encodedBody = System.Text.Encoding.ASCII.GetBytes(body);
+        byte[] encodedBody = System.Text.Encoding.UTF8.GetBytes(body);
 
         Dictionary<string, string> headers = new Dictionary<string, string>();
         headers.Add("Content-Type", "application/json");
