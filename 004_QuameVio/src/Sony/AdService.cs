@@ -139,10 +139,10 @@ namespace Sony
             // close.
             onRewardedAdClosed = videoRewardCallback;
 
-            // This callback is never cleared, so it also fires on later load results, including
-            // loads started by RequestRewardedVideo, and can show a video again.
+            // This callback clears itself on its first load result, so it runs at most once.
             onRewardedAdLoaded = success =>
             {
+                onRewardedAdLoaded = null;
                 Debug.Log("\n\n\nRequestSpecificRewardedVideo for network " + networkName + " ended in success: " + success + "\n\n\n");
                 NewPopupService.Instance.LoadingIndicatorVisible = false;
                 if (success)
@@ -269,8 +269,8 @@ namespace Sony
 
         private void OnVideoExpired(string adUnitId)
         {
-            // Only the loading flag is cleared; IsRewardedAdLoaded stays true until a video
-            // closes.
+            // Both flags are cleared, since an expired video can no longer be shown.
+            IsRewardedAdLoaded = false;
             IsRewardedAdLoading = false;
         }
 
