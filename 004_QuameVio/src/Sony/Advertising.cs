@@ -296,10 +296,14 @@ namespace Sony
 
 		/// <summary>
 		/// Reached from the ad service callback or from the timeout, whichever comes first;
-		/// stopping the coroutine keeps the other path from running again.
+		/// the cleared watching flag keeps the other path from running again.
 		/// </summary>
 		private void OnRewardedVideoFinished(bool didWatch)
 		{
+			if (!instance.isWatchingAds)
+			{
+				return;
+			}
 			instance.isWatchingAds = false;
 			if (activeCoroutine != null)
 			{
