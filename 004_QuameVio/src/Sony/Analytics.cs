@@ -534,6 +534,7 @@ namespace Sony
             if (SaveService.playerData.hearts == 0)
             {
                 Dictionary<string, object> emptyAnalyticsArgs = new Dictionary<string, object>();
+                emptyAnalyticsArgs.Add(EVENT_NAME_KEY, LIVES_EVENT);
                 emptyAnalyticsArgs.Add("lifeEffector", LifeEffector.EMPTIED.ToString());
                 instance.Finalize_Game_Event(emptyAnalyticsArgs);
             }
