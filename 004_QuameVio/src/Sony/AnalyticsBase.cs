@@ -3,6 +3,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Text;
 using System.Collections;
+using System.Globalization;
 using DeltaDNA;
 using com.adjust.sdk;
 
@@ -174,7 +175,7 @@ namespace Sony {
 
 			// Sends the price as an integer with the decimal point removed: 4.99 gives "499",
 			// which becomes 499.
-			string priceString = productPrice.ToString().Replace(".", string.Empty);
+			string priceString = productPrice.ToString("0.00", CultureInfo.InvariantCulture).Replace(".", string.Empty);
 
 			var transaction = new Transaction(productId, "PURCHASE",
 				new Product().AddVirtualCurrency(rewardName, "PREMIUM", rewardAmount),
