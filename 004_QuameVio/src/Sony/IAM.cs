@@ -59,17 +59,19 @@ namespace Sony {
 		}
 
 		/// <summary>
-		/// The callback runs at most once and is told whether the message was displayed. After that
-		/// the status goes back to IDLE.
+		/// The status goes back to IDLE, then the callback runs at most once and is told whether the
+		/// message was displayed, so it may start a new request.
 		/// </summary>
 		IEnumerator DismissCR() {
 			yield return null;
 
-			if (onInAppMessageDismissed != null) {
-				onInAppMessageDismissed(InAppMessageStatus == IAMState.DISPLAYED);
-				onInAppMessageDismissed = null;
-			}
+			Action<bool> callback = onInAppMessageDismissed;
+			bool displayed = InAppMessageStatus == IAMState.DISPLAYED;
+			onInAppMessageDismissed = null;
 			InAppMessageStatus = IAMState.IDLE;
+			if (callback != null) {
+				callback(displayed);
+			}
 		}
 	}
 }
