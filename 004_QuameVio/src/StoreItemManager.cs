@@ -108,6 +108,6 @@ public class StoreItemManager : MonoBehaviour
     /// </summary>
     public static string[] GetIAPSkus()
     {
-        return s_instance.m_skus;
+        return s_instance != null ? s_instance.m_skus : null;
     }
 }
