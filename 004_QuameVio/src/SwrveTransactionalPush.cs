@@ -83,11 +83,11 @@ public class SwrveTransactionalPush : MonoBehaviour {
         string pushKey = string.Empty;
         if (swrveId.Contains("android"))
         {
-            pushKey = androidKey_passedFriend;
+            pushKey = androidKey_newSmurf;
         }
         else if (swrveId.Contains("ios"))
         {
-            pushKey = iosKey_passedFriend;
+            pushKey = iosKey_newSmurf;
         }
         else
         {
