@@ -126,15 +126,21 @@ public class TransactionalManager : MonoBehaviour
             }
         }
 
-        // Stored in fields because the loads finish later; a new call before they return changes
-        // what pending callbacks send.
+        // Stored in fields because the loads finish later; each callback restores the values of
+        // its own call before handling the result.
         currentType = type;
         this.idsToPush = idsToPush;
         this.localizedSmurfName = localizedSmurfName;
 
         foreach (string friendId in FbService.instance.Friends.Keys)
         {
-            SmurfsDynamoDB.Instance.LoadPlayerById(HandleFriendDataLoaded, friendId, true);
+            SmurfsDynamoDB.Instance.LoadPlayerById(delegate (bool success, bool notFound, bool isCorrupt, SmurfsPlayerData friendData)
+            {
+                currentType = type;
+                this.idsToPush = idsToPush;
+                this.localizedSmurfName = localizedSmurfName;
+                HandleFriendDataLoaded(success, notFound, isCorrupt, friendData);
+            }, friendId, true);
         }
     }
 
