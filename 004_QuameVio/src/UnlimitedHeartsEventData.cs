@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json;
 using UnityEngine;
 
@@ -51,7 +52,7 @@ public class UnlimitedHeartsEventData
     }
 
     /// <summary>
-    /// The text is parsed with the device's culture and converted to UTC, so it can be compared
+    /// The text is parsed with the device's culture, then the invariant culture, and converted to UTC, so it can be compared
     /// with DateTime.UtcNow.
     /// </summary>
     public DateTime startDate
@@ -61,13 +62,14 @@ public class UnlimitedHeartsEventData
             if (m_parsedStartDate == null)
             {
                 DateTime dateTime;
-                if (DateTime.TryParse(m_startDate, out dateTime))
+                if (DateTime.TryParse(m_startDate, out dateTime) ||
+                    DateTime.TryParse(m_startDate, CultureInfo.InvariantCulture, DateTimeStyles.None, out dateTime))
                 {
                     m_parsedStartDate = dateTime.ToUniversalTime();
                 }
             }
 
-            return m_parsedStartDate.Value;
+            return m_parsedStartDate.GetValueOrDefault(DateTime.MinValue);
         }
     }
 
