@@ -157,6 +157,22 @@ namespace QuameVio.Tests
         }
 
         [Fact]
+        public void ALimitedOfferStillOnByServerTimeCountsDownOnADeviceClockAheadOfTheServer()
+        {
+            var serverTime = typeof(ServerTime).GetField("serverTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            serverTime.SetValue(null, (long)serverTime.GetValue(null) - 120); // the device clock runs two minutes ahead
+            UpdateRemoteSettings(("STORE_ITEM_BUNDLE_PACK1", Lto(1, -1, -1 / 1440.0))); // ended a minute ago by the device clock
+            GameObject[] art = { new GameObject("Art1") };
+            Text[] timers = { Wired<Text>("T1") };
+            Wired<LTOSaleButton>("LtoSale", "m_artObject", art, "m_timerLabel", timers, "m_smurfArt", new[] { Wired<Image>("S1") },
+                "m_defaultArt", new[] { new GameObject("D1") }, "m_decorationArt", new[] { Wired<Image>("C1") });
+            PlayerLoop.RunUntil(() => false, 3);
+
+            Assert.True(art[0].activeSelf);
+            Assert.Matches(@"^00:0[01]:\d\d$", timers[0].text);
+        }
+
+        [Fact]
         public void TheSaleButtonShowsTheFlashSaleToAPlayerPastTheFirstLevelAndOpensItsPopupWhosePurchaseFailsUnpaid()
         {
             var now = DateTimeOffset.UtcNow;
