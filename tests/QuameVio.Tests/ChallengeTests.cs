@@ -39,5 +39,28 @@ namespace QuameVio.Tests
             Assert.Equal(new[] { "..gbbr", "...g" }, Rows());
             Assert.Equal(5, Shooter.challengeData.progress);
         }
+
+        [Fact]
+        public void AChallengeListedFirstThatHasNotStartedYetIsNotPickedOverTheRunningOne()
+        {
+            var now = DateTime.UtcNow;
+            UseCdnIdentifier();
+            CdnFolder("ChallengeList.json", "{\"data\":[" + Challenge("next", now.AddDays(1), now.AddDays(2)) + "," + Challenge("current", now.AddDays(-1), now.AddDays(1)) + "]}");
+            Launched();
+            bool synced = false;
+            SmurfsSaveService.Instance.SyncPlayerData(ok => synced = ok); // as the title screen does
+            RunDownloads();
+            Assert.True(PlayerLoop.RunUntil(() => synced, 20));
+            var player = SmurfsSaveService.Instance.playerData;
+            player.highestLevelCompletedIndex = MaxPlayableLevel.MaxLevelNumber - 1;
+            ChallengeManager.CheckWhichChallengeIsActive();
+            Assert.Equal("current", player.activeChallengeId);
+        }
+
+        static string Challenge(string id, DateTime start, DateTime end)
+        {
+            return "{\"ID\":\"" + id + "\",\"missionType\":0,\"color\":[\"red\"],\"MinVersion\":\"1.0.0\",\"numberOfPlayersToGetCrown\":100,\"startDateTime\":\""
+                + start.ToString("MM-dd-yyyy HH:mm:ss") + "\",\"endDateTime\":\"" + end.ToString("MM-dd-yyyy HH:mm:ss") + "\",\"rewards\":[]}";
+        }
     }
 }
