@@ -77,6 +77,25 @@ namespace QuameVio.Tests
         }
 
         [Fact]
+        public void EnteringWithMoreBagsThanTheLoweredLimitKeepsTheBagsWithoutACrash()
+        {
+            var placemat = Placemat();
+            var fsm = CollectionFsm("m_placematGrid", placemat);
+            var npcs = new[] { Npc("npc_baker", "npc_baker", 0, 0), Npc("npc_painter", "npc_painter", 4, 0), Npc("npc_poet", "npc_poet", 8, 0) };
+            for (int i = 0; i < npcs.Length; i++) { npcs[i].HasCoinBag = true; npcs[i].CoinsInBag = 5; }
+            Populate(fsm, npcs);
+            SceneObject<CoinBagController>("CoinBags", "m_mivilinDatabase", SmurfDatabase.Instance, "m_placematViewModel", placemat,
+                "m_bagCoinPrefab", Wired<CoinBagCoin>("Coin").gameObject, "m_coinBagCoinParent", new GameObject("Coins").transform, "m_hudManager", VillageTests.Hud(placemat),
+                "m_inventory", new GameObject("Inventory").AddComponent<SmurfInventory>());
+            PlayerLoop.Frame();
+            UpdateRemoteSettings(("MAX_BAGS_AT_A_TIME", new[] { "value", "2" }));
+            QuameVio.SecurePlayerPrefs.SetString("NextCoinSpawnKey", DateTimeOffset.Now.AddMinutes(-1).ToString());
+
+            Enter(fsm, new CoinMineAction());
+            Assert.Equal(15, Player.placematPositions.npcs.Sum(n => n.CoinsInBag));
+        }
+
+        [Fact]
         public void TheBerryBushShowsOnceItsTimeHasComeAndAHarvestGivesBerriesAndStartsTheTimerAgain()
         {
             Player.highestLevelCompletedIndex = 0;
