@@ -246,6 +246,22 @@ namespace QuameVio.Tests
         }
 
         [Fact]
+        public void TheMissionPopupRefusedWhileAnotherPopupClosesOpensOnTheNextTry()
+        {
+            var hud = Hud("m_mainMissionHud", Wired<MainMissionHud>("MissionHud", "m_missionService", MissionService.Instance));
+            var prompt = NewPopupService.Instance.GetPopup<ConfirmCancelPopup>("FacebookConnectPopup");
+            NewPopupService.Instance.OpenAndCloseOthers(prompt);
+            PlayerLoop.Frame();
+            NewPopupService.Instance.ClosePopup(prompt);
+            hud.mainMissionHud.OpenMissionProgressPopup();
+            Assert.Null(NewPopupService.Instance.activePopup);
+
+            Assert.True(PlayerLoop.RunUntil(() => !NewPopupService.Instance.isTransitioning, 30));
+            hud.mainMissionHud.OpenMissionProgressPopup();
+            Assert.IsType<MissionProgressPopup>(NewPopupService.Instance.activePopup);
+        }
+
+        [Fact]
         public void TheMailButtonOpensTheMailboxWithItsConnectPromptAndEscapeAsksWhetherToQuit()
         {
             var hud = Hud("m_panesController", Wired<CollectionPanesController>("Panes"));
