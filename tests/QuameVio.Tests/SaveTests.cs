@@ -90,6 +90,22 @@ namespace QuameVio.Tests
         }
 
         [Fact]
+        public void ALevelScoreKeptOnlyOnTheServerComesBackWithASyncAfterAReinstall()
+        {
+            using (Servers())
+            {
+                var save = Launch();
+                Assert.True(save.playerData.AddLevelScore(4, 1200));
+                Assert.True(Sync(save));
+                Restart(reinstall: true);
+
+                save = Launch();
+                Assert.True(Sync(save));
+                Assert.Equal(1200, save.playerData.levelScores[4].score);
+            }
+        }
+
+        [Fact]
         public void SyncFailsWithoutTheServerOrWhileAnotherRunsAndKeepsTheLocalRecord()
         {
             var save = Launch();
