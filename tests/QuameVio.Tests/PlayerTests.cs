@@ -65,6 +65,19 @@ namespace QuameVio.Tests
         }
 
         [Fact]
+        public void AnOldSaveWithMoreThan400000CoinsGetsTheTopConversionOf100000Berries()
+        {
+            Player.smurfberryCoinConverted = false;
+            Player.AddCoins(500000);
+            m_save.Save();
+            PlayerLoop.Quit();
+            PlayerLoop.Reset();
+
+            SmurfsSaveService.CreateInstance();
+            Assert.Equal(100000, SmurfsSaveService.Instance.playerData.GetSmurfBerries());
+        }
+
+        [Fact]
         public void SpendingCoinsMayGoBelowZeroAsksForTheLowCoinOfferOnceAndTheNextGainCountsFromZero()
         {
             SmurfInventory.AddCoins(150, CoinEffector.OTHER);
