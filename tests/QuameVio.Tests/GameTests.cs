@@ -157,6 +157,27 @@ namespace QuameVio.Tests
         }
 
         [Fact]
+        public void WithUnlimitedHeartsLeavingAndComingBackBeforeTheFirstShotTwiceKeepsTheUsedBoosterUsed()
+        {
+            ResourcesFolder("LannodexLevelData/level_10.txt", Json(Level(5, "rrrrrrrrrrr", "bbbbbbbbbb")));
+            Launched();
+            Player.boosterInventory.Add(BoosterType.MoreBubbles, 1);
+            BaseGameInitializer.SetLevelConfiguration(BaseGameInitializer.levelIndexKey, 9);
+            BaseGameInitializer.SetLevelConfiguration(SmurfGameInitializer.isReplayKey, true);
+            BaseGameInitializer.SetLevelConfiguration(SmurfGameInitializer.startBoostersKey, new System.Collections.Generic.HashSet<BoosterType> { BoosterType.MoreBubbles });
+            GameplayScene();
+            WaitForGame();
+            Hearts.GrantUnlimitedHeartsBooster(System.TimeSpan.FromHours(2), LifeEffector.START_UNLIMITED_BOOSTER);
+
+            for (int i = 0; i < 2; i++)
+            {
+                PlayerLoop.Broadcast("OnApplicationPause", true);
+                PlayerLoop.Broadcast("OnApplicationPause", false);
+            }
+            Assert.Equal(0, Player.boosterInventory.GetQuantity(BoosterType.MoreBubbles));
+        }
+
+        [Fact]
         public void ALossOffersAFreeSecondChanceOnceThenOneForCoinsWhosePriceClimbsOnlyOnceTheNextRewardIsUnlocked()
         {
             var level = Level(1, "rr");
