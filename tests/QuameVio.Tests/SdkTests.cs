@@ -58,6 +58,15 @@ namespace QuameVio.Tests
             Assert.False(ads.IsInterstitialLoading || ads.IsInterstitialLoaded);
         }
 
+        /// <summary>The plain payload of a stored PII event, decrypted with the client's key.</summary>
+        static string PiiPayload(string entry)
+        {
+            string[] data = System.Text.Json.Nodes.JsonNode.Parse(entry)["data"].ToString().Split(':');
+            var aes = System.Security.Cryptography.Aes.Create();
+            aes.Key = System.Text.Encoding.UTF8.GetBytes((string)typeof(SELRONEX_PII).GetField("key", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetRawConstantValue());
+            return System.Text.Encoding.UTF8.GetString(aes.DecryptCbc(Convert.FromBase64String(data[1]), Convert.FromBase64String(data[0])));
+        }
+
         [Fact]
         public void SdkStartWaitsForTheAgeGateThenStartsAnalyticsWithTheHashedIdOfAFreshInstallOrTheDeviceIdOfAnUpdate()
         {
@@ -74,9 +83,10 @@ namespace QuameVio.Tests
             bool started = PlayerLoop.RunUntil(() => GameConstants.ConstantsLoaded, 10);
             Console.SetOut(console);
             Assert.True(started);
-            Assert.DoesNotContain("\"country\"", output.ToString()); // the PII payloads (logged before they are encrypted) name no country
             Assert.Equal(QuameVio.Lannodex.SmurfsSaveService.GetHashedDeviceId(), SwrveComponent.Instance.SDK.UserId);
-            Assert.Equal(2, PlayerPrefs.GetString("SELRONEX_PII_EVENT_STORE").Split("|?", System.StringSplitOptions.RemoveEmptyEntries).Length); // session start, age
+            var stored = PlayerPrefs.GetString("SELRONEX_PII_EVENT_STORE").Split("|?", System.StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal(2, stored.Length); // session start, age
+            Assert.All(stored, entry => Assert.DoesNotContain("\"country\"", PiiPayload(entry))); // the PII payloads name no country
 
             PlayerLoop.Quit();
             PlayerLoop.Reset();
