@@ -68,6 +68,24 @@ namespace QuameVio.Tests
         }
 
         [Fact]
+        public void ARewardedViewThatTheTimeoutEndsAfterAResumeEndsOnceWhenTheAdClosesLate()
+        {
+            UseCdnIdentifier();
+            using (Servers())
+            {
+                Launch();
+                int ended = 0;
+                Advertising.PlayRewardedVideo(AdLocation.SECONDCHANCE, "coins", watched => ended++);
+                PlayerLoop.Broadcast("OnApplicationPause", true);
+                PlayerLoop.Broadcast("OnApplicationPause", false);
+                Assert.True(PlayerLoop.RunUntil(() => ended > 0, 6 * 60));
+                MoPubManager.OnRewardedVideoReceivedRewardEvent("ad", "coins", 1);
+                MoPubManager.OnRewardedVideoClosedEvent("ad");
+                Assert.Equal(1, ended);
+            }
+        }
+
+        [Fact]
         public void SdkStartWaitsForTheAgeGateThenStartsAnalyticsWithTheHashedIdOfAFreshInstallOrTheDeviceIdOfAnUpdate()
         {
             SetRegion(""); // a device without a region
