@@ -65,6 +65,21 @@ namespace QuameVio.Tests
         }
 
         [Fact]
+        public void AHeftysRankOutsideTheRankedOnesGetsAWoodChestDrawnFromItsPool()
+        {
+            UseCdnIdentifier();
+            CdnFolder("RewardDatabaseV3.json", QuameVio.Encryption.Encrypt("[" + Reward("CONTROL", 0, 1, "VerticalZap", 2) + "]"));
+            using (Servers())
+            {
+                Launch();
+                RunDownloads();
+
+                var reward = RewardSystemService.Instance.GetRewardBasedOnRankForHeftysChallenge(0);
+                Assert.Equal("VerticalZap 2", string.Join(",", reward.boosters.Select(b => b.booster + " " + b.GetRolledQuantity())));
+            }
+        }
+
+        [Fact]
         public void ARewardIsAddedToTheCoinsBerriesBoostersHeartsAndCharacters()
         {
             HeartService hearts = null;
