@@ -42,6 +42,22 @@ namespace QuameVio.Tests
         }
 
         [Fact]
+        public void AnUnlimitedHeartsEventWhoseDateTheDevicesCultureCannotReadIsStillFound()
+        {
+            SetRegion("de-DE");
+            CdnFolder("UnlimitedHeartsEventDatabase.json", Encryption.Encrypt("[{\"cohort\":\"CONTROL\",\"events\":[{\"id\":\"now\",\"startDate\":\"12/25/2020 10:00:00\",\"hourDuration\":876000,\"messageLocalizationId\":\"m\"}]}]"));
+            using (Servers())
+            {
+                LoadConstants();
+                DownloadManager.CreateInstance();
+                UnlimitedHeartsEventManager.CreateInstance(DownloadManager.Instance);
+                RunDownloads();
+
+                Assert.Equal("now", UnlimitedHeartsEventManager.GetCurrentEvent().id);
+            }
+        }
+
+        [Fact]
         public void NpcPriceTestGivesTheCohortsPriceElseTheControlPrice()
         {
             CdnFolder("NpcItemPriceTesting.csv", Encryption.Encrypt("NpcId,CONTROL,B\nNpc1,40,25\nNpc2,30,\n"));
