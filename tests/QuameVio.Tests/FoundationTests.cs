@@ -55,6 +55,23 @@ namespace QuameVio.Tests
         }
 
         [Fact]
+        public void ThreadManagerStillRunsLaterActionsAfterAQueuedActionThrows()
+        {
+            StartProgram();
+            bool ran = false;
+            var worker = new Thread(() => ThreadManager.RunOnUnityThread(() => { throw new System.InvalidOperationException("boom"); }));
+            worker.Start();
+            worker.Join();
+            PlayerLoop.Frame();
+
+            worker = new Thread(() => ThreadManager.RunOnUnityThread(() => ran = true));
+            worker.Start();
+            worker.Join();
+            PlayerLoop.Frame();
+            Assert.True(ran);
+        }
+
+        [Fact]
         public void AssetBundleManagerPicksThePreferredThenTheFallbackThenThePlainBundle()
         {
             StartProgram();
