@@ -93,7 +93,7 @@ public class CoinStoreButtonBundleV2 : CoinStoreButton
                 m_headerText.text = Localization.GetText(storeItemData.storeItemNameKey);
             }
 
-            CoinStoreButtonBundleContent content = contentObj.GetComponent<CoinStoreButtonBundleContent>() as CoinStoreButtonBundleContent;
+            CoinStoreButtonBundleContent content = contentObj.GetComponent<CoinStoreButtonBundleContent>();
             content.rootButton = this;
             content.SetData(storeItemData);
 

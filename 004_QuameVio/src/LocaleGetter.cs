@@ -38,14 +38,14 @@ public class LocaleGetter : MonoBehaviour
 			using(AndroidJavaClass javaLocaleClass = new AndroidJavaClass("java.util.Locale"))
 			{
 				AndroidJavaObject javaLocaleObject = javaLocaleClass.CallStatic<AndroidJavaObject>("getDefault");
-				result = javaLocaleObject.Call<string>("getLanguage") as string;
+				result = javaLocaleObject.Call<string>("getLanguage");
 				// Add country and variant if set ie en-us-vg
-				string country = javaLocaleObject.Call<string>("getCountry") as string;
+				string country = javaLocaleObject.Call<string>("getCountry");
 				if (!String.IsNullOrEmpty(country))
 				{
 					result = result + "-" + country;
 				}
-				string variant = javaLocaleObject.Call<string>("getVariant") as string;
+				string variant = javaLocaleObject.Call<string>("getVariant");
 				if (!String.IsNullOrEmpty(variant))
 				{
 					result = result + "-" + variant;

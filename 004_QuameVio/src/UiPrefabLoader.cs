@@ -16,7 +16,7 @@ public class UIPrefabLoader : MonoBehaviour {
 	{
 		// A path that does not resolve yields null, and Instantiate then fails.
 		GameObject toInstantiate = Resources.Load(prefabPathToInstantiate) as GameObject;
-		instantiatedObject = Object.Instantiate(toInstantiate) as GameObject;
+		instantiatedObject = Object.Instantiate(toInstantiate);
 		// Local position and scale are reset after parenting so the copy sits at the target's
 		// origin at unit scale.
 		instantiatedObject.transform.SetParent(targetRect);

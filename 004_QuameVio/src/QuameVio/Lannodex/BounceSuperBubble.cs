@@ -192,7 +192,7 @@ namespace QuameVio.Lannodex
 				if (!hitBubble.isDropped && !hitBubble.isPopped && hitBubble.isPoppable)
 				{
 					//apply pop effect after collision with our bomb
-					BaseBubble hitBaseBubble = hitBubble as BaseBubble;
+					BaseBubble hitBaseBubble = hitBubble;
 					if (hitBaseBubble == null)
 					{
 						return;

@@ -215,7 +215,7 @@ namespace QuameVio.BubbleShooter.LevelEditor
                     continue;
                 }
 
-                GameObject will = Instantiate(m_willEraseIndicatorPrefab, blankContainer.transform) as GameObject;
+                GameObject will = Instantiate(m_willEraseIndicatorPrefab, blankContainer.transform);
                 Vector3 worldPos = mGhostBoard.GetWorldPosition(selectionPos);
                 worldPos.z = zPosition;
                 will.transform.position = worldPos;
