@@ -322,7 +322,7 @@ namespace QuameVio.BubbleShooter
 			// Millisecond gives only 1000 possible seeds (0 to 999).
 			UnityEngine.Random.InitState(time.Millisecond);
 
-			this.BubbleQueue.SetStartingBubbles((List<BubbleColorMask>)levelData.startingBubbles);
+			this.BubbleQueue.SetStartingBubbles(levelData.startingBubbles);
 			CheckColorWeights(levelData.colorWeights);
 			this.BubbleQueue.SetBubbleWeights(levelData.colorWeights);
 			

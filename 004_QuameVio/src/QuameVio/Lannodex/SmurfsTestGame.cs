@@ -33,11 +33,11 @@ namespace QuameVio.Lannodex
                 
                 if (smurfsLevelData.GameMode == GameMode.BossOnly.ToString() || smurfsLevelData.GameMode == GameMode.BossWithNpc.ToString())
                 {
-                    smurfsBubbleShooter = (QuameVio.BubbleShooter.BubbleShooter) Instantiate(m_segmentedBubbleShooterPrefab);
+                    smurfsBubbleShooter = Instantiate(m_segmentedBubbleShooterPrefab);
                 }
                 
                 else
-                    smurfsBubbleShooter = (QuameVio.BubbleShooter.BubbleShooter) Instantiate(bubbleShooterPrefab);
+                    smurfsBubbleShooter = Instantiate(bubbleShooterPrefab);
                 
                 // The instantiation is announced before Init and Load, so listeners receive the
                 // shooter before it has any level state.
