@@ -45,7 +45,7 @@ namespace QuameVio.BubbleShooter {
         }
 
         public static bool IsColor(this BubbleColorMask thisMask, int color) {
-            return ((int)thisMask & (int)color) == (int)color;
+            return ((int)thisMask & color) == color;
         }
 
         public static bool HasAtLeastOneColor(this BubbleColorMask thisMask, BubbleColorMask colors) {
