@@ -7,15 +7,15 @@ public class QualitySettingsService : MonoBehaviour, IService
     /// <summary>
     /// Stays HIGH until InitService runs, so quality checks made earlier report a high-end device.
     /// </summary>
-    private static int m_qualitySetting = (int)(QualityLevels.HIGH);
+    private static int m_qualitySetting = QualityLevels.HIGH;
 
-    public static bool IsAwesomeDevice { get { return m_qualitySetting >= (int)QualityLevels.HIGH; } }
+    public static bool IsAwesomeDevice { get { return m_qualitySetting >= QualityLevels.HIGH; } }
 
-    public static bool IsNormalDevice { get { return m_qualitySetting == (int)QualityLevels.NORMAL; } }
+    public static bool IsNormalDevice { get { return m_qualitySetting == QualityLevels.NORMAL; } }
 
-    public static bool IsLowEndDevice { get { return m_qualitySetting < (int)QualityLevels.NORMAL; } }
+    public static bool IsLowEndDevice { get { return m_qualitySetting < QualityLevels.NORMAL; } }
 
-    public static bool IsAtLeastNormalDevice { get { return m_qualitySetting >= (int)QualityLevels.NORMAL; } }
+    public static bool IsAtLeastNormalDevice { get { return m_qualitySetting >= QualityLevels.NORMAL; } }
 
     public void InitService()
     {

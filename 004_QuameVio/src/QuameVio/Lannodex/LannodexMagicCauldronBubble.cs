@@ -232,7 +232,7 @@ namespace QuameVio.Lannodex
                 {
                     if (bubble != null)
                     {
-                        if (bubble.bubbleType == (int)BubbleType.Unsupported)
+                        if (bubble.bubbleType == BubbleType.Unsupported)
                         {
                             isEmpty = true;
                         }
@@ -265,7 +265,7 @@ namespace QuameVio.Lannodex
                 {
                     if (bubble != null)
                     {
-                        if (bubble.bubbleType != (int)BubbleType.Unsupported && bubble.bubbleType != (int)BubbleType.NormalColored)
+                        if (bubble.bubbleType != BubbleType.Unsupported && bubble.bubbleType != BubbleType.NormalColored)
                         {
                             isObstacle = true;
                         }

@@ -208,9 +208,9 @@ namespace QuameVio.Lannodex {
         private int GetCollectionGoalCount(ILevelData lData) {
             int goalCount = 0;
             for(int i = 0; i < lData.bubbles.Count; i++) {
-                if(lData.bubbles[i].bubbleType == (int)BubbleType.NpcBubble) {
+                if(lData.bubbles[i].bubbleType == BubbleType.NpcBubble) {
                     goalCount += 1;
-                } else if(lData.bubbles[i].bubbleType == (int)BubbleType.Npccenterbubble) {
+                } else if(lData.bubbles[i].bubbleType == BubbleType.Npccenterbubble) {
                     return 1;
                 }
             }
@@ -221,7 +221,7 @@ namespace QuameVio.Lannodex {
         protected bool HasRainbowChests(ILevelData levelDataToInspect) {
             for(int i = 0; i < levelDataToInspect.bubbles.Count; i++) {
                 if(levelDataToInspect.bubbles[i].bubbleType
-                    == (int)BubbleType.CelebrationChest) {
+                    == BubbleType.CelebrationChest) {
                     return true;
                 }
             }
@@ -280,16 +280,16 @@ namespace QuameVio.Lannodex {
             // the fireworks threshold counts only bubbles cleared by this shot.
             m_bubblesDroppedOrPoppedThisTurn = 0;
             
-            if (thrownBubble.bubbleType == (int)BubbleType.RainbowBubble) 
+            if (thrownBubble.bubbleType == BubbleType.RainbowBubble) 
                 QuestEventBus.Publish((int)EQuestCategory.UsedRainbowBubble, 1);
             
-            if (thrownBubble.bubbleType == (int)BubbleType.ColorClearBooster) 
+            if (thrownBubble.bubbleType == BubbleType.ColorClearBooster) 
                 QuestEventBus.Publish((int)EQuestCategory.UsedColorClearBubble, 1);
             
-            if (thrownBubble.bubbleType == (int)BubbleType.HorizontalZapBubble) 
+            if (thrownBubble.bubbleType == BubbleType.HorizontalZapBubble) 
                 QuestEventBus.Publish((int)EQuestCategory.UsedHorizontalZapBubble, 1);
             
-            if (thrownBubble.bubbleType == (int)BubbleType.VerticalZapBubble) 
+            if (thrownBubble.bubbleType == BubbleType.VerticalZapBubble) 
                 QuestEventBus.Publish((int)EQuestCategory.UsedVerticalZapBubble, 1);
 
             // Any throw ends the looping super-activation sound, whatever kind of bubble was
@@ -333,24 +333,24 @@ namespace QuameVio.Lannodex {
 
             // Only single-colour bubbles count toward the removed and per-colour quest totals;
             // multi-colour masks and NearbyBubbleClear bubbles are skipped.
-            if(bubble.bubbleColorMask.IsSingleColor() && bubble.bubbleType != (int)BubbleType.NearbyBubbleClear) {
+            if(bubble.bubbleColorMask.IsSingleColor() && bubble.bubbleType != BubbleType.NearbyBubbleClear) {
                 m_newBubblesPoppedThisLevel++;
                 UserLevelStats.bubblesRemoved++;
             }
             
             // Red, blue and green each need a single-colour mask, so no bubble is counted for more
             // than one colour.
-            if (bubble.bubbleColorMask.IsSingleColor() && bubble.bubbleType != (int)BubbleType.NearbyBubbleClear &&
+            if (bubble.bubbleColorMask.IsSingleColor() && bubble.bubbleType != BubbleType.NearbyBubbleClear &&
                 bubble.bubbleColorMask.IsColor(BubbleColorMask.red)) {
                 m_newRedBubblesPoppedThisLevel++;
             }
             
-            if (bubble.bubbleColorMask.IsSingleColor() && bubble.bubbleType != (int)BubbleType.NearbyBubbleClear &&
+            if (bubble.bubbleColorMask.IsSingleColor() && bubble.bubbleType != BubbleType.NearbyBubbleClear &&
                 bubble.bubbleColorMask.IsColor(BubbleColorMask.blue)) {
                 m_newBlueBubblesPoppedThisLevel++;
             }
             
-            if (bubble.bubbleColorMask.IsSingleColor() && bubble.bubbleType != (int)BubbleType.NearbyBubbleClear &&
+            if (bubble.bubbleColorMask.IsSingleColor() && bubble.bubbleType != BubbleType.NearbyBubbleClear &&
                 bubble.bubbleColorMask.IsColor(BubbleColorMask.green)) {
                 m_newGreenBubblesPoppedThisLevel++;
             }
@@ -385,22 +385,22 @@ namespace QuameVio.Lannodex {
                 UserLevelStats.collectedItems++;
             }
             
-            if(bubble.bubbleColorMask.IsSingleColor() && bubble.bubbleType != (int)BubbleType.NearbyBubbleClear) {
+            if(bubble.bubbleColorMask.IsSingleColor() && bubble.bubbleType != BubbleType.NearbyBubbleClear) {
                 m_newBubblesPoppedThisLevel++;
                 UserLevelStats.bubblesRemoved++;
             }
             
-            if (bubble.bubbleColorMask.IsSingleColor() && bubble.bubbleType != (int)BubbleType.NearbyBubbleClear &&
+            if (bubble.bubbleColorMask.IsSingleColor() && bubble.bubbleType != BubbleType.NearbyBubbleClear &&
                 bubble.bubbleColorMask.IsColor(BubbleColorMask.red)) {
                 m_newRedBubblesPoppedThisLevel++;
             }
             
-            if (bubble.bubbleColorMask.IsSingleColor() && bubble.bubbleType != (int)BubbleType.NearbyBubbleClear &&
+            if (bubble.bubbleColorMask.IsSingleColor() && bubble.bubbleType != BubbleType.NearbyBubbleClear &&
                 bubble.bubbleColorMask.IsColor(BubbleColorMask.blue)) {
                 m_newBlueBubblesPoppedThisLevel++;
             }
             
-            if (bubble.bubbleColorMask.IsSingleColor() && bubble.bubbleType != (int)BubbleType.NearbyBubbleClear &&
+            if (bubble.bubbleColorMask.IsSingleColor() && bubble.bubbleType != BubbleType.NearbyBubbleClear &&
                 bubble.bubbleColorMask.IsColor(BubbleColorMask.green)) {
                 m_newGreenBubblesPoppedThisLevel++;
             }
@@ -603,10 +603,10 @@ namespace QuameVio.Lannodex {
             }
             
             BubbleQueue.bubbleCount = BubbleQueue.bubbleCount + 1;
-            BubbleQueue.InsertBubbleInQueue((int)BubbleType.RainbowBubble);
+            BubbleQueue.InsertBubbleInQueue(BubbleType.RainbowBubble);
             BubbleQueue.Reposition();
             UserLevelStats.boostersUsed_rainbowBubble++;
-            BubbleLauncher.SetBubbleIndexForAimline((int)BubbleType.RainbowBubble);
+            BubbleLauncher.SetBubbleIndexForAimline(BubbleType.RainbowBubble);
         }
 
         /// <summary>
@@ -628,10 +628,10 @@ namespace QuameVio.Lannodex {
             }
             
             BubbleQueue.bubbleCount = BubbleQueue.bubbleCount + 1;
-            BubbleQueue.InsertBubbleInQueue((int)BubbleType.HorizontalZapBubble);
+            BubbleQueue.InsertBubbleInQueue(BubbleType.HorizontalZapBubble);
             BubbleQueue.Reposition();
             UserLevelStats.boostersUsed_horizontalZap++;
-            BubbleLauncher.SetBubbleIndexForAimline((int)BubbleType.HorizontalZapBubble);
+            BubbleLauncher.SetBubbleIndexForAimline(BubbleType.HorizontalZapBubble);
         }
         
         public void DeactivateHorizontalZap() {
@@ -649,10 +649,10 @@ namespace QuameVio.Lannodex {
             }
             
             BubbleQueue.bubbleCount = BubbleQueue.bubbleCount + 1;
-            BubbleQueue.InsertBubbleInQueue((int)BubbleType.VerticalZapBubble);
+            BubbleQueue.InsertBubbleInQueue(BubbleType.VerticalZapBubble);
             BubbleQueue.Reposition();
             UserLevelStats.boostersUsed_verticalZap++;
-            BubbleLauncher.SetBubbleIndexForAimline((int)BubbleType.VerticalZapBubble);
+            BubbleLauncher.SetBubbleIndexForAimline(BubbleType.VerticalZapBubble);
         }
         
         public void DeactivateVerticalZap() {
@@ -670,13 +670,13 @@ namespace QuameVio.Lannodex {
             }
             
             BubbleQueue.bubbleCount = BubbleQueue.bubbleCount + 1;
-            BubbleQueue.InsertBubbleInQueue((int)BubbleType.ColorClearBooster);
+            BubbleQueue.InsertBubbleInQueue(BubbleType.ColorClearBooster);
             BubbleQueue.Reposition();
             UserLevelStats.boostersUsed_colorClear++;
             // Board bubbles are moved to layer 20 while colour clear is loaded. Their original
             // layers are kept so Deactivate or the throw can put them back.
             SetAllBubblesOnSinkHoleLayer();
-            BubbleLauncher.SetBubbleIndexForAimline((int)BubbleType.ColorClearBooster);
+            BubbleLauncher.SetBubbleIndexForAimline(BubbleType.ColorClearBooster);
         }
 
         public void DeactivateColorClearBoosterBubble() {
@@ -815,14 +815,14 @@ namespace QuameVio.Lannodex {
                 int bubbleCount = Board.GetAllCellsNonAlloc(ref m_allBubblesForIsGameWonCheck);
                 for(int i = 0; i < bubbleCount; i++) {
                     //Return false if a normal bubble is left
-                    if(m_allBubblesForIsGameWonCheck[i].bubbleType == (int)BubbleType.NormalColored ||
-                        m_allBubblesForIsGameWonCheck[i].bubbleType == (int)BubbleType.EightColorBubble ||
-                        m_allBubblesForIsGameWonCheck[i].bubbleType == (int)BubbleType.HorizontalSwapBubble ||
-                        m_allBubblesForIsGameWonCheck[i].bubbleType == (int)BubbleType.DoubleHitBubble ||
+                    if(m_allBubblesForIsGameWonCheck[i].bubbleType == BubbleType.NormalColored ||
+                        m_allBubblesForIsGameWonCheck[i].bubbleType == BubbleType.EightColorBubble ||
+                        m_allBubblesForIsGameWonCheck[i].bubbleType == BubbleType.HorizontalSwapBubble ||
+                        m_allBubblesForIsGameWonCheck[i].bubbleType == BubbleType.DoubleHitBubble ||
                         m_allBubblesForIsGameWonCheck[i] is GhostBubble ||
-                        m_allBubblesForIsGameWonCheck[i].bubbleType == (int)BubbleType.FluffballBubble ||
-                        m_allBubblesForIsGameWonCheck[i].bubbleType == (int)BubbleType.FluffBubble ||
-                        m_allBubblesForIsGameWonCheck[i].bubbleType == (int)BubbleType.DuplicatorBubble
+                        m_allBubblesForIsGameWonCheck[i].bubbleType == BubbleType.FluffballBubble ||
+                        m_allBubblesForIsGameWonCheck[i].bubbleType == BubbleType.FluffBubble ||
+                        m_allBubblesForIsGameWonCheck[i].bubbleType == BubbleType.DuplicatorBubble
                     ) {
                         return false;
                     }
@@ -872,7 +872,7 @@ namespace QuameVio.Lannodex {
         protected override IEnumerator EndTurnSequence() {
             // Between turns the aim line shows the standard bubble; StartTurnSequence switches it
             // back to the active bubble's type.
-            BubbleLauncher.SetBubbleIndexForAimline((int)BubbleType.NormalColored);
+            BubbleLauncher.SetBubbleIndexForAimline(BubbleType.NormalColored);
             // The shot's pops are over when the turn ends: the bubbles that act after them go first.
             yield return StartCoroutine(CheckBubbleActionsAfterPoppingAll());
             yield return StartCoroutine(base.EndTurnSequence());
@@ -1165,7 +1165,7 @@ namespace QuameVio.Lannodex {
                 for(int c = 0; c < Board.colCount; c++) {
                     int numBubbles = Board.GetCellsNonAlloc(ref QuameVio.BubbleShooter.BubbleShooter.PreAllocatedBubbleCache, c, r);
                     if(numBubbles == 1
-                            && QuameVio.BubbleShooter.BubbleShooter.PreAllocatedBubbleCache[0].bubbleType == (int)BubbleType.NormalColored) {
+                            && QuameVio.BubbleShooter.BubbleShooter.PreAllocatedBubbleCache[0].bubbleType == BubbleType.NormalColored) {
                         coloredBubbles.Add(QuameVio.BubbleShooter.BubbleShooter.PreAllocatedBubbleCache[0]);
                     }
                 }
@@ -1187,7 +1187,7 @@ namespace QuameVio.Lannodex {
             // Converts at most 5 bubbles; fewer when fewer candidates exist, and none when the
             // bottom rows have no standard bubbles.
             int numberOfBubblesToTransform = Mathf.Min(5, coloredBubbles.Count);
-            GameObject starBubblePrefab = BubbleDatabase.GetBubblePrefab((int)BubbleType.Star);
+            GameObject starBubblePrefab = BubbleDatabase.GetBubblePrefab(BubbleType.Star);
             WaitForSeconds interval = new WaitForSeconds(m_starBubblePopInterval);
             for(int i = 0; i < numberOfBubblesToTransform; i++) {
                 int col = coloredBubbles[i].col;
@@ -1201,7 +1201,7 @@ namespace QuameVio.Lannodex {
                     PoolManager.GetInstance(starBubblePrefab);
                 IBubble starBubble = starBubbleObject.GetComponent<IBubble>();
                 starBubble.board = Board;
-                starBubble.bubbleType = (int)BubbleType.Star;
+                starBubble.bubbleType = BubbleType.Star;
                 Board.SetCell(col, row, starBubble, 0);
                 
                 GameObject starShowerPopIn =
@@ -1240,16 +1240,16 @@ namespace QuameVio.Lannodex {
         /// </summary>
         public bool IsBoosterActive(BoosterType boosterType) {
             if(boosterType == BoosterType.RainbowBubble) {
-                return BubbleQueue.activeBubble != null && BubbleQueue.activeBubble.bubbleType == (int)BubbleType.RainbowBubble;
+                return BubbleQueue.activeBubble != null && BubbleQueue.activeBubble.bubbleType == BubbleType.RainbowBubble;
             }
             if(boosterType == BoosterType.VerticalZap) {
-                return BubbleQueue.activeBubble != null && BubbleQueue.activeBubble.bubbleType == (int)BubbleType.VerticalZapBubble;
+                return BubbleQueue.activeBubble != null && BubbleQueue.activeBubble.bubbleType == BubbleType.VerticalZapBubble;
             }
             if(boosterType == BoosterType.HorizontalZap) {
-                return BubbleQueue.activeBubble != null && BubbleQueue.activeBubble.bubbleType == (int)BubbleType.HorizontalZapBubble;
+                return BubbleQueue.activeBubble != null && BubbleQueue.activeBubble.bubbleType == BubbleType.HorizontalZapBubble;
             }
             if(boosterType == BoosterType.ColorClear) {
-                return BubbleQueue.activeBubble != null && BubbleQueue.activeBubble.bubbleType == (int)BubbleType.ColorClearBooster;
+                return BubbleQueue.activeBubble != null && BubbleQueue.activeBubble.bubbleType == BubbleType.ColorClearBooster;
             }
             return false;
         }
@@ -1265,19 +1265,19 @@ namespace QuameVio.Lannodex {
         /// Unlike IsBoosterActive, these properties read activeBubble without a null check.
         /// </summary>
         public bool IsRainbowBoosterActive {
-            get { return BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.RainbowBubble; }
+            get { return BubbleLauncher.bubbleQueue.activeBubble.bubbleType == BubbleType.RainbowBubble; }
         }
         
         public bool IsVerticalZapBoosterActive {
-            get { return BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.VerticalZapBubble; }
+            get { return BubbleLauncher.bubbleQueue.activeBubble.bubbleType == BubbleType.VerticalZapBubble; }
         }
         
         public bool IsHorizontalZapBoosterActive {
-            get { return BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.HorizontalZapBubble; }
+            get { return BubbleLauncher.bubbleQueue.activeBubble.bubbleType == BubbleType.HorizontalZapBubble; }
         }
         
         public bool IsPaintBucketBoosterActive {
-            get { return BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.ColorClearBooster; }
+            get { return BubbleLauncher.bubbleQueue.activeBubble.bubbleType == BubbleType.ColorClearBooster; }
         }
 
         public bool BoosterOrSuperIsActiveInLauncher {
@@ -1292,10 +1292,10 @@ namespace QuameVio.Lannodex {
         
         public bool IsSuperActive {
             get {
-                return BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.SuperBubble ||
-                    BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.BounceSuper ||
-                    BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.NorthSuper ||
-                    BubbleLauncher.bubbleQueue.activeBubble.bubbleType == (int)BubbleType.VSplit;
+                return BubbleLauncher.bubbleQueue.activeBubble.bubbleType == BubbleType.SuperBubble ||
+                    BubbleLauncher.bubbleQueue.activeBubble.bubbleType == BubbleType.BounceSuper ||
+                    BubbleLauncher.bubbleQueue.activeBubble.bubbleType == BubbleType.NorthSuper ||
+                    BubbleLauncher.bubbleQueue.activeBubble.bubbleType == BubbleType.VSplit;
             }
         }
 

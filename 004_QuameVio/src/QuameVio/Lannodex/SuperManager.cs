@@ -124,13 +124,13 @@ namespace QuameVio.Lannodex
 			switch (superType)
 			{
 				case "Bomb":
-					 return (int)BubbleType.SuperBubble;
+					 return BubbleType.SuperBubble;
 				case "Bounce":
-					return (int)BubbleType.BounceSuper;
+					return BubbleType.BounceSuper;
 				case "North":
-					return (int)BubbleType.NorthSuper;
+					return BubbleType.NorthSuper;
 				case "V Split":
-					return (int)BubbleType.VSplit;
+					return BubbleType.VSplit;
 			}
 
 			LogIt.Error(nameof(SuperManager), "SuperManager does not recognize superType " + superType);
@@ -184,7 +184,7 @@ namespace QuameVio.Lannodex
 			}
 			
 			var type = m_bubbleLauncher.lastBubbleShot.bubbleType;
-			if (type == (int)BubbleType.SuperBubble || type == (int)BubbleType.NorthSuper || type == (int)BubbleType.VSplit || type == (int)BubbleType.BounceSuper)
+			if (type == BubbleType.SuperBubble || type == BubbleType.NorthSuper || type == BubbleType.VSplit || type == BubbleType.BounceSuper)
 			{
 				return false;
 			}
