@@ -16,7 +16,7 @@ namespace QuameVio.BubbleShooter
             private LillyPadOrientation m_orientation;
             
             [SerializeField]
-            private int m_lillyPadDummyBubbleType = 107;
+            private int m_lillyPadDummyBubbleType = BubbleType.LillyPadBubbleDummy;
             
             public override void OnClick(LevelEditor levelEditor, VectorHex gridPosition)
             {
@@ -45,7 +45,7 @@ namespace QuameVio.BubbleShooter
                     }
 
                     // Type 1 is taken here to be the basic colored bubble.
-                    if (prevBubbles[0].bubbleType != 1)
+                    if (prevBubbles[0].bubbleType != BubbleType.NormalColored)
                     {
                         // the bubble is not a basic colored bubble, exit
                         canPlace = false;

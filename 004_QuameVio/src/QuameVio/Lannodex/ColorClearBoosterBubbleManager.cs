@@ -258,7 +258,7 @@ namespace QuameVio.Lannodex
             {
                 // For these layer-1 bubbleType values, the hit bubble's own color is used and the
                 // layers below are not looked at.
-                if (bubble1.bubbleType == 106 || bubble1.bubbleType == 107)
+                if (bubble1.bubbleType == BubbleType.LillyPadBubble || bubble1.bubbleType == BubbleType.LillyPadBubbleDummy)
                 {
                     return hitBubble.bubbleColorMask;
                 }
@@ -300,9 +300,9 @@ namespace QuameVio.Lannodex
                 // When the layer-1 bubble has one of these bubbleType values, the hit bubble's own
                 // type is used. This list has one more value than the matching check in
                 // GetHitBubbleColor.
-                if (bubble1.bubbleType == 106 ||
-                    bubble1.bubbleType == 107 ||
-                    bubble1.bubbleType == 108)
+                if (bubble1.bubbleType == BubbleType.LillyPadBubble ||
+                    bubble1.bubbleType == BubbleType.LillyPadBubbleDummy ||
+                    bubble1.bubbleType == BubbleType.SuperFillBubble)
                 {
                     return hitBubble.GetType();
                 }

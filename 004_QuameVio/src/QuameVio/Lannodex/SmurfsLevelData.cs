@@ -319,11 +319,11 @@ namespace QuameVio.Lannodex
                 string itemId = null;
                 // Type 2 is an item bubble and adds one to its item's count. For example, three
                 // bubbles with the same item id give a total of 3.
-                if (lData.bubbles[iBubbleIndex].bubbleType == 2)
+                if (lData.bubbles[iBubbleIndex].bubbleType == BubbleType.ItemBubble)
                 {
                     itemId = ItemBubble.GetItemId(lData.bubbles[iBubbleIndex].bubbleData);
                 }
-                else if (lData.bubbles[iBubbleIndex].bubbleType == 33)
+                else if (lData.bubbles[iBubbleIndex].bubbleType == BubbleType.NpcBubble)
                 {
                     // A type 33 bubble replaces its own entry with a single RainbowChest objective
                     // and stops the scan. Item bubbles counted before it are still kept.

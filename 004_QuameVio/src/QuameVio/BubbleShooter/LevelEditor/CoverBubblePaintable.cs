@@ -22,7 +22,7 @@ namespace QuameVio.BubbleShooter.LevelEditor
             var mainCell = levelEditor.board.GetCell(gridPosition, 0); 
             // Covers go only onto cells whose layer-0 bubble has bubbleType 1. Clicks on empty
             // cells or other types are ignored.
-            if (mainCell == null || mainCell.bubbleType != 1)
+            if (mainCell == null || mainCell.bubbleType != QuameVio.Lannodex.BubbleType.NormalColored)
             {
                 return;
             }
