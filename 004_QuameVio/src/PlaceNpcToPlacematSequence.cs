@@ -31,13 +31,13 @@ public class PlaceNpcToPlacematSequence : MonoBehaviour
         CollectionPanesController collectionPanesController, 
         CollectionHudManager hud, 
         BasePlaceableData npcData, 
-        NpcType npcTye, 
+        NpcType npcType, 
         CollectNpcAnimController npcAnimation)
     {
         this.placematViewModel = placematViewModel;
         this.collectionPanesController = collectionPanesController;
         this.npcData = npcData;
-        this.npcType = npcTye;
+        this.npcType = npcType;
         this.npcAnimation = npcAnimation;
         this.hud = hud;
 

@@ -54,12 +54,12 @@ public class SmurfsPaneViewModel : BaseViewModel, ISmurfsPaneViewModel
     /// </summary>
     private void InitializeSmurfs()
     {
-        var sss = SmurfsSaveService.Instance;
+        var saveService = SmurfsSaveService.Instance;
         var smurfDatas = SmurfDb.GetAllSmurfs(); // all smurfs from database
         
         m_unlockedSmurfsList = new HashSet<string>();
 
-        var data = sss.playerData.placematPositions;
+        var data = saveService.playerData.placematPositions;
 
         for (int i = 0; i < smurfDatas.Count; i++)
         {
@@ -67,10 +67,10 @@ public class SmurfsPaneViewModel : BaseViewModel, ISmurfsPaneViewModel
             // Locked characters count as seen so they never get a new badge.
             var isSeen = true;
 
-            if (sss.playerData.unlockedNPCs.Contains(smurfDatas[i].id))
+            if (saveService.playerData.unlockedNPCs.Contains(smurfDatas[i].id))
             {
                 smurfUnlocked = true;
-                if (!sss.playerData.smurfsSeenInventory.Contains(smurfDatas[i].id))
+                if (!saveService.playerData.smurfsSeenInventory.Contains(smurfDatas[i].id))
                 {
                     m_recentlyUnlockedSmurfId = smurfDatas[i].id;
                     isSeen = false;
@@ -104,8 +104,8 @@ public class SmurfsPaneViewModel : BaseViewModel, ISmurfsPaneViewModel
 
         // Overwrites the seen list with all currently unlocked ids, so the recent-unlock highlight
         // appears only on the first pane built after an unlock.
-        sss.playerData.smurfsSeenInventory = new List<string>(m_unlockedSmurfsList);
-        sss.Save();
+        saveService.playerData.smurfsSeenInventory = new List<string>(m_unlockedSmurfsList);
+        saveService.Save();
     }
     
     public void PlaceSmurf(Vector3 position, string npcId)

@@ -91,9 +91,9 @@ namespace QuameVio.Lannodex
 			{
 				// endQty is always 0, so a goal's whole totalQuantity is counted and flown. A
 				// quantity of 3 gives three icons.
-				var startQtyeQty = m_itemGoals[i].totalQuantity;
+				var startQty = m_itemGoals[i].totalQuantity;
 				var endQty = 0;
-				var numberOfItemsCollectedThisLevel = startQtyeQty - endQty;
+				var numberOfItemsCollectedThisLevel = startQty - endQty;
 				m_totalItems += numberOfItemsCollectedThisLevel;
 
 				var itemMeter = m_itemBars[i].itemMeter;

@@ -135,10 +135,10 @@ namespace QuameVio.Lannodex
 
             // The NPC unlock is added only now, so the inventory update on close grants the NPC
             // once, after its placement has played.
-            BoosterTouple nPCUnlockBrst = new BoosterTouple();
-            nPCUnlockBrst.NPCID = m_rewardedNpcId;
-            nPCUnlockBrst.booster = BoosterType.NPCUnlock;
-            m_rewardData.boosters.Add(nPCUnlockBrst);
+            BoosterTouple npcUnlockBooster = new BoosterTouple();
+            npcUnlockBooster.NPCID = m_rewardedNpcId;
+            npcUnlockBooster.booster = BoosterType.NPCUnlock;
+            m_rewardData.boosters.Add(npcUnlockBooster);
 
             OpenMinimapEventCompletedPopup();
         }

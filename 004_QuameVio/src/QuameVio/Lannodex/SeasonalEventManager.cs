@@ -121,14 +121,14 @@ namespace QuameVio.Lannodex
                 {
                     // get event data that started exactly when player saved this state so that it matches the save
                     // in case the database updates after the state has been saved
-                    var sedef = m_instance.GetSeasonalEventData(seasonalEventState.seasonalEventId, seasonalEventState.seasonCohort);
+                    var savedEventData = m_instance.GetSeasonalEventData(seasonalEventState.seasonalEventId, seasonalEventState.seasonCohort);
 
-                    if (sedef == null)
+                    if (savedEventData == null)
                     {
                         LogIt.Log("Seasonal event" + seasonalEventState.seasonalEventId + " does not exist.");
                         return false;
                     }
-                    else if (seasonalEventState.progress >= sedef.amount)
+                    else if (seasonalEventState.progress >= savedEventData.amount)
                         return true;
                     else
                         return false;

@@ -191,7 +191,7 @@ namespace QuameVio.Lannodex {
         /// alike.
         /// </summary>
         public List<string> GetBuyableDecorationIds(List<string> unlockedLocationIds, int currentLevelNumber,
-            bool includesMysteeryItem = false) {
+            bool onlyMysteryItems = false) {
             List<string> decorationIds = new List<string>();
             foreach (DecorationData decorationData in decorationDataCollection) {
                 // Needs the item's location unlocked and its unlock level at or below the current
@@ -199,9 +199,9 @@ namespace QuameVio.Lannodex {
                 if (decorationData.isPurchaseable
                     && unlockedLocationIds.Contains(decorationData.npcUnlockLocation)
                     && decorationData.levelUnlock <= currentLevelNumber) {
-                    if (includesMysteeryItem) {
+                    if (onlyMysteryItems) {
                         if (decorationData.isMysteryItem
-                                                && includesMysteeryItem != false) {
+                                                && onlyMysteryItems != false) {
                             decorationIds.Add(decorationData.id);
                         }
 
@@ -218,24 +218,24 @@ namespace QuameVio.Lannodex {
         /// Same filter as GetBuyableDecorationIds without the location check.
         /// </summary>
         public List<DecorationData> GetBuyableDecorationData(int currentLevel,
-            bool includesMysteeryItem = false) {
-            List<DecorationData> decorationIds = new List<DecorationData>();
+            bool onlyMysteryItems = false) {
+            List<DecorationData> decorations = new List<DecorationData>();
             foreach (DecorationData decorationData in decorationDataCollection) {
                 if (decorationData.isPurchaseable
                     && decorationData.levelUnlock <= currentLevel) {
-                    if (includesMysteeryItem) {
+                    if (onlyMysteryItems) {
                         if (decorationData.isMysteryItem
-                            && includesMysteeryItem != false) {
-                            decorationIds.Add(decorationData);
+                            && onlyMysteryItems != false) {
+                            decorations.Add(decorationData);
                         }
 
                         continue;
                     }
-                    decorationIds.Add(decorationData);
+                    decorations.Add(decorationData);
                 }
             }
 
-            return decorationIds;
+            return decorations;
         }
 
         /// <summary>

@@ -95,20 +95,20 @@ public class SmurfsSaveService : BaseSaveService<SmurfsPlayerData>
 
 		SmurfsPlayerData result;
 
-		SmurfsPlayerData temp1 = new SmurfsPlayerData();
-		temp1.hearts = 5;
-		temp1.timeOfInstall = DateTimeOffset.Now;
+		SmurfsPlayerData newSave = new SmurfsPlayerData();
+		newSave.hearts = 5;
+		newSave.timeOfInstall = DateTimeOffset.Now;
 		// A fresh player starts at -2, so any real progress from the other side wins the max taken
 		// in MergePlayerData.
-		temp1.highestLevelCompletedIndex = -2;
-		temp1.UnlockedCollectionLocations = new List<string> {"villageLocation"};
-		temp1.placematPositions.npcs = startingNpcs;
-		temp1.unlockedNPCs = new List<string> { "PapaSmurf" };
-		temp1.coinTransactions = new Dictionary<string, int>(); //If it is not initialized, the first time we call ConvertCoinsToSmurfberries we end up with a null object reference. For this, we initialize here.
-		temp1.smurfBerryTransactions = new Dictionary<string, int>(); //If it is not initialized, the tutorial will not start
-		temp1.levelScores = new Dictionary<int, LevelScore>();  // Same thing as above
+		newSave.highestLevelCompletedIndex = -2;
+		newSave.UnlockedCollectionLocations = new List<string> {"villageLocation"};
+		newSave.placematPositions.npcs = startingNpcs;
+		newSave.unlockedNPCs = new List<string> { "PapaSmurf" };
+		newSave.coinTransactions = new Dictionary<string, int>(); //If it is not initialized, the first time we call ConvertCoinsToSmurfberries we end up with a null object reference. For this, we initialize here.
+		newSave.smurfBerryTransactions = new Dictionary<string, int>(); //If it is not initialized, the tutorial will not start
+		newSave.levelScores = new Dictionary<int, LevelScore>();  // Same thing as above
 
-		result = temp1;
+		result = newSave;
 
 		return result;
 	}
