@@ -15,7 +15,7 @@ public class LocationItemViewModel : BaseViewModel, ILocationItemViewModel
     private string m_locationNameLocalizationId;
     private bool m_locationIsLocked;
     private bool m_isCurrentLocation;
-    private string m_thumbnailFailename;
+    private string m_thumbnailFilename;
     private CollectionLocationData m_locationData;
     public event Action LocationClickedEvent;
     private int m_unlockLevelNumber;
@@ -71,8 +71,8 @@ public class LocationItemViewModel : BaseViewModel, ILocationItemViewModel
 
     public string ThumbnailFilename
     {
-        get { return m_thumbnailFailename; }
-        private set { SetProperty(ref m_thumbnailFailename, value); }
+        get { return m_thumbnailFilename; }
+        private set { SetProperty(ref m_thumbnailFilename, value); }
     }
 
     public bool IsLocationSeen

@@ -28,7 +28,7 @@ public class MissionService : MonoBehaviour
     /// </summary>
     private const int smurfetteUnlockLevelIndex = -1;
     private const int heftySmurfUnlockLevelIndex = 14;
-    private const int brainySmurftUnlockLevelIndex = 24;
+    private const int brainySmurfUnlockLevelIndex = 24;
     private const int clumsySmurfUnlockLevelIndex = 44;
 
 
@@ -166,7 +166,7 @@ public class MissionService : MonoBehaviour
         {
             return heftySmurfNpcId;
         }
-        if (levelIndex == brainySmurftUnlockLevelIndex && !ownedNpcs.Contains(brainySmurfNpcId))
+        if (levelIndex == brainySmurfUnlockLevelIndex && !ownedNpcs.Contains(brainySmurfNpcId))
         {
             return brainySmurfNpcId;
         }

@@ -724,7 +724,7 @@ public class RewardSequencePopup : AnimatorPopup
     {
         // MARK: - Variables
 
-        private static Dictionary<BoosterType, int> s_booosterTypeValueTable;
+        private static Dictionary<BoosterType, int> s_boosterTypeValueTable;
 
         // MARK: - Constructor
 
@@ -734,7 +734,7 @@ public class RewardSequencePopup : AnimatorPopup
 
             enums   = Enum.GetValues(typeof(BoosterType));
 
-            s_booosterTypeValueTable    = new Dictionary<BoosterType, int>(enums.Length);
+            s_boosterTypeValueTable    = new Dictionary<BoosterType, int>(enums.Length);
 
             // Every enum value gets a key, so Compare never misses one, whatever values
             // BoosterType holds.
@@ -744,23 +744,23 @@ public class RewardSequencePopup : AnimatorPopup
 
                 if (t == BoosterType.CoinsSingle)
                 {
-                    s_booosterTypeValueTable.Add(t, 0);
+                    s_boosterTypeValueTable.Add(t, 0);
                     continue;
                 }
 
                 if (t == BoosterType.UnlimitedHearts)
                 {
-                    s_booosterTypeValueTable.Add(t, 1);
+                    s_boosterTypeValueTable.Add(t, 1);
                     continue;
                 }
 
                 if (t == BoosterType.NPCUnlock)
                 {
-                    s_booosterTypeValueTable.Add(t, 3);
+                    s_boosterTypeValueTable.Add(t, 3);
                     continue;
                 }
 
-                s_booosterTypeValueTable.Add(t, 2);
+                s_boosterTypeValueTable.Add(t, 2);
             }
         }
 
@@ -768,7 +768,7 @@ public class RewardSequencePopup : AnimatorPopup
 
         public int Compare(BoosterType x, BoosterType y)
         {
-            return (s_booosterTypeValueTable[x]).CompareTo(s_booosterTypeValueTable[y]);
+            return (s_boosterTypeValueTable[x]).CompareTo(s_boosterTypeValueTable[y]);
         }
     }
 }

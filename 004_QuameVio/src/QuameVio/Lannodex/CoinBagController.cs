@@ -305,17 +305,17 @@ namespace QuameVio.Lannodex
 			// spawn is 16:00 today, and at 20:00 it is 23:59:59 today.
 			DateTimeOffset rewardTime = DateTimeOffset.MinValue;
 
-			double dayCylceProgress = now.TimeOfDay.TotalHours;
+			double dayCycleProgress = now.TimeOfDay.TotalHours;
 
-			if (dayCylceProgress >= 0 && dayCylceProgress < 8)
+			if (dayCycleProgress >= 0 && dayCycleProgress < 8)
 			{
 				rewardTime = new DateTimeOffset(now.Year, now.Month, now.Day, 8, 0, 0, now.Offset);
 			}
-			else if (dayCylceProgress >= 8 && dayCylceProgress < 16)
+			else if (dayCycleProgress >= 8 && dayCycleProgress < 16)
 			{
 				rewardTime = new DateTimeOffset(now.Year, now.Month, now.Day, 16, 0, 0, now.Offset);
 			}
-			else if (dayCylceProgress >= 16 && dayCylceProgress < 24)
+			else if (dayCycleProgress >= 16 && dayCycleProgress < 24)
 			{
 				// The third slot ends at 23:59:59 instead of midnight so the date stays on the
 				// same day.

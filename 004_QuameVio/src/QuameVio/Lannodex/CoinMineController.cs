@@ -122,13 +122,13 @@ namespace QuameVio.Lannodex {
 				return null;
 			}
 
-			if (GameConstants.TryGetInt("MAX_COINS_PER_BAG", out int maxPOssibleNeededCoins)) {
-				if (maxPOssibleNeededCoins <= 0) {
-					LogIt.Error(this, "unexpected maxPOssibleNeededCoins " + maxPOssibleNeededCoins);
+			if (GameConstants.TryGetInt("MAX_COINS_PER_BAG", out int maxPossibleNeededCoins)) {
+				if (maxPossibleNeededCoins <= 0) {
+					LogIt.Error(this, "unexpected maxPOssibleNeededCoins " + maxPossibleNeededCoins);
 					return null;
 				}
 
-				return new TimeSpan(timeBetweenCoinSpawns.Value.Ticks * maxPOssibleNeededCoins);
+				return new TimeSpan(timeBetweenCoinSpawns.Value.Ticks * maxPossibleNeededCoins);
 			}
 
 			return null;

@@ -1403,7 +1403,7 @@ namespace QuameVio.Lannodex
         {
             SmurfsLeaderboardPopup popup = m_popupService.GetPopup<SmurfsLeaderboardPopup>("LeaderboardPopup");
             popup.FacebookButtonClicked += OnLeaderboardPopupFacebookButtonClicked;
-            popup.CloseEvent += OnLoaderboardPopupCloseClicked;
+            popup.CloseEvent += OnLeaderboardPopupCloseClicked;
             popup.OpenSecondLeaderBoardPopupEvent += HandleOpenLeaderBoardInfoPopupEvent;
             popup.Init(SmurfsDynamoDB.Instance);
             m_popupService.OpenAndGoToFrontOfQueue(popup);
@@ -1413,13 +1413,13 @@ namespace QuameVio.Lannodex
         {
             SmurfsLeaderboardPopup popup = m_popupService.GetPopup<SmurfsLeaderboardPopup>("LeaderboardPopup");
             popup.interactable = false;
-            m_facebookLoginFlowController.FinishEvent += OnLoaderboardPopupFacebookLoginFlowFinished;
+            m_facebookLoginFlowController.FinishEvent += OnLeaderboardPopupFacebookLoginFlowFinished;
             m_facebookLoginFlowController.StartFlow();
         }
 
-        private void OnLoaderboardPopupFacebookLoginFlowFinished(FacebookLoginFlowController controller)
+        private void OnLeaderboardPopupFacebookLoginFlowFinished(FacebookLoginFlowController controller)
         {
-            m_facebookLoginFlowController.FinishEvent -= OnLoaderboardPopupFacebookLoginFlowFinished;
+            m_facebookLoginFlowController.FinishEvent -= OnLeaderboardPopupFacebookLoginFlowFinished;
 
             SmurfsLeaderboardPopup popup = m_popupService.GetPopup<SmurfsLeaderboardPopup>("LeaderboardPopup");
             popup.interactable = true;
@@ -1437,7 +1437,7 @@ namespace QuameVio.Lannodex
             OpenLeaderboardUserInfoPopup(data);
         }
 
-        private void OnLoaderboardPopupCloseClicked()
+        private void OnLeaderboardPopupCloseClicked()
         {
             CloseLeaderboardPopup();
         }
@@ -1446,7 +1446,7 @@ namespace QuameVio.Lannodex
         {
             SmurfsLeaderboardPopup popup = m_popupService.GetPopup<SmurfsLeaderboardPopup>("LeaderboardPopup");
             popup.FacebookButtonClicked -= OnLeaderboardPopupFacebookButtonClicked;
-            popup.CloseEvent -= OnLoaderboardPopupCloseClicked;
+            popup.CloseEvent -= OnLeaderboardPopupCloseClicked;
             popup.OpenSecondLeaderBoardPopupEvent -= HandleOpenLeaderBoardInfoPopupEvent;
             m_popupService.ClosePopup(popup);
         }

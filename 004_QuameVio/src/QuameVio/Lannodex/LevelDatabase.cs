@@ -90,7 +90,7 @@ namespace QuameVio.Lannodex
                 }
                 else
                 {
-                    GameConstants.ConstantsLoadedEvent += HandeGameConstantsLoadedEvent;
+                    GameConstants.ConstantsLoadedEvent += HandleGameConstantsLoadedEvent;
                 }
             }
         }
@@ -100,7 +100,7 @@ namespace QuameVio.Lannodex
             TryDownloadFromCDN();
         }
 
-        private static void HandeGameConstantsLoadedEvent()
+        private static void HandleGameConstantsLoadedEvent()
         {
             TryDownloadFromCDN();
         }

@@ -65,7 +65,7 @@ namespace QuameVio.Lannodex
         /// Only SetData gives the display steps their data. Each step logs and skips until
         /// isDataSet is true.
         /// </summary>
-        private string m_thumbnailFailename;
+        private string m_thumbnailFilename;
         private int m_unlockLevelNumber;
 
         private bool m_isComingSoonObject;
@@ -211,7 +211,7 @@ namespace QuameVio.Lannodex
                 LogIt.Error(this, "null ViewModel");
                 yield break;
             }
-            string thumbnailFilename = m_thumbnailFailename;
+            string thumbnailFilename = m_thumbnailFilename;
             if (string.IsNullOrEmpty(thumbnailFilename))
             {
                 LogIt.Error(this, "ThumbnailFilename not set");
@@ -266,7 +266,7 @@ namespace QuameVio.Lannodex
             m_locationNameLocalizationId = m_locationData.NameLocalizationId;
             m_locationIsLocked = !SmurfsSaveService.Instance.playerData.UnlockedCollectionLocations.Contains(locationData.Id);
             m_isCurrentLocation = GetIsCurrentLocation();
-            m_thumbnailFailename = m_locationData.ThumbnailFilename;
+            m_thumbnailFilename = m_locationData.ThumbnailFilename;
             m_unlockLevelNumber = m_locationData.RequiredLevelNumber;
             m_isComingSoonObject = isComingSoonObject;
             isDataSet = true;

@@ -828,9 +828,9 @@ private void OpenMissionTallyScreen() {
     protected virtual void OnSecondChancePopupBuyClicked() {
 		// A sale price above zero replaces the regular price for this purchase.
 		int secondChanceCoinValue = secondChanceCoinCost;
-		if(secondChancSaleCoinCost > 0)
+		if(secondChanceSaleCoinCost > 0)
 		{
-			secondChanceCoinValue = secondChancSaleCoinCost;
+			secondChanceCoinValue = secondChanceSaleCoinCost;
 		}
 
 		LogIt.Log("OnSecondChanecPopupBuyClicked");
@@ -1138,7 +1138,7 @@ private void OpenMissionTallyScreen() {
 		popup.HideWatchAd();
 
         popup.Init(secondChanceCoinCost,
-            secondChancSaleCoinCost,
+            secondChanceSaleCoinCost,
             secondChancesBought,
             m_boosterDatabase,
             levelIndex,
@@ -1403,7 +1403,7 @@ private void OpenMissionTallyScreen() {
     /// Sale price for the next second chance, by purchases so far: 0 or fewer, 1, 2, then 3 or more
     /// all share the fourth key.
     /// </summary>
-    private int secondChancSaleCoinCost {
+    private int secondChanceSaleCoinCost {
 		get {
 			int costForNextPopup = 0;
 			if( secondChancesBought <= 0 ) {

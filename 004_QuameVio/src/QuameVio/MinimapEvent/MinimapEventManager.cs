@@ -557,14 +557,14 @@ namespace QuameVio.MinimapEvent
         private MinimapEventData FindCurrentEvent(IEnumerable<MinimapEventData> events)
         {
             DateTime now = ServerTime.GetCurrentServerDateTime();
-            List<string> playedMinimoEvents;
+            List<string> playedMinimapEvents;
             if (m_saveService.playerData.minimapEventsPlayed == null)
             {
-                playedMinimoEvents = new List<string>();
+                playedMinimapEvents = new List<string>();
             }
             else
             {
-                playedMinimoEvents = new List<string>(m_saveService.playerData.minimapEventsPlayed);
+                playedMinimapEvents = new List<string>(m_saveService.playerData.minimapEventsPlayed);
             }
 
             foreach (MinimapEventData currentEvent in events)
@@ -579,7 +579,7 @@ namespace QuameVio.MinimapEvent
                 DateTime eventComingSoonTime = currentEvent.parsedStartTime.Value - new TimeSpan(0, currentEvent.hoursBeforeComingSoon, 0, 0);
                 if (eventComingSoonTime <= now && now < currentEvent.parsedEndTime)
                 {
-                    if (playedMinimoEvents.Contains(currentEvent.ID))
+                    if (playedMinimapEvents.Contains(currentEvent.ID))
                     {
                         continue;
                     }

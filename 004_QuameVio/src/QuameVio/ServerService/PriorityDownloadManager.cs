@@ -348,8 +348,8 @@ namespace QuameVio.ServerService
 
                     CreateFileInfo(filenameWithExtension);
 
-                    var secondsSinceNinteenSeventy = Convert.ToInt32(toc[i].lastModifiedOn);
-                    var serverModifiedTimestamp = ConvertServerUtcSeconds(secondsSinceNinteenSeventy);
+                    var secondsSinceNineteenSeventy = Convert.ToInt32(toc[i].lastModifiedOn);
+                    var serverModifiedTimestamp = ConvertServerUtcSeconds(secondsSinceNineteenSeventy);
 
                     FileInfoDictionary[filenameWithExtension] = FileInfoDictionary[filenameWithExtension]
                         .SetDownloadUri(cdnUri)
@@ -390,10 +390,10 @@ namespace QuameVio.ServerService
             }
         }
 
-        private DateTimeOffset ConvertServerUtcSeconds(int secondsSinceNinteenSeventy)
+        private DateTimeOffset ConvertServerUtcSeconds(int secondsSinceNineteenSeventy)
         {
             var unixEpoch = new DateTimeOffset(1970, 1, 1, 0, 0, 0, TimeSpan.Zero);
-            return unixEpoch + new TimeSpan(0, 0, 0, secondsSinceNinteenSeventy);
+            return unixEpoch + new TimeSpan(0, 0, 0, secondsSinceNineteenSeventy);
         }
 
         private void ProcessDownloadQueue()

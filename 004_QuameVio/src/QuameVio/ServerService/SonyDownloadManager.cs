@@ -335,12 +335,12 @@ namespace QuameVio.ServerService
                     CreateFileInfo(fileName);
 
                     // An invalid value is read as 0, as a missing one is, so the file is still queued.
-                    int secondsSinceNinteenSeventy;
-                    if (!int.TryParse(toc[i].lastModifiedOn, out secondsSinceNinteenSeventy))
+                    int secondsSinceNineteenSeventy;
+                    if (!int.TryParse(toc[i].lastModifiedOn, out secondsSinceNineteenSeventy))
                     {
                         LogIt.Error(this, "Manifest has an invalid modified value for " + fileName);
                     }
-                    DateTimeOffset lastModifiedOnServer = ConvertServerUtcSeconds(secondsSinceNinteenSeventy);
+                    DateTimeOffset lastModifiedOnServer = ConvertServerUtcSeconds(secondsSinceNineteenSeventy);
 
                     m_fileInfoDictionary[fileName] =
                         m_fileInfoDictionary[fileName].SetDownloadUri(fileCDNPath)
@@ -359,10 +359,10 @@ namespace QuameVio.ServerService
             ProcessDownloadQueue();
         }
 
-        private DateTimeOffset ConvertServerUtcSeconds(int secondsSinceNinteenSeventy)
+        private DateTimeOffset ConvertServerUtcSeconds(int secondsSinceNineteenSeventy)
         {
             DateTimeOffset posixEpoch = new DateTimeOffset(1970, 1, 1, 0, 0, 0, new TimeSpan(0));
-            return posixEpoch + new TimeSpan(0, 0, 0, secondsSinceNinteenSeventy);
+            return posixEpoch + new TimeSpan(0, 0, 0, secondsSinceNineteenSeventy);
         }
 
         private void ProcessDownloadQueue()
