@@ -91,8 +91,7 @@ namespace QuameVio.ExampleProject
 		{
 			// The plus button shows below max hearts or in unlimited mode. For example, 5 of 5
 			// hearts hides it unless unlimited mode is active.
-			bool flag = ((m_heartService.heartsRemaining < m_heartService.maxHearts) || m_heartService.isUnlimitedHeartsActive);
-			m_plusButton.gameObject.SetActive(flag);
+			m_plusButton.gameObject.SetActive((m_heartService.heartsRemaining < m_heartService.maxHearts) || m_heartService.isUnlimitedHeartsActive);
 		}
 
 		private void UpdateHeartCount()
@@ -100,8 +99,7 @@ namespace QuameVio.ExampleProject
 			// In unlimited mode the count stays empty, and the unlimited icon is shown in its
 			// place.
 			string str = string.Empty;
-			bool flag = m_heartService.isUnlimitedHeartsActive;
-			if (flag)
+			if (m_heartService.isUnlimitedHeartsActive)
 			{
 				m_unlimitedIcon.SetActive(value: true);
 			}
@@ -112,8 +110,7 @@ namespace QuameVio.ExampleProject
 				str = heartsRemaining.ToString();
 			}
 			// Writes only when the text changed, since this runs every frame.
-			bool flag2 = !m_countText.text.Equals(str);
-			if (flag2)
+			if (!m_countText.text.Equals(str))
 			{
 				m_countText.text = str;
 			}
@@ -152,8 +149,7 @@ namespace QuameVio.ExampleProject
 					str = Frameworks.Localization.Localization.GetText("Full");
 				}
 			}
-			bool flag = !m_timerText.text.Equals(str);
-			if (flag)
+			if (!m_timerText.text.Equals(str))
 			{
 				m_timerText.text = str;
 			}
@@ -162,15 +158,13 @@ namespace QuameVio.ExampleProject
 		private void UpdateTimerColor()
 		{
 			// Recolors only on a transition in either direction, tracked by m_unlimitedHeartsFlag.
-			bool flag = m_heartService.isUnlimitedHeartsActive && !m_unlimitedHeartsFlag;
-			if (flag)
+			if (m_heartService.isUnlimitedHeartsActive && !m_unlimitedHeartsFlag)
 			{
 				m_unlimitedHeartsFlag = true;
 				SetTimerColor(m_unlimitedHeartsFlag);
 				return;
 			}
-			bool flag2 = !m_heartService.isUnlimitedHeartsActive && m_unlimitedHeartsFlag;
-			if (flag2)
+			if (!m_heartService.isUnlimitedHeartsActive && m_unlimitedHeartsFlag)
 			{
 				m_unlimitedHeartsFlag = false;
 				SetTimerColor(m_unlimitedHeartsFlag);

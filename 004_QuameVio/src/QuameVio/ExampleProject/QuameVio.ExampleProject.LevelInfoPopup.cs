@@ -76,8 +76,7 @@ namespace QuameVio.ExampleProject
 		{
 			// While PLAY_LEVEL is locked, clicks are ignored. Otherwise the play counter is saved
 			// before the interstitial is requested and before PlayEvent is raised.
-			bool flag = !InputLocker.IsLocked(InputLocker.Inputs.PLAY_LEVEL);
-			if (flag)
+			if (!InputLocker.IsLocked(InputLocker.Inputs.PLAY_LEVEL))
 			{
 				SmurfsSaveService.Instance.playerData.interstitialPlaysSinceView++;
 				SmurfsSaveService.Instance.Save(false);
@@ -91,8 +90,7 @@ namespace QuameVio.ExampleProject
 
 		protected virtual void OnCloseClicked()
 		{
-			bool flag = !InputLocker.IsLocked(InputLocker.Inputs.OTHER);
-			if (flag)
+			if (!InputLocker.IsLocked(InputLocker.Inputs.OTHER))
 			{
 				if (null != CancelEvent)
 				{
@@ -106,8 +104,7 @@ namespace QuameVio.ExampleProject
 		{
 			// Back acts as close only when the popup is fully shown and interactable, never
 			// mid-transition.
-			bool flag = isOn && !isTransitioningIn && !isTransitioningOut && interactable;
-			if (flag)
+			if (isOn && !isTransitioningIn && !isTransitioningOut && interactable)
 			{
 				OnCloseClicked();
 			}

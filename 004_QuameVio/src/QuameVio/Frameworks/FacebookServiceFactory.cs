@@ -9,8 +9,7 @@ namespace QuameVio.Frameworks
 		public IService CreateService(BaseServiceLoader serviceLoader)
 		{
 			this.Override();
-			bool flag = this.s_service == null;
-			if (flag)
+			if (this.s_service == null)
 			{
 				LogIt.Error("FacebookServiceFactory", "Unable to find FacebookService.");
 			}
@@ -32,8 +31,7 @@ namespace QuameVio.Frameworks
 		/// </summary>
 		private void Override()
 		{
-			bool flag = !(this.s_service is BaseFacebookService);
-			if (flag)
+			if (!(this.s_service is BaseFacebookService))
 			{
 				this.s_service = new BaseFacebookService();
 			}

@@ -605,8 +605,7 @@ namespace QuameVio.Lannodex
 				m_allDecorations[allLocations[j].Id] = new List<DecorationItemData>();
 				CollectionLocationData? locationData = CollectionLocationDatabase.Instance.GetLocationData(allLocations[j].Id);
 				// A location whose data is missing is treated as locked.
-				bool flag = locationData.HasValue && CollectionLocationDatabase.IsUnlocked(locationData.Value, SmurfsSaveService.Instance.playerData);
-				if (flag)
+				if (locationData.HasValue && CollectionLocationDatabase.IsUnlocked(locationData.Value, SmurfsSaveService.Instance.playerData))
 				{
 					m_unlockedLocations.Add(allLocations[j].Id);
 				}
