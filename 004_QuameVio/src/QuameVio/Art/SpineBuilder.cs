@@ -34,8 +34,7 @@ namespace QuameVio.Art
             var skeletonDataAsset = SkeletonDataAsset.CreateRuntimeInstance(skeletonData, atlasAsset, true, 0.01f);
 
             // Spawn the one skeleton GameObject, which is returned to the caller.
-            var spineAnimator =  SkeletonRenderer.NewSpineGameObject<SkeletonAnimator>(skeletonDataAsset);
-            return spineAnimator;
+            return SkeletonRenderer.NewSpineGameObject<SkeletonAnimator>(skeletonDataAsset);
         }
     }
 }

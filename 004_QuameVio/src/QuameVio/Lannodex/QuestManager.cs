@@ -198,8 +198,7 @@ namespace QuameVio.Lannodex
 
         public static string GetQuestCohort()
         {
-            string cohort = GameConstants.GetString("PAPAS_QUEST_SHEET_GROUP");
-            return cohort;
+            return GameConstants.GetString("PAPAS_QUEST_SHEET_GROUP");
         }
 
         public static List<Quest> GetActiveQuests()

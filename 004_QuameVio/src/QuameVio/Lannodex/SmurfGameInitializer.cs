@@ -185,8 +185,7 @@ namespace QuameVio.Lannodex
 
         private ILevelData GetInfinityModeLevelData()
         {
-            ILevelData levelData = InfinityModeLevelDatabase.GetCurrentInfinityLevelData();
-            return levelData;
+            return InfinityModeLevelDatabase.GetCurrentInfinityLevelData();
         }
         #endregion
 
@@ -195,8 +194,7 @@ namespace QuameVio.Lannodex
             var levelIndex = GetLevelConfiguration<int>(levelIndexKey, 0);
             // The level database is keyed from 1, while the configured level index starts at 0.
             // For example, index 0 loads level 1.
-            ILevelData levelData = LevelDatabase.GetLevelData(levelIndex + 1);
-            return levelData;
+            return LevelDatabase.GetLevelData(levelIndex + 1);
         }
 
         private ILevelData GetMinimapLevelData()

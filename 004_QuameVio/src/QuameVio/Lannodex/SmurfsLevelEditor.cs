@@ -388,9 +388,7 @@ namespace QuameVio.Lannodex
             }
 
             // The base load runs last, after the Smurfs-specific fields are already in place.
-            bool result = base.Load(iLevelData);
-
-            return result;
+            return base.Load(iLevelData);
         }
 
         protected override ILevelData InitializeLevelData()

@@ -93,8 +93,6 @@ public class SmurfsSaveService : BaseSaveService<SmurfsPlayerData>
 		startingNpcs[0].tilePosition = new int2(25, 13);
 		startingNpcs[0].uniqueNpcId = "PapaSmurf";
 
-		SmurfsPlayerData result;
-
 		SmurfsPlayerData newSave = new SmurfsPlayerData();
 		newSave.hearts = 5;
 		newSave.timeOfInstall = DateTimeOffset.Now;
@@ -108,9 +106,7 @@ public class SmurfsSaveService : BaseSaveService<SmurfsPlayerData>
 		newSave.smurfBerryTransactions = new Dictionary<string, int>(); //If it is not initialized, the tutorial will not start
 		newSave.levelScores = new Dictionary<int, LevelScore>();  // Same thing as above
 
-		result = newSave;
-
-		return result;
+		return newSave;
 	}
 
 	public void ClearLocalPlayerData()

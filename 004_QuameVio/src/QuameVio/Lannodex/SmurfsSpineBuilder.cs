@@ -119,9 +119,7 @@ namespace QuameVio.Lannodex
         }
         public SkeletonAnimator CreateInstance(SkeletonDataAsset _skeletonDataAsset)
         {
-            SkeletonAnimator animator = SkeletonRenderer.NewSpineGameObject<SkeletonAnimator>(_skeletonDataAsset);
-
-            return animator;
+            return SkeletonRenderer.NewSpineGameObject<SkeletonAnimator>(_skeletonDataAsset);
         }
         private void ClearCachedData()
         {

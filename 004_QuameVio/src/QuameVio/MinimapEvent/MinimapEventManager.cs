@@ -116,8 +116,7 @@ namespace QuameVio.MinimapEvent
                 return null;
             }
 
-            var minimapEventDatas = m_minimapEventDatabase.GetMinimapEventData(cohort);
-            return minimapEventDatas;
+            return m_minimapEventDatabase.GetMinimapEventData(cohort);
         }
 
         /// <summary>
