@@ -170,6 +170,26 @@ namespace QuameVio.Tests
         }
 
         [Fact]
+        public void SelectingAllFriendsInTheSendLivesPopupThenDeselectingOneSendsAHeartOnlyToTheOthers()
+        {
+            FbService.instance.Friends["ana"] = "Ana"; // the friends a login reads (the stand-in refuses logins)
+            FbService.instance.Friends["bo"] = "Bo";
+            var popup = NewPopupService.Instance.GetPopup<SendLivesPopup>("SendLivesPopup");
+            Set(popup, "m_sendLivesItemPrefab", Wired<SendLivesItem>("FriendItem")); // the item prefab, as the inspector sets it
+            VillageTests.Hud(Placemat()).OpenSendLivesPopup();
+            PlayerLoop.Frame();
+            var items = Get<GridLayoutGroup>(popup, "m_sendLivesGrid").GetComponentsInChildren<SendLivesItem>();
+            foreach (var item in items) // each item's toggle calls it back, as the item prefab wires it
+                Get<Toggle>(item, "m_toggleItem").onValueChanged.AddListener(item.HandleToggleClicked);
+
+            Get<Toggle>(popup, "m_selectAllToggle").isOn = true;
+            Get<Toggle>(items.Single(i => Get<Text>(i, "m_playerName").text == "Ana"), "m_toggleItem").isOn = false;
+            popup.HandleSendLivesButtonClick(); // as the Send button does
+            Assert.True(FbService.instance.CanSendLifeToFriend("ana"));
+            Assert.False(FbService.instance.CanSendLifeToFriend("bo"));
+        }
+
+        [Fact]
         public void TheFriendsLeaderboardShowsThePlayersHouseStackAndWithTheLoginRefusedAsksToConnect()
         {
             Player.highestLevelCompletedIndex = 7; // 8 levels: 4 of the 9 shipped characters
