@@ -96,6 +96,31 @@ namespace QuameVio.Tests
         }
 
         [Fact]
+        public void ABoughtDecorationPaysAnotherLocationsRequestForItEvenWhenTheVillageIsLeftBeforeTheCoinsCome()
+        {
+            Player.smurfDecorRequests["painter"] = new SmurfDecorRequest { requestedDecorId = "deco_well", requestorLocationId = "forestLocation" };
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            var npcViewPrefab = Wired<PlacematNpcView>("NpcView", "m_smurfDatabase", SmurfDatabase.Instance,
+                "m_thumbnailDatabase", Resources.Load<SmurfThumbnailIconDatabase>("SmurfThumbnailIconDatabase"));
+            npcViewPrefab.transform.SetParent(prefabs.transform, false);
+            Get<Animator>(npcViewPrefab, "m_offscreenRequest").gameObject.SetActive(false); // the prefab's notice starts hidden
+            Wired<CollectionPanesController>("Panes");
+            SceneObject<PlacematView>("PlacematView", "m_placematViewModel", m_placemat, "m_placematNpcViewPrefab", npcViewPrefab, "m_npcsParent", Get<Transform>(m_placemat, "m_npcParentTransform"));
+            var events = new System.Collections.Generic.List<int>();
+            QuestEventBus.EventPublished += (id, amount, param) => events.Add(id);
+            int coins = Player.GetCoins();
+
+            Populate(Npc("painter", "npc_painter", 10, 5, "forestLocation"), new NpcPlacematData("well", "deco_well", "villageLocation", new int2(20, 5), true));
+            PlayerLoop.Frame();
+            Assert.False(SmurfsRequestService.Instance.HasSmurfDecorRequest("painter"));
+            m_placemat.LocationId = "forestLocation";
+            PlayerLoop.RunUntil(() => false, 120);
+            Assert.Equal(coins + 2, Player.GetCoins()); // deco_well's coin bonus
+            Assert.Equal(new[] { (int)QuestTrigger.COLLECTION_FULFILL }, events);
+        }
+
+        [Fact]
         public void AStoredNpcGoesToTheInventoryAndTheLocationHoldsAtMost32()
         {
             Populate(Enumerable.Range(0, 33).Select(i => Npc("deco" + i, "deco_mushroom", (i % 10) * 4, (i / 10) * 4)).ToArray());
