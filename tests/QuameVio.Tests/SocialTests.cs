@@ -175,7 +175,6 @@ namespace QuameVio.Tests
             FbService.instance.Friends["ana"] = "Ana"; // the friends a login reads (the stand-in refuses logins)
             FbService.instance.Friends["bo"] = "Bo";
             var popup = NewPopupService.Instance.GetPopup<SendLivesPopup>("SendLivesPopup");
-            Set(popup, "m_sendLivesItemPrefab", Wired<SendLivesItem>("FriendItem")); // the item prefab, as the inspector sets it
             VillageTests.Hud(Placemat()).OpenSendLivesPopup();
             PlayerLoop.Frame();
             var items = Get<GridLayoutGroup>(popup, "m_sendLivesGrid").GetComponentsInChildren<SendLivesItem>();
