@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using QuameVio.ExampleProject;
 using QuameVio.ToolTips;
 using UnityEngine;
@@ -188,27 +189,14 @@ namespace QuameVio.Lannodex
                 hasGrantedAdBooster = true;
                 BoosterType boosterToGive = BoosterType.None;
                 bool foundBooster = false;
-                // Keeps drawing until the booster's required level is -1 or below levelIndex + 1.
-                // For example, at levelIndex 4 a booster needing level 5 is redrawn. If none of
-                // the three qualifies, no booster is granted.
-                bool anyEligible = false;
-                foreach (BoosterType candidate in new BoosterType[3] { BoosterType.StarShower, BoosterType.SuperFill, BoosterType.MoreBubbles })
+                // Draws until the booster's required level is -1 or below levelIndex + 1, each of
+                // the three at most once. For example, at levelIndex 4 a booster needing level 5 is
+                // redrawn. If none of the three qualifies, no booster is granted.
+                List<BoosterType> possibleBoosters = new List<BoosterType> { BoosterType.StarShower, BoosterType.SuperFill, BoosterType.MoreBubbles };
+                while (foundBooster == false && possibleBoosters.Count > 0)
                 {
-                    int candidateLevel = m_boosterDatabase.GetRequiredLevelToComplete(candidate);
-                    if (candidateLevel < levelIndex + 1 || candidateLevel == -1)
-                    {
-                        anyEligible = true;
-                    }
-                }
-                if (anyEligible == false)
-                {
-                    LogIt.Log(this, "No booster is unlocked for this level, so no random booster is granted.");
-                    return;
-                }
-                while (foundBooster == false)
-                {
-                    BoosterType[] possibleBoosters = new BoosterType[3] { BoosterType.StarShower, BoosterType.SuperFill, BoosterType.MoreBubbles };
-                    boosterToGive = possibleBoosters[UnityEngine.Random.Range(0, possibleBoosters.Length)];
+                    boosterToGive = possibleBoosters[UnityEngine.Random.Range(0, possibleBoosters.Count)];
+                    possibleBoosters.Remove(boosterToGive);
 
                     int boosterFinalUnlockLevel = m_boosterDatabase.GetRequiredLevelToComplete(boosterToGive);
                     if (boosterFinalUnlockLevel >= levelIndex + 1 && boosterFinalUnlockLevel != -1)
@@ -219,6 +207,11 @@ namespace QuameVio.Lannodex
                     {
                         foundBooster = true;
                     }
+                }
+                if (foundBooster == false)
+                {
+                    LogIt.Log(this, "No booster is unlocked for this level, so no random booster is granted.");
+                    return;
                 }
                 // The award is sent only when the video was completed; a skipped video grants
                 // nothing.
