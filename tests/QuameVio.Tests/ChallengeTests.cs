@@ -14,17 +14,7 @@ namespace QuameVio.Tests
         public void AChallengeCountsThePoppedAndDroppedBubblesOfItsColourOnly()
         {
             var now = DateTime.UtcNow;
-            UseCdnIdentifier();
-            CdnFolder("ChallengeList.json", "{\"data\":[{\"ID\":\"reds\",\"missionType\":0,\"color\":[\"red\"],\"MinVersion\":\"1.0.0\",\"numberOfPlayersToGetCrown\":100,"
-                + "\"startDateTime\":\"" + now.AddDays(-1).ToString("MM-dd-yyyy HH:mm:ss") + "\",\"endDateTime\":\"" + now.AddDays(1).ToString("MM-dd-yyyy HH:mm:ss") + "\",\"rewards\":[]}]}");
-            Launched();
-            bool synced = false;
-            SmurfsSaveService.Instance.SyncPlayerData(ok => synced = ok); // as the title screen does
-            RunDownloads();
-            Assert.True(PlayerLoop.RunUntil(() => synced, 20));
-            var player = SmurfsSaveService.Instance.playerData;
-            player.highestLevelCompletedIndex = MaxPlayableLevel.MaxLevelNumber - 1;
-            ChallengeManager.CheckWhichChallengeIsActive();
+            ActivateChallengeOf(Challenge("reds", now.AddDays(-1), now.AddDays(1)));
             Assert.True(ChallengeManager.challengeIsInProgress);
 
             Play(Level(20, "rrgbbr", ".r.g", ".g", ".r"));
@@ -44,17 +34,25 @@ namespace QuameVio.Tests
         public void AChallengeListedFirstThatHasNotStartedYetIsNotPickedOverTheRunningOne()
         {
             var now = DateTime.UtcNow;
+            ActivateChallengeOf(Challenge("next", now.AddDays(1), now.AddDays(2)), Challenge("current", now.AddDays(-1), now.AddDays(1)));
+            Assert.Equal("current", SmurfsSaveService.Instance.playerData.activeChallengeId);
+        }
+
+        /// <summary>
+        /// Serves these challenges from the CDN, launches, syncs as the title screen does and, with every level done,
+        /// picks the active challenge.
+        /// </summary>
+        void ActivateChallengeOf(params string[] challenges)
+        {
             UseCdnIdentifier();
-            CdnFolder("ChallengeList.json", "{\"data\":[" + Challenge("next", now.AddDays(1), now.AddDays(2)) + "," + Challenge("current", now.AddDays(-1), now.AddDays(1)) + "]}");
+            CdnFolder("ChallengeList.json", "{\"data\":[" + string.Join(",", challenges) + "]}");
             Launched();
             bool synced = false;
             SmurfsSaveService.Instance.SyncPlayerData(ok => synced = ok); // as the title screen does
             RunDownloads();
             Assert.True(PlayerLoop.RunUntil(() => synced, 20));
-            var player = SmurfsSaveService.Instance.playerData;
-            player.highestLevelCompletedIndex = MaxPlayableLevel.MaxLevelNumber - 1;
+            SmurfsSaveService.Instance.playerData.highestLevelCompletedIndex = MaxPlayableLevel.MaxLevelNumber - 1;
             ChallengeManager.CheckWhichChallengeIsActive();
-            Assert.Equal("current", player.activeChallengeId);
         }
 
         static string Challenge(string id, DateTime start, DateTime end)
