@@ -64,6 +64,30 @@ namespace QuameVio.Tests
         }
 
         [Fact]
+        public void TheDownloadCountIsMinusOneUntilTheTocIsReadAndATocWithARepeatedNameOrAnUnreadableDateStillLoads()
+        {
+            UseCdnIdentifier();
+            CdnFolder("a.txt", "a");
+            using (Servers())
+            {
+                ResetStatic(typeof(PriorityDownloadManager), "Toc");
+                DownloadManager.CreateInstance();
+                Assert.Equal(-1, PriorityDownloadManager.Instance.DownloadCount);
+                RunDownloads();
+
+                var entry = PriorityDownloadManager.Instance.Manifest["a.txt"];
+                var unreadable = entry;
+                unreadable.lastModifiedOn = "";
+                var toc = new[] { entry, unreadable, new PriorityDownloadManager.TocElement() };
+                typeof(PriorityDownloadManager).GetMethod("OnManifestDownloaded", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(PriorityDownloadManager.Instance, new object[] { true, toc });
+                Assert.Equal(new[] { "a.txt" }, new List<string>(PriorityDownloadManager.Instance.Manifest.Keys).ToArray());
+                RunDownloads();
+                Assert.Equal("a", File.ReadAllText(DownloadManager.Instance.GetDownloadedFilePath("a.txt")));
+            }
+        }
+
+        [Fact]
         public void DownloadQueueServesTheHighestPriorityFirstAndReportsAFileTheCdnCannotGive()
         {
             UseCdnIdentifier();

@@ -80,7 +80,7 @@ namespace QuameVio.ServerService
                         return "https://cdn.game-content.example/games/wheelpop/en-us/content/prod/";
                     case "com.tictocgames.WheelPop":
                     case "com.sonypicturestelevision.wofpuzzlepop":
-                        return "http://cdn.game-content.example/games/wheelpop2/en-us/content/prod/";
+                        return "https://cdn.game-content.example/games/wheelpop2/en-us/content/prod/";
                     case "com.tictocgames.common":
                         LogIt.Warn(this, "No CDN available for com.tictocgames.common");
                         return null;
@@ -313,13 +313,18 @@ namespace QuameVio.ServerService
                 Toc = new Dictionary<string, TocElement>(toc.Length);
                 foreach (var tocElement in toc)
                 {
+                    if (tocElement.fileName == null)
+                    {
+                        continue;
+                    }
+
                     if (!string.IsNullOrEmpty(tocElement.fileName) && !IsWithinLocalStorage(tocElement.fileName))
                     {
                         LogIt.Error(this, "Manifest filename resolves outside the download folder: " + tocElement.fileName);
                         continue;
                     }
 
-                    Toc.Add(tocElement.fileName, tocElement);
+                    Toc[tocElement.fileName] = tocElement;
                 }
 
                 for (var i = 0; i < toc.Length; i++)
@@ -348,7 +353,9 @@ namespace QuameVio.ServerService
 
                     CreateFileInfo(filenameWithExtension);
 
-                    var secondsSinceNineteenSeventy = Convert.ToInt32(toc[i].lastModifiedOn);
+                    // An invalid value is read as 0, as a missing one is, so the file is still queued.
+                    int secondsSinceNineteenSeventy;
+                    int.TryParse(toc[i].lastModifiedOn, out secondsSinceNineteenSeventy);
                     var serverModifiedTimestamp = ConvertServerUtcSeconds(secondsSinceNineteenSeventy);
 
                     FileInfoDictionary[filenameWithExtension] = FileInfoDictionary[filenameWithExtension]
@@ -421,7 +428,7 @@ namespace QuameVio.ServerService
         {
             get
             {
-                if (Toc != null && Toc.Count <= 0)
+                if (Toc == null || Toc.Count <= 0)
                 {
                     // -1 aren't even initialized yet
                     return -1;
