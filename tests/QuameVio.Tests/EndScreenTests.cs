@@ -128,6 +128,20 @@ namespace QuameVio.Tests
         }
 
         [Fact]
+        public void ALevelWithoutASuperCharacterStillReachesTheLoseScreen()
+        {
+            var level = Level(1, "rr", "bbb");
+            level.startingBubbles[0] = yellow;
+            level.SmurfsData.SuperType = "None";
+            BeforeLevel = () => Player.usedFreebeeSecondChance = true;
+            PlayWithHud(level);
+            Shoot(CellPosition(0, 0));
+            Assert.True(PlayerLoop.RunUntil(() => Active is SmurfSecondChancePopup, 300));
+            Press("closeButton");
+            Assert.IsType<SmurfsLosePopup>(Active);
+        }
+
+        [Fact]
         public void AWonLevelsTallyShowsItsBerriesAndScoreAndNextLoadsTheFollowingLevel()
         {
             CdnFolder("IAPSKUs.json", System.IO.File.ReadAllBytes(System.IO.Path.Combine(System.AppContext.BaseDirectory, "cdn", "IAPSKUs.json")));

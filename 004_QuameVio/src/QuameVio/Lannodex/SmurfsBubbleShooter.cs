@@ -917,13 +917,12 @@ namespace QuameVio.Lannodex {
             }
 
             SmurfBoard mivilinBoard = Board as SmurfBoard;
-            bool isAnimationFinished = false;
+            bool isAnimationFinished = mivilinBoard == null || mivilinBoard.smurfAnim == null;
             if(mivilinBoard != null && mivilinBoard.smurfAnim != null) {
                 mivilinBoard.smurfAnim.PlaySuperSmurfAnim("Lose", delegate { isAnimationFinished = true; });
             }
 
-            // Waits for the lose animation and for the queue to empty. Without a SmurfBoard
-            // animation the flag never becomes true, so the loop does not end.
+            // Waits for the lose animation, if the board has one, and for the queue to empty.
             while(!isAnimationFinished || BubbleQueue.activeBubble != null) {
                 yield return null;
             }
