@@ -110,6 +110,10 @@ namespace QuameVio.Tests
                 PlayerLoop.Frame();
                 Assert.Equal("soon", Get<InputField>(form, "m_eventIdInputField").text);
                 Get<InputField>(form, "m_eventIdInputField").text = "renamed";
+                Get<InputField>(form, "m_requiredLevelInputField").text = "seven";
+                Get<Button>(form, "m_saveButton").onClick.Invoke();
+                Assert.True(formObject.activeSelf);
+                Assert.Equal("soon", form.ViewModel.EventData.ID);
                 Get<InputField>(form, "m_requiredLevelInputField").text = "7";
                 Get<Button>(form, "m_saveButton").onClick.Invoke();
                 PlayerLoop.Frame();

@@ -22,13 +22,16 @@ namespace QuameVio.Lannodex.EventsEditor
 
         public void ValidateAndSaveData(string eventId,string minVersion,string requiredLevel,string hoursBeforeComingSoon,string startTime,string endTime)
         {
-           
+            // Nothing is written into the shared event data unless both numbers can be read.
+            int level, hours;
+            if (!int.TryParse(requiredLevel, out level) || !int.TryParse(hoursBeforeComingSoon, out hours))
+            {
+                return;
+            }
             EventData.ID = eventId;
             EventData.minVersion = minVersion;
-            // int.Parse throws on empty or non-numeric text; fields assigned before it have
-            // already been changed on the shared object.
-            EventData.requiredLevel = int.Parse(requiredLevel);
-            EventData.hoursBeforeComingSoon = int.Parse(hoursBeforeComingSoon);
+            EventData.requiredLevel = level;
+            EventData.hoursBeforeComingSoon = hours;
             EventData.startDateTime = startTime;
             EventData.endDateTime = endTime;
           
