@@ -157,14 +157,31 @@ namespace QuameVio.Tests
             Assert.Equal("x7", quantity.text);
         }
 
-        [Fact]
-        public void ALocationIsReadyOnceTheNextLevelReachesItAndClosingItsPopupUnlocksItMovesThereAndStartsItsSale()
+        /// <summary>The "Collection" FSM with these references and the collection controller that holds it.</summary>
+        static PlayMakerFSM CollectionFsmWithController(params object[] referenceThenValue)
         {
-            var fsm = CollectionFsm("m_collectionPanesController", Wired<CollectionPanesController>("Panes"));
+            var fsm = CollectionFsm(referenceThenValue);
             var controller = new GameObject("CollectionController");
             controller.SetActive(false); // only its FSM reference is used here
             Set(controller.AddComponent<CollectionController>(), "m_collectionFSM", fsm);
             Set(fsm.GetComponent<CollectionFsmReferences>(), "m_collectionController", controller.GetComponent<CollectionController>());
+            return fsm;
+        }
+
+        [Fact]
+        public void ResettingTheUnlockedNpcClearsItAndItsDialogAndTheStateGoesOn()
+        {
+            var fsm = CollectionFsmWithController();
+            fsm.FsmVariables.FindFsmString("unlockNPC").Value = "npc_baker";
+            fsm.FsmVariables.FindFsmString("unlockNPCDialog").Value = "Unlock_Baker";
+            Assert.Equal("FINISHED", Enter(fsm, new ResetUnlockedNPCAction()).Name);
+            Assert.Equal(("", ""), (fsm.FsmVariables.FindFsmString("unlockNPC").Value, fsm.FsmVariables.FindFsmString("unlockNPCDialog").Value));
+        }
+
+        [Fact]
+        public void ALocationIsReadyOnceTheNextLevelReachesItAndClosingItsPopupUnlocksItMovesThereAndStartsItsSale()
+        {
+            var fsm = CollectionFsmWithController("m_collectionPanesController", Wired<CollectionPanesController>("Panes"));
             HutongGames.PlayMaker.FsmEvent yes = new HutongGames.PlayMaker.FsmEvent("yes"), no = new HutongGames.PlayMaker.FsmEvent("no");
 
             Player.highestLevelCompletedIndex = 17;

@@ -21,6 +21,8 @@ namespace QuameVio.Lannodex
             collectionController.CollectionFSM.FsmVariables.FindFsmString("unlockNPC").Value = string.Empty;
             collectionController.CollectionFSM.FsmVariables.FindFsmString("unlockNPCDialog").Value = string.Empty;
             base.OnEnter();
+
+            Finish();
         }
         #endregion FsmState Overrides
     }
