@@ -195,5 +195,31 @@ namespace QuameVio.Tests
                 Assert.Equal("next", events.GetActiveOrUpcomingEvent().ID);
             }
         }
+    
+
+        [Fact]
+        public void AfterAMinimapWinTheMapShowsTheNodeJustWonAsCurrentUntilItsAnimationMarksItDone()
+        {
+            CdnFolder("MinimapEventDatabase.json", Encryption.Encrypt("[{\"name\":\"CONTROL\",\"minimapEvents\":[" + Minimap("current", -1, 20, 1, "mm_a.bytes", "mm_b.bytes") + "]}]"),
+                "mm_a.bytes", "a", "mm_b.bytes", "b");
+            using (Servers())
+            {
+                Launch();
+                SmurfsSaveService.Instance.playerData.highestLevelCompletedIndex = 9;
+                RunDownloads();
+                var events = QuameVio.MinimapEvent.MinimapEventManager.Instance;
+                Assert.Equal("current", events.GetActiveOrUpcomingEvent().ID);
+                events.IntroAnimShownToUser();
+                events.RecordLevelWin(1);
+                var nodes = new[] { new GameObject("Node1").AddComponent<Animator>(), new GameObject("Node2").AddComponent<Animator>() };
+                MetaTest.Wired<SmurfsMinimapSceneManager>("Minimap", "m_buttonAnimators", nodes, "m_avatarAnimator", new GameObject("Avatar").AddComponent<Animator>(),
+                    "m_bgAnimator", new GameObject("Background").AddComponent<Animator>());
+                PlayerLoop.Frame();
+                Assert.Equal((2, 2), (nodes[0].GetInteger("NodeState"), nodes[1].GetInteger("NodeState")));
+                float end = Time.time + 1.1f;
+                while (Time.time < end) PlayerLoop.Frame();
+                Assert.Equal((3, 2), (nodes[0].GetInteger("NodeState"), nodes[1].GetInteger("NodeState")));
+            }
+        }
     }
 }

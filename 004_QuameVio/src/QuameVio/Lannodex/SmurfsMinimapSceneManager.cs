@@ -209,9 +209,6 @@ namespace QuameVio.Lannodex
             {
                 m_avatarAnimator.SetInteger(m_transitionNumberAvatar, m_currentProgress);
             }
-            
-            //This value should be reset after we get the data and trigger the animation
-            MinimapEventManager.Instance.ResetLevelWinStatus();
 
             if (!string.IsNullOrEmpty(lastLevelStatus))
             {
@@ -238,6 +235,9 @@ namespace QuameVio.Lannodex
                 // No animation is pending, so the play button is enabled at once.
                 m_buttonAnimationsDone = true;
             }
+
+            //This value should be reset after we get the data and trigger the animation
+            MinimapEventManager.Instance.ResetLevelWinStatus();
         }
 
         private IEnumerator DelayButtonAnimations()
