@@ -50,14 +50,10 @@ public class FacebookShareButton : MonoBehaviour
 
 	protected void OnDisable()
 	{
-        //  Don't need to do anything if we are already logged in / not eligible to connect.
-        if ((CoppaCompliance.AgeSet && !CoppaCompliance.IsMinor) && !FbService.instance.IsLoggedIn)
-        {
-            FbService.instance.LoginStartedEvent -= HandleLoginStarted;
-            FbService.instance.LoginSuccessEvent -= HandleLoginSuccess;
-            FbService.instance.LoginCancelledEvent -= HandleLoginCancelled;
-            FbService.instance.LoginFailedEvent -= HandleLoginFailed;
-        }
+        FbService.instance.LoginStartedEvent -= HandleLoginStarted;
+        FbService.instance.LoginSuccessEvent -= HandleLoginSuccess;
+        FbService.instance.LoginCancelledEvent -= HandleLoginCancelled;
+        FbService.instance.LoginFailedEvent -= HandleLoginFailed;
 	}
 
 	private void SetUpButtonForFreshLogin()
