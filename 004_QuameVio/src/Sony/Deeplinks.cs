@@ -99,8 +99,8 @@ namespace Sony
 				{
 					s_deeplinkProcessed = true;
 					onComplete();
-					return;
 				}
+				return;
 			}
 
 			deeplinkPopupOpen = true;
