@@ -169,6 +169,7 @@ namespace QuameVio.Lannodex
             {
                 LogIt.Error(this, "Missing SpineAnimations.");
             }
+            isInLevelEditor = SceneManager.GetActiveScene().name.ToLower().Contains("leveleditor");
             if (InLevelEditor)
             {
                 StartCoroutine(UpdateEditorArtRoutine());
@@ -176,10 +177,8 @@ namespace QuameVio.Lannodex
             // Adds a lock before visibility is first applied; MakeInvisible removes it only when
             // the held bubble is already gone.
             AddLock();
-            // Visibility is applied one frame later, so it runs after line 201 has set the
-            // level-editor flag.
+            // Visibility is applied one frame later.
             StartCoroutine(DelayUpdateVisiblity());
-            isInLevelEditor = SceneManager.GetActiveScene().name.ToLower().Contains("leveleditor");
         }
 
         private IEnumerator UpdateEditorArtRoutine()
