@@ -60,13 +60,14 @@ namespace QuameVio.Tests
         public void TheEventsEditorReadsTheTocOfItsEnvironmentAndFetchesAFileItLists()
         {
             CdnFolder("MinimapEventDatabase.json", "{\"events\":[]}");
+            int tocs = 0;
+            string text = null;
+            CDNEventsEditorTool tool;
             using (Servers())
             {
                 QuameVio.Popups.NewPopupService.CreateInstance();
-                int tocs = 0;
-                var tool = SceneObject<QuameVio.Lannodex.EventsEditor.CDNEventsEditorTool>("EventsEditor");
+                tool = SceneObject<CDNEventsEditorTool>("EventsEditor");
                 tool.TOCDownloaded += () => tocs++;
-                string text = null;
                 tool.GetTextFromFile("MinimapEventDatabase.json", (ok, t) => text = ok + " " + t);
                 Assert.Equal("False TOC elements are absent.", text);
                 Assert.True(PlayerLoop.RunUntil(() => tocs == 1, 20));
@@ -80,6 +81,10 @@ namespace QuameVio.Tests
                 Assert.Equal("Production", PlayerPrefs.GetString("CurrentCdnEnvironmentForEventsEditor"));
                 Assert.False(QuameVio.Popups.NewPopupService.Instance.LoadingIndicatorVisible);
             }
+            tool.CurrentCdnEnvironment = QuameVio.Lannodex.EventsEditor.CDNEventsEditorTool.CDNEnvironment.Staging; // the CDN cannot be reached
+            Assert.True(PlayerLoop.RunUntil(() => tocs == 3, 20));
+            tool.GetTextFromFile("MinimapEventDatabase.json", (ok, t) => text = ok + " " + t);
+            Assert.Equal("False TOC elements are absent.", text);
         }
 
         [Fact]

@@ -91,7 +91,7 @@ namespace QuameVio.Lannodex.EventsEditor
 
         /// <summary>
         /// Shows the loading indicator for the whole download and raises TOCDownloaded whether or
-        /// not the request succeeded, so listeners must handle a stale or empty TOC.
+        /// not the request succeeded, so listeners must handle an empty TOC.
         /// </summary>
         private IEnumerator FetchTOCFromUrlRoutine(string _url)
         {
@@ -103,13 +103,13 @@ namespace QuameVio.Lannodex.EventsEditor
                 if (string.IsNullOrEmpty(request.error))
                 {
                    LogIt.Mukul("New TOC received.");
-                    // On failure the previous TOC is kept, so after an environment switch the old
-                    // environment's elements may still be present.
                     m_cdnElements = JsonUtility.FromJson<TocResponse>(request.text);
                 }
                 else
                 {
                     LogIt.Error(this, "Fetching events from url :" + _url + " failed.");
+                    // The previous environment's elements are not this one's.
+                    m_cdnElements = new TocResponse();
                 }
                 m_isFetchingData = false;
             }
