@@ -111,17 +111,25 @@ namespace QuameVio.Tests
             Assert.True(BaseGameInitializer.GetLevelConfiguration<bool>("replayLevel"));
         }
 
-        [Fact]
-        public void DecliningTheSecondChanceCostsAHeartAndTheLoseScreenLeavesForTheVillage()
+        /// <summary>Plays a level with this super type that its one shot loses, declines the second chance and
+        /// checks that the lose screen opens.</summary>
+        void LoseByDecliningTheSecondChance(string superType)
         {
             var level = Level(1, "rr", "bbb");
             level.startingBubbles[0] = yellow;
+            level.SmurfsData.SuperType = superType;
             BeforeLevel = () => Player.usedFreebeeSecondChance = true;
             PlayWithHud(level);
             Shoot(CellPosition(0, 0));
             Assert.True(PlayerLoop.RunUntil(() => Active is SmurfSecondChancePopup, 300));
             Press("closeButton");
             Assert.IsType<SmurfsLosePopup>(Active);
+        }
+
+        [Fact]
+        public void DecliningTheSecondChanceCostsAHeartAndTheLoseScreenLeavesForTheVillage()
+        {
+            LoseByDecliningTheSecondChance("Bomb");
             Assert.Equal(4, Hearts.heartsRemaining);
             Press("closeButton");
             Assert.True(PlayerLoop.RunUntil(() => Scene == "Collection", 60));
@@ -130,15 +138,7 @@ namespace QuameVio.Tests
         [Fact]
         public void ALevelWithoutASuperCharacterStillReachesTheLoseScreen()
         {
-            var level = Level(1, "rr", "bbb");
-            level.startingBubbles[0] = yellow;
-            level.SmurfsData.SuperType = "None";
-            BeforeLevel = () => Player.usedFreebeeSecondChance = true;
-            PlayWithHud(level);
-            Shoot(CellPosition(0, 0));
-            Assert.True(PlayerLoop.RunUntil(() => Active is SmurfSecondChancePopup, 300));
-            Press("closeButton");
-            Assert.IsType<SmurfsLosePopup>(Active);
+            LoseByDecliningTheSecondChance("None");
         }
 
         [Fact]
