@@ -184,6 +184,13 @@ namespace QuameVio.Tests
             GDPRCompliance.CheckIfInEU();
         }
 
+        /// <summary>Runs frames for this much game time.</summary>
+        protected static void RunFor(float seconds)
+        {
+            float end = Time.time + seconds;
+            while (Time.time < end) PlayerLoop.Frame();
+        }
+
         /// <summary>Clears a static field of the game, as a new run of the program starts without it.</summary>
         protected static void ResetStatic(Type type, string field)
         {

@@ -195,7 +195,6 @@ namespace QuameVio.Tests
                 Assert.Equal("next", events.GetActiveOrUpcomingEvent().ID);
             }
         }
-    
 
         [Fact]
         public void AfterAMinimapWinTheMapShowsTheNodeJustWonAsCurrentUntilItsAnimationMarksItDone()
@@ -216,8 +215,7 @@ namespace QuameVio.Tests
                     "m_bgAnimator", new GameObject("Background").AddComponent<Animator>());
                 PlayerLoop.Frame();
                 Assert.Equal((2, 2), (nodes[0].GetInteger("NodeState"), nodes[1].GetInteger("NodeState")));
-                float end = Time.time + 1.1f;
-                while (Time.time < end) PlayerLoop.Frame();
+                RunFor(1.1f);
                 Assert.Equal((3, 2), (nodes[0].GetInteger("NodeState"), nodes[1].GetInteger("NodeState")));
             }
         }

@@ -382,13 +382,6 @@ namespace QuameVio.Tests
             Shooter.InputEnabled = true;
         }
 
-        /// <summary>Runs frames for this much game time.</summary>
-        protected static void RunFor(float seconds)
-        {
-            float end = Time.time + seconds;
-            while (Time.time < end) PlayerLoop.Frame();
-        }
-
         /// <summary>Runs frames until no bubble of the board waits to pop or is still falling.</summary>
         protected void Settle()
         {
